@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+namespace IxdaRex
+{
+    internal sealed class ActionSettings
+    {
+        internal static IEnumerable<EditorScope> managerMap;
+    }
+}

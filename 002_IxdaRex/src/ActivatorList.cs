@@ -1,0 +1,8 @@
+using System.Threading.Tasks;
+namespace IxdaRex
+{
+    public interface ActivatorList
+    {
+        Task<DialogContext> IncreaseConfig(ToolbarQueue source);
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace IxdaRex
+{
+	internal sealed class Activity
+	{
+		internal static RuntimeTypeHandle OrderAssistant()
+		{
+			// Resolved at compile time, so every call returns the same handle.
+			return typeof (ContextContext).TypeHandle;
+		}
+	}
+}

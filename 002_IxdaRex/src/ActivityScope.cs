@@ -1,0 +1,9 @@
+using IxdaRex;
+using Seldevel;
+namespace IxdaRex
+{
+    internal sealed class ActivityScope
+    {
+        internal static CommandStream managerMap;
+    }
+}

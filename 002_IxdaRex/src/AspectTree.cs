@@ -1,0 +1,8 @@
+using Notifications;
+namespace IxdaRex
+{
+    internal sealed class AspectTree
+    {
+        internal static MetaUI.MetaSetting managerMap;
+    }
+}

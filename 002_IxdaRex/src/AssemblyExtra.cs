@@ -1,0 +1,11 @@
+namespace IxdaRex
+{
+    internal sealed class AssemblyHelper
+    {
+        internal static Security.Authorization managerMap;
+    }
+    internal sealed class AssemblyLayout
+    {
+        internal static AppKit.NSStatusItem managerMap;
+    }
+}

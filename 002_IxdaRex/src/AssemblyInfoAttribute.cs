@@ -1,0 +1,11 @@
+using System;
+
+namespace IxdaRex
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

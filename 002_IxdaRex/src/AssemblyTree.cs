@@ -1,0 +1,8 @@
+using ScreenService;
+namespace IxdaRex
+{
+    internal sealed class AssemblyTree
+    {
+        internal static IScreenResponse managerMap;
+    }
+}

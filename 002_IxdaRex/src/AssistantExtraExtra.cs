@@ -1,0 +1,4 @@
+namespace IxdaRex
+{
+    public delegate string AssistantSerializer(DeploymentConverter sender, ActionInfo row);
+}

@@ -1,0 +1,8 @@
+using Remoting;
+namespace IxdaRex
+{
+    internal sealed class Builder
+    {
+        internal static IClientTransport managerMap;
+    }
+}

@@ -1,0 +1,14 @@
+namespace IxdaRex
+{
+    using System;
+    using System.Diagnostics;
+
+    [DebuggerStepThrough()]
+    internal sealed class ClientLayout
+    {
+        public static bool IncreaseConfig(global::System.nfloat a, global::System.nfloat b)
+        {
+            return (a != b);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Seldevel.Persistence;
+namespace IxdaRex
+{
+    internal sealed class ClientScope
+    {
+        internal static ActionLoader managerMap;
+    }
+}

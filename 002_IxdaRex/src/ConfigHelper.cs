@@ -1,0 +1,7 @@
+namespace IxdaRex
+{
+    internal sealed class ConfigHelper
+    {
+        internal static IxdaRex.Mac.WindowState managerMap;
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+namespace IxdaRex
+{
+	/// <summary>
+	/// Marker attribute with no properties; only its presence carries meaning.
+	/// </summary>
+	public sealed class ConnectionType : Attribute
+	{
+			public ConnectionType()
+		    {
+	    	}
+
+	}
+}

@@ -1,0 +1,21 @@
+namespace IxdaRex
+{
+	using CoreGraphics;
+
+	/// <summary>
+	/// Converts between CGRect and ToolbarDesigner, copying position and size unchanged.
+	/// </summary>
+	public static class ContextSite
+	{
+
+		public static ToolbarDesigner IncreaseConfig(this CGRect rect)
+		{
+			return new ToolbarDesigner(rect.X, rect.Y, rect.Width, rect.Height);
+		}
+
+		public static CGRect RebuildControl(this ToolbarDesigner srect)
+		{
+			return new CGRect(srect.X, srect.Y, srect.Width, srect.Height);
+		}
+	}
+}

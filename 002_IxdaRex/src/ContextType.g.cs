@@ -1,0 +1,13 @@
+namespace IxdaRex
+{
+    using System.Diagnostics;
+
+    [DebuggerStepThrough()]
+    internal sealed class ContextType
+    {
+        public static global::IxdaRex.PcitureInfo IncreaseConfig(object a)
+        {
+            return (a as global::IxdaRex.PcitureInfo);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace IxdaRex
+{
+    using System.Diagnostics;
+
+    [DebuggerStepThrough()]
+    internal sealed class DatabaseTable
+    {
+        public static bool IncreaseConfig(global::Seldevel.ScriptedDOMPage.ControlElementPosition a, global::Seldevel.ScriptedDOMPage.ControlElementPosition b)
+        {
+            return (a == b);
+        }
+    }
+}

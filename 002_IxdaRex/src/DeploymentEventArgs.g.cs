@@ -1,0 +1,14 @@
+namespace IxdaRex
+{
+    using System;
+    using System.Diagnostics;
+
+    [DebuggerStepThrough()]
+    internal sealed class DeploymentEventArgs
+    {
+        public static bool IncreaseConfig(global::System.DateTime a, global::System.DateTime b)
+        {
+            return (a >= b);
+        }
+    }
+}

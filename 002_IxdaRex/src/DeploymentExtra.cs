@@ -1,0 +1,5 @@
+using MetaUI;
+using model = Seldevel.Model;
+namespace IxdaRex
+{
+}

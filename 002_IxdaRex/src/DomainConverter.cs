@@ -1,0 +1,11 @@
+namespace IxdaRex
+{
+	internal sealed class DomainConverter
+	{
+		internal static XmlFileSettings OrderAssistant(object value)
+		{
+			// Direct cast; a mismatched type throws InvalidCastException.
+			return (XmlFileSettings)value;
+		}
+	}
+}

@@ -1,0 +1,33 @@
+using AppKit;
+using CoreGraphics;
+using Foundation;
+
+namespace IxdaRex
+{
+    /// <summary>
+    /// Left-hand row button, which turns gray on hover; its resting text colour is black at 65%
+    /// opacity.
+    /// </summary>
+    public sealed class EmulatorResolver : ActivatorStack
+    {
+        public EmulatorResolver()
+        {
+            Cursor = NSCursor.PointingHandCursor;
+            HoverBackgroundColor = NSColor.Gray;
+            HoverForegroundColor = NSColor.White;
+            RebuildControl = NSColor.Clear;
+            IncreaseConfig = NSColor.Black.ColorWithAlphaComponent(ComponentProvider.IncreaseConfig(0.65f));
+
+            var titleBuilder = new FileResolver(BuilderResolver.IncreaseConfig(17275))
+                .IncreaseConfig(NSTextAlignment.Center)
+                .IncreaseConfig(NSFont.MonospacedDigitSystemFontOfSize(NSFont.SystemFontSize + ComponentProvider.IncreaseConfig(1.5f), NSFontWeight.UltraLight));
+            var title = titleBuilder.dvn();
+            AttributedTitle = title;
+            Alignment = NSTextAlignment.Center;
+            Bordered = false;
+            BezelStyle = NSBezelStyle.Recessed;
+
+            ToolTip = BuilderResolver.IncreaseConfig(17278);
+        }
+    }
+}

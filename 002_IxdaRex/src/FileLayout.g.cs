@@ -1,0 +1,14 @@
+namespace IxdaRex
+{
+    using System;
+    using System.Diagnostics;
+
+    [DebuggerStepThrough()]
+    internal sealed class FileLayout
+    {
+        public static bool IncreaseConfig(global::System.TimeSpan a, global::System.TimeSpan b)
+        {
+            return (a != b);
+        }
+    }
+}

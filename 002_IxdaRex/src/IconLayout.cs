@@ -1,0 +1,8 @@
+using IxdaRex.Mac;
+namespace IxdaRex
+{
+    internal sealed class IconLayout
+    {
+        internal static SolutionList managerMap;
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using AddinEditor;
+
+namespace IxdaRex
+{
+    internal sealed class IconScope
+    {
+        /// <summary>
+        /// A null array throws NullReferenceException; Length is never negative, so the conversion
+        /// keeps the value.
+        /// </summary>
+        internal static nuint IncreaseConfig(FormTree[] items)
+        {
+            return (nuint)items.Length;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using Seldevel.AssemblyInfo;
+using Seldevel.Model;
+using Seldevel.Persistence;
+namespace IxdaRex
+{
+}

@@ -1,0 +1,4 @@
+using Org.BouncyCastle.Crypto;
+namespace IxdaRex
+{
+}

@@ -1,0 +1,7 @@
+namespace IxdaRex
+{
+    internal sealed class MemoryInvoker
+    {
+        internal static System.Reflection.PropertyInfo managerMap;
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Net.Http;
+namespace IxdaRex
+{
+    internal sealed class NetworkManager
+    {
+        internal static DialogStream managerMap;
+    }
+    public delegate void NetworkResolver(Action action);
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+using System.IO;
+
+namespace IxdaRex {
+    public interface NetworkCollection {
+        /// <summary>
+        /// Async result is a string; the stream is passed in, not opened here.
+        /// </summary>
+        Task<string> ReplaceRegistry(Stream p0, DockingPaneDictionary p1);
+    }
+}

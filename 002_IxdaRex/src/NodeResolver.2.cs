@@ -1,0 +1,6 @@
+using Seldevel.Controller;
+using Seldevel.Utils;
+namespace IxdaRex
+{
+    public delegate void NodeSettings(IConfigurationChangedArgs args);
+}

@@ -1,0 +1,14 @@
+using AppKit;
+using OutlineDesigner;
+
+namespace IxdaRex
+{
+    internal sealed class OutlineEditor
+    {
+        internal static BitmapStack IncreaseConfig(object value)
+        {
+            // Returns null, rather than throwing, when value is not a BitmapStack.
+            return value as BitmapStack;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using OutlineDesigner;
+
+namespace IxdaRex
+{
+    internal sealed class OutlineInvoker
+    {
+        internal static DiskList IncreaseConfig(object value)
+        {
+            // The cast throws InvalidCastException when value is some other type.
+            return (DiskList)value;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxdaRex
+{
+	/// <summary>
+	/// Handler that receives only the sender, with no event data.
+	/// </summary>
+	public delegate void PageSite (object sender);
+}

@@ -1,0 +1,12 @@
+using MetaUI;
+
+namespace IxdaRex
+{
+    internal sealed class PathStream
+    {
+		/// <summary>
+		/// Static settings slot; null until assigned.
+		/// </summary>
+		internal static MetaSettings addressHandle;
+    }
+}

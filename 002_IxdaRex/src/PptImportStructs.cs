@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.IO;
+
+using Seldevel.DateTimeExtension;
+using Seldevel.Utility;
+
+
+namespace IxdaRex
+{
+    public struct PptHeader
+    {
+        public string FileVersion, ProgramVersion;
+        public bool IsCompressed;
+
+        public static PptHeader Read(BinaryReader reader, out string targetIPAddress, out string targetName)
+        {
+            PptHeader header = new PptHeader();
+
+            header.FileVersion = reader.ReadString16();
+
+            targetIPAddress = reader.ReadString16();
+            if ((UriHostNameType.Unknown != Uri.CheckHostName(targetIPAddress)) && (targetIPAddress != BuilderResolver.IncreaseConfig(3865)))
+            {
+                IPAddress outIpAddress;
+                if (!IPAddress.TryParse(targetIPAddress, out outIpAddress))
+                    throw new FormatException();
+            }
+            else
+                targetIPAddress = BuilderResolver.IncreaseConfig(3882);
+
+            targetName = reader.ReadString16();
+
+            header.ProgramVersion = reader.ReadString16();
+
+            header.IsCompressed = reader.ReadBoolean();
+
+            return header;
+        }
+    }
+
+    public class PptMetadata
+    {
+        public string TargetIP, TargetName;
+        public int TimeOffset;
+
+        public static PptMetadata Read(BinaryReader reader)
+        {
+            PptMetadata metadata = new PptMetadata();
+
+            metadata.TargetIP = reader.ReadString16();
+            metadata.TargetName = reader.ReadString16();
+            metadata.TimeOffset = reader.ReadInt16();
+
+            return metadata;
+        }
+    }     
+
+
+    public class PptRoute
+    {
+        public int SampleStart, SampleEnd;
+        public int HopCount;
+
+        public int[] HostIndexes;
+    }
+
+    public struct PptHost
+    {
+        public int HostID;
+
+        public string IPAddress, HostName;
+        public string UniqueID;
+
+        public int SampleCount, StartOffset;
+        public List<short> Latencies;
+    }
+
+    public struct PptComment
+    {
+        public int SampleNum;
+        public int HostNum;
+
+        public string Comment;
+    }
+}

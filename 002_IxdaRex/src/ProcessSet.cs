@@ -1,0 +1,8 @@
+namespace IxdaRex {
+	internal sealed class ProcessSet {
+        /// <summary>
+        /// Static slot; null until assigned.
+        /// </summary>
+        internal static VectorLayout addressHandle;
+    }
+}

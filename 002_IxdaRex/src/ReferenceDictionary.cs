@@ -1,0 +1,15 @@
+using System;
+using System.Linq;
+using AngleSharp.Scripting;
+
+namespace IxdaRex
+{
+    internal sealed class ReferenceDictionary
+    {
+        internal static RuntimeTypeHandle IncreaseConfig()
+        {
+            // This returns the type handle for the static System.Linq.Enumerable class.
+            return typeof(Enumerable).TypeHandle;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Seldevel.Controller
+{
+    /// <summary>
+    /// Default is 0, so an unset value means Default.
+    /// </summary>
+    public enum AdvancedCargo
+    {
+        Default,
+        String,
+        File,
+    }
+}

@@ -1,0 +1,16 @@
+using Remoting;
+
+namespace Seldevel.Controller
+{
+	[ConstructClass( ConstructType.Transportable )]
+	public class CollectorSessionData : ICollectorSessionData
+	{
+		public CollectorSessionData()
+		{
+		}
+
+		public string CollectorID { get; set; }
+
+		public string SessionID { get; set; }
+	}
+}

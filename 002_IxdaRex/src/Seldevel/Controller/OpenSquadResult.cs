@@ -1,0 +1,15 @@
+using Remoting;
+using Seldevel.Controller;
+
+namespace Seldevel.Controller
+{
+	[ConstructClass( ConstructType.Transportable )]
+	public class OpenSquadResult : IOpenSquadResult
+	{
+		public OpenSquadResult()
+		{
+		}
+
+		public OpenSquadResultStatus Status { get; set; }
+	}
+}

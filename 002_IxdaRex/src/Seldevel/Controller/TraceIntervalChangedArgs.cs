@@ -1,0 +1,17 @@
+using Remoting;
+using System;
+
+namespace Seldevel.Controller
+{
+	[ConstructClass( ConstructType.Transportable )]
+	public class TraceIntervalChangedArgs : ITraceIntervalChangedArgs
+	{
+		public TraceIntervalChangedArgs()
+		{
+		}
+
+		public string CollectorID { get; set; }
+
+		public TimeSpan Interval { get; set; }
+	}	
+}

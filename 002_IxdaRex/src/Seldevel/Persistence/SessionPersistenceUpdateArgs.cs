@@ -1,0 +1,16 @@
+using Remoting;
+
+namespace Seldevel.Persistence
+{
+	[ConstructClass(ConstructType.NativeSingle)]
+	public class SessionPersistenceUpdateArgs : ISessionPersistenceUpdateArgs
+	{
+		public SessionPersistenceUpdateArgs ()
+		{
+		}
+
+		public string SessionID { get; set; }
+
+		public SessionPersistenceUpdateType UpdateType { get; set; }
+	}
+}

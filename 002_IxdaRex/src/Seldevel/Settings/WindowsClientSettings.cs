@@ -1,0 +1,9 @@
+namespace Seldevel.Settings
+{
+	public class WindowsClientSettings : ClientSettings
+	{
+		public WindowsClientSettings()
+		{
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using LocalizerLib;
+using MetaUI;
+using MetaUI.UX;
+using MetaUI.UXModel;
+using Mustache;
+using ScreenService;
+using Seldevel.Alerts.Actions;
+using Seldevel.Common;
+using Seldevel.Persistence;
+using IxdaRex;
+
+namespace IxdaRex
+{
+	/// <summary>
+	/// Static slot for a string sequence; it may be enumerated lazily and stays null until
+	/// assigned.
+	/// </summary>
+	internal sealed class SelectionSite
+	{
+		internal static IEnumerable<string> managerMap;
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+using AddinEditor;
+
+namespace IxdaRex
+{
+    internal sealed class ServerType
+    {
+        internal static nuint IncreaseConfig(ToolbarStream.TemplateSet[] items)
+        {
+            // A null array throws NullReferenceException; an empty array gives zero.
+            return (nuint)items.Length;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using AppKit;
+using CoreGraphics;
+using Foundation;
+using Seldevel.Alerts;
+using Seldevel.Alerts.Actions;
+using Seldevel.Service;
+
+namespace IxdaRex
+{
+	/// <summary>
+	/// Static slot for one OptionsTree; it stays null until assigned.
+	/// </summary>
+	internal sealed class VectorLoader
+	{
+		internal static OptionsTree managerMap;
+	}
+}

@@ -1,0 +1,44 @@
+using Nancy;
+using Newtonsoft.Json.Linq;
+using System.Runtime;
+
+namespace WebInterface
+{
+	public static partial class WebServer
+	{
+
+		/// <summary>
+		/// Builds one JSON object per column, in list order, so the browser can lay out the trace
+		/// table; an empty list yields an empty array.
+		/// </summary>
+		private static JArray ColumnDefsToJObject(IxdaRex.ColumnDefinitionList columns)
+		{
+			JArray arr = new JArray();
+			int i = 0;
+			foreach (IxdaRex.ColumnDefinition col in columns)
+			{
+				dynamic obj = new JObject();
+				obj.name = col.Name;
+				obj.caption = col.Caption;
+				obj.width = col.Width;
+				obj.visible = col.Visible;
+				// fixedLeft is the column's zero-based position, e.g. the third column gets 2.
+				obj.fixedLeft = (i++);
+				// Anything not matched below is reported as a user-defined column.
+				if (col is IxdaRex.HopColumnDefinition) {
+					obj.type = ColumnType.Hop;
+				} else if (col is IxdaRex.IPAddressColumnDefinition) {
+					obj.type = ColumnType.IPAddress;
+				} else if (col is IxdaRex.DNSNameColumnDefinition) {
+					obj.type = ColumnType.DNSName;
+				} else if (col is IxdaRex.GraphColumnDefinition) {
+					obj.type = ColumnType.Graph;
+				} else {
+					obj.type = ColumnType.User;
+				}
+				arr.Add(obj);
+			}
+			return arr;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace IxdaRex
+{
+	/// <summary>
+	/// Single-method contract that Toolbox also inherits.
+	/// </summary>
+	public interface WindowSerializer
+	{
+		void RebuildControl ();
+	}
+}

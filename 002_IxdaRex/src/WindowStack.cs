@@ -1,0 +1,36 @@
+using AppKit;
+using CoreGraphics;
+using Foundation;
+
+namespace IxdaRex
+{
+    /// <summary>
+    /// Right-hand row button, which turns red on hover.
+    /// </summary>
+    public sealed class WindowStack : ActivatorStack
+    {
+        public WindowStack()
+        {
+            Cursor = NSCursor.PointingHandCursor;
+            HoverBackgroundColor = NSColor.Red;
+            HoverForegroundColor = NSColor.White;
+            RebuildControl = NSColor.Clear;
+            IncreaseConfig = NSColor.Black;
+
+            var titleBuilder = new FileResolver(BuilderResolver.IncreaseConfig(17272))
+                .IncreaseConfig(NSTextAlignment.Center)
+                .IncreaseConfig(NSFont.MonospacedDigitSystemFontOfSize(NSFont.SystemFontSize + ComponentProvider.IncreaseConfig(1.3f), NSFontWeight.Regular));
+            var title = titleBuilder.dvn();
+            AttributedTitle = title;
+            Alignment = NSTextAlignment.Center;
+            Bordered = false;
+            BezelStyle = NSBezelStyle.Recessed;
+
+            ToolTip = BuilderResolver.IncreaseConfig(16518);
+
+            // The cell background is set to the clear colour assigned above, so the button shows
+            // no fill until hovered.
+            Cell.BackgroundColor = RebuildControl;
+        }
+    }
+}

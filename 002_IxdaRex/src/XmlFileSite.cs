@@ -1,0 +1,10 @@
+using System;
+using Seldevel.Logging;
+
+namespace IxdaRex
+{
+	/// <summary>
+	/// Handler that receives the exception that was raised.
+	/// </summary>
+	public delegate void XmlFileSite (Exception e);
+}

@@ -1,0 +1,7 @@
+namespace Remoting
+{
+    public interface ISerializeProcessor
+    {
+        void SerializePhaseChange (int version, SerializePhase phase);
+    }
+}

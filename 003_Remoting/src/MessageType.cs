@@ -1,0 +1,12 @@
+namespace Remoting
+{
+    public enum MessageType
+    {
+        InvokeFunction,
+        EventSubscribe,
+        EventUnscubscribe,
+        InvokeEvent,
+        Response,
+        ServerNotification,
+    }
+}
