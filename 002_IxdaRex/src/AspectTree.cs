@@ -1,4 +1,3 @@
-using Notifications;
 namespace IxdaRex
 {
     internal sealed class AspectTree

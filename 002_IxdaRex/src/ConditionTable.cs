@@ -7,7 +7,6 @@ using MetaUI;
 using Seldevel.Licensing;
 using Seldevel.Settings;
 using Remoting;
-using Remoting.Server;
 
 namespace IxdaRex
 {

@@ -6,7 +6,6 @@ using CoreGraphics;
 using LocalizationResources;
 using ObjCRuntime;
 using ScreenResources;
-using RemotingMacLib;
 
 namespace IxdaRex
 {

@@ -4,9 +4,9 @@ namespace IxdaRex
 	/// <summary>
 	/// Marker attribute with no properties; only its presence carries meaning.
 	/// </summary>
-	public sealed class ConnectionType : Attribute
+	public sealed class OptionsEventArgs : Attribute
 	{
-			public ConnectionType()
+			public OptionsEventArgs()
 		    {
 	    	}
 

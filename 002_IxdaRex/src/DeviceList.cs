@@ -1,5 +1,4 @@
 using AppKit;
-using Chronic.Preconditions;
 using CoreAnimation;
 using Foundation;
 using Mono.Unix.Native;

@@ -292,7 +292,7 @@ namespace IxdaRex
 		private bool SetHatV4(ushort hat, ref int errCode)
 		{
 			int hatInt = hat;
-			int result = ProjectHelper.IncreaseConfig (this.socketV4Handle,
+			int result = ProjectHelper.setsockopt (this.socketV4Handle,
 				SocketOptionLevel.IP,
 				SocketOptionName.ReuseAddress,
 				ref hatInt,
@@ -308,7 +308,7 @@ namespace IxdaRex
 		private bool SetHatV6(ushort hat, ref int errCode)
 		{
 			int hatInt = hat;
-			int result = ProjectHelper.IncreaseConfig (this.socketV6Handle,
+			int result = ProjectHelper.setsockopt (this.socketV6Handle,
 				SocketOptionLevel.IPv6,
 				SocketOptionName.ReuseAddress,
 				ref hatInt,
@@ -328,7 +328,7 @@ namespace IxdaRex
 				cth = 0,
 				cti = this.sequencePrefix,
 				categoryInstance = seq,
-				ctj = TemplateStream.IncreaseConfig (info.PacketSize - 28, info.Cargo)
+				ctj = TemplateStream.GetIdleData (info.PacketSize - 28, info.Cargo)
 			}.IncreaseConfig ();
 
 			var sockaddr = new FunctionContext (info.TargetAddress);
@@ -336,13 +336,13 @@ namespace IxdaRex
 			// Send time is recorded before the call so the timeout schedule exists as soon as the
 			// packet can be answered.
 			info.SetSentNow ();
-			int sendResult = ProjectHelper.IncreaseConfig (
+			int sendResult = ProjectHelper.sendto (
 				this.socketV4Handle,
 				sendBytes,
 				sendBytes.Length,
 				0,
 				ref sockaddr,
-				FunctionContext.managerMap);
+				FunctionContext.Size);
 			if (sendResult == -1) {
 				errCode = Marshal.GetLastWin32Error ();
 				return false;
@@ -357,19 +357,19 @@ namespace IxdaRex
 				cte = 0,
 				categoryInstance = this.sequencePrefix,
 				timerPosition = seq,
-				ctg = TemplateStream.IncreaseConfig (info.PacketSize - 48, info.Cargo)
+				ctg = TemplateStream.GetIdleData (info.PacketSize - 48, info.Cargo)
 			}.IncreaseConfig ();
 
 			var sockaddr = new StoreAttribute (info.TargetAddress);
 
 			info.SetSentNow ();
-			int sendResult = ProjectHelper.IncreaseConfig (
+			int sendResult = ProjectHelper.sendto (
 				this.socketV6Handle,
 				sendBytes,
 				sendBytes.Length,
 				0,
 				ref sockaddr,
-				StoreAttribute.managerMap);
+				StoreAttribute.Size);
 			if (sendResult == -1) {
 				errCode = Marshal.GetLastWin32Error ();
 				return false;

@@ -1,5 +1,4 @@
 using System;
-using Remoting.Controller;
 using Seldevel.Settings;
 using Seldevel.Utils;
 namespace IxdaRex

@@ -6,7 +6,6 @@ using ObjCRuntime;
 using System.Net.Http;
 using CoreGraphics;
 using LocalizationResources;
-using LetsMove;
 
 namespace IxdaRex
 {

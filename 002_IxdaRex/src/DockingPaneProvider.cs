@@ -4,7 +4,6 @@ using AppKit;
 using System.Net.NetworkInformation;
 using CoreGraphics;
 using LocalizationResources;
-using LetsMove;
 
 namespace IxdaRex
 {

@@ -6,13 +6,13 @@ namespace IxdaRex
   /// <summary>
   /// A start/end pair of tick counts; -1 in either end means the span is unset.
   /// </summary>
-  public sealed class ImageTable
+  public sealed class FunctionHelper
   {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private long start;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private long end;
-    public ImageTable()
+    public FunctionHelper()
     {
       // Both ends start at -1, so a new instance reports itself as unset until both are assigned.
       Start = -1L;
@@ -42,9 +42,9 @@ namespace IxdaRex
         end = value;
       }
     }
-    public static ImageTable get_UncheckView()
+    public static FunctionHelper get_IncreaseConfig()
     {
-      return new ImageTable();
+      return new FunctionHelper();
     }
     public bool UncheckView()
     {
@@ -61,11 +61,11 @@ namespace IxdaRex
     {
       return base.GetHashCode();
     }
-    public static bool RegisterFile(ImageTable a, ImageTable b)
+    public static bool RebuildControl(FunctionHelper a, FunctionHelper b)
     {
-      // When either side is the PluginDictionary.urlHeader instance, only the same reference
+      // When either side is the StoreEditor.managerMap instance, only the same reference
       // matches, so its ends are never compared.
-      if (object.ReferenceEquals(a, PluginDictionary.urlHeader) || object.ReferenceEquals(b, PluginDictionary.urlHeader))
+      if (object.ReferenceEquals(a, StoreEditor.managerMap) || object.ReferenceEquals(b, StoreEditor.managerMap))
       {
         return object.ReferenceEquals(a, b);
       }
@@ -83,43 +83,43 @@ namespace IxdaRex
 
       return false;
     }
-    public static bool OrderMenu(ImageTable a, ImageTable b)
+    public static bool CopyResource(FunctionHelper a, FunctionHelper b)
     {
-      return !ProcessEditor.UncheckView(a, b);
+      return !BuilderFactory.IncreaseConfig(a, b);
     }
     public bool UncheckView(long time)
     {
       // Both bounds are inclusive, so a time equal to Start or End is inside.
       return (Start <= time) && (time <= End);
     }
-    public bool UncheckView(ImageTable time)
+    public bool UncheckView(FunctionHelper time)
     {
       // Containment is inclusive: a span with the same ends as this one counts as contained.
       return (Start <= time.Start) && (time.End <= End);
     }
     public override string ToString()
     {
-      return string.Format(NetworkEventArgs.UncheckView(9589), new DateTime(Start), new DateTime(End));
+      return string.Format(BuilderResolver.IncreaseConfig(9589), new DateTime(Start), new DateTime(End));
     }
-    public string egq()
+    public string dyj()
     {
       // Start and End are read as UTC ticks and shown in local time.
       DateTime a = DateTime.SpecifyKind(new DateTime(Start), DateTimeKind.Utc).ToLocalTime();
       DateTime c = DateTime.SpecifyKind(new DateTime(End), DateTimeKind.Utc).ToLocalTime();
       CultureInfo e = CultureInfo.CurrentUICulture;
-      if (OutlineStream.UncheckView(a, c))
+      if (DomainResolver.IncreaseConfig(a, c))
       {
-        return string.Format(NetworkEventArgs.UncheckView(47500), a.ToString(e.DateTimeFormat.ShortDatePattern), a.ToString(e.DateTimeFormat.ShortTimePattern));
+        return string.Format(BuilderResolver.IncreaseConfig(47500), a.ToString(e.DateTimeFormat.ShortDatePattern), a.ToString(e.DateTimeFormat.ShortTimePattern));
       }
 
       // On the same local day the date is written once with both times; otherwise each end gets
       // its own date.
-      if (OutlineStream.UncheckView(a.Date, c.Date))
+      if (DomainResolver.IncreaseConfig(a.Date, c.Date))
       {
-        return string.Format(NetworkEventArgs.UncheckView(63054), a.ToString(e.DateTimeFormat.ShortDatePattern), a.ToString(e.DateTimeFormat.ShortTimePattern), c.ToString(e.DateTimeFormat.ShortTimePattern));
+        return string.Format(BuilderResolver.IncreaseConfig(63054), a.ToString(e.DateTimeFormat.ShortDatePattern), a.ToString(e.DateTimeFormat.ShortTimePattern), c.ToString(e.DateTimeFormat.ShortTimePattern));
       }
 
-      return string.Format(NetworkEventArgs.UncheckView(63081), new object[] { a.ToString(e.DateTimeFormat.ShortDatePattern), a.ToString(e.DateTimeFormat.ShortTimePattern), c.ToString(e.DateTimeFormat.ShortDatePattern), c.ToString(e.DateTimeFormat.ShortTimePattern) });
+      return string.Format(BuilderResolver.IncreaseConfig(63081), new object[] { a.ToString(e.DateTimeFormat.ShortDatePattern), a.ToString(e.DateTimeFormat.ShortTimePattern), c.ToString(e.DateTimeFormat.ShortDatePattern), c.ToString(e.DateTimeFormat.ShortTimePattern) });
     }
   }
 }

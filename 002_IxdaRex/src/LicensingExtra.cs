@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using OmegaCode.BouncyCastle;
 using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Security;
 using Seldevel.AssemblyInfo;

@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using Newtonsoft.Json;
-using OmegaCode.BouncyCastle;
 using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Security;
 namespace IxdaRex

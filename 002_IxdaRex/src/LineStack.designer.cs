@@ -2,12 +2,8 @@ using System;
 using System.CodeDom.Compiler;
 using Foundation;
 using AppKit;
-using DataAccessResources;
 using LocalizationResources;
-using ManufacturerResources;
 using IxdaRex.Mac.Classes;
-using ResourceLibrary;
-using WireResources;
 
 namespace IxdaRex
 {

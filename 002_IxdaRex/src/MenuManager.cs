@@ -1,5 +1,4 @@
 using System;
-using AngleSharp.Scripting;
 using Seldevel.ScriptedDOMPage;
 using Jint.Native;
 

@@ -2,7 +2,6 @@ using OutlineDesigner;
 using Seldevel.Settings;
 using Seldevel.ScriptedDOMPage;
 using Jint.Native;
-using AngleSharp.Scripting;
 
 namespace IxdaRex
 {

@@ -14,7 +14,6 @@ using LiteHtmlSharp;
 using LocalizationResources;
 using IxdaRex.Global;
 using IxdaRex.Mac;
-using RemotingMac.Mac;
 
 namespace IxdaRex
 {

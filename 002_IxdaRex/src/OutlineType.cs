@@ -1,5 +1,4 @@
 using MetaUI.UX;
-using Remoting.Proxies;
 using ScreenService;
 using System.Collections.Generic;
 using Seldevel.Alerts;

@@ -8,7 +8,6 @@ using Seldevel.Service;
 using Mono.Unix;
 using Mono.Unix.Native;
 using Remoting;
-using Remoting.Clients;
 using NGraphics;
 using LiteHtmlSharp;
 

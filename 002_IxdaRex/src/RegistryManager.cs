@@ -1,6 +1,5 @@
 using System;
 using AngleSharp;
-using AngleSharp.Scripting;
 using Seldevel.Controller;
 
 namespace IxdaRex

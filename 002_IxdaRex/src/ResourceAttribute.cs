@@ -1,4 +1,3 @@
-using AngleSharp.Scripting;
 
 namespace IxdaRex
 {

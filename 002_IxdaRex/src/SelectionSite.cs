@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LocalizerLib;
 using MetaUI;
 using MetaUI.UX;
 using MetaUI.UXModel;

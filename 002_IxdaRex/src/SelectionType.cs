@@ -8,7 +8,6 @@ using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Settings;
-using Remoting.Proxies;
 using System.Dynamic;
 using Seldevel.Controller.Implementations;
 

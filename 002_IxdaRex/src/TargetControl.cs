@@ -6,7 +6,6 @@ using AppKit;
 using System.Net.NetworkInformation;
 using ObjCRuntime;
 using LocalizationResources;
-using LetsMove;
 using CoreGraphics;
 
 namespace IxdaRex

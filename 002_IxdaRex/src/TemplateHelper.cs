@@ -18,7 +18,7 @@ namespace IxdaRex
 
 		public bool IsOverScheduled { get { return false; } }
 
-		public PacketSentHandler PacketMode;
+		public XmlFileScope PacketMode;
 		public System.Threading.AutoResetEvent _stepEvent = new AutoResetEvent(false);
 		public System.Threading.Tasks.TaskCompletionSource<PacketInformation> PacketResponse = new System.Threading.Tasks.TaskCompletionSource<PacketInformation>();
 
@@ -36,7 +36,7 @@ namespace IxdaRex
 		}
 
 		public event EventHandler<PacketInformation> OnPacketResponse;
-		public event ContextExceptionHandler ContextException;
+		public event TextFileScope ContextException;
 
 		//	This will be called once per hop on a trace, so the templating code can guarantee that no TTL will be resent
 		//	until all hops need one.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Remoting;
-using Remoting.Proxies;
 using ScreenService;
 using Seldevel.Alerts;
 using Seldevel.Model;

@@ -35,7 +35,7 @@ namespace IxdaRex
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ConnectionList entities = new ConnectionList();
 
-        private Dictionary<int, DialogStream> hostEvents;
+        private Dictionary<int, HostEvents> hostEvents;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private global::Seldevel.Model.Hosts hosts = new global::Seldevel.Model.Hosts();
@@ -129,7 +129,7 @@ namespace IxdaRex
                 PacketResponseCallback = new Action<PacketInformation>(OnPacketResponse),
                 EngineContextExceptionCallback = new Action<Exception>(OnEngineContextException)
             });
-            hostEvents = new Dictionary<int, DialogStream>();
+            hostEvents = new Dictionary<int, HostEvents>();
         }
         #endregion
 
@@ -796,11 +796,11 @@ namespace IxdaRex
         /// </summary>
         public IHostEvents GetHostEvents(int hostID)
         {
-            DialogStream dialogStream;
+            HostEvents dialogStream;
             bool value = hostEvents.TryGetValue(hostID, out dialogStream);
             if (dialogStream == null)
             {
-                dialogStream = new DialogStream(hostID, base.Transport);
+                dialogStream = new HostEvents(hostID, base.Transport);
                 hostEvents[hostID] = dialogStream;
             }
             return dialogStream;
@@ -812,9 +812,9 @@ namespace IxdaRex
             if (editorScope.DbId > 0)
                 session.ConnectBookmark(editorScope);
             e.CollectorID = CollectorId;
-            DialogStream dialogStream;
+            HostEvents dialogStream;
             if (hostEvents.TryGetValue(e.HostID, out dialogStream))
-                dialogStream.CopyResource(e);
+                dialogStream.RaiseHostNameChanged(e);
             if (hostNameChanged == null)
                 return;
             hostNameChanged(e);
@@ -829,9 +829,9 @@ namespace IxdaRex
             try
             {
                 e.CollectorID = CollectorId;
-                DialogStream dialogStream;
+                HostEvents dialogStream;
                 if (hostEvents.TryGetValue(e.HostID, out dialogStream))
-                    dialogStream.CopyResource(e);
+                    dialogStream.RaiseTraceHop(e);
                 if (traceHopEvent != null)
                     traceHopEvent(e);
                 if (e.TraceComplete && traceCompleted != null)
@@ -1756,7 +1756,7 @@ namespace IxdaRex
         {
             if (Status != CollectorStatus.Stopped && Status != CollectorStatus.Closed)
                 Close();
-            foreach (KeyValuePair<int, DialogStream> entry in hostEvents)
+            foreach (KeyValuePair<int, HostEvents> entry in hostEvents)
                 entry.Value.Dispose();
             hostEvents.Clear();
             Entities.IncreaseConfig();

@@ -1,7 +1,6 @@
 using System;
 using System.Dynamic;
 using MetaUI.UXModel;
-using Remoting.Proxies;
 using ScreenService;
 using Seldevel.Persistence;
 using Seldevel.Settings;

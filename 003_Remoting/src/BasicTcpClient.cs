@@ -375,7 +375,7 @@ namespace Remoting
 
       try { _clientStream?.Dispose(); } catch { }
 
-      ConnectionChangedEvent?.Invoke(this, wasForceful ? ConnectionState.ForcefullyDisconnected : ConnectionState.Disconnected);
+      ConnectionChangedEvent?.Invoke(this, wasForceful ? ConnectionState.ForcefullyDisconnected : ConnectionState.GracefullyDisconnected);
     }
 
     public void Dispose()

@@ -28,6 +28,11 @@ namespace Remoting
             return memberName;
             }
 
+        public string GetMemberName<T>(Expression<Func<T>> call)
+            {
+            return ((MethodCallExpression)call.Body).Method.Name;
+            }
+
         public bool IsDisposed { get; private set; }
 
         public virtual void Dispose ()
@@ -62,7 +67,7 @@ namespace Remoting
                 var mi = feh.GetType().GetMethods().FirstOrDefault(mi1 => mi1.Name.StartsWith("Args", StringComparison.Ordinal) && (mi1.GetParameters().Length == param.Length));
                 if (mi == null)
                     throw new Exception("Add a delegate that supports " + param.Length + " parameters!");
-                var handler = Expression.Lambda(eventInfo.EventHandlerType, Expression.Call(Expression.Constant(feh), mi, param), param).Compile();
+                var handler = Expression.Lambda(eventInfo.EventHandlerType, Expression.Call(Expression.Constant(feh), mi, param.Select(p => Expression.Convert(p, typeof(object)))), param).Compile();
 
                 eventInfo.AddEventHandler(this, handler);
                 }

@@ -123,6 +123,7 @@ namespace Remoting
         {
             var ipAddress = System.Net.IPAddress.Loopback;
             tcpListener = new TcpListener(ipAddress, port);
+            tcpListener.Start(); // bound before Start returns, so a client may connect at once
 
             Task.Factory.StartNew(ListenForClients, TaskCreationOptions.LongRunning);
 
@@ -157,7 +158,6 @@ namespace Remoting
             Thread.CurrentThread.Name = "Remoting/TcpServer/ListenForClients";
             try
             {
-                tcpListener.Start();
                 while (!_cancelToken.IsCancellationRequested)
                 {
                     TcpClient tcpClient = await tcpListener.AcceptTcpClientAsync ();
@@ -307,10 +307,30 @@ namespace Remoting
                 }
             }
 
+        void SendServerOutboxItem (ServerOutBoxItem outboxItem)
+            {
+            var bytes = outboxItem.Bytes ?? new byte[0]; // a handshake request from the server has no payload
+            var header = new byte[5];   // Directive (1 byte) plus length (4 bytes)
+            header [0] = (byte)outboxItem.Directive;
+            BitConverter.GetBytes (bytes.Length).CopyTo (header, 1);
+            try
+                {
+                var stream = outboxItem.Client.Steam;
+                stream.Write (header, 0, header.Length);
+                stream.Write (bytes, 0, bytes.Length);
+                stream.Flush ();
+                FireSocketEvent (SocketEventType.Sent, null, bytes.Length, _outbox.Count);
+                }
+            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+                {
+                RemoveClient (outboxItem.Client); // the client went away
+                }
+            }
+
         void RemoveAllClients ()
             {
-            while (_clients.Count > 0)
-                RemoveClient (_clients.Values.FirstOrDefault ());
+            foreach (var client in _clients.Values.ToArray ()) // a reader may remove its client meanwhile
+                RemoveClient (client);
             }
 
         void RemoveClient(BasicClientInfo client)

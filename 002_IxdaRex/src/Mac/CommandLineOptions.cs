@@ -2,7 +2,6 @@ using System;
 using System.Linq.Expressions;
 
 using Fclp;
-using Fclp.Internals.Extensions;
 
 using Foundation;
 

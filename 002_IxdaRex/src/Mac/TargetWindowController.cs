@@ -19,6 +19,7 @@ using CoreGraphics;
 using Seldevel.Mac.Events;
 
 using LocalizationResources;
+using Mono.Unix;
 
 
 namespace IxdaRex.Mac

@@ -14,7 +14,6 @@ using Nancy;
 using Nancy.Conventions;
 using Nancy.Owin;
 using Owin;
-using OuiManuf.Interfaces;
 
 namespace WebInterface {
     public static partial class WebServer {

@@ -16,7 +16,7 @@ namespace Seldevel.Alerts {
 	public class Alert {
 		protected internal IAlertSystem alertSystem;
 
-		DialogStream hostEvents;
+		HostEvents hostEvents;
 
 		public string Name { get; set; } = string.Empty;
 		public int AlertID { get; set; }
@@ -138,7 +138,7 @@ namespace Seldevel.Alerts {
 				if(Host != null) {
 					// The exception is swallowed only when there is a host and the collector
 					// reports that the message was logged; in every other case it is rethrown.
-					if(Collector?.EventLog($"Previously occurring exception for Alert {Name} on Target {Host.FullDisplayName}: {exc.Message}") == true)
+					if(Collector?.IncreaseConfig($"Previously occurring exception for Alert {Name} on Target {Host.FullDisplayName}: {exc.Message}") == true)
 						return;
 				}
 				throw;
@@ -154,10 +154,10 @@ namespace Seldevel.Alerts {
 			// when they fire.
 			foreach(var a in Actions) if(a.ClientSide == false) a.Start();
 			Condition.Start();
-			Collector.MonitorTargetID(Host.HostID, true);
+			Collector.IncreaseConfig(Host.HostID, true);
 			// Subscribing last means no sample arrives before the actions and condition are
 			// started.
-			hostEvents = (DialogStream)Collector.GetHostEvents(Host.HostID);
+			hostEvents = (HostEvents)Collector.GetHostEvents(Host.HostID);
 			hostEvents.TraceHop += HostEvents_TraceHop;
 		}
 		
@@ -165,7 +165,7 @@ namespace Seldevel.Alerts {
 			if(!Started) throw new Exception("Alert already stopped");
 			Started = false;
 			foreach(var a in Actions) if(a.ClientSide == false) a.Stop();
-			Collector.MonitorTargetID(Host.HostID, false);
+			Collector.IncreaseConfig(Host.HostID, false);
 			Condition.Stop();
 			// Must detach from the same hostEvents instance that Start subscribed to, otherwise
 			// the handler keeps firing.

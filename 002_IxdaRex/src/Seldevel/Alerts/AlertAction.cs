@@ -8,7 +8,6 @@ using Seldevel.Controller;
 using Seldevel.Licensing;
 using Seldevel.Model;
 using Seldevel.Settings;
-using Seldevel.Tools;
 
 namespace Seldevel.Alerts
 {
@@ -89,7 +88,7 @@ namespace Seldevel.Alerts
         /// <param name="config">AlertActionConfig to initialize this class with</param>
         ///<param name="collector">Ping results collector</param>
         /// <param name="host">Target host being pinged by collector parameter</param>
-        public void Init(IPingServer pingServer, ILicenseService licenseService, IAlertSystem alertSystem, Alert alert, AlertActionConfig config, Collector collector, IHost host)
+        public void Init(IPingServer pingServer, ILicenseService licenseService, IAlertSystem alertSystem, Alert alert, AlertActionConfig config, IxdaRex.ToolboxStream collector, IHost host)
         {
             this.PingServer = pingServer;
             this.LicenseService = licenseService;
@@ -178,9 +177,9 @@ namespace Seldevel.Alerts
         ///Perform an alert action action.
         ///<para>This is not abstract so custom types only have to implement this if they need it.</para>
         ///</summary>
-        public virtual void StubPerformAction(ConditionState state, bool didChange, ITraceEventArgs traceEventArgs) { }
+        public virtual void StubPerformAction(IxdaRex.FileDictionary state, bool didChange, ITraceEventArgs traceEventArgs) { }
 
-        public abstract void PerformAction(ConditionState state, bool didChange, ITraceEventArgs traceEventArgs);
+        public abstract void PerformAction(IxdaRex.FileDictionary state, bool didChange, ITraceEventArgs traceEventArgs);
         
 
         protected static string GetAttachmentFilename(ICollector collector, string attachmentType)
@@ -244,7 +243,7 @@ namespace Seldevel.Alerts
             // Each substituted value is cleaned for use in a file path, while the template's
             // literal text, path separators included, is left unchanged.
             compiledTemplateGenerator.KeyFound += delegate(object s, KeyFoundEventArgs e)
-            { e.Substitute = e.Substitute.ToString().CleanFilenameForOSX(); };
+            { e.Substitute = IxdaRex.ActivatorStream.IncreaseConfig(e.Substitute.ToString()); };
             string message = compiledTemplateGenerator.Render(dataSource);
             return message;
         }

@@ -27,7 +27,7 @@ namespace Seldevel.Alerts
 		public bool Started { get; private set; }
 		protected string Data;
         [MetaUI.MetaSettingIgnore]
-        public ConditionTriggeredState CurrentConditionState { get; set; }
+        public IxdaRex.FileDictionary CurrentConditionState { get; set; }
 
 		protected AlertCondition()
 		{

@@ -63,7 +63,7 @@ namespace Seldevel.Alerts {
 			__configCollections = _storage?.DisposeToolbox() ?? new AlertConfigCollections();
 			_pingServer = pingServer;
 			// Hooks each new collector so that hosts it creates get their bound alerts started.
-			_pingServer.EnableFunction += PingServer_CollectorCreated;
+			_pingServer.add_EnableFunction(new Action<ToolboxStream>(PingServer_CollectorCreated));
 		}
 		#region Events
 
@@ -221,7 +221,7 @@ namespace Seldevel.Alerts {
 		/// </value>
 		public EmailSettings EmailSettings {
 			get {
-				return _pingServer.ProcessLine.GetServerSettings().EmailSettings;
+				return _pingServer.dai.GetServerSettings().EmailSettings;
 			}
 		}
 
@@ -260,7 +260,7 @@ namespace Seldevel.Alerts {
 			// Writes the edited values into the live settings object, then persists the whole
 			// server settings set, so both steps are needed for the change to survive a restart.
 			emailMetaSettings.Save(EmailSettings);
-			_pingServer.ProcessLine.SaveServerSettings(_pingServer.ProcessLine.GetServerSettings());
+			_pingServer.dai.SaveServerSettings(_pingServer.dai.GetServerSettings());
 		}
 
 		/// <summary>
@@ -517,7 +517,7 @@ namespace Seldevel.Alerts {
 			// A newly finished alert starts in the True state, so it does not fire a change merely
 			// because it is first evaluated.
 			if (_addingNewAlertFlag) {
-				condition.CurrentConditionState = ConditionState.True;
+				condition.CurrentConditionState = FileDictionary.timerPosition;
 			}
 
 			List<AlertActionConfig> actionConfigs =
@@ -563,13 +563,13 @@ namespace Seldevel.Alerts {
 		/// <param name="conditionDidChange">if set to <c>true</c> [condition did change].</param>
 		/// <param name="traceEventArgs">The trace event arguments.</param>
 		private void Alert_AlertActionFired(Alert alert, AlertAction action, AlertCondition condition,
-			ConditionState state,
+			FileDictionary state,
 			bool conditionDidChange, ITraceEventArgs traceEventArgs) {
-			// Example: a state of True with no change logs False, and Indeterminate with no change
-			// logs IndeterminateNoChange.
-			var logState = state == ConditionState.Indeterminate
-				? conditionDidChange ? ConditionTriggeredState.Indeterminate : ConditionTriggeredState.IndeterminateNoChange
-				: conditionDidChange ? ConditionTriggeredState.True : ConditionTriggeredState.False;
+			// Example: a tripped state with no change logs FailUnchanged, and any other state that
+			// just changed logs PassChanged.
+			var logState = state == FileDictionary.timerPosition
+				? conditionDidChange ? ConditionTriggeredState.FailChanged : ConditionTriggeredState.FailUnchanged
+				: conditionDidChange ? ConditionTriggeredState.PassChanged : ConditionTriggeredState.PassUnchanged;
 
 			var entry = new AlertLogEntry {
 				AlertID = alert.AlertID,
@@ -595,7 +595,7 @@ namespace Seldevel.Alerts {
 		/// <param name="conditionChanged">if set to <c>true</c> [condition changed].</param>
 		/// <param name="traceEventArgs">The trace event arguments.</param>
 		private void Alert_ClientAlertActionFired(Alert alert, AlertAction action, AlertCondition condition,
-			ConditionState state, bool conditionChanged, ITraceEventArgs traceEventArgs) {
+			FileDictionary state, bool conditionChanged, ITraceEventArgs traceEventArgs) {
 			var args = new ClientAlertActionFiredArgs {
 				AlertID = alert.AlertID,
 				AlertName = alert.Name,
@@ -604,7 +604,7 @@ namespace Seldevel.Alerts {
 				AlertActionID = action.ConfigID,
 				AlertActionType = action.ActionType,
 				SerializedAlertAction = action.Serialize(),
-				ConditionStatePassed = state == ConditionState.True,
+				ConditionStatePassed = state == FileDictionary.timerPosition,
 				ConditionStateChanged = conditionChanged,
 				TraceEventArgs = traceEventArgs
 			};
@@ -706,7 +706,7 @@ namespace Seldevel.Alerts {
 			Guid parsedGuid;
 			// A session ID that is not a valid GUID yields null instead of throwing.
 			if (Guid.TryParse(sessionID, out parsedGuid)) {
-				return _pingServer.EnableFunction(parsedGuid);
+				return _pingServer.eaa(parsedGuid);
 			}
 
 			return null;
@@ -737,7 +737,7 @@ namespace Seldevel.Alerts {
 				_storage.CopyResource(binding);
 				ModifyConfigsLocked((c) => c.SessionHostAlertBindings.Add(binding));
 				// Guid.Parse throws when the session ID of the target is not a GUID.
-				ToolboxStream collector = _pingServer.EnableFunction(Guid.Parse(target.SessionId));
+				ToolboxStream collector = _pingServer.eaa(Guid.Parse(target.SessionId));
 				if (collector != null) {
 					IHost host = collector.GetHost(target.HostId);
 					if (host != null) {
@@ -763,7 +763,7 @@ namespace Seldevel.Alerts {
 				};
 				_storage.CopyResource(binding);
 				ModifyConfigsLocked((c) => c.SessionHostAlertBindings.Add(binding));
-				ToolboxStream collector = _pingServer.EnableFunction(Guid.Parse(sessionID));
+				ToolboxStream collector = _pingServer.eaa(Guid.Parse(sessionID));
 				if (collector != null) {
 					IHost host = collector.GetHost(hostID);
 					if (host != null) {
@@ -874,7 +874,7 @@ namespace Seldevel.Alerts {
 		public IHost GetHostByID(string sessionID, int hostID) {
 			// Guid.Parse throws on a session ID that is not a GUID. A session with no live
 			// collector returns null.
-			ToolboxStream collector = _pingServer.EnableFunction(Guid.Parse(sessionID));
+			ToolboxStream collector = _pingServer.eaa(Guid.Parse(sessionID));
 			if (collector != null) {
 				return collector.GetHost(hostID);
 			}
@@ -1104,7 +1104,7 @@ namespace Seldevel.Alerts {
 						oldAlert.Stop();
 						ModifyConfigsLocked((a, runningAlerts) => { runningAlerts.Remove(oldAlert); });
 					}
-					ICollector[] sessions = _pingServer.GetSessions();
+					ICollector[] sessions = _pingServer.dzw();
 					// Restarts the alert on every session's target host. Hosts bound by session
 					// that are not target hosts stay stopped until they are created again.
 					foreach (ICollector session in sessions) {

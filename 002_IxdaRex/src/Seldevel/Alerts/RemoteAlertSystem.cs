@@ -41,7 +41,7 @@ namespace Seldevel.Alerts
         /// Subscriptions are registered remotely under the event's name, so this name must match
         /// the name the remote side raises.
         /// </summary>
-        public event ClientAlertActionFiredHandler ClientAlertActionFired
+        public event IxdaRex.MemoryType ClientAlertActionFired
         {
             add
             {
@@ -53,7 +53,7 @@ namespace Seldevel.Alerts
             }
         }
 
-        public event ClientAlertActionTestedHandler ClientAlertActionTested
+        public event IxdaRex.ConnectionStream ClientAlertActionTested
         {
             add
             {
@@ -77,17 +77,17 @@ namespace Seldevel.Alerts
         {
             // The remote member names are passed as literal strings, so they must stay in step
             // with the handler's names by hand.
-            return DoRemoteFunction<IEnumerable<AlertLogEntry>>(GetMemberName ("getAlertLogEntries"));
+            return DoRemoteFunction<IEnumerable<AlertLogEntry>>(GetMemberName ("GetAlertLogEntries"));
         }
 
         public IEnumerable<ISessionAlertConfig> GetAllAlertConfigsForSession(string sessionId)
         {
-            return DoRemoteFunction<IEnumerable<ISessionAlertConfig>>(GetMemberName ("getAllAlertConfigsForSession"), sessionId);
+            return DoRemoteFunction<IEnumerable<ISessionAlertConfig>>(GetMemberName ("GetAllAlertConfigsForSession"), sessionId);
         }
 
         public void AddHostToAlert(Int32 alertID, string sessionID, Int32 hostID)
         {
-            DoRemoteFunction(GetMemberName ("addHostToAlert"), alertID, sessionID, hostID);
+            DoRemoteFunction(GetMemberName ("AddHostToAlert"), alertID, sessionID, hostID);
         }
 
         /// <summary>
@@ -95,17 +95,17 @@ namespace Seldevel.Alerts
         /// </summary>
         public string AddMaskToAlert(Int32 alertID, Int32 maskID, string mask)
         {
-            return DoRemoteFunction<string>(GetMemberName ("addMaskToAlert"), alertID, maskID, mask);
+            return DoRemoteFunction<string>(GetMemberName ("AddMaskToAlert"), alertID, maskID, mask);
         }
 
         public void SaveAlertConfigs(IEnumerable<AlertComponentConfigBundle> configBundles)
         {
-            DoRemoteFunction(GetMemberName ("saveAlertConfigs"), configBundles);
+            DoRemoteFunction(GetMemberName ("SaveAlertConfigs"), configBundles);
         }
 
         public Int32 GetAlertConfigCount()
         {
-            return DoRemoteFunction<Int32>(GetMemberName ("getAlertConfigCount"));
+            return DoRemoteFunction<Int32>(GetMemberName ("GetAlertConfigCount"));
         }
     }
 }

@@ -53,7 +53,7 @@ namespace Seldevel.Alerts
             string [] toAddresses = to.Split(',');
             foreach (var address in toAddresses)
             {
-                m.To.Add(new MailboxAddress(address.Trim()));
+                m.To.Add(new MailboxAddress(string.Empty, address.Trim()));
             }
             
             m.Subject = subject;
@@ -82,7 +82,7 @@ namespace Seldevel.Alerts
 
                         // The media type is inferred from the file name's extension. Images are
                         // marked not to be attachments so they can show inline in the HTML body.
-                        if (ContentType.TryParse(MimeTypes.GetMimeType(builderAttachment.FileName), out contentType))
+                        if (ContentType.TryParse(MimeTypes.GetMimeType(attachment.FileName), out contentType))
                         {
                             if (contentType.MediaType == "image")
                                 builderAttachment.IsAttachment = false;

@@ -106,14 +106,14 @@ namespace Seldevel.Common
 			if (settingDeserializers.ContainsKey(type)) return settingDeserializers[type](settingString);
 
 			// Try a forced conversion using the Object constructor
-			return Activator.CreateInstance(type, new object[] {settingString});
+			return System.Activator.CreateInstance(type, new object[] {settingString});
 		}
 
 		public static T GetDefault<T>()
 		{
 			// if we have set default values for a property with DefaultValue then
 			// we have to call the constructor
-			var defaultSettings = (T) Activator.CreateInstance(typeof (T));
+			var defaultSettings = (T) System.Activator.CreateInstance(typeof (T));
 
 			return defaultSettings;
 		}
@@ -132,7 +132,7 @@ namespace Seldevel.Common
 			// T must be the exact runtime type, not a base type.
 			if (typeof(T) != type) throw new Exception("SerializableSettings: Setting is not of the same type.");
 
-			var tInstance = Activator.CreateInstance<T>();
+			var tInstance = System.Activator.CreateInstance<T>();
 
 			var serializedProperties = from prop in type.GetProperties()
 				where Attribute.IsDefined(prop, typeof(SerializableSetting))
@@ -152,7 +152,7 @@ namespace Seldevel.Common
 			var type = this.GetType();
 
 			// Needs a public parameterless constructor on the concrete type.
-			var defaults = Activator.CreateInstance(type);		
+			var defaults = System.Activator.CreateInstance(type);		
 
 			var serializedProperties = from prop in type.GetProperties()
 				where Attribute.IsDefined(prop, typeof(SerializableSetting))
@@ -191,7 +191,7 @@ namespace Seldevel.Common
 			var exceptions = new List<XmlFileContext>();
 
 			// A fresh instance supplies the fallback defaults for values that fail to parse.
-			var defInstance = Activator.CreateInstance(type);
+			var defInstance = System.Activator.CreateInstance(type);
 
 			foreach (var prop in serializedProperties)
 			{
@@ -219,7 +219,7 @@ namespace Seldevel.Common
 
 		public static T Deserialize<T>(Dictionary<string, string> dict, out XmlFileContext [] parsingExceptions)
 		{
-			T setting = Activator.CreateInstance<T>();
+			T setting = System.Activator.CreateInstance<T>();
 			return (T)(object)DeserializeInto(setting, dict, out parsingExceptions);
 		}
 	}

@@ -18,7 +18,7 @@ namespace Seldevel.Controller
 	/// Settings for one collector; attribute defaults apply when a value is absent from stored
 	/// settings.
 	/// </summary>
-	[MetaSettingOption(MemberInclusion.OptOut, false)]
+	[MetaSettingOption(MemberInclusion.OptOut)]
 	public class CollectorSettings : SettingsBase
 	{
 		
@@ -38,13 +38,13 @@ namespace Seldevel.Controller
 		{
 		}
 		
-		[Setting(null, null, null, false)]
+		[Setting(null)]
 		public string PingTypeID { get; set; }
 
-		[Setting(typeof(TimeSpan), "0:00:05:00.0", null, false)]
+		[Setting(typeof(TimeSpan), "00:05:00")]
 		public TimeSpan AggregationBucketSize { get; set; }
 		
-		[Setting(typeof(TimeSpan), "0:00:00:02.5", null, false, CanCopy = false)]
+		[Setting(typeof(TimeSpan), "00:00:02.5", CanCopy = false)]
 		public TimeSpan TraceInterval { get; set; }
 
 		[Setting((byte)35, ProductOS.NotSpecified, true)]
@@ -53,16 +53,16 @@ namespace Seldevel.Controller
 		[Setting(0, ProductOS.NotSpecified, true)]
 		public int MaxTraceCount { get; set; }
 
-		[Setting(typeof(TimeSpan), "0:00:00:00.0", null, false)]
+		[Setting(typeof(TimeSpan), "00:00:00")]
 		public TimeSpan TimeToRun { get; set; }
 
-		[Setting(typeof(TimeSpan), "0:00:00:03.0", null, false)]
+		[Setting(typeof(TimeSpan), "00:00:03")]
 		public TimeSpan Timeout { get; set; }
 		
-		[Setting(typeof(TimeSpan), "0:00:00:00.00", null, false)]
+		[Setting(typeof(TimeSpan), "00:00:00")]
 		public TimeSpan InterHopDelay { get; set; }
 
-		[Setting(null, null, null, false)]
+		[Setting(null)]
 		public string DataFolder { get; set; }
 
 		[Setting(56, ProductOS.NotSpecified, true)]
@@ -114,20 +114,20 @@ namespace Seldevel.Controller
 			_packetGenSettings = (IPacketGeneratorSettings)Seldevel.Settings.SettingsBase.Deserialize(PacketGenSettingsJSON, packetGeneratorSettings.GetType());
 		}
 		
-		[MetaSettingIgnore(null)]
-		[Setting(null, null, null, false)]
+		[MetaSettingIgnore]
+		[Setting(null)]
 		public JObject PacketGenSettingsJSON { get; set; }
 		
 		[Setting(true, ProductOS.NotSpecified, true)]
 		public bool AllowPacketFragmentation { get; set; }
 
-		[Setting(null, null, null, false)]
+		[Setting(null)]
 		public byte TosDSCPHeaderByte { get; set; }
 
 		[Setting(-1, ProductOS.NotSpecified, true)]
 		public int StartingHop { get; set; }
 
-		[Setting(null, null, null, false)]
+		[Setting(null)]
 		public bool UseNonThreadingNameLookups { get; set; }
 
 		[Setting(100, ProductOS.NotSpecified, true)]
@@ -136,13 +136,13 @@ namespace Seldevel.Controller
 		[Setting(AdvancedCargo.Default, ProductOS.NotSpecified, true)]
 		public AdvancedCargo AdvCargo { get; set; }
 
-		[Setting(null, null, null, false)]
+		[Setting(null)]
 		public string AdvCargoValue { get; set; }
 
-		[Setting(null, null, null, false)]
+		[Setting(null)]
 		public string AdvCargoFilePath { get; set; }
 
-		[MetaSettingIgnore(null)]
+		[MetaSettingIgnore]
 		public byte[] GetCargoValue()
 		{
 			byte[] result;

@@ -111,7 +111,7 @@ namespace Seldevel.Controller
         /// Writes CSV data to a caller-owned stream. By default it uses the narrow layout and the
         /// "u" date format, and when focusRange is null the range is not narrowed.
         /// </summary>
-        void                           SaveCsv(string collectorID, Stream csvDataStream, bool wideFormat = false, string dateFormat = "u", FunctionHelper focusRange = null);
+        void                           SaveCsv(string collectorID, System.IO.Stream csvDataStream, bool wideFormat = false, string dateFormat = "u", FunctionHelper focusRange = null);
         /// <summary>
         /// Closes the sessions whose persistence mode is AdHoc.
         /// </summary>

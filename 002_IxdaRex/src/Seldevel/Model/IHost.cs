@@ -11,7 +11,7 @@ namespace Seldevel.Model
     {
         /// <summary>The DB code - The user does not care about this ID but it is used internally for linking to traceroute
         /// and aggregation data. And, also the object builder gets messed up if it doesn't appear.</summary>
-        [MemberAttribute(1)]
+        [Member(1)]
         [IxdaRex.OptionsEventArgs]
         int HostID                      { get; set; }
 

@@ -25,7 +25,7 @@ namespace Seldevel.Model
 		/// <summary>This event is fired after an operation is completed</summary>
 		public event Action CurrentOperationsCompleted;
 		/// <summary>This event is fired whenever the progress information has changed.</summary>
-		public event IxdaRex.ProgressChangedEventArgsProc ProgressChanged;
+		public event IxdaRex.TextFileCollection ProgressChanged;
 
 		/// <summary>Gets the contract identifier of this instance.</summary>
 		public string LoaderID { get { return ContractID; } }

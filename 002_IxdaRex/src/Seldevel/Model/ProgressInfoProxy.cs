@@ -7,7 +7,7 @@ namespace Seldevel.Model
 	public class ProgressInfoProxy : Remoting.Remotable, IProgressInfo
 	{
 		/// <summary>This event is fired whenever the progress information has changed.</summary>
-		public event IxdaRex.ProgressChangedEventArgsProc ProgressChanged
+		public event IxdaRex.TextFileCollection ProgressChanged
 		{
 			// Handlers are registered by event name on the remote side rather than stored locally,
 			// so removal must use the same name string.

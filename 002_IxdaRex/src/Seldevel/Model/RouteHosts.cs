@@ -4,11 +4,12 @@ namespace Seldevel.Model
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Net;
+	using IxdaRex;
 
 	/// <summary>
 	/// Holds the hosts of a route, ordered by hop number (hop 1 is the first entry).
 	/// </summary>
-	public class RouteHosts : IEnumerable<KeyValuePair<ushort, Host>>
+	public class RouteHosts : IEnumerable<KeyValuePair<ushort, EditorScope>>
 	{
 		#region Private Fields
 
@@ -16,7 +17,7 @@ namespace Seldevel.Model
 
 		private const string HostKeySeparator = "|";
 
-		private Host[] _orderedHosts;
+		private EditorScope[] _orderedHosts;
 
 		private int _hashCode;
 
@@ -28,15 +29,15 @@ namespace Seldevel.Model
 
 		public RouteHosts()
 		{
-			_orderedHosts = new Host[0];
+			_orderedHosts = new EditorScope[0];
 		}
 
 		public RouteHosts(int expectedLength)
 		{
-			_orderedHosts = new Host[expectedLength];
+			_orderedHosts = new EditorScope[expectedLength];
 		}
 
-		public RouteHosts(Host[] orderedHosts)
+		public RouteHosts(EditorScope[] orderedHosts)
 		{
 			// The array is kept as given, so later writes through the caller's reference show up
 			// here.
@@ -57,7 +58,7 @@ namespace Seldevel.Model
 					if (_assignedHopsCount == -1)
 					{
 						_assignedHopsCount = 0;
-						foreach (Host host in _orderedHosts)
+						foreach (EditorScope host in _orderedHosts)
 						{
 							if (host != null)
 							{
@@ -100,7 +101,7 @@ namespace Seldevel.Model
 			}
 		}
 
-		public Host LastHost
+		public EditorScope LastHost
 		{
 			get
 			{
@@ -111,7 +112,7 @@ namespace Seldevel.Model
 			}
 		}
 
-		public Host this[ushort hop]
+		public EditorScope this[ushort hop]
 		{
 			get { return GetHost(hop); }
 			set { Set(hop, value); }
@@ -132,7 +133,7 @@ namespace Seldevel.Model
 			lock (this)
 			{
 				string key = string.Empty;
-				foreach (Host host in _orderedHosts)
+				foreach (EditorScope host in _orderedHosts)
 				{
 					// Builds a key from each hop's HostID, with "-" for an empty hop and "|" after
 					// every entry, e.g. IDs 5, empty, 7 give "5|-|7|". The separator keeps routes
@@ -148,13 +149,13 @@ namespace Seldevel.Model
 		{
 			lock (this)
 			{
-				Host[] copy = new Host[_orderedHosts.Length];
+				EditorScope[] copy = new EditorScope[_orderedHosts.Length];
 				Array.Copy(_orderedHosts, copy, _orderedHosts.Length);
 				return new RouteHosts(copy);
 			}
 		}
 
-		public void Set(ushort hop, Host host)
+		public void Set(ushort hop, EditorScope host)
 		{
 			if (host == null)
 			{
@@ -206,12 +207,12 @@ namespace Seldevel.Model
 			}
 		}
 
-		public Host ReplaceHost(ushort hop, Host host)
+		public EditorScope ReplaceHost(ushort hop, EditorScope host)
 		{
 			lock (_orderedHosts)
 			{
 				// The host is read before Set overwrites the hop, so the old host can be returned.
-				Host previous = GetHost(hop);
+				EditorScope previous = GetHost(hop);
 				Set(hop, host);
 				return previous;
 			}
@@ -251,7 +252,7 @@ namespace Seldevel.Model
 			{
 				int[] hostIDs = new int[_orderedHosts.Length];
 				int index = 0;
-				foreach (Host host in _orderedHosts)
+				foreach (EditorScope host in _orderedHosts)
 				{
 					if (host != null)
 					{
@@ -265,13 +266,13 @@ namespace Seldevel.Model
 			}
 		}
 
-		public Host[] GetHosts()
+		public EditorScope[] GetHosts()
 		{
 			lock (this)
 			{
-				Host[] hosts = new Host[_orderedHosts.Length];
+				EditorScope[] hosts = new EditorScope[_orderedHosts.Length];
 				int count = 0;
-				foreach (Host host in _orderedHosts)
+				foreach (EditorScope host in _orderedHosts)
 				{
 					if (host != null)
 					{
@@ -300,19 +301,19 @@ namespace Seldevel.Model
 					int length = Math.Min(_orderedHosts.Length, otherHosts._orderedHosts.Length);
 					for (int i = 0; i < length; i++)
 					{
-						Host host = _orderedHosts[i];
-						Host otherHost = otherHosts._orderedHosts[i];
+						EditorScope host = _orderedHosts[i];
+						EditorScope otherHost = otherHosts._orderedHosts[i];
 						if (ReferenceEquals(host, otherHost))
 						{
 							continue;
 						}
 						// An empty hop, a special empty host or an empty address acts as a
 						// wildcard at that hop.
-						if (host == null || host.IsSpecialEmptyHost || IPAddressHelper.IsEmpty(host.IPAddress))
+						if (host == null || host.IsSpecialEmptyHost || IxdaRex.PackageResolver.IncreaseConfig(host.IPAddress))
 						{
 							continue;
 						}
-						if (otherHost == null || otherHost.IsSpecialEmptyHost || IPAddressHelper.IsEmpty(otherHost.IPAddress))
+						if (otherHost == null || otherHost.IsSpecialEmptyHost || IxdaRex.PackageResolver.IncreaseConfig(otherHost.IPAddress))
 						{
 							continue;
 						}
@@ -326,7 +327,7 @@ namespace Seldevel.Model
 			}
 		}
 
-		public Host GetHost(ushort hop)
+		public EditorScope GetHost(ushort hop)
 		{
 			lock (this)
 			{
@@ -338,13 +339,13 @@ namespace Seldevel.Model
 			}
 		}
 
-		public bool TryGetHost(ushort hop, out Host host)
+		public bool TryGetHost(ushort hop, out EditorScope host)
 		{
 			host = GetHost(hop);
 			return host != null;
 		}
 
-		public bool TryGetHopNumber(Host host, out ushort hop)
+		public bool TryGetHopNumber(EditorScope host, out ushort hop)
 		{
 			return TryGetHopNumber(host.HostID, out hop);
 		}
@@ -379,7 +380,7 @@ namespace Seldevel.Model
 			}
 		}
 
-		public void RemoveHostsNotAtHop(Host host, ushort hop)
+		public void RemoveHostsNotAtHop(EditorScope host, ushort hop)
 		{
 			lock (this)
 			{
@@ -409,10 +410,10 @@ namespace Seldevel.Model
 						// When two hosts are duplicates, they are swapped so that the lower HostID
 						// comes first.
 						if (_orderedHosts[i] != null && _orderedHosts[j] != null
-							&& _orderedHosts[i].IsDuplicateOf(_orderedHosts[j])
+							&& _orderedHosts[i].IncreaseConfig(_orderedHosts[j])
 							&& _orderedHosts[i].HostID > _orderedHosts[j].HostID)
 						{
-							Host swap = _orderedHosts[i];
+							EditorScope swap = _orderedHosts[i];
 							_orderedHosts[i] = _orderedHosts[j];
 							_orderedHosts[j] = swap;
 						}
@@ -421,21 +422,21 @@ namespace Seldevel.Model
 			}
 		}
 
-		public IEnumerator<KeyValuePair<ushort, Host>> GetEnumerator()
+		public IEnumerator<KeyValuePair<ushort, EditorScope>> GetEnumerator()
 		{
-			Host[] hosts;
+			EditorScope[] hosts;
 			// Copies the array under the lock, so the loop runs without holding it and later
 			// changes do not affect it. Only assigned hops are yielded, with 1-based hop numbers.
 			lock (this)
 			{
-				hosts = new Host[_orderedHosts.Length];
+				hosts = new EditorScope[_orderedHosts.Length];
 				Array.Copy(_orderedHosts, hosts, _orderedHosts.Length);
 			}
 			for (int i = 0; i < hosts.Length; i++)
 			{
 				if (hosts[i] != null)
 				{
-					yield return new KeyValuePair<ushort, Host>((ushort)(i + 1), hosts[i]);
+					yield return new KeyValuePair<ushort, EditorScope>((ushort)(i + 1), hosts[i]);
 				}
 			}
 		}

@@ -37,5 +37,7 @@ namespace Seldevel.PacketGenerator
         /// Read-only flag that tells callers the schedule is over-full.
         /// </summary>
         bool IsOverScheduled { get; }
+        event EventHandler<PacketInformation> OnPacketResponse;
+        event TextFileScope ContextException;
     }
 }

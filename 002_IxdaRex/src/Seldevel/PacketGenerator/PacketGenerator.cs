@@ -85,12 +85,7 @@ namespace Seldevel.PacketGenerator
             Type[] allowedTypes =
             {
                 typeof(System.Threading.Thread),
-                typeof(IxdaRex.IxdaRex),
-                typeof(IxdaRex.Form1),
-                typeof(IxdaRex.NetworkMapNode),
-                typeof(IxdaRex.FlashSiteViewWindow),
-                typeof(IxdaRex.HistoricalPingPlot),
-                typeof(IxdaRex.Form1.PacketResult),
+                typeof(PacketInformation),
             };
 
             // Scripts may reach CLR types only from the assemblies that hold the listed types.

@@ -2,19 +2,14 @@ using System;
 using System.Dynamic;
 using System.IO;
 using System.Text;
-using DLNA.CgLib;
-using DLNA.Controller;
-using DLNA.Model;
 using NGraphics;
 using Nancy;
 using Nancy.IO;
 using Nancy.ErrorHandling;
-using Nancy.StaticContent;
 using Nancy.Responses;
 using Nancy.Responses.Negotiation;
 using Nancy.Helpers;
 
-using LiteHTML;
 
 using System.Collections.Concurrent;
 
@@ -24,7 +19,6 @@ using Seldevel;
 using Seldevel.Model;
 using Seldevel.Controller;
 
-using DLNA;
 
 using IxdaRex;
 

@@ -9,7 +9,6 @@ using System.Text;
 using IxdaRex;
 using Seldevel.Common;
 using Seldevel.Model;
-using Seldevel.Metrics;
 using Seldevel.Settings;
 using NLog;
 using Newtonsoft.Json.Linq;
@@ -213,7 +212,7 @@ namespace Seldevel.Alerts.Actions
 			return result.ToString ();
 		}
 		
-		public override void PerformAction (ConditionState state, bool didChange, ITraceEventArgs traceEventArgs)
+		public override void PerformAction (FileDictionary state, bool didChange, ITraceEventArgs traceEventArgs)
 		{
 			// If the trace has already completed, the entry is written now. Otherwise its number
 			// is queued and the entry is written when the completion event arrives.

@@ -3,7 +3,6 @@ using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.Settings;
 using IxdaRex;
-using Seldevel.Metrics;
 
 namespace Seldevel.Alerts.Actions
 {
@@ -53,7 +52,7 @@ namespace Seldevel.Alerts.Actions
 		[Setting]
 		public string SummaryID { get; set; }
 
-		public override void PerformAction (ConditionState state, bool didChange, ITraceEventArgs traceEventArgs)
+		public override void PerformAction (FileDictionary state, bool didChange, ITraceEventArgs traceEventArgs)
 		{
 			// Set before the update so a successful run reports this text, while a
 			// ModifySummaryException replaces it with the reason.

@@ -2,7 +2,6 @@ using System;
 using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.Settings;
-using Seldevel.Tools;
 
 namespace Seldevel.Alerts.Actions
 {
@@ -36,7 +35,7 @@ namespace Seldevel.Alerts.Actions
             HandleSoundCallback(SoundFile);
         }
 
-        public override void PerformAction(ConditionState state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(IxdaRex.FileDictionary state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             // The description is set before playback, so it stays set even when the callback is
             // missing and DoPlay throws.

@@ -35,7 +35,7 @@ namespace Seldevel.Alerts.Actions
 			}
 		}
 
-		public override void PerformAction (ConditionState state, bool didChange, ITraceEventArgs traceEventArgs)
+		public override void PerformAction (FileDictionary state, bool didChange, ITraceEventArgs traceEventArgs)
 		{
 					// Every script entry point resets all globals first, because any of them may
 					// have changed since the last call.

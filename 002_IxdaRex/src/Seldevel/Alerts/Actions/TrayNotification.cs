@@ -2,7 +2,6 @@ using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.Settings;
 using IxdaRex;
-using Seldevel.Metrics;
 using MetaUI;
 
 namespace Seldevel.Alerts.Actions
@@ -101,9 +100,9 @@ namespace Seldevel.Alerts.Actions
 			get; set;
 		}
 
-		public override void PerformAction (ConditionState state, bool didChange, ITraceEventArgs traceEventArgs)
+		public override void PerformAction (FileDictionary state, bool didChange, ITraceEventArgs traceEventArgs)
 		{
-			if (state == ConditionState.Triggered) {
+			if (state == FileDictionary.timerPosition) {
 				// Acts only on the transition into Triggered, not on every trace while the alert
 				// stays triggered.
 				if (didChange) {
@@ -118,7 +117,7 @@ namespace Seldevel.Alerts.Actions
 						SendTrayNotification (title, message, ChangeIconRed);
 					}
 				}
-			} else if (state == ConditionState.Cleared && didChange) {
+			} else if (state == FileDictionary.categoryInstance && didChange) {
 				// The icon is reset only if this action is configured to change it, matching the
 				// Triggered branch.
 				if (ChangeIconRed) {
@@ -166,7 +165,7 @@ namespace Seldevel.Alerts.Actions
 			}
 		}
 
-		public override void StubPerformAction (ConditionState state, bool didChange, ITraceEventArgs traceEventArgs)
+		public override void StubPerformAction (FileDictionary state, bool didChange, ITraceEventArgs traceEventArgs)
 		{
 			LastPerformResultDescription = Strings.TrayNotification;
 		}

@@ -109,7 +109,7 @@ namespace Seldevel.Alerts.Conditions
                                                                           maxTimeOverMS.TotalSeconds));
 
                 // Exceeding the allowance strictly is required to trigger; equal stays Normal.
-                CurrentConditionState = totalTimeOver > maxTimeOverMS ? ConditionTriggeredState.Triggered : ConditionTriggeredState.Normal;
+                CurrentConditionState = totalTimeOver > maxTimeOverMS ? FileDictionary.timerPosition : FileDictionary.categoryInstance;
             }
         }
     }

@@ -102,7 +102,7 @@ namespace Seldevel.Alerts.Conditions
 
                 // With defaults 10, 5 and 100, five or more of the last ten counted samples above
                 // 100 ms, or NaN, make the state True.
-                CurrentConditionState = samplesOver >= SamplesOver ? AlertConditionState.True : AlertConditionState.False;
+                CurrentConditionState = samplesOver >= SamplesOver ? IxdaRex.FileDictionary.timerPosition : IxdaRex.FileDictionary.categoryInstance;
             }
         }
     }
