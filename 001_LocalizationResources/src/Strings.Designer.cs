@@ -1105,5 +1105,125 @@ namespace LocalizationResources {
                 return ResourceManager.GetString("EditionNameStandard", resourceCulture);
             }
         }
+        
+        public static string AlertActionLogToFileTypeID {
+            get {
+                return ResourceManager.GetString("AlertActionLogToFileTypeID", resourceCulture);
+            }
+        }
+        
+        public static string AlertActionLogToFileTypeName {
+            get {
+                return ResourceManager.GetString("AlertActionLogToFileTypeName", resourceCulture);
+            }
+        }
+        
+        public static string Error {
+            get {
+                return ResourceManager.GetString("Error", resourceCulture);
+            }
+        }
+        
+        public static string ErrorValue {
+            get {
+                return ResourceManager.GetString("ErrorValue", resourceCulture);
+            }
+        }
+        
+        public static string PathText {
+            get {
+                return ResourceManager.GetString("PathText", resourceCulture);
+            }
+        }
+        
+        public static string TextValue {
+            get {
+                return ResourceManager.GetString("TextValue", resourceCulture);
+            }
+        }
+        
+        public static string LogToFileTestAlertDataNotAvailableMessage {
+            get {
+                return ResourceManager.GetString("LogToFileTestAlertDataNotAvailableMessage", resourceCulture);
+            }
+        }
+        
+        public static string ResourceStreamLocation {
+            get {
+                return ResourceManager.GetString("ResourceStreamLocation", resourceCulture);
+            }
+        }
+        
+        public static string TemplateWillBeWrittenToFilePathParameterizedFormat {
+            get {
+                return ResourceManager.GetString("TemplateWillBeWrittenToFilePathParameterizedFormat", resourceCulture);
+            }
+        }
+        
+        public static string AlertActionModifySummaryTypeID {
+            get {
+                return ResourceManager.GetString("AlertActionModifySummaryTypeID", resourceCulture);
+            }
+        }
+        
+        public static string AlertActionModifySummaryTypeName {
+            get {
+                return ResourceManager.GetString("AlertActionModifySummaryTypeName", resourceCulture);
+            }
+        }
+        
+        public static string CannotUpdateBecauseNoMatchingSummaryParameterizedFormat {
+            get {
+                return ResourceManager.GetString("CannotUpdateBecauseNoMatchingSummaryParameterizedFormat", resourceCulture);
+            }
+        }
+        
+        public static string CurrentlyInMsgHistory {
+            get {
+                return ResourceManager.GetString("CurrentlyInMsgHistory", resourceCulture);
+            }
+        }
+        
+        public static string AlertActionTrayNotificationTypeID {
+            get {
+                return ResourceManager.GetString("AlertActionTrayNotificationTypeID", resourceCulture);
+            }
+        }
+        
+        public static string AlertActionTrayNotificationTypeName {
+            get {
+                return ResourceManager.GetString("AlertActionTrayNotificationTypeName", resourceCulture);
+            }
+        }
+        
+        public static string AlertNameTitleParameterizedFormat {
+            get {
+                return ResourceManager.GetString("AlertNameTitleParameterizedFormat", resourceCulture);
+            }
+        }
+        
+        public static string TestAlert {
+            get {
+                return ResourceManager.GetString("TestAlert", resourceCulture);
+            }
+        }
+        
+        public static string TestAlertNoPopEnabled {
+            get {
+                return ResourceManager.GetString("TestAlertNoPopEnabled", resourceCulture);
+            }
+        }
+        
+        public static string TestAlertMessageIconInspection {
+            get {
+                return ResourceManager.GetString("TestAlertMessageIconInspection", resourceCulture);
+            }
+        }
+        
+        public static string TrayNotification {
+            get {
+                return ResourceManager.GetString("TrayNotification", resourceCulture);
+            }
+        }
     }
 }

@@ -252,7 +252,7 @@ namespace IxdaRex
         /// </summary>
         private int CompareFloatValues(float val1, float val2)
         {
-            if (GroupLoader.IncreaseConfig(val1, val2, ActivatorProvider.dkp))
+            if (GroupLoader.IncreaseConfig(val1, val2, ActivatorProvider.MinimumScale))
                 return 0;
 
             if (val1 > val2)
@@ -297,7 +297,7 @@ namespace IxdaRex
         {
             // Both comparisons are made before either field is replaced, so a change in either
             // service is reported.
-            bool changed = !ActionService.IncreaseConfig(Service1, newService1, ActivatorProvider.dkp) || !ActionService.IncreaseConfig(Service2, newService2, ActivatorProvider.dkp);
+            bool changed = !ActionService.IncreaseConfig(Service1, newService1, ActivatorProvider.MinimumScale) || !ActionService.IncreaseConfig(Service2, newService2, ActivatorProvider.MinimumScale);
             Service1 = newService1;
             Service2 = newService2;
             return changed;
@@ -307,7 +307,7 @@ namespace IxdaRex
         {
             // Compared against the current value before overwriting; the constructor starts it at
             // NaN.
-            bool changed = !GroupLoader.IncreaseConfig(val, this.RouteMaxLatency, ActivatorProvider.dkp);
+            bool changed = !GroupLoader.IncreaseConfig(val, this.RouteMaxLatency, ActivatorProvider.MinimumScale);
             this.RouteMaxLatency = val;
             return changed;
         }

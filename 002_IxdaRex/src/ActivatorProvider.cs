@@ -162,7 +162,7 @@ namespace IxdaRex
                 new List<string>
                 {
                     BuilderResolver.IncreaseConfig(117284),
-                    TextFileFactory.IncreaseConfig(TimeRange.get_PublishReference().ToLocalTime().ToString(BuilderResolver.IncreaseConfig(3928)), BuilderResolver.IncreaseConfig(117305), TimeRange.get_CheckPlugin().ToLocalTime().ToString(BuilderResolver.IncreaseConfig(3928)))
+                    TextFileFactory.IncreaseConfig(TimeRange.FocusStart.ToLocalTime().ToString(BuilderResolver.IncreaseConfig(3928)), BuilderResolver.IncreaseConfig(117305), TimeRange.FocusEnd.ToLocalTime().ToString(BuilderResolver.IncreaseConfig(3928)))
                 }
             };
             // Labels are right-aligned to the longest label so that the values line up.
@@ -228,7 +228,7 @@ namespace IxdaRex
                 {
                     ActionInfo hop = hops[i];
                     IRouteHostStat routeHostStat = a.Stats.FirstOrDefault(x => hop.Host.HostID == x.HostID);
-                    if (routeHostStat != null && hop.IncreaseConfig(routeHostStat))
+                    if (routeHostStat != null && hop.UpdateStats(routeHostStat))
                     {
                         dictionary[i] = hop;
                     }
@@ -300,19 +300,19 @@ namespace IxdaRex
                 }
                 // Every setter is called even after one reports a change, so none is skipped.
                 bool flag2 = false;
-                if (hops[i].CopyResource(previous, next))
+                if (hops[i].SetServices(previous, next))
                 {
                     flag2 = true;
                 }
-                if (hops[i].IncreaseConfig(num))
+                if (hops[i].SetRouteMaxLatency(num))
                 {
                     flag2 = true;
                 }
-                if (hops[i].IncreaseConfig(flag))
+                if (hops[i].SetZeroSamplesInSet(flag))
                 {
                     flag2 = true;
                 }
-                if (hops[i].RebuildControl(HostHasTimegraph(hops[i].Host)))
+                if (hops[i].SetHasTimegraph(HostHasTimegraph(hops[i].Host)))
                 {
                     flag2 = true;
                 }
@@ -337,7 +337,7 @@ namespace IxdaRex
             while (HopCount < num)
             {
                 var hop = new ActionInfo(HopCount + 1);
-                hop.IncreaseConfig();
+                hop.ClearStats();
                 hops.Add(hop);
             }
             IHost target = GetTargetHost();
@@ -349,7 +349,7 @@ namespace IxdaRex
                 hop.Collector = collector;
                 // Hop numbers are 1-based, and a hop is marked as the target when its host equals
                 // the target host by reference.
-                var changed = hop.IncreaseConfig(index + 1, host == target, host);
+                var changed = hop.UpdateHost(index + 1, host == target, host);
                 if (changed)
                 {
                     b[index] = hop;
@@ -360,8 +360,8 @@ namespace IxdaRex
             // new route is not recalculated here.
             foreach (var current in hops)
             {
-                current.IncreaseConfig(MaxLatency);
-                current.IncreaseConfig(hasNoPackets);
+                current.SetRouteMaxLatency(MaxLatency);
+                current.SetZeroSamplesInSet(hasNoPackets);
             }
         }
         public void SetHostOption(int a, bool b)
@@ -375,7 +375,7 @@ namespace IxdaRex
                     // changes, no event is raised.
                     if (hops[i].Host.HostID == a)
                     {
-                        if (hops[i].CopyResource(b))
+                        if (hops[i].SetHasAlert(b))
                         {
                             changed = new Dictionary<int, ActionInfo>
                             {
@@ -408,7 +408,7 @@ namespace IxdaRex
                 {
                     if (hops[i].Host.HostID == a)
                     {
-                        if (hops[i].EnableFunction(b, c))
+                        if (hops[i].SetHostNames(b, c))
                         {
                             changed = new Dictionary<int, ActionInfo>
                             {
@@ -445,7 +445,7 @@ namespace IxdaRex
             for (int i = 0; i < list.Count; i++)
             {
                 var current = list[i];
-                if (current.RebuildControl(HostHasTimegraph(current.Host)))
+                if (current.SetHasTimegraph(HostHasTimegraph(current.Host)))
                 {
                     dictionary.Add(i, current);
                 }
@@ -559,8 +559,8 @@ namespace IxdaRex
                     }
                 }
             }
-            var dateTime3 = site.dhi.get_CheckPlugin();
-            var dateTime2 = site.dhi.get_PublishReference();
+            var dateTime3 = site.dhi.FocusEnd;
+            var dateTime2 = site.dhi.FocusStart;
             IRouteHostStats routeHostStats = null;
             if (flag)
             {
@@ -603,7 +603,7 @@ namespace IxdaRex
                 {
                     if (StatUpdateDebounceWait.Ticks > 0L)
                     {
-                        if (!TimeRange.get_IncreaseConfig())
+                        if (!TimeRange.IsFollowingLatest)
                         {
                             manualResetEvent.WaitOne(StatUpdateDebounceWait);
                         }
@@ -662,7 +662,7 @@ namespace IxdaRex
             {
                 a.Hop.ToString(),
                 a.TotalPacketCount.ToString(),
-                Math.Round((double)a.get_IncreaseConfig()).ToString(),
+                Math.Round((double)a.PacketLossPercent).ToString(),
                 float.IsNaN(a.Minimum) ? BuilderResolver.IncreaseConfig(4225) : a.Minimum.ToString(BuilderResolver.IncreaseConfig(117405)),
                 float.IsNaN(a.Maximum) ? BuilderResolver.IncreaseConfig(4225) : a.Maximum.ToString(BuilderResolver.IncreaseConfig(117405)),
                 float.IsNaN(a.Average) ? BuilderResolver.IncreaseConfig(4225) : a.Average.ToString(BuilderResolver.IncreaseConfig(117405)),

@@ -32,10 +32,10 @@ namespace IxdaRex
                     return;
 
                 if (route != null)
-                    route.Traces--;
+                    route.set_IncreaseConfig(route.get_IncreaseConfig() - 1);
                 this.route = value;
                 // Throws when value is null, after the field has already been cleared to null.
-                route.Traces++;
+                route.set_IncreaseConfig(route.get_IncreaseConfig() + 1);
             }
         }
 

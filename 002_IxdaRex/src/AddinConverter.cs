@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Seldevel;
 using Seldevel.Controller;
-using Seldevel.DataCollection;
 using Seldevel.Licensing;
 using Seldevel.Model;
 using Seldevel.Settings;
@@ -76,7 +75,7 @@ namespace IxdaRex
 			if (Host != null && Host.PreferredName != null && !string.IsNullOrEmpty (Host.HostName) && Host.PreferredName != Host.HostName) 
 				return Host.PreferredName;
 			else
-				return Host == null || string.IsNullOrEmpty (Host.IPAddress) ? "Error" : Host.IPAddress;
+				return Host == null || Host.IPAddress == null ? "Error" : Host.IPAddress.ToString ();
 		}}
 
 		public string Key { get; private set; }
@@ -165,9 +164,9 @@ namespace IxdaRex
 		}
 		public void ResumeLive ()
 		{
-			if (GraphTemporals.Activation == AddinFactory.ActivityEventArgs.Adhoc)
-				GraphTemporals.Activation = AddinFactory.ActivityEventArgs.Background;
-			GraphTemporals.IsStillAssociatedWithCollection = true;
+			if (GraphTemporals.Mode == AddinFactory.RangeMode.Fixed)
+				GraphTemporals.Mode = AddinFactory.RangeMode.Live;
+			GraphTemporals.AutoScroll = true;
 			JumpToMostRecent ();
 		}
 		public void JumpToMostRecent ()
@@ -237,7 +236,7 @@ namespace IxdaRex
 			}
 		}
 
-		public static string MakeKey (string collectorId, int hostId){return string.Concat(collectorId, Translations.ieu_Mac_Generic31, hostId);}
+		public static string MakeKey (string collectorId, int hostId){return string.Concat(collectorId, "-", hostId);}
 
 		public void Initialize (ICollector collector, IHost host, RegistryCollection settings, AddinFactory graphTemporals, LicenseStatusMode mode) {
 			Collector = collector;
@@ -252,16 +251,16 @@ namespace IxdaRex
 
 			GraphTemporals = graphTemporals;
 
-			viewRightTime = GraphTemporals.ViewRightTime;
-			viewPeriod = GraphTemporals.ViewPeriod;
+			viewRightTime = GraphTemporals.FocusEnd;
+			viewPeriod = GraphTemporals.FocusPeriod;
 
 			Key = MakeKey (collector.CollectorId, host.HostID);
 
 			Host = host;
 
 			maxLatency = -1;
-			oldestPossibleTime = GraphTemporals.OldestPossibleTime != DateTime.MinValue ? GraphTemporals.OldestPossibleTime : ViewRightTime;
-			mostRecentTime = GraphTemporals.MostRecentTime != DateTime.MinValue ? GraphTemporals.MostRecentTime : ViewRightTime;
+			oldestPossibleTime = GraphTemporals.FirstSampleTime != DateTime.MinValue ? GraphTemporals.FirstSampleTime : ViewRightTime;
+			mostRecentTime = GraphTemporals.LatestSampleTime != DateTime.MinValue ? GraphTemporals.LatestSampleTime : ViewRightTime;
 
 			ViewChanged += OnViewChanged;
 		}
@@ -292,10 +291,10 @@ namespace IxdaRex
 		}
 
 		Tuple<FunctionHelper, ConditionHelper> BuildLoadRequest () {
-			lock (cache.Buckets) {
+			lock (cache.managerMap) {
 				var context = new ConditionHelper () {
-					OldestContained = cache.OldestContained,
-					NewestContained = cache.NewestContained,
+					OldestContained = cache.get_IncreaseConfig (),
+					NewestContained = cache.get_RebuildControl (),
 					ViewLeftTicks = ViewLeftTime.Ticks,
 					ViewRightTicks = ViewRightTime.Ticks,
 					TicksPerPoint = TicksPerPoint,
@@ -306,8 +305,8 @@ namespace IxdaRex
 					JitterEnabled = JitterEnabled,
 				};
 
-				var helper = cache.CreateRequest (TicksPerPoint, ViewLeftTime, JitterEnabled, PlotPointCount, 
-					ViewRightTime, OldestPossibleTime, MostRecentTime, ViewPeriod);
+				var helper = cache.IncreaseConfig (ViewPeriod, PlotPointCount, JitterEnabled, ViewLeftTime,
+					ViewRightTime, OldestPossibleTime, MostRecentTime, TicksPerPoint);
 
 				return Tuple.Create (helper, context);
 			}
@@ -337,14 +336,14 @@ namespace IxdaRex
 
 				// Skips loading when the range is empty or reversed, or when nothing the request
 				// depends on has changed since the last load.
-				if (helper.IsEmpty() || helper.Start >= helper.End || !lastRequest.HasChanged (context))
+				if (helper.UncheckView() || helper.Start >= helper.End || !lastRequest.HasChanged (context))
 					return;
 				
 				ApplyLoadedData (helper, context);
 				lastRequest = context;
 			} else if (data == null && force) {
-				lock (cache.Buckets) {
-					cache.Reset();
+				lock (cache.managerMap) {
+					cache.IncreaseConfig();
 					data = BuildLoadRequest();
 				}
 				ApplyLoadedData (data.Item1, data.Item2);
@@ -353,7 +352,7 @@ namespace IxdaRex
 		}
 
 		void LoaderLoop () {
-			Thread.CurrentThread.Name = Translations.ieu_Mac_Generic106;
+			Thread.CurrentThread.Name = nameof (LoaderLoop);
 
 			try {
 				while (true) {
@@ -413,25 +412,25 @@ namespace IxdaRex
 
 			var dpb = Collector.GetDataPointBuckets (Host.HostID, oldest, newest, b.TicksPerPoint, b.JitterEnabled);
 
-			lock (cache.Buckets) {
+			lock (cache.managerMap) {
 				// A change in point count, period or jitter mode changes the bucket width or
 				// content, so the old buckets cannot be mixed with new ones.
 				if (recalc || cache.PlotPointCount != b.PlotPointCount || b.ViewPeriod != cache.ViewPeriod || cache.JitterEnabled != b.JitterEnabled) {
-				    cache.Reset ();
+				    cache.IncreaseConfig ();
 				} else {
 					var removed_start = 0;
 					var removed_end = 0;
 
 					// This keeps the newest bucket at or before the trim edge, so the leftmost
 					// point still has a bucket that covers it.
-					var kv = ConditionSerializer.MaxBy (cache.Buckets.Where(ct.IsAtOrBefore), GetKey);
+					var kv = ConditionSerializer.IncreaseConfig (cache.managerMap.Where(ct.IsAtOrBefore), GetKey);
 
-					while (cache.Buckets.Count > 0 && cache.Buckets.Keys[0] < ct.minTicks && cache.Buckets.Keys[0] != kv.Key) {
-						cache.Buckets.RemoveAt (0);
+					while (cache.managerMap.Count > 0 && cache.managerMap.Keys[0] < ct.minTicks && cache.managerMap.Keys[0] != kv.Key) {
+						cache.managerMap.RemoveAt (0);
 						removed_start++;
 					}
-					while (cache.Buckets.Count > 0 && cache.Buckets.Keys[cache.Buckets.Count-1] > maxTicks) {
-						cache.Buckets.RemoveAt (cache.Buckets.Count-1);
+					while (cache.managerMap.Count > 0 && cache.managerMap.Keys[cache.managerMap.Count-1] > maxTicks) {
+						cache.managerMap.RemoveAt (cache.managerMap.Count-1);
 						removed_end++;
 					}
 				}
@@ -443,11 +442,11 @@ namespace IxdaRex
 					// and unit n at n points earlier.
 					var mytime = newest - TimeSpan.FromTicks (ticks2);
 
-					cache.Buckets [mytime.Ticks] = dp;
+					cache.managerMap [mytime.Ticks] = dp;
 				}
 
-				b.OldestContained = cache.Buckets.Count == 0 ? long.MinValue : cache.Buckets.Keys [0];
-				b.NewestContained = cache.Buckets.Count == 0 ? long.MinValue : cache.Buckets.Keys [cache.Buckets.Count - 1];
+				b.OldestContained = cache.managerMap.Count == 0 ? long.MinValue : cache.managerMap.Keys [0];
+				b.NewestContained = cache.managerMap.Count == 0 ? long.MinValue : cache.managerMap.Keys [cache.managerMap.Count - 1];
 
 				cache.JitterEnabled = b.JitterEnabled;
 				cache.PlotPointCount = b.PlotPointCount;
@@ -476,8 +475,8 @@ namespace IxdaRex
 		{
 			float maxLatency = 0;
 
-			lock (cache.Buckets) {
-				if (ViewRightTime == DateTime.MinValue || cache.Buckets.Count == 0)
+			lock (cache.managerMap) {
+				if (ViewRightTime == DateTime.MinValue || cache.managerMap.Count == 0)
 					return System.Array.Empty<DeploymentContext>();
 
 				// Two extra points past the plot width let the connector lines reach the edges.
@@ -501,7 +500,7 @@ namespace IxdaRex
 
 				long viewLeftMargin = viewLeftMargin_ticks;
 
-				int count = cache.Buckets.Keys.Count;
+				int count = cache.managerMap.Keys.Count;
 				if (count == 0)
 					return plotPointBuffer;
 
@@ -509,15 +508,15 @@ namespace IxdaRex
 				// lies to the left of it. Plot points are then filled from right to left.
 				var dateLayout = GetPointTicks (plotPoints - 1, viewLeftMargin);
 				var centerTicks = dateLayout;
-				var index = FormStack.BinarySearch(cache.Buckets.Keys, centerTicks);
+				var index = cache.managerMap.Keys.ToList ().BinarySearch (centerTicks);
 				if (index < 0) {
 					index = ~index;
-					if (index == cache.Buckets.Keys.Count)
+					if (index == cache.managerMap.Keys.Count)
 						index--;
 				}
 
-				centerTicks = cache.Buckets.Keys[index];
-				var buck = cache.Buckets.Values[index];
+				centerTicks = cache.managerMap.Keys[index];
+				var buck = cache.managerMap.Values[index];
 
 				int first_displayed_index = -1;
 				for (int i = plotPoints - 1; i >= 0; i--)
@@ -529,11 +528,11 @@ namespace IxdaRex
 					// Steps left to the earliest bucket whose key is still at or after this
 					// point's time, so each point takes the bucket that ends at or after it.
 					while (index > 0) {
-						if (cache.Buckets.Keys[index - 1] >= tagTicks) {
+						if (cache.managerMap.Keys[index - 1] >= tagTicks) {
 							index--;
 
-							buck = cache.Buckets.Values[index];
-							centerTicks = cache.Buckets.Keys[index];
+							buck = cache.managerMap.Values[index];
+							centerTicks = cache.managerMap.Keys[index];
 
 							continue;
 						} else
@@ -564,7 +563,7 @@ namespace IxdaRex
 							dp.AverageLatency = buck.FirstLatency;
 							dp.Jitter = buck.Jitter;
 							dp.LatencyCount = 1;
-							dp.LostPacketCount = (short)(GroupLoader.IsPacketLoss(buck.FirstLatency) ? 1 : 0);
+							dp.LostPacketCount = (short)(GroupLoader.RebuildControl(buck.FirstLatency) ? 1 : 0);
 							dp.HasNotParticipating = buck.FirstIsNotParticipating;
 						}
 						first_displayed_index = -1;
@@ -580,7 +579,7 @@ namespace IxdaRex
 					dp.Jitter = buck.Jitter;
 
 					dp.BucketNumber = i;
-					dp.HasData = true;
+					dp.Modified = true;
 
 					if (dp.AverageLatency > maxLatency)
 						maxLatency = dp.AverageLatency;
@@ -588,7 +587,7 @@ namespace IxdaRex
 
 				for (int i = 0; i < plotPointBuffer.Length; i++) {
 					var dp = plotPointBuffer[i];
-					if (!dp.HasData)
+					if (!dp.Modified)
 						continue;
 
 					// The buffer runs right to left in time, so the point at i+1 is the earlier
@@ -704,7 +703,7 @@ namespace IxdaRex
 				int precision = -num_digits;
 				while (Math.Round (inc*Math.Pow (10, precision)) != inc*Math.Pow (10, precision) && precision < 10)
 					precision++;
-				latencyScale.FormatString = string.Concat (Translations.ieu_Mac170, precision, a.MillisecondString);
+				latencyScale.FormatString = string.Concat ("{0:f", precision, "} ms");
 			}
 			
 			return latencyScale;
@@ -775,16 +774,16 @@ namespace IxdaRex
 
 		public void SetAdhocEndTime (DateTime endTime)
 		{
-			GraphTemporals.Activation = AddinFactory.ActivityEventArgs.Adhoc;
-			GraphTemporals.EffectiveEndTime = endTime;
+			GraphTemporals.Mode = AddinFactory.RangeMode.Fixed;
+			GraphTemporals.FocusEnd = endTime;
 		}
 
 		public bool TrimFrom (DateTime time) {
 			var removed = false;
 
-			lock (cache.Buckets) {
-				while (cache.Buckets.Count > 0 && cache.Buckets.Keys[cache.Buckets.Count - 1] >= time.Ticks) {
-					cache.Buckets.RemoveAt (cache.Buckets.Count - 1);
+			lock (cache.managerMap) {
+				while (cache.managerMap.Count > 0 && cache.managerMap.Keys[cache.managerMap.Count - 1] >= time.Ticks) {
+					cache.managerMap.RemoveAt (cache.managerMap.Count - 1);
 					removed = true;
 				}
 			}

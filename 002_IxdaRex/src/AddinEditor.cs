@@ -199,7 +199,7 @@ namespace IxdaRex
 		{
 			get
 			{
-				return Trace.IncreaseConfig;
+				return Trace.Route;
 			}
 		}
 		

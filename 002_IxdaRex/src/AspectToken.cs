@@ -211,7 +211,7 @@ namespace IxdaRex
 				CGRect cGRect = this.dti();
 				// The plot width divided by the plot elements per point sets the number of points
 				// the view model builds, rounded to a whole number.
-				this.TimeGraphVM.set_RebuildControl((int)Math.Round(AspectType.IncreaseConfig(AddinToken.IncreaseConfig(cGRect.Width, ComponentProvider.IncreaseConfig(this.projectManager.GetPlotElementsPerPoint.Invoke())))));
+				this.TimeGraphVM.PlotPointCount = (int)Math.Round(AspectType.IncreaseConfig(AddinToken.IncreaseConfig(cGRect.Width, ComponentProvider.IncreaseConfig(this.projectManager.GetPlotElementsPerPoint.Invoke()))));
 				this.FocusView.Frame = cGRect;
 				this.BackgroundView.Frame = cGRect;
 				this.LatenciesView.Frame = cGRect;
@@ -296,12 +296,12 @@ namespace IxdaRex
 			// Pinch zoom scales the current span by (1 - magnification), so a positive
 			// magnification narrows the span and zooms in. For example, a 10 minute span with
 			// magnification 0.1 becomes 9 minutes, before the licence cap applies.
-			TimeSpan timeSpan = this.LimitSpan(TimeSpan.FromMilliseconds(this.TimeGraphVM.get_IncreaseConfig().TotalMilliseconds * AspectType.IncreaseConfig(DialogEditor.IncreaseConfig(WindowLayout.IncreaseConfig(1), e.Magnification))));
+			TimeSpan timeSpan = this.LimitSpan(TimeSpan.FromMilliseconds(this.TimeGraphVM.ViewPeriod.TotalMilliseconds * AspectType.IncreaseConfig(DialogEditor.IncreaseConfig(WindowLayout.IncreaseConfig(1), e.Magnification))));
 			nfloat x = this.BackgroundView.ConvertPointFromView(e.LocationInWindow, Stream.managerMap).X;
 			// The fraction of the plot width to the right of the pointer. Keeping that fraction
 			// fixed while the span changes holds the time under the pointer in place.
 			nfloat val = DialogEditor.IncreaseConfig(WindowLayout.IncreaseConfig(1), EmulatorEditor.IncreaseConfig(x, this.dti().Width));
-			DateTime dateTime = DomainQueue.IncreaseConfig(this.TimeGraphVM.get_IncreaseConfig(), TimeSpan.FromMilliseconds(AspectType.IncreaseConfig(val) * this.TimeGraphVM.get_IncreaseConfig().TotalMilliseconds));
+			DateTime dateTime = DomainQueue.IncreaseConfig(this.TimeGraphVM.ViewRightTime, TimeSpan.FromMilliseconds(AspectType.IncreaseConfig(val) * this.TimeGraphVM.ViewPeriod.TotalMilliseconds));
 			// The new start is the old end minus the new span times that right-side fraction. For
 			// example, with the end at 12:10, a new span of 9 minutes and a fraction of 0.5, the
 			// start becomes 12:05:30.
@@ -309,8 +309,8 @@ namespace IxdaRex
 			dt = this.RebuildControl(dt);
 			// The span is set before the start, so the start is clamped against the new span
 			// rather than the old one.
-			this.TimeGraphVM.set_IncreaseConfig(timeSpan);
-			this.TimeGraphVM.set_IncreaseConfig(dt);
+			this.TimeGraphVM.ViewPeriod = timeSpan;
+			this.TimeGraphVM.ViewRightTime = dt;
 			this.Zoomed();
 		}
 		public override void ScrollWheel(NSEvent e)
@@ -324,22 +324,22 @@ namespace IxdaRex
 				{
 					// Trackpad deltas are in points: each point of vertical scroll changes the
 					// span by five times the time one point of axis width represents.
-					delta = TimeSpan.FromMilliseconds(this.TimeGraphVM.get_IncreaseConfig().TotalMilliseconds * 5.0 / AspectType.IncreaseConfig(this.TickMarksView.Frame.Width) * AspectType.IncreaseConfig(e.ScrollingDeltaY));
+					delta = TimeSpan.FromMilliseconds(this.TimeGraphVM.ViewPeriod.TotalMilliseconds * 5.0 / AspectType.IncreaseConfig(this.TickMarksView.Frame.Width) * AspectType.IncreaseConfig(e.ScrollingDeltaY));
 				}
 				else
 				{
 					// Line-based wheels report coarse steps, so each step changes the span by one
 					// thirtieth of it.
-					delta = TimeSpan.FromMilliseconds(this.TimeGraphVM.get_IncreaseConfig().TotalMilliseconds * AspectType.IncreaseConfig(EmulatorEditor.IncreaseConfig(e.DeltaY, WindowLayout.IncreaseConfig(30))));
+					delta = TimeSpan.FromMilliseconds(this.TimeGraphVM.ViewPeriod.TotalMilliseconds * AspectType.IncreaseConfig(EmulatorEditor.IncreaseConfig(e.DeltaY, WindowLayout.IncreaseConfig(30))));
 				}
-				TimeSpan timeSpan = this.LimitSpan(ConnectionOptions.IncreaseConfig(this.TimeGraphVM.get_IncreaseConfig(), delta));
+				TimeSpan timeSpan = this.LimitSpan(ConnectionOptions.IncreaseConfig(this.TimeGraphVM.ViewPeriod, delta));
 				nfloat x = this.BackgroundView.ConvertPointFromView(e.LocationInWindow, Stream.managerMap).X;
 				nfloat val = DialogEditor.IncreaseConfig(WindowLayout.IncreaseConfig(1), EmulatorEditor.IncreaseConfig(x, this.dti().Width));
-				DateTime dateTime = DomainQueue.IncreaseConfig(this.TimeGraphVM.get_IncreaseConfig(), TimeSpan.FromMilliseconds(AspectType.IncreaseConfig(val) * this.TimeGraphVM.get_IncreaseConfig().TotalMilliseconds));
+				DateTime dateTime = DomainQueue.IncreaseConfig(this.TimeGraphVM.ViewRightTime, TimeSpan.FromMilliseconds(AspectType.IncreaseConfig(val) * this.TimeGraphVM.ViewPeriod.TotalMilliseconds));
 				DateTime dt = SolutionConverter.IncreaseConfig(dateTime, TimeSpan.FromMilliseconds(timeSpan.TotalMilliseconds * AspectType.IncreaseConfig(val)));
 				dt = this.RebuildControl(dt);
-				this.TimeGraphVM.set_IncreaseConfig(timeSpan);
-				this.TimeGraphVM.set_IncreaseConfig(dt);
+				this.TimeGraphVM.ViewPeriod = timeSpan;
+				this.TimeGraphVM.ViewRightTime = dt;
 				this.Zoomed();
 			}
 			else
@@ -349,15 +349,15 @@ namespace IxdaRex
 				{
 					// Trackpad panning moves by the time one point of axis width represents, per
 					// point of horizontal delta.
-					scrollDelta = this.TimeGraphVM.get_IncreaseConfig().TotalMilliseconds / AspectType.IncreaseConfig(this.TickMarksView.Frame.Width) * AspectType.IncreaseConfig(PackageDesigner.IncreaseConfig(e.ScrollingDeltaX));
+					scrollDelta = this.TimeGraphVM.ViewPeriod.TotalMilliseconds / AspectType.IncreaseConfig(this.TickMarksView.Frame.Width) * AspectType.IncreaseConfig(PackageDesigner.IncreaseConfig(e.ScrollingDeltaX));
 				}
 				else
 				{
-					scrollDelta = this.TimeGraphVM.get_IncreaseConfig().TotalMilliseconds * AspectType.IncreaseConfig(EmulatorEditor.IncreaseConfig(e.DeltaY, WindowLayout.IncreaseConfig(30)));
+					scrollDelta = this.TimeGraphVM.ViewPeriod.TotalMilliseconds * AspectType.IncreaseConfig(EmulatorEditor.IncreaseConfig(e.DeltaY, WindowLayout.IncreaseConfig(30)));
 				}
-				DateTime dt2 = this.TimeGraphVM.get_IncreaseConfig().AddMilliseconds(scrollDelta);
+				DateTime dt2 = this.TimeGraphVM.ViewRightTime.AddMilliseconds(scrollDelta);
 				// Every pan passes through the same start clamp as zooming.
-				this.TimeGraphVM.set_IncreaseConfig(this.RebuildControl(dt2));
+				this.TimeGraphVM.ViewRightTime = this.RebuildControl(dt2);
 				this.Panned();
 			}
 		}
@@ -432,16 +432,16 @@ namespace IxdaRex
 		{
 			nfloat x = this.BackgroundView.ConvertPointFromView(point, Stream.managerMap).X;
 			ratio = EmulatorEditor.IncreaseConfig(x, this.dti().Width);
-			DateTime start = this.TimeGraphVM.get_RebuildControl();
-			DateTime result = start.AddMilliseconds(this.TimeGraphVM.get_IncreaseConfig().TotalMilliseconds * AspectType.IncreaseConfig(ratio));
+			DateTime start = this.TimeGraphVM.ViewLeftTime;
+			DateTime result = start.AddMilliseconds(this.TimeGraphVM.ViewPeriod.TotalMilliseconds * AspectType.IncreaseConfig(ratio));
 			return result;
 		}
 		public nfloat IncreaseConfig(DateTime date)
 		{
-			TimeSpan timeSpan = RegistryService.IncreaseConfig(date, this.TimeGraphVM.get_RebuildControl());
+			TimeSpan timeSpan = RegistryService.IncreaseConfig(date, this.TimeGraphVM.ViewLeftTime);
 			// The fraction is capped at 1 so dates past the end of the span map to the right edge.
 			// Earlier dates are not clamped and give negative x.
-			float num = (float)(timeSpan.TotalMinutes / this.TimeGraphVM.GraphTemporals.get_IncreaseConfig().TotalMinutes);
+			float num = (float)(timeSpan.TotalMinutes / this.TimeGraphVM.GraphTemporals.CustomPeriod.TotalMinutes);
 			if (num > 1f)
 			{
 				num = 1f;
@@ -455,9 +455,9 @@ namespace IxdaRex
 			nfloat nfloat = DialogEditor.IncreaseConfig(this.lastDragX, x);
 			this.lastDragX = x;
 			nfloat x2 = EmulatorEditor.IncreaseConfig(nfloat, this.dti().Width);
-			DateTime start = this.TimeGraphVM.get_IncreaseConfig();
-			DateTime dt = start.AddMilliseconds(this.TimeGraphVM.get_IncreaseConfig().TotalMilliseconds * AspectType.IncreaseConfig(x2));
-			this.TimeGraphVM.set_IncreaseConfig(this.RebuildControl(dt));
+			DateTime start = this.TimeGraphVM.ViewRightTime;
+			DateTime dt = start.AddMilliseconds(this.TimeGraphVM.ViewPeriod.TotalMilliseconds * AspectType.IncreaseConfig(x2));
+			this.TimeGraphVM.ViewRightTime = this.RebuildControl(dt);
 			this.Panned();
 		}
 		/// <summary>
@@ -467,20 +467,20 @@ namespace IxdaRex
 		/// </summary>
 		public DateTime RebuildControl(DateTime start)
 		{
-			DateTime dt = DomainQueue.IncreaseConfig(start, this.TimeGraphVM.get_IncreaseConfig());
-			long num = (long)((float)this.TimeGraphVM.get_IncreaseConfig().Ticks * 0.2f);
-			DateTime dateTime = this.TimeGraphVM.get_CopyResource().AddTicks(-num);
+			DateTime dt = DomainQueue.IncreaseConfig(start, this.TimeGraphVM.ViewPeriod);
+			long num = (long)((float)this.TimeGraphVM.ViewPeriod.Ticks * 0.2f);
+			DateTime dateTime = this.TimeGraphVM.OldestPossibleTime.AddTicks(-num);
 			if (Activator.IncreaseConfig(dt, dateTime))
 			{
-				start = SolutionConverter.IncreaseConfig(dateTime, this.TimeGraphVM.get_IncreaseConfig());
+				start = SolutionConverter.IncreaseConfig(dateTime, this.TimeGraphVM.ViewPeriod);
 			}
 			// The lower bound is applied last, so when the span is wider than the data, the start
 			// wins over the upper bound.
-			if (MethodLoader.IncreaseConfig(start, this.TimeGraphVM.get_EnableFunction()))
+			if (MethodLoader.IncreaseConfig(start, this.TimeGraphVM.MostRecentTime))
 			{
-				if (AspectCollection.IncreaseConfig(this.TimeGraphVM.get_EnableFunction(), DateTime.MinValue))
+				if (AspectCollection.IncreaseConfig(this.TimeGraphVM.MostRecentTime, DateTime.MinValue))
 				{
-					start = this.TimeGraphVM.get_EnableFunction();
+					start = this.TimeGraphVM.MostRecentTime;
 				}
 			}
 			return start;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using Seldevel.Model;
-using Seldevel.Model.Extraction;
 using Chronic;
 
 namespace IxdaRex {
@@ -40,8 +39,8 @@ namespace IxdaRex {
         }
 
         /// <summary>
-        /// Known file versions. Reading rejects anything below cjc, and only versions from
-        /// nameAvailable onward carry the two name strings.
+        /// Known file versions. Reading rejects anything below cjc, and only versions before
+        /// nameAvailable carry the two name strings in the header.
         /// </summary>
         public const decimal cjc = 2.10m;
         public const decimal categoryInstance = 2.30m;
@@ -74,9 +73,9 @@ namespace IxdaRex {
             if (b.FileId != 0xFF)
                 throw new Exception(BuilderResolver.IncreaseConfig(101305));
 
-            // The writer puts no name strings here even though it stamps version 4.10, and this
-            // branch reads two strings whenever the version is at least nameAvailable.
-            if (b.FileVersion >= AssemblyStack.nameAvailable) {
+            // Files before nameAvailable carry the target address and name here; from that
+            // version on they are in the context that follows, so the writer puts none here.
+            if (b.FileVersion < AssemblyStack.nameAvailable) {
                 dbName = SolutionTable.IncreaseConfig(reader);
                 tableName = SolutionTable.IncreaseConfig(reader);
             } else {

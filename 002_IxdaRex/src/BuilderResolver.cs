@@ -14,7 +14,7 @@ namespace IxdaRex
 				string text = "UGluZ1Bsb3R0ZXIk";
 				byte[] bytes = System.Convert.FromBase64String(text);
 				text = System.Text.Encoding.UTF8.GetString(bytes, 0, bytes.Length);
-				Stream managerStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(text);
+				System.IO.Stream managerStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(text);
 				BuilderResolver.managerMap = DockingPaneHelper.IncreaseConfig(97, managerStream);
 			}
 		}

@@ -460,7 +460,7 @@ namespace IxdaRex
             return DoRemoteFunctionAsync<byte[]>(GetMemberName("SavePP2"), collectorID, 
                 machineInfo, (int)platform, os, build, numOfSamples, license);
         }
-        public void SaveCsv(string collectorID, Stream csvDataStream, bool wideFormat = false, string dateFormat = "u", FunctionHelper focusRange = null)
+        public void SaveCsv(string collectorID, System.IO.Stream csvDataStream, bool wideFormat = false, string dateFormat = "u", FunctionHelper focusRange = null)
         {
             throw new InvalidOperationException();
         }

@@ -13,6 +13,7 @@ using Seldevel.Licensing;
 using Seldevel.Model;
 using Seldevel.PacketGenerator;
 using Seldevel.Settings;
+using WebInterface;
 
 namespace IxdaRex
 {
@@ -166,6 +167,50 @@ namespace IxdaRex
 			// re-register them.
 			RegisterPacketGenerators(license.EffectiveMode);
 			RegisterAlertTypes(license.EffectiveMode);
+			WebServer.RootWebResourcesPath = Path.Combine(NSBundle.MainBundle.ResourcePath, BuilderResolver.IncreaseConfig(100792));
+			// The web server needs Professional mode, and StartWebServer checks it again.
+			if (license.IsProMode())
+			{
+				StartWebServer();
+			}
+		}
+
+		/// <summary>
+		/// The web server is set up in Professional mode and started when its settings enable it;
+		/// from then on a change of its enabled flag or port restarts it.
+		/// </summary>
+		private void StartWebServer()
+		{
+			if (LicenseService.GetCurrent().EffectiveMode == LicenseStatusMode.Professional)
+			{
+				WebServer.OnThreadException = ReportPingServerError;
+				WebServer.OnPageException = exception => ProcessSite.Instance.RebuildControl(exception);
+				WebServer.SettingStorage = SettingStorage;
+				WebServer.Settings = SettingStorage.GetServerSettings().WebServerSettings;
+				WebServer.CreateNGraphicsCanvas = CreateImageCanvas;
+				WebServer.Connection = Seldevel.Controller.ServerConnection.Create(null, PingServer, LicenseService, AlertSystem, ScreenService).Result;
+				GetExportPlatformInfo(out WebServer.PP2MachineInfo, out WebServer.PP2Platform, out WebServer.PP2os, out WebServer.PP2build);
+				if (WebServer.Settings.ServerEnabled)
+				{
+					WebServer.Start();
+				}
+				PingServer.SettingsChangedEvent += OnWebServerSettingsChanged;
+			}
+		}
+
+		private void OnWebServerSettingsChanged(ISettingsChangedEventArgs args)
+		{
+			NodeStream settings = SettingStorage.GetServerSettings().WebServerSettings;
+			bool changed = WebServer.ShouldServerBeEnabled != settings.ServerEnabled || WebServer._LastPort != settings.Port;
+			if (changed)
+			{
+				WebServer.Stop();
+			}
+			WebServer.Settings = settings;
+			if (changed && WebServer.Settings.ServerEnabled != WebServer.IsRunning())
+			{
+				WebServer.Start();
+			}
 		}
 
 		private static void ReportStorageError(Exception exception)
@@ -244,7 +289,7 @@ namespace IxdaRex
 			});
 			IncreaseConfig(BuilderResolver.IncreaseConfig(22622), delegate(PlaySound playSound)
 			{
-				playSound.HandleSoundCallback = VectorContext.IncreaseConfig;
+				playSound.HandleSoundCallback = VectorContext.Install;
 			});
 			IncreaseConfig<WebRestCall>(BuilderResolver.IncreaseConfig(22675), null);
 			// This action is offered only in Professional mode.
@@ -289,6 +334,32 @@ namespace IxdaRex
 			alertConditionType.MetaIncludeFilename = CombineResourcePath(path, jObject.Value<string>(BuilderResolver.IncreaseConfig(23037)));
 			alertConditionType.ClientJSFilename = CombineResourcePath(path, jObject.Value<string>(BuilderResolver.IncreaseConfig(23054)));
 			AlertSystem.AlertConditions.Add(alertConditionType.ID, alertConditionType);
+		}
+
+		/// <summary>
+		/// The action counterpart of the overload above; configure, when given, runs on each new
+		/// action before its stored settings are applied.
+		/// </summary>
+		public void IncreaseConfig<A>(string path, Action<A> configure) where A : AlertAction, new()
+		{
+			AlertActionType alertActionType = new AlertActionType();
+			A val = new A();
+			alertActionType.ID = val.TypeID;
+			alertActionType.Name = val.TypeName;
+			alertActionType.Constructor = delegate
+			{
+				A action = new A();
+				action.ActionType = alertActionType.ID;
+				configure?.Invoke(action);
+				return action;
+			};
+			alertActionType.Path = path;
+			JObject jObject = JObject.Parse(ScreenService.GetStringResource(TextFileFactory.IncreaseConfig(BuilderResolver.IncreaseConfig(22972), path, BuilderResolver.IncreaseConfig(22987))));
+			alertActionType.Package = jObject;
+			alertActionType.EditorIncludeFilename = CombineResourcePath(path, jObject.Value<string>(BuilderResolver.IncreaseConfig(23014)));
+			alertActionType.MetaIncludeFilename = CombineResourcePath(path, jObject.Value<string>(BuilderResolver.IncreaseConfig(23037)));
+			alertActionType.ClientJSFilename = CombineResourcePath(path, jObject.Value<string>(BuilderResolver.IncreaseConfig(23054)));
+			AlertSystem.AlertActions.Add(alertActionType.ID, alertActionType);
 		}
 
 		private void OnNextTraceStarted(INextTraceStartedEventArgs args)

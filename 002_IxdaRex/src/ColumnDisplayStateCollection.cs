@@ -5,7 +5,7 @@ namespace IxdaRex {
 	/// <summary>
 	/// Read-only view over the given list; changes to that list still show through.
 	/// </summary>
-	public sealed class ColumnDisplayStateCollection: ReadOnlyCollection<ColumnDisplayState> {
-		public ColumnDisplayStateCollection (IList<ColumnDisplayState> states) : base (states) {}
+	public sealed class MethodStream: ReadOnlyCollection<ColumnDisplayState> {
+		public MethodStream (IList<ColumnDisplayState> states) : base (states) {}
 	}
 }

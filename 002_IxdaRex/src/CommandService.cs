@@ -105,30 +105,30 @@ public TimeSpan TraceInterval{get{
  // A pending trace that has already placed the target sets the hop count first; stored complete
  // traces are used only when none has.
  foreach(KeyValuePair<long,AddinEditor> pending in pendingTraces){
- if(pending.Value.get_CopyResource()){
+ if(pending.Value.HasTargetPositioningHop){
  hopCount=pending.Value.TargetPositioningHop+1;
  break;
  }
  }
  if(hopCount==0){
- for(int index=sampleStore.SampleSets.get_Count()-1;index>=0;index--){
- ActivityTree sample=((MemoryToken<DateTime,ActivityTree>)sampleStore.SampleSets).get_PrintOptions()[index];
- if(sample.get_IncreaseConfig().IsComplete){
- lastRoute=((MemoryToken<DateTime,ActivityTree>)sampleStore.SampleSets).get_PrintOptions()[index].get_IncreaseConfig();
+ for(int index=sampleStore.SampleSets.Count-1;index>=0;index--){
+ ActivityTree sample=sampleStore.SampleSets.Values[index];
+ if(sample.Route.IsComplete){
+ lastRoute=sampleStore.SampleSets.Values[index].Route;
  hopCount=lastRoute.Hosts.LastHopNumber+1;
  break;
  }
  }
  if(hopCount==0){
- hopCount=AddinEditor.managerMap+1;
+ hopCount=AddinEditor.MaxHopIndex+1;
  }
  }
- // The hop count is capped at AddinEditor.managerMap + 1, however far a pending or stored route
+ // The hop count is capped at AddinEditor.MaxHopIndex + 1, however far a pending or stored route
  // reached.
- hopCount=Math.Min(hopCount,AddinEditor.managerMap+1);
- if(lastRoute==null&&sampleStore.SampleSets.get_Count()>0){
- IList<ActivityTree> samples=((MemoryToken<DateTime,ActivityTree>)sampleStore.SampleSets).get_PrintOptions();
- lastRoute=samples[sampleStore.SampleSets.get_Count()-1].get_IncreaseConfig();
+ hopCount=Math.Min(hopCount,AddinEditor.MaxHopIndex+1);
+ if(lastRoute==null&&sampleStore.SampleSets.Count>0){
+ IList<ActivityTree> samples=sampleStore.SampleSets.Values;
+ lastRoute=samples[sampleStore.SampleSets.Count-1].Route;
  }
  if(lastRoute!=null){
  baseRoute=lastRoute;
@@ -140,7 +140,7 @@ public TimeSpan TraceInterval{get{
  trace=CreateTrace(traceNumber,route,traceTime,TraceInterval,forceStart||isDelayed);
  }
  if(TraceStarted!=null){
- SymbolDictionary info=new SymbolDictionary();
+ StubSerializer info=new StubSerializer();
  info.TraceNum=trace.TraceNumber;
  info.TraceDatime=trace.TraceDatime;
  info.TraceInterval=trace.TraceInterval;
@@ -179,7 +179,7 @@ public TimeSpan TraceInterval{get{
 
  public FormProvider CreateTraceRequest(bool isStartTrace){
  // The forced pause threshold is three intervals from now; with a 2 s interval it is 6 s.
- FormProvider request=new FormProvider{IsStartTrace=isStartTrace,Callback=new DeploymentTree(RunTrace),CollectorID=collectorId,TraceInterval=TraceInterval,MostRecentHopCount=AddinEditor.managerMap,When=PluginProvider.IncreaseConfig(),ForcePausedTreshold=SolutionConverter.IncreaseConfig(DateTime.UtcNow,TimeSpan.FromMilliseconds(TraceInterval.TotalMilliseconds*3))};
+ FormProvider request=new FormProvider{IsStartTrace=isStartTrace,Callback=new DeploymentTree(RunTrace),CollectorID=collectorId,TraceInterval=TraceInterval,MostRecentHopCount=AddinEditor.MaxHopIndex,When=PluginProvider.IncreaseConfig(),ForcePausedTreshold=SolutionConverter.IncreaseConfig(DateTime.UtcNow,TimeSpan.FromMilliseconds(TraceInterval.TotalMilliseconds*3))};
  return request;
  }
 
@@ -188,21 +188,21 @@ public TimeSpan TraceInterval{get{
  if(pending.Results[hop]==null){
  continue;
  }
- if(!GroupLoader.CopyResource(pending.Results[hop].bvx)){
+ if(!GroupLoader.CopyResource(pending.Results[hop].Latency)){
  continue;
  }
- GroupHelper latencies=pending.get_IncreaseConfig();
+ GroupHelper latencies=pending.HostLatencies;
  if(latencies.ContainsKey(hop)){
- float latency=pending.get_IncreaseConfig()[hop];
+ float latency=pending.HostLatencies[hop];
  if(!GroupLoader.PublishReference(latency)){
  continue;
  }
  }
- if(!pending.get_IncreaseConfig().Hosts.HasHostAtHop(hop)){
- pending.get_IncreaseConfig().Hosts.Set(hop,hosts.EmptyHost);
- pending.IncreaseConfig();
+ if(!pending.TraceRoute.Hosts.HasHostAtHop(hop)){
+ pending.TraceRoute.Hosts.Set(hop,hosts.EmptyHost);
+ pending.UpdateHostLatencies();
  }
- pending.get_IncreaseConfig()[hop]=pending.Results[hop].bvx;
+ pending.HostLatencies[hop]=pending.Results[hop].Latency;
  if(hopsToReport==null){
  hopsToReport=new List<PendingHop>();
  }
@@ -213,7 +213,7 @@ public TimeSpan TraceInterval{get{
  public void ProcessPacket(Seldevel.PacketGenerator.PacketInformation packet){
  bool? sameRoute=default(bool?);
  try{
- List<PendingHop> hopsToReport=ViewHelper.managerMap;
+ List<PendingHop> hopsToReport=null;
  ushort reportHop=packet.Hop;
  bool reportSample=true;
  ActivityTree completedTrace=AssemblyFactory.managerMap;
@@ -237,36 +237,36 @@ public TimeSpan TraceInterval{get{
  // retracing at line 326.
  pending.PacketsWereRefused=pending.PacketsWereRefused|packet.IsNotParticipating;
  AddinEditor.FormTree result=new AddinEditor.FormTree();
- result.managerMap=packet.ReplyAddress;
- result.bvx=packet.Latency;
+ result.Address=packet.ReplyAddress;
+ result.Latency=packet.Latency;
  pending.Results[packet.IsTargetProbe?0:packet.Hop]=result;
  if(packet.IsTargetProbe){
  pending.TargetProbeResult=packet.Latency;
- if(pending.get_CopyResource()){
- pending.get_IncreaseConfig()[pending.TargetPositioningHop]=pending.TargetProbeResult;
+ if(pending.HasTargetPositioningHop){
+ pending.HostLatencies[pending.TargetPositioningHop]=pending.TargetProbeResult;
  reportHop=pending.TargetPositioningHop;
  }else{
  reportSample=false;
  }
  }else if(packet.IsTimeout){
- if(packet.Hop<=pending.get_IncreaseConfig()){
- if(!pending.get_IncreaseConfig().Hosts.HasHostAtHop(packet.Hop)){
- pending.get_IncreaseConfig().Hosts.Set(packet.Hop,hosts.EmptyHost);
- pending.IncreaseConfig();
+ if(packet.Hop<=pending.LastValidHop){
+ if(!pending.TraceRoute.Hosts.HasHostAtHop(packet.Hop)){
+ pending.TraceRoute.Hosts.Set(packet.Hop,hosts.EmptyHost);
+ pending.UpdateHostLatencies();
  }
- pending.get_IncreaseConfig()[packet.Hop]=packet.Latency;
+ pending.HostLatencies[packet.Hop]=packet.Latency;
  }else{
  reportSample=false;
  }
  }else{
- if(packet.Hop==pending.get_IncreaseConfig()){
- FillMissingHops(pending,pending.get_IncreaseConfig(),ref hopsToReport);
+ if(packet.Hop==pending.LastValidHop){
+ FillMissingHops(pending,pending.LastValidHop,ref hopsToReport);
  }
  if(packet.IsTargetIP){
  for(int hop=1;hop<(int)IconScope.IncreaseConfig(pending.Results);hop++){
  // If the target address already answered at a lower hop, this later hop is a duplicate and is not
  // reported.
- if(pending.Results[hop]!=null&&pending.Results[hop].managerMap.Equals(packet.TargetAddress)&&hop<packet.Hop){
+ if(pending.Results[hop]!=null&&pending.Results[hop].Address.Equals(packet.TargetAddress)&&hop<packet.Hop){
  reportSample=false;
  break;
  }
@@ -276,76 +276,76 @@ public TimeSpan TraceInterval{get{
  if(reportSample&&packet.Hop<=pending.TargetPositioningHop){
  pending.TargetPositioningHop=packet.Hop;
  pending.Trace.TargetPositionerResponded=true;
- pending.get_IncreaseConfig().Hosts[packet.Hop]=hosts.TargetHost;
- pending.get_IncreaseConfig().Hosts.RemoveHostsNotAtHop(hosts.TargetHost,packet.Hop);
- pending.get_IncreaseConfig().Hosts.ShortenToHop(packet.Hop);
- pending.IncreaseConfig();
- if(!pending.get_EnableFunction()){
+ pending.TraceRoute.Hosts[packet.Hop]=hosts.TargetHost;
+ pending.TraceRoute.Hosts.RemoveHostsNotAtHop(hosts.TargetHost,packet.Hop);
+ pending.TraceRoute.Hosts.ShortenToHop(packet.Hop);
+ pending.UpdateHostLatencies();
+ if(!pending.HasTargetProbeResult){
  reportSample=false;
  }else{
- pending.get_IncreaseConfig()[packet.Hop]=pending.TargetProbeResult;
+ pending.HostLatencies[packet.Hop]=pending.TargetProbeResult;
  }
  }else{
  reportSample=false;
  }
- }else if(pending.get_IncreaseConfig().Hosts.HasHostAtHop(packet.Hop)&&pending.get_IncreaseConfig().Hosts[packet.Hop].dyp(packet.ReplyAddress)){
- pending.get_IncreaseConfig()[packet.Hop]=packet.Latency;
+ }else if(pending.TraceRoute.Hosts.HasHostAtHop(packet.Hop)&&pending.TraceRoute.Hosts[packet.Hop].dyp(packet.ReplyAddress)){
+ pending.HostLatencies[packet.Hop]=packet.Latency;
  }else{
  // A copy is tested against popular routes so the pending route only changes if a known route
  // actually matches.
- Seldevel.Model.RouteHosts candidate=pending.get_IncreaseConfig().Hosts.Copy();
+ Seldevel.Model.RouteHosts candidate=pending.TraceRoute.Hosts.Copy();
  EditorScope replyHost=new EditorScope(string.Empty,packet.ReplyAddress,MethodEditor.managerMap);
  replyHost.HostID=1;
  candidate[packet.Hop]=replyHost;
  ActionInvoker knownRoute=FindPopularRoute(candidate);
  bool matched=false;
  if(knownRoute!=null){
- pending.Trace.set_IncreaseConfig(ActionInvoker.IncreaseConfig(knownRoute));
- pending.IncreaseConfig();
+ pending.Trace.Route=(ActionInvoker.IncreaseConfig(knownRoute));
+ pending.UpdateHostLatencies();
  EditorScope existing;
- if(pending.get_IncreaseConfig().Hosts.TryGetHost(packet.Hop,out existing)&&existing.dyp(packet.ReplyAddress)){
- pending.get_IncreaseConfig()[packet.Hop]=packet.Latency;
+ if(pending.TraceRoute.Hosts.TryGetHost(packet.Hop,out existing)&&existing.dyp(packet.ReplyAddress)){
+ pending.HostLatencies[packet.Hop]=packet.Latency;
  matched=true;
  }
  }
  // With no popular route explaining the reply, the reply host is placed at this hop and removed
  // from any other hop.
  if(!matched){
- List<EditorScope> candidates=pending.dxp(packet.ReplyAddress);
+ List<EditorScope> candidates=pending.GetHostsFrom(packet.ReplyAddress);
  EditorScope host=hosts.GetOrAddHost(string.Empty,packet.ReplyAddress,string.Empty,candidates);
- pending.get_IncreaseConfig().Hosts[packet.Hop]=host;
- pending.get_IncreaseConfig().Hosts.RemoveHostsNotAtHop(host,packet.Hop);
- pending.get_IncreaseConfig()[packet.Hop]=packet.Latency;
- pending.IncreaseConfig();
+ pending.TraceRoute.Hosts[packet.Hop]=host;
+ pending.TraceRoute.Hosts.RemoveHostsNotAtHop(host,packet.Hop);
+ pending.HostLatencies[packet.Hop]=packet.Latency;
+ pending.UpdateHostLatencies();
  }
  }
  }
  ApplyToOtherTraces(pending,packet);
- if(pending.get_RebuildControl()){
+ if(pending.AllResultsPresent){
  bool retrace=false;
- if(!pending.get_CopyResource()&&!pending.get_IncreaseConfig()){
- if(pending.get_IncreaseConfig().Hosts.LastHost!=hosts.TargetHost){
+ if(!pending.HasTargetPositioningHop&&!pending.IsAtMaxHops){
+ if(pending.TraceRoute.Hosts.LastHost!=hosts.TargetHost){
  retrace=true;
  }
  }
  if(!retrace){
- if(!GroupLoader.RebuildControl(pending.TargetProbeResult)&&!pending.get_CopyResource()){
+ if(!GroupLoader.RebuildControl(pending.TargetProbeResult)&&!pending.HasTargetPositioningHop){
  ActionInvoker matchingRoute=pending.MatchingRoute;
  if(matchingRoute==null){
  DeviceAttribute.IncreaseConfig(ref sameRoute);
  }else{
- sameRoute=matchingRoute.Hosts.HasSameHosts(pending.get_IncreaseConfig().Hosts);
+ sameRoute=matchingRoute.Hosts.HasSameHosts(pending.TraceRoute.Hosts);
  }
  bool routeChanged=!sameRoute.GetValueOrDefault();
- if(routeChanged&&FindPopularRoute(pending.get_IncreaseConfig().Hosts)!=null){
+ if(routeChanged&&FindPopularRoute(pending.TraceRoute.Hosts)!=null){
  routeChanged=false;
  }
- if(routeChanged&&!pending.get_IncreaseConfig()){
+ if(routeChanged&&!pending.IsAtMaxHops){
  retrace=true;
  }else if(pending.Trace.TraceNumber-lastForcedRetraceNumber>=5){
  List<ActivityTree> recent=GetRecentTraces(pending.Trace.TraceNumber,4);
- if(recent.Count>=4&&recent.All(previous=>previous.get_IncreaseConfig().Hosts.HasSameHosts(pending.get_IncreaseConfig().Hosts)&&!previous.TargetPositionerResponded)){
- if(!pending.get_IncreaseConfig()){
+ if(recent.Count>=4&&recent.All(previous=>previous.Route.Hosts.HasSameHosts(pending.TraceRoute.Hosts)&&!previous.TargetPositionerResponded)){
+ if(!pending.IsAtMaxHops){
  lastForcedRetraceNumber=pending.Trace.TraceNumber;
  retrace=true;
  }
@@ -356,14 +356,14 @@ public TimeSpan TraceInterval{get{
  if(pending.PacketsWereRefused){
  retrace=false;
  }
- // Extra hops are probed only while the result count is below AddinEditor.managerMap.
- if(retrace&&(int)IconScope.IncreaseConfig(pending.Results)<AddinEditor.managerMap){
- if(pending.get_IncreaseConfig().Hosts.LastHost==hosts.TargetHost){
- pending.get_IncreaseConfig().Hosts.Remove(pending.get_IncreaseConfig().Hosts.LastHopNumber);
+ // Extra hops are probed only while the result count is below AddinEditor.MaxHopIndex.
+ if(retrace&&(int)IconScope.IncreaseConfig(pending.Results)<AddinEditor.MaxHopIndex){
+ if(pending.TraceRoute.Hosts.LastHost==hosts.TargetHost){
+ pending.TraceRoute.Hosts.Remove(pending.TraceRoute.Hosts.LastHopNumber);
  }
  // At most 5 extra hops, and never past the limit; with a limit of 30 and 28 results this gives
  // min(5, 3) = 3.
- int extraHops=Math.Min(5,AddinEditor.managerMap-(int)IconScope.IncreaseConfig(pending.Results)+1);
+ int extraHops=Math.Min(5,AddinEditor.MaxHopIndex-(int)IconScope.IncreaseConfig(pending.Results)+1);
  Seldevel.PacketGenerator.PacketInformation[] extraPackets=GroupOptions.IncreaseConfig(extraHops);
  Seldevel.Controller.CollectorSettings settings=getSettings.Invoke();
  for(ushort index=0;index<extraHops;index=(ushort)(index+1)){
@@ -373,36 +373,36 @@ public TimeSpan TraceInterval{get{
  extra.GeneratorSettings=settings.PacketGenSettings;
  extraPackets[index]=extra;
  }
- pending.IncreaseConfig(extraHops);
+ pending.Grow(extraHops);
  packetSender.IncreaseConfig(extraPackets);
  }else{
  // When the target never answered at a hop, it is placed one hop past the last host, unless it is
  // already the last host.
- if(!pending.get_CopyResource()){
+ if(!pending.HasTargetPositioningHop){
  pending.Trace.TargetPositionerResponded=false;
  ushort targetHop;
- if(pending.get_IncreaseConfig().Hosts.LastHost==hosts.TargetHost){
- targetHop=pending.get_IncreaseConfig().Hosts.LastHopNumber;
+ if(pending.TraceRoute.Hosts.LastHost==hosts.TargetHost){
+ targetHop=pending.TraceRoute.Hosts.LastHopNumber;
  }else{
- targetHop=(ushort)(pending.get_IncreaseConfig().Hosts.LastHopNumber+1);
- pending.get_IncreaseConfig().Hosts.Set(targetHop,hosts.TargetHost);
- pending.IncreaseConfig();
+ targetHop=(ushort)(pending.TraceRoute.Hosts.LastHopNumber+1);
+ pending.TraceRoute.Hosts.Set(targetHop,hosts.TargetHost);
+ pending.UpdateHostLatencies();
  }
- pending.get_IncreaseConfig()[targetHop]=pending.TargetProbeResult;
+ pending.HostLatencies[targetHop]=pending.TargetProbeResult;
  pending.TargetPositioningHop=targetHop;
  reportHop=targetHop;
  reportSample=true;
  }
- pending.get_IncreaseConfig().Hosts.FixDuplicateOrdering();
+ pending.TraceRoute.Hosts.FixDuplicateOrdering();
  FillMissingHops(pending,pending.TargetPositioningHop,ref hopsToReport);
- ActionInvoker popularRoute=FindPopularRoute(pending.get_IncreaseConfig().Hosts);
+ ActionInvoker popularRoute=FindPopularRoute(pending.TraceRoute.Hosts);
  if(popularRoute!=null){
- pending.Trace.set_IncreaseConfig(ActionInvoker.IncreaseConfig(popularRoute));
- pending.IncreaseConfig();
+ pending.Trace.Route=(ActionInvoker.IncreaseConfig(popularRoute));
+ pending.UpdateHostLatencies();
  }
  bool isNewRoute;
- ActionInvoker storedRoute=sampleStore.Routes.IncreaseConfig(pending.get_IncreaseConfig(),out isNewRoute);
- pending.Trace.set_IncreaseConfig(storedRoute);
+ ActionInvoker storedRoute=sampleStore.Routes.GetRoute(pending.TraceRoute,out isNewRoute);
+ pending.Trace.Route=(storedRoute);
  pending.Trace.IsComplete=true;
  AddinEditor removed;
  // Removing the entry makes any later reply for this trace a no-op at line 205.
@@ -417,7 +417,7 @@ public TimeSpan TraceInterval{get{
  hopsToReport.ForEach(item=>ReportHopSample(item.Entry.Trace,item.Hop));
  }
  if(completedTrace!=null){
- PromoteRoute(completedTrace.get_IncreaseConfig());
+ PromoteRoute(completedTrace.Route);
  if(TraceCompleted!=null){
  TraceCompleted(this,completedTrace);
  }
@@ -481,7 +481,7 @@ public TimeSpan TraceInterval{get{
  private List<ActivityTree> GetRecentTraces(long beforeTraceNumber,int count){
  // Pending traces come first because they are newer than any stored sample with a lower number.
  List<ActivityTree> traces=pendingTraces.Where(entry=>entry.Key<beforeTraceNumber).OrderByDescending(entry=>entry.Key).Take(count).Select(entry=>entry.Value.Trace).ToList();
- IList<ActivityTree> samples=((MemoryToken<DateTime,ActivityTree>)sampleStore.SampleSets).get_PrintOptions();
+ IList<ActivityTree> samples=sampleStore.SampleSets.Values;
  for(int index=samples.Count-1;index>=0;index--){
  if(traces.Count>=count){
  break;
@@ -515,17 +515,17 @@ public TimeSpan TraceInterval{get{
  if((int)IconScope.IncreaseConfig(other.Results)<=packet.Hop||other.Results[packet.Hop]!=null){
  continue;
  }
- if(packet.IsTimeout&&!other.get_IncreaseConfig().Hosts.HasHostAtHop(packet.Hop)){
+ if(packet.IsTimeout&&!other.TraceRoute.Hosts.HasHostAtHop(packet.Hop)){
  // A timeout only marks an empty host on traces whose reach already extends past this hop.
- if(other.get_IncreaseConfig()<=packet.Hop){
+ if(other.LastValidHop<=packet.Hop){
  continue;
  }
- other.get_IncreaseConfig().Hosts[packet.Hop]=hosts.EmptyHost;
- other.IncreaseConfig();
+ other.TraceRoute.Hosts[packet.Hop]=hosts.EmptyHost;
+ other.UpdateHostLatencies();
  continue;
  }
  bool consistent=true;
- foreach(KeyValuePair<ushort,EditorScope> hop in other.get_IncreaseConfig().Hosts){
+ foreach(KeyValuePair<ushort,EditorScope> hop in other.TraceRoute.Hosts){
  // A trace that conflicts with the source route at any hop, or with a timeout at this hop, is left
  // unchanged.
  if(hop.Key==packet.Hop&&packet.IsTimeoutOrNotParticipating){
@@ -533,7 +533,7 @@ public TimeSpan TraceInterval{get{
  break;
  }
  EditorScope sourceHost;
- if(source.get_IncreaseConfig().Hosts.TryGetHost(hop.Key,out sourceHost)&&sourceHost!=hop.Value&&PackageResolver.RebuildControl(sourceHost.IPAddress)&&PackageResolver.RebuildControl(hop.Value.IPAddress)){
+ if(source.TraceRoute.Hosts.TryGetHost(hop.Key,out sourceHost)&&sourceHost!=hop.Value&&PackageResolver.RebuildControl(sourceHost.IPAddress)&&PackageResolver.RebuildControl(hop.Value.IPAddress)){
  consistent=false;
  break;
  }
@@ -541,17 +541,17 @@ public TimeSpan TraceInterval{get{
  if(!consistent){
  continue;
  }
- Seldevel.Model.RouteHosts otherHosts=other.get_IncreaseConfig().Hosts;
+ Seldevel.Model.RouteHosts otherHosts=other.TraceRoute.Hosts;
  // Nothing to do when that trace already has this reply address at the hop.
- if(otherHosts.HasHostAtHop(packet.Hop)&&other.get_IncreaseConfig().Hosts[packet.Hop]!=null&&other.get_IncreaseConfig().Hosts[packet.Hop].dyp(packet.ReplyAddress)){
+ if(otherHosts.HasHostAtHop(packet.Hop)&&other.TraceRoute.Hosts[packet.Hop]!=null&&other.TraceRoute.Hosts[packet.Hop].dyp(packet.ReplyAddress)){
  continue;
  }
- List<EditorScope> candidates=other.dxp(packet.ReplyAddress);
+ List<EditorScope> candidates=other.GetHostsFrom(packet.ReplyAddress);
  EditorScope host=hosts.GetOrAddHost(string.Empty,packet.ReplyAddress,string.Empty,candidates);
- other.get_IncreaseConfig().Hosts[packet.Hop]=host;
- other.IncreaseConfig();
- other.get_IncreaseConfig().Hosts.RemoveHostsNotAtHop(host,packet.Hop);
- other.IncreaseConfig();
+ other.TraceRoute.Hosts[packet.Hop]=host;
+ other.UpdateHostLatencies();
+ other.TraceRoute.Hosts.RemoveHostsNotAtHop(host,packet.Hop);
+ other.UpdateHostLatencies();
  }
  }
 
@@ -559,17 +559,17 @@ public TimeSpan TraceInterval{get{
  /// Nothing is reported without a listener or without a host at the hop.
  /// </summary>
  private void ReportHopSample(ActivityTree trace,ushort hop){
- if(HopSampleReady==null||!trace.get_IncreaseConfig().Hosts.HasHostAtHop(hop)){
+ if(HopSampleReady==null||!trace.Route.Hosts.HasHostAtHop(hop)){
  return;
  }
- EditorScope host=trace.get_IncreaseConfig().Hosts[hop];
+ EditorScope host=trace.Route.Hosts[hop];
  EditorAttribute sample=new EditorAttribute(collectorId,host.HostID,trace.TraceDatime);
  sample.TraceNumber=trace.TraceNumber;
  sample.HopNumber=hop;
  sample.TraceInterval=trace.TraceInterval;
  sample.TraceComplete=trace.IsComplete;
  sample.Latency=trace.HostLatencies[hop];
- int[] hostIds=trace.get_IncreaseConfig().Hosts.GetHostIDs();
+ int[] hostIds=trace.Route.Hosts.GetHostIDs();
  // Route host IDs are attached only for traces newer than the last one that did so, and only when
  // the route differs.
  if(trace.TraceNumber>lastRouteTraceNumber){

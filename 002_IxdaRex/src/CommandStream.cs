@@ -62,15 +62,15 @@ namespace IxdaRex
 			renewButton.AutoresizingMask = NSViewResizingMask.MinXMargin;
 			AddSubview(renewButton);
 			
-			maintenanceMenu.HideNotification.add_IncreaseConfig(OnHideNotification);
-			maintenanceMenu.RemindInWeek.add_IncreaseConfig(OnRemindInWeek);
-			maintenanceMenu.NeverRemind.add_IncreaseConfig(OnNeverRemind);
+			maintenanceMenu.HideNotification.IncreaseConfig += OnHideNotification;
+			maintenanceMenu.RemindInWeek.IncreaseConfig += OnRemindInWeek;
+			maintenanceMenu.NeverRemind.IncreaseConfig += OnNeverRemind;
 
-			maintenanceMenu.VisitAccount.add_IncreaseConfig(OnVisitAccount);
+			maintenanceMenu.VisitAccount.IncreaseConfig += OnVisitAccount;
 
-			maintenanceMenu.RecheckStatus.add_IncreaseConfig(OnRecheckStatus);
+			maintenanceMenu.RecheckStatus.IncreaseConfig += OnRecheckStatus;
 			
-			maintenanceMenu.WhatIsMaintenance.add_IncreaseConfig(OnWhatIsMaintenance);
+			maintenanceMenu.WhatIsMaintenance.IncreaseConfig += OnWhatIsMaintenance;
 		}
 
 		/// <summary>

@@ -261,7 +261,7 @@ namespace IxdaRex
 					PingServer.SquadStartedRunning += OnSquadStartedRunning;
 					OpenDefaultSquad(LicenseService.GetCurrent().EffectiveMode);
 
-					DockingPaneProvider.IncreaseConfig();
+					DockingPaneProvider.Initialize();
 					MethodType.IncreaseConfig();
 
 					// licenseCheckTask is set only by OnLicenseApplied, so it is non-null here
@@ -326,7 +326,7 @@ namespace IxdaRex
 			var licenseService = new DockingPaneContext(licenseServiceUUID, remoteClient);
 			LicenseService = licenseService;
 			var license = await licenseService.IncreaseConfig();
-			AlertSystem = new VectorSerializer(remoteClient.GetSingletonServiceIDByName(BuilderResolver.IncreaseConfig(2009)), remoteClient);
+			AlertSystem = new RemoteAlertSystem(remoteClient.GetSingletonServiceIDByName(BuilderResolver.IncreaseConfig(2009)), remoteClient);
 			ScreenService = new ProcessDictionary(remoteClient.GetSingletonServiceIDByName(BuilderResolver.IncreaseConfig(2034)), remoteClient);
 			SettingStorage = new SettingStorage(LicenseService.GetCurrent().EffectiveMode, SolutionHelper.dux);
 

@@ -7,7 +7,7 @@ namespace IxdaRex
 {
 	internal sealed class ConditionOptions
 	{
-		private static readonly Assembly resourceAssembly;
+		private static readonly System.Reflection.Assembly resourceAssembly;
 		/// <summary>
 		/// Subscribing both resolve handlers before the load below lets that Assembly.Load find the
 		/// embedded assembly through OnAssemblyResolve.
@@ -17,18 +17,18 @@ namespace IxdaRex
 			AppDomain.CurrentDomain.ResourceResolve 	+= OnResourceResolve;
 			AppDomain.CurrentDomain.AssemblyResolve 	+= OnAssemblyResolve;
 
-			var currentAssembly = Assembly.GetExecutingAssembly ();
+			var currentAssembly = System.Reflection.Assembly.GetExecutingAssembly ();
 			var resourceAssemblyName = GetResourceAssemblyName (currentAssembly);
-			resourceAssembly = Assembly.Load (resourceAssemblyName);
+			resourceAssembly = System.Reflection.Assembly.Load (resourceAssemblyName);
 		}
 
 		internal static void EnsureInitialized ()
 		{
 		}
 
-		private static Assembly OnAssemblyResolve (object sender, ResolveEventArgs args)
+		private static System.Reflection.Assembly OnAssemblyResolve (object sender, ResolveEventArgs args)
 		{
-			var currentAssembly = Assembly.GetExecutingAssembly ();
+			var currentAssembly = System.Reflection.Assembly.GetExecutingAssembly ();
 			var assemblyName = GetResourceAssemblyName (currentAssembly);
 
 			// Only requests whose name starts with the embedded assembly's short name are served
@@ -38,13 +38,13 @@ namespace IxdaRex
 				var assemblyStream = currentAssembly.GetManifestResourceStream (assemblyName);
 				var assemblyBytes = OptionsType.ReplaceRegistry (97L, assemblyStream);
 
-				return Assembly.Load (assemblyBytes);
+				return System.Reflection.Assembly.Load (assemblyBytes);
 			}
 
 			return null;
 		}
 
-		private static string GetResourceAssemblyName (Assembly assembly)
+		private static string GetResourceAssemblyName (System.Reflection.Assembly assembly)
 		{
 			// The full name carries version and culture after the first comma, so only the simple
 			// name is kept.
@@ -59,7 +59,7 @@ namespace IxdaRex
 			return PageQueue.ReplaceRegistry (fullName, '&');
 		}
 
-		private static Assembly OnResourceResolve (object sender, ResolveEventArgs args)
+		private static System.Reflection.Assembly OnResourceResolve (object sender, ResolveEventArgs args)
 		{
 			// A resource request is answered only when one of the loaded assembly's manifest names
 			// matches; otherwise null goes back to the runtime.

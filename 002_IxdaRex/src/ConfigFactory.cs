@@ -21,6 +21,17 @@ namespace IxdaRex
 		/// <value>
 		/// The hosts.
 		/// </value>
+		public ConfigFactory(TemplateTable a, bool b, IServerTransport c, string d, string e) : base(c, string.Empty, false)
+		{
+			collectorManager = a;
+			IsAllTargets = b;
+			summaryName = d;
+			UniqueID = e;
+			hostItems = new List<TemplateCollection>();
+			// Dispose detaches this handler again.
+			collectorManager.CollectionStatusEvent += new ProcessDesigner(CopyResource);
+		}
+
 		public List<ISummaryItem> Hosts
 		{
 			// The copy is made under the lock, so callers can enumerate it while other threads add

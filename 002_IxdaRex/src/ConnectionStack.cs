@@ -3,9 +3,9 @@ namespace IxdaRex
 	/// <summary>
 	/// Pairs display text with a value of any type.
 	/// </summary>
-	public class ConnectionStack<A>
+	public class FormEditor<A>
 	{
-		public ConnectionStack (string text, A result)
+		public FormEditor (string text, A result)
 		{
 			Text	= text;
 			Result	= result;
@@ -21,9 +21,9 @@ namespace IxdaRex
 			private set;
 		}
 
-		public static ConnectionStack<A> OrderAssistant (string text, A result)
+		public static FormEditor<A> IncreaseConfig (string text, A result)
 	    	{
-			return new ConnectionStack<A> (text, result);
+			return new FormEditor<A> (text, result);
 		}
 
 	}

@@ -139,28 +139,28 @@ namespace IxdaRex
             if (ComponentEditor.CurrentLicense.EffectiveMode == LicenseStatusMode.Free)
             {
                 // Under the Free tier, CopyResource is called whenever this flag is false.
-                if (!TimeGraphVM.GraphTemporals.get_RebuildControl())
+                if (!TimeGraphVM.GraphTemporals.AutoScroll)
                 {
                     TimeGraphVM.CopyResource();
                 }
-                if (TimeGraphVM.get_IncreaseConfig().TotalMinutes > 10.0)
+                if (TimeGraphVM.ViewPeriod.TotalMinutes > 10.0)
                 {
                     // Only the Free tier shows a notice when its cap is hit. The other tiers clamp
                     // the span silently.
                     BeginInvokeOnMainThread(ShowHistoryLimitNotice);
-                    TimeGraphVM.set_IncreaseConfig(TimeSpan.FromMinutes(10.0));
+                    TimeGraphVM.ViewPeriod = TimeSpan.FromMinutes(10.0);
                 }
             }
             else if (ComponentEditor.CurrentLicense.EffectiveMode == LicenseStatusMode.Standard)
             {
-                if (TimeGraphVM.get_IncreaseConfig().TotalHours > 48.0)
+                if (TimeGraphVM.ViewPeriod.TotalHours > 48.0)
                 {
-                    TimeGraphVM.set_IncreaseConfig(TimeSpan.FromHours(48.0));
+                    TimeGraphVM.ViewPeriod = TimeSpan.FromHours(48.0);
                 }
             }
-            else if (ComponentEditor.CurrentLicense.EffectiveMode == LicenseStatusMode.Professional && TimeGraphVM.get_IncreaseConfig().TotalDays > 7.0)
+            else if (ComponentEditor.CurrentLicense.EffectiveMode == LicenseStatusMode.Professional && TimeGraphVM.ViewPeriod.TotalDays > 7.0)
             {
-                TimeGraphVM.set_IncreaseConfig(TimeSpan.FromDays(7.0));
+                TimeGraphVM.ViewPeriod = TimeSpan.FromDays(7.0);
             }
             // Change events can arrive off the main thread, so all view work is marshalled to the
             // main thread.
@@ -187,7 +187,7 @@ namespace IxdaRex
                 // Throws when no comment queue has been assigned to nq. That exception reaches the
                 // catch below and is reported, so the delete silently does nothing.
                 EnsureCommentQueue();
-                nq.Invoke(TimeGraphVM.get_IncreaseConfig(), selectedComment, CommentAction.Delete);
+                nq.Invoke(TimeGraphVM.Collector, selectedComment, CommentAction.Delete);
             }
             catch (Exception ex)
             {
@@ -217,7 +217,7 @@ namespace IxdaRex
                 selectedComment.Date = tuple.Item1.ToUniversalTime();
                 selectedComment.Contents = tuple.Item2;
                 EnsureCommentQueue();
-                nq.Invoke(TimeGraphVM.get_IncreaseConfig(), selectedComment, CommentAction.Update);
+                nq.Invoke(TimeGraphVM.Collector, selectedComment, CommentAction.Update);
             }
             catch (OperationCanceledException)
             {
@@ -244,7 +244,7 @@ namespace IxdaRex
                 string text = tuple.Item2;
                 IconList commentHolder = new IconList(commentDate, text);
                 EnsureCommentQueue();
-                nq.Invoke(TimeGraphVM.get_IncreaseConfig(), commentHolder, CommentAction.Create);
+                nq.Invoke(TimeGraphVM.Collector, commentHolder, CommentAction.Create);
             }
             catch (OperationCanceledException)
             {
@@ -327,18 +327,18 @@ namespace IxdaRex
             // Converts the click's x position into a fraction of the view width, measured from the
             // right edge. A click at x = 300 in a 400-wide view gives 0.25.
             nfloat fraction = 1 - position / get_IncreaseConfig().dti().Width;
-            DateTime date = TimeGraphVM.get_IncreaseConfig() + TimeSpan.FromMilliseconds((double)fraction * TimeGraphVM.get_IncreaseConfig().TotalMilliseconds);
+            DateTime date = TimeGraphVM.ViewRightTime + TimeSpan.FromMilliseconds((double)fraction * TimeGraphVM.ViewPeriod.TotalMilliseconds);
             // Keeps the clicked point at the same relative position after the zoom. The new end
             // lies the same fraction of the new span past the clicked date.
             DateTime end = date + TimeSpan.FromMilliseconds(span.TotalMilliseconds * (double)fraction);
             // The view model adjusts the computed end before it is applied.
             end = TimeGraphVM.IncreaseConfig(end);
-            TimeGraphVM.set_IncreaseConfig(span);
+            TimeGraphVM.ViewPeriod = span;
             // The end time is only moved while the GraphTemporals flag is false. When it is true,
             // only the span changes.
-            if (!TimeGraphVM.GraphTemporals.get_RebuildControl())
+            if (!TimeGraphVM.GraphTemporals.AutoScroll)
             {
-                TimeGraphVM.set_IncreaseConfig(end);
+                TimeGraphVM.ViewRightTime = end;
             }
         }
 
@@ -426,7 +426,7 @@ namespace IxdaRex
         {
             // The quick-live-scroll control is shown when the flag is off, or when GraphTemporals
             // holds the captionHandle value.
-            get_IncreaseConfig().QuickLiveScrollView.IncreaseConfig(!TimeGraphVM.GraphTemporals.get_RebuildControl() || TimeGraphVM.GraphTemporals.get_IncreaseConfig() == AddinFactory.ActivityEventArgs.captionHandle);
+            get_IncreaseConfig().QuickLiveScrollView.IncreaseConfig(!TimeGraphVM.GraphTemporals.AutoScroll || TimeGraphVM.GraphTemporals.Mode == AddinFactory.RangeMode.Fixed);
         }
 
         private void ShowHistoryLimitNotice()

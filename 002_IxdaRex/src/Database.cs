@@ -160,11 +160,11 @@ namespace IxdaRex
 
 		public ProjectAttribute CopyResource (int sessionDbId)
 		{
-			// The value argument is evaluated before GetOrAdd, so a ProjectTree is built through
-			// the queue on every call even when the session is already cached.
-			return sessionCache.GetOrAdd (sessionDbId, 
-				connectionQueue.IncreaseConfig (c => new ProjectTree (sessionDbId, this))
-			);
+			// Nothing is cached until a session's aggregation is known; callers then aggregate
+			// the session again.
+			ProjectAttribute cached;
+			sessionCache.TryGetValue (sessionDbId, out cached);
+			return cached;
 		}
 
 		public int? PublishReference (SQLiteConnection c, int hostId, TimeSpan latency)
@@ -252,19 +252,21 @@ namespace IxdaRex
 									
 									foreach(var dataPoint in dataPoints) {
 										
-										foreach(var hostResponse in dataPoint.Raw) {
+										// The aggregates carry no raw responses, so each one is written as its
+										// own single response.
+										foreach(var hostResponse in new[] { dataPoint }) {
 											
 											var clientSessionId 			= clientCommand.Parameters.AddWithValue ("@sessionId"		, sessionId);
 											var clientDataTimestamp 		= clientCommand.Parameters.AddWithValue ("@dataTimestamp"	, ConnectionConverter.IncreaseConfig (hostResponse.Timestamp));
-											var clientBytes					= clientCommand.Parameters.AddWithValue ("@bytes"			, hostResponse.PacketSize);												
+											var clientBytes					= clientCommand.Parameters.AddWithValue ("@bytes"			, 0);												
 											clientCommand.ExecuteNonQuery();	
 											clientCommand.Parameters.Clear();
 											
 											var hostHostId 				= hostCommand.Parameters.AddWithValue ("@hostId"			, hostResponse.HostDbId);
 											var hostSessionId 			= hostCommand.Parameters.AddWithValue ("@sessionId"			, sessionId);
 											var hostDataTimestamp 		= hostCommand.Parameters.AddWithValue ("@dataTimestamp"		, ConnectionConverter.IncreaseConfig (hostResponse.Timestamp));
-											var hostSuccess				= hostCommand.Parameters.AddWithValue ("@success"			, hostResponse.HasLatency);							
-											var hostLatency				= hostCommand.Parameters.AddWithValue ("@latency"			, (int)hostResponse.MilliSeconds);
+											var hostSuccess				= hostCommand.Parameters.AddWithValue ("@success"			, hostResponse.LatencyAverage >= 0);							
+											var hostLatency				= hostCommand.Parameters.AddWithValue ("@latency"			, (int)hostResponse.LatencyAverage);
 											hostCommand.ExecuteNonQuery();														
 											// Up to three tries with 200 ms pauses; if all fail
 											// the row is skipped and the import goes on.
@@ -284,7 +286,7 @@ namespace IxdaRex
 														// With no usable row id a value is derived from the
 														// closest stored latency; Value throws if there is
 														// none.
-														int latencyId = PublishReference (c, hostResponse.HostDbId, hostResponse.Latency).Value;
+														int latencyId = PublishReference (c, hostResponse.HostDbId, TimeSpan.FromMilliseconds (hostResponse.LatencyAverage)).Value;
 															
 														var update_id = hostCommand.Parameters.AddWithValue	("@latencyId"		, latencyId);
 														hostCommand.ExecuteNonQuery ();	
@@ -294,11 +296,9 @@ namespace IxdaRex
 											}
 											hostCommand.Parameters.Clear();
 											
-											// Each stats row takes its update id from the host
-											// response and its figures from the owning data point,
-											// so one data point with three responses writes three
-											// stats rows sharing the same averages.
-											var statsUpdateId			= statsCommand.Parameters.AddWithValue ("@updateId"			, hostResponse.DbId);
+											// Each stats row takes its update id from the host row
+											// just written and its figures from the data point.
+											var statsUpdateId			= statsCommand.Parameters.AddWithValue ("@updateId"			, c.LastInsertRowId);
 											var statsSessionId 			= statsCommand.Parameters.AddWithValue ("@sessionId"		, sessionId);
 											var statsHostId				= statsCommand.Parameters.AddWithValue ("@hostId"			, dataPoint.HostDbId);
 											var statsAverage 			= statsCommand.Parameters.AddWithValue ("@average"			, dataPoint.LatencyAverage);

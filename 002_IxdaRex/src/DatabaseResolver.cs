@@ -19,7 +19,7 @@ namespace IxdaRex
 		/// <summary>
 		/// Renders the route graph through NGraphics and writes it to the stream as PNG.
 		/// </summary>
-		public static void IncreaseConfig(IconTable controller, Stream stream)
+		public static void IncreaseConfig(IconTable controller, System.IO.Stream stream)
 		{
 			IImageCanvas canvas = null;
 			var rend = new RegistryTree(controller.DisablePlugin.TraceGraphViewModel, controller.DisablePlugin.TgvmCollection, controller.ano);

@@ -9,7 +9,7 @@ namespace IxdaRex
     public sealed class DeploymentDesigner : PathSite
     {
         private ProductOS _productOS;
-        private DatabaseLoader _aboutInfo;
+        private FileEditor _aboutInfo;
 
         public DeploymentDesigner()
         {
@@ -26,7 +26,7 @@ namespace IxdaRex
             // 1000000.
             var timestamp = ConnectionConverter.RebuildControl(long.Parse(timestampString) * 1000L);
 
-            AboutInfo = new DatabaseLoader(BuilderResolver.IncreaseConfig(7908), versionArray[0], versionArray[1], versionArray[2], buildString, timestamp);
+            AboutInfo = new FileEditor(BuilderResolver.IncreaseConfig(7908), versionArray[0], versionArray[1], versionArray[2], buildString, timestamp);
 
             ProductOS = ProductOS.Mac;
         }
@@ -42,7 +42,7 @@ namespace IxdaRex
             private set { _productOS = value; }
         }
 
-        public DatabaseLoader AboutInfo
+        public FileEditor AboutInfo
         {
             get { return _aboutInfo; }
             private set { _aboutInfo = value; }

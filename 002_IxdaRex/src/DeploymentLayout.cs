@@ -16,11 +16,11 @@ namespace IxdaRex
         /// constructed.
         /// </summary>
         [System.Diagnostics.DebuggerBrowsable( System.Diagnostics.DebuggerBrowsableState.Never )]
-        private DatabaseLoader aboutInfo = new DatabaseLoader(
+        private FileEditor aboutInfo = new FileEditor(
             BuilderResolver.IncreaseConfig(88512), 
 BuilderResolver.IncreaseConfig(88539)
             , DateTime.UtcNow);
-        public DatabaseLoader AboutInfo
+        public FileEditor AboutInfo
         {
             get { return aboutInfo; }
             set { aboutInfo = value; }

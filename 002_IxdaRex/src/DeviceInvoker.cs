@@ -60,7 +60,7 @@ namespace IxdaRex
         /// Writing to the stream disposes it, because the writer owns and closes it. A UTF-8 byte
         /// order mark is written first.
         /// </summary>
-        public void IncreaseConfig(Stream stream)
+        public void IncreaseConfig(System.IO.Stream stream)
         {
             using (var writer = new StreamWriter(stream, Encoding.UTF8))
                 writer.Write(Data);

@@ -27,8 +27,8 @@ namespace IxdaRex
 			Info.Collector = collector;
             // Configuration name is applied before status; both come from the collector passed in,
             // not from Host.
-            Info.set_IncreaseConfig(collector.GetConfigurationName());
-			Info.set_IncreaseConfig(collector.GetStatus());
+            Info.ConfigName = collector.GetConfigurationName();
+			Info.Status = collector.GetStatus();
 
 			Host = host;
 			Enabled = enabled;

@@ -6,6 +6,6 @@ namespace IxdaRex
     {
         void IncreaseConfig(bool enabled);
 
-        void RebuildControl(Stream stream, TreeNodeInvoker options);
+        void RebuildControl(System.IO.Stream stream, TreeNodeInvoker options);
     }
 }

@@ -11,7 +11,7 @@ namespace IxdaRex
 		/// A window that is passed in but not visible is swapped for ReferenceStream.managerMap; a
 		/// null window is left as it is.
 		/// </summary>
-		public static void ShowCredits(NSWindow window = null)
+		public static void IncreaseConfig(NSWindow window = null)
 		{
 			if (window != null)
 			{
@@ -29,35 +29,35 @@ namespace IxdaRex
 			var scrollView = new NSScrollView(frame) {
 				BackgroundColor = NSColor.Clear,
 				DrawsBackground = false,
-				HasVerticalRuler = true,
+				HasVerticalScroller = true,
 				HasHorizontalScroller = false,
 				AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable,
 				DocumentView = placeholder.TableView
 			};
-			var aboutView = new MemoryOptions(scrollView, LocalizationResources.IncreaseConfig(@"_label_credits_text"));
+			var aboutView = new MemoryOptions(scrollView, BuilderResolver.IncreaseConfig(11879));
 			var dialog = aboutView;
 
-			// Buttons are added in this order: copy, licences, source code, close; each one calls
+			// Buttons are added in this order: open, delete, open and save, close; each one calls
 			// into placeholder.
 			var actions = new List<FormEventArgs>();
-			var copyAction = new FormEventArgs();
-			copyAction.managerMap = LocalizationResources.IncreaseConfig(@"COPY");
-			copyAction.asc = placeholder.CopyResource;
-			actions.Add(copyAction);
+			var openAction = new FormEventArgs();
+			openAction.managerMap = BuilderResolver.IncreaseConfig(11910);
+			openAction.asc = placeholder.OpenSelectedSessions;
+			actions.Add(openAction);
 
-			var licensesAction = new FormEventArgs();
-			licensesAction.managerMap = LocalizationResources.IncreaseConfig(@"LICENSES");
-			licensesAction.asc = placeholder.dvo;
-			actions.Add(licensesAction);
+			var deleteAction = new FormEventArgs();
+			deleteAction.managerMap = BuilderResolver.IncreaseConfig(11919);
+			deleteAction.asc = placeholder.DeleteSelectedSessions;
+			actions.Add(deleteAction);
 
-			var sourceCodeAction = new FormEventArgs();
-			sourceCodeAction.managerMap = LocalizationResources.IncreaseConfig(@"SOURCE_CODE");
-			sourceCodeAction.asc = placeholder.RebuildControl;
-			actions.Add(sourceCodeAction);
+			var openAndSaveAction = new FormEventArgs();
+			openAndSaveAction.managerMap = BuilderResolver.IncreaseConfig(11932);
+			openAndSaveAction.asc = placeholder.OpenAndExtractSelectedSessions;
+			actions.Add(openAndSaveAction);
 
 			var closeAction = new FormEventArgs();
-			closeAction.managerMap = LocalizationResources.IncreaseConfig(@"CLOSE");
-			closeAction.asc = placeholder.EnableFunction;
+			closeAction.managerMap = BuilderResolver.IncreaseConfig(3024);
+			closeAction.asc = placeholder.NotifyOpen;
 			actions.Add(closeAction);
 
 			dialog.IncreaseConfig(actions);

@@ -61,11 +61,11 @@ namespace IxdaRex
 			{
 				// The midpoint is taken this way so that num + num2 cannot overflow.
 				int num3 = num + (num2 - num) / 2;
-				if (Activator.IncreaseConfig(time, base.PrintOptions[num3]))
+				if (Activator.IncreaseConfig(time, base.Keys[num3]))
 				{
 					num2 = num3 - 1;
 				}
-				else if (MethodLoader.IncreaseConfig(time, base.PrintOptions[num3]))
+				else if (MethodLoader.IncreaseConfig(time, base.Keys[num3]))
 				{
 					num = num3 + 1;
 				}
@@ -121,7 +121,7 @@ namespace IxdaRex
 		public void DisposeCommand(DateTime startTime, DateTime endTime, out int startIndex, out int endIndex)
 		{
 			// Returns no range when the collection is empty or startTime is after the last trace.
-			if (Count == 0 || MethodLoader.IncreaseConfig(startTime, base.PrintOptions[Count - 1]))
+			if (Count == 0 || MethodLoader.IncreaseConfig(startTime, base.Keys[Count - 1]))
 			{
 				startIndex = -1;
 				endIndex = -1;
@@ -147,7 +147,7 @@ namespace IxdaRex
 			{
 				endIndex = Count - 1;
 			}
-			ActivityTree activityTree = base.PrintOptions[endIndex];
+			ActivityTree activityTree = base.Values[endIndex];
 			// A start trace whose time plus its interval runs past endTime is dropped from the
 			// range end.
 			if (activityTree.IsStartTrace)

@@ -16,16 +16,16 @@ namespace IxdaRex
 		private static readonly object syncRoot;
 		private static readonly int decryptCapacity;
 		private static readonly int inflateCapacity;
-		private static readonly MemoryStream decryptBuffer;
-		private static readonly MemoryStream inflateBuffer;
+		private static readonly System.IO.MemoryStream decryptBuffer;
+		private static readonly System.IO.MemoryStream inflateBuffer;
 		static DockingPaneHelper()
 		{
 			DockingPaneHelper.decryptBuffer = BitmapManager.managerMap;
 			DockingPaneHelper.inflateBuffer = BitmapManager.managerMap;
 			DockingPaneHelper.decryptCapacity = 2147483647;
 			DockingPaneHelper.inflateCapacity = -2147483648;
-			DockingPaneHelper.decryptBuffer = new MemoryStream(0);
-			DockingPaneHelper.inflateBuffer = new MemoryStream(0);
+			DockingPaneHelper.decryptBuffer = new System.IO.MemoryStream(0);
+			DockingPaneHelper.inflateBuffer = new System.IO.MemoryStream(0);
 			DockingPaneHelper.syncRoot = new object();
 		}
 		public DockingPaneHelper()
@@ -35,7 +35,7 @@ namespace IxdaRex
 		/// Returns the 8 token bytes in the order they appear in the name, or the fallback when the
 		/// name has no token or says null.
 		/// </summary>
-		private static byte[] GetPublicKeyToken(Assembly assembly)
+		private static byte[] GetPublicKeyToken(System.Reflection.Assembly assembly)
 		{
 			try
 			{
@@ -68,7 +68,7 @@ namespace IxdaRex
 			// Any parse failure, such as a name too short for 16 digits, yields null.
 			return null;
 		}
-		internal static byte[] IncreaseConfig(Stream data)
+		internal static byte[] IncreaseConfig(System.IO.Stream data)
 		{
 			// The decrypt and inflate buffers are shared statics, so concurrent unpacking must be
 			// serialized.
@@ -85,7 +85,7 @@ namespace IxdaRex
 			}
 			return result;
 		}
-		internal static byte[] IncreaseConfig(long id, Stream data)
+		internal static byte[] IncreaseConfig(long id, System.IO.Stream data)
 		{
 			try
 			{
@@ -96,10 +96,10 @@ namespace IxdaRex
 				return DockingPaneHelper.RebuildControl(97, data);
 			}
 		}
-		internal static byte[] RebuildControl(long id, Stream data)
+		internal static byte[] RebuildControl(long id, System.IO.Stream data)
 		{
-			Stream source = data;
-			MemoryStream result = BitmapManager.managerMap;
+			System.IO.Stream source = data;
+			System.IO.MemoryStream result = BitmapManager.managerMap;
 			// The first three header bytes are skipped. Only the fourth carries flags.
 			for(int i = 1; i < 4; i++)
 			{
@@ -128,7 +128,7 @@ namespace IxdaRex
 				}
 				if(keyIsEmpty)
 				{
-					Assembly executingAssembly = Assembly.GetExecutingAssembly();
+					System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 					key = DockingPaneHelper.GetPublicKeyToken(executingAssembly);
 				}
 				des.Key = key;

@@ -15,7 +15,7 @@ namespace IxdaRex
 		/// <summary>
 		/// Draws the trace graph onto an NGraphics image canvas and writes it to the stream as PNG.
 		/// </summary>
-		public static void WriteImage (TargetWindowController twc, Stream output)
+		public static void WriteImage (TargetWindowController twc, System.IO.Stream output)
 		{
 			var b = new CanvasCapture ();
 			var trs = new PluginSettings (twc.AllocateStream.TraceGraphViewModel, twc.AllocateStream.TgvmCollection, twc.yb);

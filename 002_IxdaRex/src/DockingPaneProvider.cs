@@ -160,7 +160,7 @@ namespace IxdaRex
 		{
 			// The title is recomputed each time the menu opens so it matches the current window
 			// visibility state.
-			DockingPaneProvider.Instance.MenuItemShowHideToggle.Title = ComponentEditor.RebuildControl ? Strings.StatusBarMenuShow : Strings.StatusBarMenuHideWindows;
+			DockingPaneProvider.Instance.MenuItemShowHideToggle.Title = ComponentEditor.get_RebuildControl () ? Strings.StatusBarMenuShow : Strings.StatusBarMenuHideWindows;
 		}
 
 		/// <summary>
@@ -170,11 +170,11 @@ namespace IxdaRex
 		void OnShowHideClicked (object a, EventArgs b)
 		{
 			try {
-				if (!ComponentEditor.RebuildControl) {
+				if (!ComponentEditor.get_RebuildControl ()) {
 					//loop through all PackageFactory instances and call orderOut on their windows
 					foreach (PackageFactory p in ComponentEditor.BaseTraceWindowControllers)
-						p.DisablePlugin.OrderOut (ComponentEditor.Instance);
-					ComponentEditor.RebuildControl = true;
+						p.Window.OrderOut (ComponentEditor.Instance);
+					ComponentEditor.set_RebuildControl (true);
 				} else {
 					ComponentEditor.PublishReference ();
 				}

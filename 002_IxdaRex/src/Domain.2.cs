@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using Seldevel.Model;
 using Seldevel.Utils;
 using components = System.ComponentModel.Design;
-using CollectedHostData = System.Collections.Generic.List<Seldevel.Model.CollectedHostData>;
-using GetExtraHostData = System.Func<Seldevel.Model.IHost, Seldevel.Model.CollectedHostData>;
 using GrabProgressPercent = System.Func<int, Seldevel.Model.IProgressInfo, double?, double?, double?, int?, int>;
-using CollectingCollector = System.Func<Seldevel.Model.ICollector, Seldevel.Model.IProgressInfo, double?, Seldevel.Model.IHop, System.Collections.Generic.IList<Seldevel.Model.IHost>, Seldevel.Model.IHost, Seldevel.Model.ICollector, float?> ;
-using HostIsManualResolver = System.Func<Seldevel.Model.IResolverResult, bool>;
 using HostCollection = System.Collections.Generic.IReadOnlyList<Seldevel.Model.IHost>;
 using HostOfString = System.Collections.Generic.Dictionary<string, Seldevel.Model.IHost>;
 using AlertConfigBundle = System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Seldevel.Alerts.AlertConfig, System.Type[]>>;
-using ConditionResultMessage = System.Tuple<Seldevel.Alerts.AlertConditionConfig, Seldevel.Alerts.ConditionResult>;
-using OperatorSettings = Seldevel.Settings.Mac;
 namespace IxdaRex
 {
     internal sealed class DomainContext

@@ -44,7 +44,7 @@ namespace IxdaRex
         public Deployment IncreaseConfig(IEnumerable<GroupList> filesToInclude = null)
         {
             try {
-                using (MemoryStream ms = new MemoryStream()) {
+                using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
                     var onComplete = new List<Action>();
 
                     using (var archive = new ZipArchive(ms, ZipArchiveMode.Create, true)) {
@@ -218,14 +218,14 @@ namespace IxdaRex
         /// Retries every 30 ms for about 500 ms while another writer holds the file, then rethrows
         /// the last error. Write mode creates a missing file; read mode doesn't.
         /// </summary>
-        FileStream OpenLogFile(string path, bool lockForWrite = false)
+        System.IO.FileStream OpenLogFile(string path, bool lockForWrite = false)
         {
             var start = DateTime.UtcNow;
             Exception finalException = null;
 
             while (true) {
                 try {
-                    FileStream fs;
+                    System.IO.FileStream fs;
 
                     if (lockForWrite) {
                         fs = File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);

@@ -15,13 +15,13 @@ namespace IxdaRex
             Cursor = NSCursor.PointingHandCursor;
             HoverBackgroundColor = NSColor.Gray;
             HoverForegroundColor = NSColor.White;
-            RebuildControl = NSColor.Clear;
-            IncreaseConfig = NSColor.Black.ColorWithAlphaComponent(ComponentProvider.IncreaseConfig(0.65f));
+            BackgroundColor = NSColor.Clear;
+            ForegroundColor = NSColor.Black.ColorWithAlphaComponent(ComponentProvider.IncreaseConfig(0.65f));
 
             var titleBuilder = new FileResolver(BuilderResolver.IncreaseConfig(17275))
-                .IncreaseConfig(NSTextAlignment.Center)
-                .IncreaseConfig(NSFont.MonospacedDigitSystemFontOfSize(NSFont.SystemFontSize + ComponentProvider.IncreaseConfig(1.5f), NSFontWeight.UltraLight));
-            var title = titleBuilder.dvn();
+                .Alignment(NSTextAlignment.Center)
+                .Font(NSFont.MonospacedDigitSystemFontOfSize(NSFont.SystemFontSize + ComponentProvider.IncreaseConfig(1.5f), NSFontWeight.UltraLight));
+            var title = titleBuilder.Build();
             AttributedTitle = title;
             Alignment = NSTextAlignment.Center;
             Bordered = false;

@@ -14,18 +14,12 @@ using Newtonsoft.Json.Linq;
 using Seldevel;
 using Seldevel.Alerts;
 using GrabHostsCheckout = System.Func<Seldevel.Model.IHost, bool>;
-using GetExtraHostData = System.Func<Seldevel.Model.IHost, Seldevel.Model.CollectedHostData>;
 using GrabProgressPercent = System.Func<int, Seldevel.Model.IProgressInfo, double?, double?, double?, int?, int>;
-using CollectingCollector = System.Func<Seldevel.Model.ICollector, Seldevel.Model.IProgressInfo, double?, Seldevel.Model.IHop, System.Collections.Generic.IList<Seldevel.Model.IHost>, Seldevel.Model.IHost, Seldevel.Model.ICollector, float?>;
 using GrabReverseDnsPercent = System.Func<int, Seldevel.Model.IProgressInfo, double?, double?, double?, int?, int>;
 using LoadDataCallback = System.Action<System.Func<System.Data.SQLite.SQLiteConnection, bool>>;
 using ObservableStackOfIProgressInfo = System.Collections.ObjectModel.ObservableCollection<Seldevel.Model.IProgressInfo>;
 namespace IxdaRex
 {
-    internal sealed class FunctionOptions
-    {
-        internal static SolutionToken managerMap;
-    }
     public interface FunctionSerializer<TConnection> where TConnection : System.Data.IDbConnection
     {
         /// <summary>

@@ -106,7 +106,7 @@ namespace IxdaRex
         /// </summary>
         private void Deserialize(byte[] bytes)
         {
-            using (MemoryStream ms = new MemoryStream(bytes))
+            using (System.IO.MemoryStream ms = new System.IO.MemoryStream(bytes))
             {
                 BinaryReader br = new BinaryReader(ms);
 
@@ -152,7 +152,7 @@ namespace IxdaRex
                 return Array.Empty<byte>();
 
             /* 2 byte short (number of columns) + type and value of each column */
-            using (MemoryStream ms = new MemoryStream())
+            using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
             {
                 BinaryWriter bw = new BinaryWriter(ms);
 
@@ -164,7 +164,7 @@ namespace IxdaRex
                 {
                     // Layout per column is one TypeCode byte followed by the value. For example,
                     // two columns give 2 bytes of count, then a type byte and a value for each.
-                    bw.Write((byte)PluginTree.GetTypeCode(_stats[i]));
+                    bw.Write((byte)PluginTree.TypeCodeOf(_stats[i]));
                     PluginTree.WriteValue(bw, _stats[i]);
                 }
 
@@ -314,7 +314,7 @@ namespace IxdaRex
             if (StatDefs == null)
                 throw new Exception("Stat defenitions have not been loaded.");
 
-            IEnumerable<IHostStatDef> defs = StatDefs.Values();
+            IEnumerable<IHostStatDef> defs = StatDefs.IncreaseConfig();
             // Allocates before filling, because the indexer writes into slots by RelativePosition.
             _stats = new object[defs.Count()];
 

@@ -1,5 +1,4 @@
 using System;
-using AddinEditor;
 
 namespace IxdaRex
 {
@@ -9,7 +8,7 @@ namespace IxdaRex
         /// A null array throws NullReferenceException; Length is never negative, so the conversion
         /// keeps the value.
         /// </summary>
-        internal static nuint IncreaseConfig(FormTree[] items)
+        internal static nuint IncreaseConfig(AddinEditor.FormTree[] items)
         {
             return (nuint)items.Length;
         }

@@ -504,7 +504,7 @@ namespace IxdaRex
 
 				var filename = await b.IncreaseConfig ();
 
-				using (var fs = new FileStream (filename, FileMode.Create)) {
+				using (var fs = new System.IO.FileStream (filename, FileMode.Create)) {
 					var accountSettings = ActionFactory.ProcessTextFile();
 
 					await this.get_DisablePlugin ().DeployCommand (fs, accountSettings, PartitionSettings.timerPosition, NSProcessInfo.ProcessInfo.OperatingSystemVersionString, QueueSet.get_IncreaseConfig ().ToString (), -1);
@@ -532,7 +532,7 @@ namespace IxdaRex
 				var filename = await dlg.IncreaseConfig ();
 				// An existing file is truncated so a shorter export leaves none of the old content
 				// behind.
-				var stream = new FileStream (filename, File.Exists (filename) ? FileMode.Truncate : FileMode.Create);
+				var stream = new System.IO.FileStream (filename, File.Exists (filename) ? FileMode.Truncate : FileMode.Create);
 
 				// Unless only the current sample set was requested, the range widens from the
 				// visible graph span to the session's full start and end.
@@ -557,7 +557,7 @@ namespace IxdaRex
 		async public void ConnectBookmark (bool toFile = true)
 		{
 			try {
-				Stream stream = null;
+				System.IO.Stream stream = null;
 				if (toFile) {
 					var an = new [] { BuilderResolver.IncreaseConfig (2617) };
 					var fileDialogTitle = LocalizationResources.Strings.ImageExportDialogTitle;
@@ -568,7 +568,7 @@ namespace IxdaRex
 					// existing file keeps the old trailing bytes.
 					stream = File.Open (filename, FileMode.OpenOrCreate);
 				} else {
-					stream = new MemoryStream ();
+					stream = new System.IO.MemoryStream ();
 				}
 				
 				DatabaseResolver.IncreaseConfig (this, stream);

@@ -141,7 +141,7 @@ namespace IxdaRex
 
         public static string dwp()
         {
-            return ClientStream.IncreaseConfig(sqlite3_libversion(), -1);
+            return Marshal.PtrToStringAnsi(sqlite3_libversion());
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace IxdaRex
     public sealed partial class ImageInfo : PartitionType, IDisposable
     {
         // Extracts detailed information for a session from its record in the DB.
-        ActivitySettings DisposeToolbox(System.Data.Common.DbDataReader s)
+        SessionSnapshot DisposeToolbox(System.Data.Common.DbDataReader s)
         {
             DateTime			start = default(DateTime);
 
@@ -28,9 +28,9 @@ namespace IxdaRex
             {
                 sn = TextFileFactory.IncreaseConfig(sn, BuilderResolver.IncreaseConfig(3708), cn);
             }
-            var             spmValue    = (long?)GroupStream.IncreaseConfig(s.GetValue( s.GetOrdinal( BuilderResolver.IncreaseConfig(52730)  ) ));
+            var             spmValue    = s.GetValue( s.GetOrdinal( BuilderResolver.IncreaseConfig(52730)  ) ) as long?;
             var             spm     = ( spmValue.HasValue ? spmValue.Value : 0L );
-            var             spnValue    = (long?)GroupStream.IncreaseConfig(s.GetValue( s.GetOrdinal( BuilderResolver.IncreaseConfig(52761)      ) ));
+            var             spnValue    = s.GetValue( s.GetOrdinal( BuilderResolver.IncreaseConfig(52761)      ) ) as long?;
             var             spn     = ( spnValue.HasValue ? spnValue.Value : 0L );
             var             i_created   = s.GetOrdinal( BuilderResolver.IncreaseConfig(52792)               );
             var             i_dispose   = s.GetOrdinal( BuilderResolver.IncreaseConfig(52825)              );
@@ -62,7 +62,7 @@ namespace IxdaRex
             {
                 // IPAddress.Parse throws if the host column is not an address; callers listing
                 // many sessions catch this per row.
-                return new ActivitySettings(guid.ToString(), ts_created, ts_dispose, text, sn, IPAddress.Parse(host), (SessionPersistenceMode)spm, (int)spn, (int)num, SessionState.Unknown)
+                return new SessionSnapshot(guid.ToString(), ts_created, ts_dispose, text, sn, IPAddress.Parse(host), (SessionPersistenceMode)spm, (int)spn, (int)num, SessionState.Unknown)
                 {
                     HasSamples = hasSamples
                 };
@@ -73,7 +73,7 @@ namespace IxdaRex
         /// Throws ArgumentOutOfRangeException when no row matches the id, and returns the first row
         /// otherwise.
         /// </summary>
-        public ActivitySettings EnableFunction(Guid sessionId)
+        public SessionSnapshot EnableFunction(Guid sessionId)
         {
             if (db == null)
                 ThrowDBNull();

@@ -13,18 +13,18 @@ using Seldevel.Controller;
 
 namespace IxdaRex
 {
-	public sealed partial class ImageSerializer : PcitureProvider
+	public sealed partial class CommandAttribute : SolutionList
 	{
-		private readonly WindowSerializer<SQLiteConnection> database;
-		private readonly ProcessAttribute transactionRunner;
+		private readonly FunctionSerializer<SQLiteConnection> database;
+		private readonly NodeProvider transactionRunner;
 		private readonly Action<Exception> errorHandler;
-		private readonly ControlOptions sessionOptions;
+		private readonly ImageInfo sessionOptions;
 		private readonly ConcurrentDictionary<int, object> hostsBeingDeleted = new ConcurrentDictionary<int, object>();
-		private SolutionSite lastInsertedSession;
+		private ActivityTree lastInsertedSession;
 
 		public Semaphore ahj;
 
-		public ImageSerializer(ControlOptions a, WindowSerializer<SQLiteConnection> b, ProcessAttribute c, int d, Action<Exception> e)
+		public CommandAttribute(ImageInfo a, FunctionSerializer<SQLiteConnection> b, NodeProvider c, int d, Action<Exception> e)
 		{
 			DbID = d;
 			sessionOptions = a;
@@ -33,18 +33,16 @@ namespace IxdaRex
 			transactionRunner = c;
 		}
 
-		public event EditorProvider ReplaceRegistry;
+		public event Action OneTimeActionComplete;
 
-		public event Action JoinNode;
-
-		public void ToggleEmulator()
+		public void ReduceQueue()
 		{
-			if (JoinNode == null)
+			if (OneTimeActionComplete == null)
 			{
 				return;
 			}
 
-			JoinNode();
+			OneTimeActionComplete();
 		}
 
 		public int DbID { get; private set; }
@@ -55,7 +53,7 @@ namespace IxdaRex
 
 		public int AdHocLoadCycles { get; private set; }
 
-		public bool ExitOptions => DbID > 0;
+		public bool RebuildControl => DbID > 0;
 
 		public string OriginalTarget { get; set; }
 
@@ -65,7 +63,7 @@ namespace IxdaRex
 		{
 			get
 			{
-				if (database != ComponentOptions.addressHandle)
+				if (database != null)
 					return true;
 
 				return false;
@@ -74,11 +72,11 @@ namespace IxdaRex
 
 		public bool NoEntitiesInserted { get; set; }
 
-		private bool ToggleEmulator(DatabaseEventArgs a)
+		private bool ToggleEmulator(ConnectionList a)
 		{
 			// The session counts as loaded unless both markers are still at their initial values
 			// (newest timestamp MaxValue, loaded-to MinValue).
-			if (DiskList.ReplaceRegistry(a.NewestSampleTimestamp, DateTime.MaxValue) && DiskList.ReplaceRegistry(a.NewestSampleLoadedTo, DateTime.MinValue))
+			if ((a.get_IncreaseConfig() == DateTime.MaxValue) && (a.NewestSampleLoadedTo == DateTime.MinValue))
 			{
 				return false;
 			}
@@ -86,7 +84,7 @@ namespace IxdaRex
 			return true;
 		}
 
-		public void OrderXmlFile()
+		public void EnableFunction()
 		{
 			BuildDomain();
 			ahj = null;
@@ -103,12 +101,12 @@ namespace IxdaRex
 			}
 		}
 
-		public bool ToggleEmulator(Guid a, bool b = true)
+		public bool ReduceQueue(Guid a, bool b = true)
 		{
-			return database.ReplaceRegistry((SQLiteConnection c) => ToggleEmulator(a, c, b));
+			return database.IncreaseConfig((SQLiteConnection c) => ReduceQueue(a, c, b));
 		}
 
-		public bool ToggleEmulator(Guid a, SQLiteConnection b, bool c = true)
+		public bool ReduceQueue(Guid a, SQLiteConnection b, bool c = true)
 		{
 			// When the lock is requested, any lock already held is released first. This instance
 			// then holds at most one session lock.
@@ -166,12 +164,12 @@ namespace IxdaRex
 			return result;
 		}
 
-		public void RebuildDatabase()
+		public void CheckPlugin()
 		{
 			NoEntitiesInserted = true;
 		}
 
-		private bool ToggleEmulator(DatabaseEventArgs a, Hosts b)
+		private bool ToggleEmulator(ConnectionList a, Hosts b)
 		{
 			if (DbID != 0 || !IsPersistenceEnabled)
 			{
@@ -181,7 +179,7 @@ namespace IxdaRex
 			// Creates the Session row, and its target Host row if that host has no id yet, in one
 			// transaction. Returns false when the session already has an id or persistence is off,
 			// so a second call does nothing.
-			database.ExitOptions((SQLiteConnection c) => {
+			database.CopyResource((SQLiteConnection c) => {
 				using (SQLiteCommand sQLiteCommand = c.CreateCommand())
 				{
 					using (SQLiteTransaction transaction = c.BeginTransaction())
@@ -231,15 +229,13 @@ namespace IxdaRex
 						// session returns false and does not insert a second Session row.
 						if (NoEntitiesInserted)
 						{
-							HideOptions(a, b, null);
+							LoadToolbox(a, b, null);
 						}
 
 						transaction.Commit();
 					}
 				}
 			});
-			// Runs only after the transaction has committed inside the callback.
-			sessionOptions.ListFile();
 			return true;
 		}
 
@@ -251,19 +247,19 @@ namespace IxdaRex
 			}
 		}
 
-		public void HideBookmark(DatabaseEventArgs a, Hosts b, out DateTime c, out DateTime d)
+		public void PublishReference(ConnectionList a, Hosts b, out DateTime c, out DateTime d)
 		{
 			DateTime c2 = DateTime.UtcNow;
 			DateTime d2 = DateTime.UtcNow;
-			database.JoinNode(delegate (SQLiteConnection e)
+			database.RebuildControl(delegate (SQLiteConnection e)
 			{
-				HideBookmark(a, b, out c2, out d2, e);
+				PublishReference(a, b, out c2, out d2, e);
 			});
 			c = c2;
 			d = d2;
 		}
 
-		public void HideBookmark(DatabaseEventArgs a, Hosts b, out DateTime c, out DateTime d, SQLiteConnection e)
+		public void PublishReference(ConnectionList a, Hosts b, out DateTime c, out DateTime d, SQLiteConnection e)
 		{
 			// The time range is read first, then hosts, notes and the target check, all on the one
 			// connection passed in.
@@ -297,7 +293,7 @@ namespace IxdaRex
 				throw new PersistenceNotInitializedException("Persistenced database is not in use. LoadBookmarkEmpty() must not be called");
 			}
 
-			if (!ExitOptions)
+			if (!RebuildControl)
 			{
 				throw new SessionHasNotBeenPersistedException("Persistenced database is not in use. LoadBookmarkEmpty() must not be called");
 			}
@@ -311,7 +307,7 @@ namespace IxdaRex
 					while (sQLiteDataReader.Read())
 					{
 						object obj = sQLiteDataReader.GetValue(0);
-						a = ((obj != DBNull.Value) ? MenuItemHelper.JoinNode((long)obj) : DateTime.UtcNow);
+						a = ((obj != DBNull.Value) ? ConnectionConverter.RebuildControl((long)obj) : DateTime.UtcNow);
 						return;
 					}
 				}
@@ -329,10 +325,10 @@ namespace IxdaRex
 		/// Route objects already in a.Routes are reused. Only routes with IsComplete false get
 		/// their hops read, and they are then marked complete so later calls skip them.
 		/// </summary>
-		public List<TextFileSerializer> ReplaceSolution(DatabaseEventArgs a, Hosts b, int c)
+		public List<ActionInvoker> DeployCommand(ConnectionList a, Hosts b, int c)
 		{
-			return database.ReplaceRegistry((SQLiteConnection d) => {
-				List<TextFileSerializer> result = new List<TextFileSerializer>();
+			return database.IncreaseConfig((SQLiteConnection d) => {
+				List<ActionInvoker> result = new List<ActionInvoker>();
 				using (SQLiteCommand sQLiteCommand = d.CreateCommand())
 				{
 					sQLiteCommand.CommandText = "SELECT RouteId,Popularity FROM SessionRoute WHERE SessionId=:SessionId AND RouteId = :RouteId";
@@ -343,8 +339,8 @@ namespace IxdaRex
 						while (sQLiteDataReader.Read())
 						{
 							int @int = sQLiteDataReader.GetInt32(0);
-							TextFileSerializer item = null;
-							foreach (TextFileSerializer route in a.Routes.Values)
+							ActionInvoker item = null;
+							foreach (ActionInvoker route in a.Routes.Values)
 							{
 								if (route.DbId == @int)
 								{
@@ -355,17 +351,17 @@ namespace IxdaRex
 							if (item == null)
 							{
 								int num = sQLiteDataReader.GetInt32(1);
-								TextFileSerializer textFileSerializer = new TextFileSerializer();
+								ActionInvoker textFileSerializer = new ActionInvoker();
 								textFileSerializer.IsComplete = false;
 								textFileSerializer.DbId = @int;
-								textFileSerializer.Popularity = num;
+								textFileSerializer.set_IncreaseConfig(num);
 								item = textFileSerializer;
-								a.Routes.JoinNode(item);
+								a.Routes.Add(item);
 							}
 							result.Add(item);
 						}
 					}
-					foreach (TextFileSerializer item2 in result)
+					foreach (ActionInvoker item2 in result)
 					{
 						if (item2.IsComplete)
 						{
@@ -381,7 +377,7 @@ namespace IxdaRex
 							byte b2 = sQLiteDataReader.GetByte(1);
 							// Hops are keyed by hop number. A host id missing from b gives null at
 							// that hop.
-							item2.Hosts.Set(b2, b.GetHostsCopy().FirstOrDefault((ViewToken h) => h.DbId == int2));
+							item2.Hosts.Set(b2, b.GetHostsCopy().FirstOrDefault((EditorScope h) => h.DbId == int2));
 						}
 						item2.IsComplete = true;
 					}
@@ -390,7 +386,7 @@ namespace IxdaRex
 			});
 		}
 
-		private void ToggleEmulator(DatabaseEventArgs a, Hosts b, SQLiteConnection c)
+		private void ToggleEmulator(ConnectionList a, Hosts b, SQLiteConnection c)
 		{
 			int num = 0;
 			using (SQLiteCommand sQLiteCommand = c.CreateCommand())
@@ -409,7 +405,7 @@ namespace IxdaRex
 				{
 					while (sQLiteDataReader.Read())
 					{
-						ViewToken viewToken = ToggleEmulator(sQLiteDataReader);
+						EditorScope viewToken = ToggleEmulator(sQLiteDataReader);
 						// A positive HostID is a real host. Otherwise the row is the empty host,
 						// and only one empty host is kept per session.
 						if (viewToken.HostID > 0)
@@ -449,7 +445,7 @@ namespace IxdaRex
 			}
 		}
 
-		private void ToggleEmulator(DatabaseEventArgs a, SQLiteConnection b)
+		private void ToggleEmulator(ConnectionList a, SQLiteConnection b)
 		{
 			// Held for the whole read, so other users of the same Comments list never see it half
 			// filled.
@@ -461,10 +457,10 @@ namespace IxdaRex
 				using SQLiteDataReader sQLiteDataReader = sQLiteCommand.ExecuteReader();
 				while (sQLiteDataReader.Read())
 				{
-					a.Comments.Add(new EditorHelper
+					a.Comments.Add(new IconList
 					{
 						ID = sQLiteDataReader.GetInt32(0),
-						Date = MenuItemHelper.JoinNode(sQLiteDataReader.GetInt64(sQLiteDataReader.GetOrdinal("Timestamp"))),
+						Date = ConnectionConverter.RebuildControl(sQLiteDataReader.GetInt64(sQLiteDataReader.GetOrdinal("Timestamp"))),
 						Contents = sQLiteDataReader.GetString(2)
 					});
 				}
@@ -472,7 +468,7 @@ namespace IxdaRex
 		}
 
 		[Obsolete("Sometimes with oscillating routes, loading all can exhaust memory. Lazy load routes as needed with LoadRoute(..)")]
-		private void IncreaseClient(DatabaseEventArgs a, Hosts b, SQLiteConnection c)
+		private void IncreaseClient(ConnectionList a, Hosts b, SQLiteConnection c)
 		{
 			using (SQLiteCommand sQLiteCommand = c.CreateCommand())
 			{
@@ -482,16 +478,16 @@ namespace IxdaRex
 				{
 					while (sQLiteDataReader.Read())
 					{
-						TextFileSerializer textFileSerializer = new TextFileSerializer
+						ActionInvoker textFileSerializer = new ActionInvoker
 						{
 							IsComplete = true
 						};
-						a.Routes.JoinNode(textFileSerializer);
+						a.Routes.Add(textFileSerializer);
 						textFileSerializer.DbId = sQLiteDataReader.GetInt32(0);
-						textFileSerializer.Popularity = sQLiteDataReader.GetInt32(1);
+						textFileSerializer.set_IncreaseConfig(sQLiteDataReader.GetInt32(1));
 					}
 				}
-				foreach (TextFileSerializer value in a.Routes.Values)
+				foreach (ActionInvoker value in a.Routes.Values)
 				{
 					sQLiteCommand.CommandText = "SELECT HostId,Hop FROM RouteHost WHERE RouteId=:RouteId";
 					sQLiteCommand.Parameters.Clear();
@@ -501,7 +497,7 @@ namespace IxdaRex
 					{
 						int hostId = sQLiteDataReader.GetInt32(0);
 						byte hop = sQLiteDataReader.GetByte(1);
-						value.Hosts.Set(hop, b.GetHostsCopy().FirstOrDefault((ViewToken h) => h.DbId == hostId));
+						value.Hosts.Set(hop, b.GetHostsCopy().FirstOrDefault((EditorScope h) => h.DbId == hostId));
 					}
 				}
 			}
@@ -511,10 +507,10 @@ namespace IxdaRex
 		/// Returns null when the route has no RouteHost rows. In that case nothing is added to
 		/// a.Routes and Popularity is not queried.
 		/// </summary>
-		private TextFileSerializer ToggleEmulator(DatabaseEventArgs a, Hosts b, int c, SQLiteConnection d)
+		private ActionInvoker ToggleEmulator(ConnectionList a, Hosts b, int c, SQLiteConnection d)
 		{
 			using SQLiteCommand sQLiteCommand = d.CreateCommand();
-			TextFileSerializer textFileSerializer = null;
+			ActionInvoker textFileSerializer = null;
 			sQLiteCommand.CommandText = "SELECT HostId,Hop FROM RouteHost WHERE RouteId=:RouteId";
 			sQLiteCommand.Parameters.AddWithValue(":RouteId", c);
 			using (SQLiteDataReader sQLiteDataReader = sQLiteCommand.ExecuteReader())
@@ -523,7 +519,7 @@ namespace IxdaRex
 				{
 					if (textFileSerializer == null)
 					{
-						textFileSerializer = new TextFileSerializer
+						textFileSerializer = new ActionInvoker
 						{
 							DbId = c,
 							IsComplete = true
@@ -537,8 +533,8 @@ namespace IxdaRex
 			if (textFileSerializer != null)
 			{
 				sQLiteCommand.CommandText = "SELECT Popularity FROM SessionRoute WHERE Id = :RouteId";
-				textFileSerializer.Popularity = Convert.ToInt32(sQLiteCommand.ExecuteScalar());
-				a.Routes.JoinNode(textFileSerializer);
+				textFileSerializer.set_IncreaseConfig(Convert.ToInt32(sQLiteCommand.ExecuteScalar()));
+				a.Routes.Add(textFileSerializer);
 			}
 			return textFileSerializer;
 		}
@@ -548,15 +544,15 @@ namespace IxdaRex
 		/// the first index whose time passes the start check and the last index whose time passes
 		/// the end check. If either end is not found, the result is an empty segment.
 		/// </summary>
-		public ArraySegment<SolutionSite> PrintEmulator(DatabaseEventArgs a, Hosts b, DateTime c, DateTime d)
+		public ArraySegment<ActivityTree> CloseTextFile(ConnectionList a, Hosts b, DateTime c, DateTime d)
 		{
-			return database.ReplaceRegistry((SQLiteConnection e) => {
-				List<SolutionSite> list = ToggleEmulator(a, b, c, d, 2, -1, e);
-				SolutionSite[] array = list.ToArray();
+			return database.IncreaseConfig((SQLiteConnection e) => {
+				List<ActivityTree> list = ToggleEmulator(a, b, c, d, 2, e);
+				ActivityTree[] array = list.ToArray();
 				int num = -1;
 				for (int i = 0; i < array.Length; i++)
 				{
-					if (EmulatorScope.ReplaceRegistry(array[i].TraceDatime, c))
+					if ((array[i].TraceDatime >= c))
 					{
 						num = i;
 						break;
@@ -565,7 +561,7 @@ namespace IxdaRex
 				int num2 = -1;
 				for (int num3 = array.Length - 1; num3 >= 0; num3--)
 				{
-					if (BitmapTree.ReplaceRegistry(array[num3].TraceDatime, d))
+					if ((array[num3].TraceDatime < d))
 					{
 						num2 = num3;
 						break;
@@ -573,42 +569,41 @@ namespace IxdaRex
 				}
 				if (num == -1 || num2 == -1)
 				{
-					return new ArraySegment<SolutionSite>(new SolutionSite[0]);
+					return new ArraySegment<ActivityTree>(new ActivityTree[0]);
 				}
 
 				// Example: if the start index is 2 and the end index is 7, the segment holds 7 - 2
 				// + 1 = 6 samples.
-				return new ArraySegment<SolutionSite>(array, num, num2 - num + 1);
+				return new ArraySegment<ActivityTree>(array, num, num2 - num + 1);
 			});
 		}
 
-		private List<SolutionSite> ToggleEmulator(DatabaseEventArgs a, Hosts b, DateTime c, DateTime d, int e, int f, SQLiteConnection h)
+		private List<ActivityTree> ToggleEmulator(ConnectionList a, Hosts b, DateTime c, DateTime d, int e, SQLiteConnection h)
 		{
-			List<SolutionSite> list = new List<SolutionSite>();
+			List<ActivityTree> list = new List<ActivityTree>();
 			List<int> missingRouteIds = null;
 			List<int> orphanSampleIds = null;
-			using (ServerLayout serverLayout = new ServerLayout(h, null))
+			using (PaneProvider serverLayout = new PaneProvider(h, null))
 			{
 				serverLayout.SessionParam.Value = DbID;
-				serverLayout.StartTimeParam.Value = MenuItemHelper.ReplaceRegistry(c);
-				serverLayout.EndTimeParam.Value = MenuItemHelper.ReplaceRegistry(d);
+				serverLayout.StartTimeParam.Value = ConnectionConverter.IncreaseConfig(c);
+				serverLayout.EndTimeParam.Value = ConnectionConverter.IncreaseConfig(d);
 				serverLayout.ExtraSamplesBeforeParam.Value = e;
-				serverLayout.MaxSamplesToLoad.Value = f;
-				using (SQLiteDataReader sQLiteDataReader = serverLayout.ewl())
+								using (SQLiteDataReader sQLiteDataReader = serverLayout.dwn())
 				{
 					bool isStartTrace = false;
 					DateTime previousTime = DateTime.MinValue;
-					Dictionary<int, TextFileSerializer> loadedRoutes = new Dictionary<int, TextFileSerializer>();
+					Dictionary<int, ActionInvoker> loadedRoutes = new Dictionary<int, ActionInvoker>();
 					while (sQLiteDataReader.Read())
 					{
 						int sampleId = sQLiteDataReader.GetInt32(0);
 						int routeId = sQLiteDataReader.GetInt32(1);
-						TextFileSerializer route;
+						ActionInvoker route;
 						// Routes are cached per call, so each route id is resolved once: first
 						// from a.Routes, then from the database.
 						if (!loadedRoutes.TryGetValue(routeId, out route))
 						{
-							route = a.Routes.ReplaceRegistry(routeId);
+							route = a.Routes.GetByDbId(routeId);
 							if (route == null)
 							{
 								route = ToggleEmulator(a, b, routeId, h);
@@ -634,18 +629,18 @@ namespace IxdaRex
 								continue;
 							}
 						}
-						DateTime traceTime = MenuItemHelper.JoinNode(sQLiteDataReader.GetInt64(2));
-						SolutionSite solutionSite = new SolutionSite(route)
+						DateTime traceTime = ConnectionConverter.RebuildControl(sQLiteDataReader.GetInt64(2));
+						ActivityTree solutionSite = new ActivityTree(route)
 						{
 							TraceDatime = traceTime,
 							DbId = sampleId,
 							IsStartTrace = isStartTrace,
-							TraceInterval = PathTable.ReplaceRegistry(traceTime, previousTime),
+							TraceInterval = (traceTime - previousTime),
 							IsComplete = true
 						};
 						// previousTime is still MinValue only on the first sample read, which has
 						// no interval to its predecessor.
-						bool isFirstSample = DiskList.ReplaceRegistry(previousTime, DateTime.MinValue);
+						bool isFirstSample = (previousTime == DateTime.MinValue);
 						previousTime = traceTime;
 						// The latency blob holds one 4-byte float per hop. Example: LastHopNumber
 						// 3 gives a 12-byte buffer copied into 3 floats.
@@ -655,7 +650,7 @@ namespace IxdaRex
 						Buffer.BlockCopy(buffer, 0, latencies, 0, buffer.Length);
 						// The first-hop marker value flags a start-trace row. That row itself is
 						// not listed, and the next sample gets IsStartTrace set.
-						if (latencies[0] == ToolboxQueue.containerCount)
+						if (latencies[0] == GroupLoader.captionHandle)
 						{
 							isStartTrace = true;
 						}
@@ -672,8 +667,8 @@ namespace IxdaRex
 								// in the list even if filling throws an ArgumentException.
 								list.Add(solutionSite);
 								int index = 0;
-								solutionSite.HostLatencies.Capacity = solutionSite.ReplaceRegistry.Hosts.LastHopNumber;
-								foreach (KeyValuePair<ushort, ViewToken> host in solutionSite.ReplaceRegistry.Hosts)
+								solutionSite.HostLatencies.Capacity = solutionSite.Route.Hosts.LastHopNumber;
+								foreach (KeyValuePair<ushort, EditorScope> host in solutionSite.Route.Hosts)
 								{
 									solutionSite.HostLatencies[host.Key] = latencies[index];
 									index++;
@@ -715,7 +710,7 @@ namespace IxdaRex
 					}
 					try
 					{
-						database.ExitOptions(delegate(SQLiteConnection c)
+						database.CopyResource(delegate(SQLiteConnection c)
 						{
 							using (SQLiteCommand sQLiteCommand = c.CreateCommand())
 							{
@@ -743,19 +738,14 @@ namespace IxdaRex
 			{
 				list.Add(item2);
 			}
-			// The event is raised only when something was deleted or an error was caught.
-			if (num <= 0 && list.Count <= 0)
+			// Errors of the cleanup go to the error handler; the cleanup itself is not retried.
+			foreach (Exception error in list)
 			{
-				return;
-			}
-			EditorProvider handler = ReplaceRegistry;
-			if (handler != null)
-			{
-				handler(a, b, num, list.ToArray());
+				errorHandler(error);
 			}
 		}
 
-		public void IncreaseQueue(DatabaseEventArgs a, Hosts b, DateTime c, DateTime d, int e, int f)
+		public void BatchBuildMenuItem(ConnectionList a, Hosts b, DateTime c, DateTime d, int e)
 		{
 			if (!IsPersistenceEnabled)
 			{
@@ -771,23 +761,23 @@ namespace IxdaRex
 				// bounds so only the part outside them is fetched.
 				if (ToggleEmulator(a))
 				{
-					if (BitmapTree.ReplaceRegistry(endTime, a.NewestSampleTimestamp))
+					if ((endTime < a.get_IncreaseConfig()))
 					{
-						endTime = a.NewestSampleTimestamp;
+						endTime = a.get_IncreaseConfig();
 					}
-					if (ProjectContext.ReplaceRegistry(startTime, a.NewestSampleLoadedTo))
+					if ((startTime > a.NewestSampleLoadedTo))
 					{
 						startTime = a.NewestSampleLoadedTo;
 					}
 				}
 				// A reload is needed when nothing is loaded yet or the range lies outside what is
 				// loaded.
-				bool flag = !ToggleEmulator(a) || BitmapTree.ReplaceRegistry(startTime, a.NewestSampleTimestamp) || ProjectContext.ReplaceRegistry(endTime, a.NewestSampleLoadedTo);
+				bool flag = !ToggleEmulator(a) || (startTime < a.get_IncreaseConfig()) || (endTime > a.NewestSampleLoadedTo);
 				if (!flag)
 				{
 					// A negative result is the complement of an insertion index. `~num - 1` turns
 					// it into the index of the last sample before d. Example: -4 gives 3 - 1 = 2.
-					int num = a.SampleSets.ToggleEmulator(d);
+					int num = a.SampleSets.PrintOptions(d);
 					if (num < 0)
 					{
 						num = ~num - 1;
@@ -803,33 +793,33 @@ namespace IxdaRex
 				{
 					// The end time is clamped only when NewestSampleTimestamp has been set (is not
 					// MaxValue).
-					if (IconStack.ReplaceRegistry(a.NewestSampleTimestamp, DateTime.MaxValue) && ProjectContext.ReplaceRegistry(endTime, a.NewestSampleTimestamp))
+					if ((a.get_IncreaseConfig() != DateTime.MaxValue) && (endTime > a.get_IncreaseConfig()))
 					{
-						endTime = a.NewestSampleTimestamp;
+						endTime = a.get_IncreaseConfig();
 					}
-					List<SolutionSite> sessions = database.ReplaceRegistry((SQLiteConnection g) => {
-						return ToggleEmulator(a, b, startTime, endTime, e, f, g);
+					List<ActivityTree> sessions = database.IncreaseConfig((SQLiteConnection g) => {
+						return ToggleEmulator(a, b, startTime, endTime, e, g);
 					});
-					ToggleEmulator(a, sessions);
+					a.SampleSets.PrintOptions(sessions);
 				}
 			}
 		}
 
-		private ViewToken ToggleEmulator(SQLiteDataReader a)
+		private EditorScope ToggleEmulator(SQLiteDataReader a)
 		{
 			int @int = a.GetInt32(0);
 			string ipAddress = a.GetString(1);
 			string hostname = a.GetString(2);
 			string alias = a.GetValue(3) as string;
 			int int2 = a.GetInt32(4);
-			return new ViewToken(hostname, ipAddress, alias)
+			return new EditorScope(hostname, ipAddress, alias)
 			{
 				DbId = @int,
 				HostID = int2
 			};
 		}
 
-		private void ToggleEmulator(PluginList a, ViewToken b)
+		private void ToggleEmulator(PcitureList a, EditorScope b)
 		{
 			a.SessionParam.Value = DbID;
 			a.IPParam.Value = b.IPAddress.ToString();
@@ -838,43 +828,54 @@ namespace IxdaRex
 			a.HostIDParam.Value = b.HostID;
 			// The new row id is written back to the host. Routes saved later read this id for
 			// RouteHost.HostId, so hosts must be saved before routes.
-			b.DbId = a.JoinNode();
+			b.DbId = a.RebuildControl();
 		}
 
-		private void ToggleEmulator(VectorDictionary a, GroupLayout b, TextFileSerializer c)
+		private void ToggleEmulator(SQLiteConnection a, SQLiteTransaction b, ActionInvoker c)
 		{
-			a.SessionParam.Value = DbID;
-			a.PopularityParam.Value = c.Popularity;
-			// The route id must exist before its RouteHost rows are written, so the hop loop uses
-			// c.DbId after the insert.
-			c.DbId = a.JoinNode();
-			foreach (KeyValuePair<ushort, ViewToken> host in c.Hosts)
+			using (SQLiteCommand sQLiteCommand = a.CreateCommand())
 			{
-				ushort key = host.Key;
-				ViewToken value = host.Value;
-				b.RouteParam.Value = c.DbId;
-				b.HostParam.Value = value.DbId;
-				b.HopParam.Value = (int)key;
-				b.JoinNode();
+				sQLiteCommand.Transaction = b;
+				sQLiteCommand.CommandText = "INSERT INTO SessionRoute (SessionId,Popularity) VALUES (:SessionId,:Popularity); SELECT last_insert_rowid()";
+				sQLiteCommand.Parameters.AddWithValue(":SessionId", DbID);
+				sQLiteCommand.Parameters.AddWithValue(":Popularity", c.get_IncreaseConfig());
+				// The route id must exist before its RouteHost rows are written, so the hop loop
+				// uses c.DbId after the insert.
+				c.DbId = Convert.ToInt32(sQLiteCommand.ExecuteScalar());
+				sQLiteCommand.Parameters.Clear();
+				sQLiteCommand.CommandText = "INSERT INTO RouteHost (RouteId,HostId,Hop) VALUES (:RouteId,:HostId,:Hop)";
+				foreach (KeyValuePair<ushort, EditorScope> host in c.Hosts)
+				{
+					sQLiteCommand.Parameters.AddWithValue(":RouteId", c.DbId);
+					sQLiteCommand.Parameters.AddWithValue(":HostId", host.Value.DbId);
+					sQLiteCommand.Parameters.AddWithValue(":Hop", (int)host.Key);
+					sQLiteCommand.ExecuteNonQuery();
+					sQLiteCommand.Parameters.Clear();
+				}
 			}
 		}
 
-		private void ToggleEmulator(GroupSerializer a, TextFileSerializer b)
+		private void ToggleEmulator(SQLiteConnection a, SQLiteTransaction b, ActionInvoker c, bool popularityOnly)
 		{
-			a.IDParam.Value = b.DbId;
-			a.PopularityParam.Value = b.Popularity;
-			a.JoinNode();
+			using (SQLiteCommand sQLiteCommand = a.CreateCommand())
+			{
+				sQLiteCommand.Transaction = b;
+				sQLiteCommand.CommandText = "UPDATE SessionRoute SET Popularity=:Popularity WHERE Id=:Id";
+				sQLiteCommand.Parameters.AddWithValue(":Popularity", c.get_IncreaseConfig());
+				sQLiteCommand.Parameters.AddWithValue(":Id", c.DbId);
+				sQLiteCommand.ExecuteNonQuery();
+			}
 			// Cleared after the update so the popularity is not written again until it changes.
-			b.PopularityUpdated = false;
+			c.PopularityUpdated = false;
 		}
 
-		private long ToggleEmulator(DatabaseEventArgs a, BookmarkConverter b, SQLiteCommand c, SolutionSite d)
+		private long ToggleEmulator(ConnectionList a, Assembly b, SQLiteCommand c, ActivityTree d)
 		{
 			// A start trace gets a synthetic marker sample one interval earlier. Every hop of that
 			// sample holds the marker latency, and a load reads it back as the start-trace flag.
 			if (d.IsStartTrace)
 			{
-				SolutionSite solutionSite = new SolutionSite(d.ReplaceRegistry)
+				ActivityTree solutionSite = new ActivityTree(d.Route)
 				{
 					TraceDatime = d.TraceDatime.Subtract(d.TraceInterval),
 					TraceInterval = d.TraceInterval,
@@ -882,34 +883,34 @@ namespace IxdaRex
 				};
 				// Depending on how the marker time compares with the last inserted sample and the
 				// current one, the marker is moved to 1 ms after the last inserted sample.
-				if (lastInsertedSession != null && ActionInvoker.ReplaceRegistry(solutionSite.TraceDatime, lastInsertedSession.TraceDatime) && BitmapTree.ReplaceRegistry(lastInsertedSession.TraceDatime, d.TraceDatime))
+				if (lastInsertedSession != null && (solutionSite.TraceDatime <= lastInsertedSession.TraceDatime) && (lastInsertedSession.TraceDatime < d.TraceDatime))
 				{
 					solutionSite.TraceDatime = lastInsertedSession.TraceDatime.AddMilliseconds(1.0);
 				}
-				foreach (KeyValuePair<ushort, ViewToken> host in solutionSite.ReplaceRegistry.Hosts)
+				foreach (KeyValuePair<ushort, EditorScope> host in solutionSite.Route.Hosts)
 				{
-					solutionSite.HostLatencies[host.Key] = ToolboxQueue.containerCount;
+					solutionSite.HostLatencies[host.Key] = GroupLoader.captionHandle;
 				}
 				// Recursive call. The marker sample is not a start trace itself, so the recursion
 				// stops after one level.
 				long num = ToggleEmulator(a, b, c, solutionSite);
 			}
 			b.SessionParam.Value = DbID;
-			ToggleEmulator(d.ReplaceRegistry, "BUG: Processed DatabaseEventArgs passed into bookmark persistence. Only save Routes not yet loaded since they will maintain their original Popularity. SessionRoute.Popularity must correspond with database value");
-			b.RouteParam.Value = d.ReplaceRegistry.DbId;
-			b.DateTimeParam.Value = MenuItemHelper.ReplaceRegistry(d.TraceDatime);
+			ToggleEmulator(d.Route, "BUG: Processed DatabaseEventArgs passed into bookmark persistence. Only save Routes not yet loaded since they will maintain their original Popularity. SessionRoute.Popularity must correspond with database value");
+			b.RouteParam.Value = d.Route.DbId;
+			b.DateTimeParam.Value = ConnectionConverter.IncreaseConfig(d.TraceDatime);
 			int count = d.HostLatencies.Count;
 			// Four bytes per float. Example: 5 hop latencies give a 20-byte blob.
 			byte[] array = new byte[count * 4];
 			Buffer.BlockCopy(d.HostLatencies.Values.ToArray(), 0, array, 0, count * 4);
 			b.LatenciesParam.Value = array;
-			d.DbId = b.JoinNode();
+			d.DbId = b.RebuildControl();
 			// Kept so the next start-trace marker can be placed after this sample.
 			lastInsertedSession = d;
 			return d.DbId;
 		}
 
-		private void ToggleEmulator(TextFileSerializer a, string b)
+		private void ToggleEmulator(ActionInvoker a, string b)
 		{
 			// Throws when the route has no database id, because any sample or link would otherwise
 			// be written with RouteId 0. The text in b names the caller for the message.
@@ -924,7 +925,7 @@ namespace IxdaRex
 		/// samples (which need route ids). Rows that already have a DbId are skipped but still
 		/// count toward progress.
 		/// </summary>
-		public void HideOptions(DatabaseEventArgs a, Hosts b, ProgressInfo c)
+		public void LoadToolbox(ConnectionList a, Hosts b, ProgressInfo c)
 		{
 			NoEntitiesInserted = false;
 			bool sessionInserted = ToggleEmulator(a, b);
@@ -937,16 +938,16 @@ namespace IxdaRex
 			totalItemsToBeInserted += (float)a.SampleSets.Count;
 			float insertionCount = 0f;
 			float progressReported = 0f;
-			database.ExitOptions(delegate(SQLiteConnection raw) {
+			database.CopyResource(delegate(SQLiteConnection raw) {
 				SQLiteTransaction transaction = raw.BeginTransaction();
 				try
 				{
 					using (SQLiteCommand command = raw.CreateCommand())
 					{
-						using PluginList pluginList = new PluginList(raw, transaction);
-						ViewToken[] hostsCopy = b.GetHostsCopy();
+						using PcitureList pluginList = new PcitureList(raw, transaction);
+						EditorScope[] hostsCopy = b.GetHostsCopy();
 
-						foreach (ViewToken viewToken in hostsCopy)
+						foreach (EditorScope viewToken in hostsCopy)
 						{
 							if (viewToken.DbId == 0)
 							{
@@ -974,20 +975,18 @@ namespace IxdaRex
 							if (insertionCount / totalItemsToBeInserted - progressReported >= 0.01f)
 							{
 								progressReported = insertionCount / totalItemsToBeInserted;
-								c?.UpdateProgress(progressReported * 100f, ContextCollection.addressHandle);
+								c?.UpdateProgress(progressReported * 100f, null);
 							}
 						}
 					}
 					using (SQLiteCommand sQLiteCommand = raw.CreateCommand())
 					{
-						using (VectorDictionary vectorDictionary = new VectorDictionary(raw, transaction))
 						{
-							using GroupLayout a2 = new GroupLayout(raw, transaction);
-							foreach (TextFileSerializer textFileSerializer in a.Routes.Values)
+							foreach (ActionInvoker textFileSerializer in a.Routes.Values)
 							{
 								if (textFileSerializer.DbId == 0)
 								{
-									ToggleEmulator(vectorDictionary, a2, textFileSerializer);
+									ToggleEmulator(raw, transaction, textFileSerializer);
 								}
 
 								if (cancellationToken.IsCancellationRequested)
@@ -1003,15 +1002,15 @@ namespace IxdaRex
 								if (insertionCount / totalItemsToBeInserted - progressReported >= 0.01f)
 								{
 									progressReported = insertionCount / totalItemsToBeInserted;
-									c?.UpdateProgress(progressReported * 100f, ContextCollection.addressHandle);
+									c?.UpdateProgress(progressReported * 100f, null);
 								}
 							}
 						}
 					}
 					using (SQLiteCommand sQLiteCommand2 = raw.CreateCommand())
 					{
-						using BookmarkConverter bookmarkConverter = new BookmarkConverter(raw, transaction);
-						foreach (SolutionSite solutionSite in ((XmlFileDictionary<DateTime, SolutionSite>)a.SampleSets).ToggleEmulator)
+						using Assembly bookmarkConverter = new Assembly(raw, transaction);
+						foreach (ActivityTree solutionSite in a.SampleSets.Values)
 						{
 							// Only complete samples without an id are inserted.
 							if (solutionSite.IsComplete && solutionSite.DbId == 0)
@@ -1032,7 +1031,7 @@ namespace IxdaRex
 							if (insertionCount / totalItemsToBeInserted - progressReported >= 0.01f)
 							{
 								progressReported = insertionCount / totalItemsToBeInserted;
-								c?.UpdateProgress(progressReported * 100f, ContextCollection.addressHandle);
+								c?.UpdateProgress(progressReported * 100f, null);
 							}
 						}
 					}
@@ -1043,56 +1042,55 @@ namespace IxdaRex
 					transaction.Dispose();
 				}
 			});
-			sessionOptions.ListFile();
 		}
 
-		public void ConnectToolbox(EditorHelper a)
+		public void ExtractBitmap(IconList a)
 		{
 			if (!IsPersistenceEnabled)
 			{
 				return;
 			}
 
-			if (!ExitOptions)
+			if (!RebuildControl)
 			{
 				return;
 			}
 
-			database.ExitOptions(delegate(SQLiteConnection c)
+			database.CopyResource(delegate(SQLiteConnection c)
 			{
 				// A positive ID updates the existing note. Otherwise a new row is inserted and its
 				// id stored on the note, so saving twice does not duplicate it.
 				if (a.ID > 0)
 				{
-					using BuilderAttribute builderAttribute = new BuilderAttribute(c, null);
+					using DirectorySet builderAttribute = new DirectorySet(c, null);
 					builderAttribute.IDParam.Value = a.ID;
 					builderAttribute.ContentsParam.Value = a.Contents;
-					builderAttribute.JoinNode();
+					builderAttribute.RebuildControl();
 				}
 				else
 				{
-					using TextFileFactory textFileFactory = new TextFileFactory(c, null);
-					textFileFactory.DateParam.Value = MenuItemHelper.ReplaceRegistry(a.Date);
+					using EditorEventArgs textFileFactory = new EditorEventArgs(c, null);
+					textFileFactory.DateParam.Value = ConnectionConverter.IncreaseConfig(a.Date);
 					textFileFactory.SessionIDParam.Value = DbID;
 					textFileFactory.ContentsParam.Value = a.Contents;
-					a.ID = textFileFactory.JoinNode();
+					a.ID = textFileFactory.RebuildControl();
 				}
 			});
 		}
 
-		public void ReduceProject(int a)
+		public void DisposeToolbox(int a)
 		{
 			if (!IsPersistenceEnabled)
 			{
 				return;
 			}
 
-			if (!ExitOptions)
+			if (!RebuildControl)
 			{
 				throw new SessionHasNotBeenPersistedException("Session must be persisted into the database before NoteRemove() can be called.");
 			}
 
-			database.ExitOptions(delegate (SQLiteConnection c)
+			database.CopyResource(delegate (SQLiteConnection c)
 			{
 				using (SQLiteCommand sQLiteCommand = c.CreateCommand())
 				{
@@ -1103,19 +1101,19 @@ namespace IxdaRex
 			});
 		}
 
-		public void AllocateStream(DatabaseEventArgs a, Hosts b, DateTime c, DateTime d)
+		public void ProcessTextFile(ConnectionList a, Hosts b, DateTime c, DateTime d)
 		{
 			if (!IsPersistenceEnabled)
 			{
 				return;
 			}
 
-			if (!ExitOptions)
+			if (!RebuildControl)
 			{
 				throw new SessionHasNotBeenPersistedException("Session must be persisted into the database before SessionUpdateRange() can be called.");
 			}
 
-			database.ExitOptions(delegate(SQLiteConnection e)
+			database.CopyResource(delegate(SQLiteConnection e)
 			{
 				int num = 0;
 				using (SQLiteCommand sQLiteCommand = e.CreateCommand())
@@ -1126,11 +1124,11 @@ namespace IxdaRex
 					parameters.AddWithValue(name, DbID);
 					SQLiteParameterCollection parameters2 = sQLiteCommand.Parameters;
 					string name2 = ":Start";
-					long value = MenuItemHelper.ReplaceRegistry(c);
+					long value = ConnectionConverter.IncreaseConfig(c);
 					SQLiteParameter sQLiteParameter = parameters2.AddWithValue(name2, value);
 					SQLiteParameterCollection parameters3 = sQLiteCommand.Parameters;
 					string name3 = ":End";
-					value = MenuItemHelper.ReplaceRegistry(d);
+					value = ConnectionConverter.IncreaseConfig(d);
 					SQLiteParameter sQLiteParameter2 = parameters3.AddWithValue(name3, value);
 					num = sQLiteCommand.ExecuteNonQuery();
 				}
@@ -1140,7 +1138,7 @@ namespace IxdaRex
 					return;
 				}
 
-				TextFileSerializer textFileSerializer = null;
+				ActionInvoker textFileSerializer = null;
 				DateTime timeStamp;
 				using (SQLiteCommand sQLiteCommand2 = e.CreateCommand())
 				{
@@ -1150,7 +1148,7 @@ namespace IxdaRex
 					parameters4.AddWithValue(name4, DbID);
 					SQLiteParameterCollection parameters6 = sQLiteCommand2.Parameters;
 					string name6 = ":End";
-					long value2 = MenuItemHelper.ReplaceRegistry(d);
+					long value2 = ConnectionConverter.IncreaseConfig(d);
 					parameters6.AddWithValue(name6, value2);
 					using (SQLiteDataReader sQLiteDataReader = sQLiteCommand2.ExecuteReader())
 					{
@@ -1161,9 +1159,9 @@ namespace IxdaRex
 							return;
 						}
 						long num2 = sQLiteDataReader.GetInt64(1);
-						timeStamp = MenuItemHelper.JoinNode(num2);
+						timeStamp = ConnectionConverter.RebuildControl(num2);
 						int num3 = sQLiteDataReader.GetInt32(3);
-						TextFileSerializer textFileSerializer2 = a.Routes.ReplaceRegistry(num3);
+						ActionInvoker textFileSerializer2 = a.Routes.GetByDbId(num3);
 						if (textFileSerializer2 != null)
 						{
 							textFileSerializer = textFileSerializer2;
@@ -1192,7 +1190,7 @@ namespace IxdaRex
 						Buffer.BlockCopy(array2, 0, array, 0, array2.Length);
 						// The first row already carries the start-trace marker, so no second
 						// marker is added.
-						if (array[0] == ToolboxQueue.containerCount)
+						if (array[0] == GroupLoader.captionHandle)
 						{
 							return;
 						}
@@ -1200,29 +1198,29 @@ namespace IxdaRex
 				}
 				// The synthetic marker is placed at a time derived from the first route's
 				// timestamp with a 2.5-second span.
-				DateTime dateTime = BuilderSerializer.ReplaceRegistry(timeStamp, TimeSpan.FromSeconds(2.5));
-				SolutionSite solutionSite = new SolutionSite(textFileSerializer)
+				DateTime dateTime = timeStamp - TimeSpan.FromSeconds(2.5);
+				ActivityTree solutionSite = new ActivityTree(textFileSerializer)
 				{
 					TraceDatime = dateTime
 				};
-				foreach (KeyValuePair<ushort, ViewToken> host in solutionSite.ReplaceRegistry.Hosts)
+				foreach (KeyValuePair<ushort, EditorScope> host in solutionSite.Route.Hosts)
 				{
-					solutionSite.HostLatencies[host.Key] = ToolboxQueue.containerCount;
+					solutionSite.HostLatencies[host.Key] = GroupLoader.captionHandle;
 				}
-				using BookmarkConverter bookmarkConverter = new BookmarkConverter(e, null);
+				using Assembly bookmarkConverter = new Assembly(e, null);
 				bookmarkConverter.SessionParam.Value = DbID;
 				ToggleEmulator(textFileSerializer, "BUG: Db Route reloaded but still missing");
 				bookmarkConverter.RouteParam.Value = textFileSerializer.DbId;
-				bookmarkConverter.DateTimeParam.Value = MenuItemHelper.ReplaceRegistry(dateTime);
+				bookmarkConverter.DateTimeParam.Value = ConnectionConverter.IncreaseConfig(dateTime);
 				int count2 = solutionSite.HostLatencies.Count;
 				byte[] array3 = new byte[count2 * 4];
 				Buffer.BlockCopy(solutionSite.HostLatencies.Values.ToArray(), 0, array3, 0, count2 * 4);
 				bookmarkConverter.LatenciesParam.Value = array3;
-				solutionSite.DbId = bookmarkConverter.JoinNode();
+				solutionSite.DbId = bookmarkConverter.RebuildControl();
 			});
 		}
 
-		public void NavigateBookmark(SolutionSite a, DatabaseEventArgs b, Hosts c)
+		public void DisablePlugin(ActivityTree a, ConnectionList b, Hosts c)
 		{
 			if (!IsPersistenceEnabled)
 			{
@@ -1231,15 +1229,15 @@ namespace IxdaRex
 
 			bool sessionInserted = ToggleEmulator(b, c);
 			// The last arguments tell the runner whether the session row was created just now.
-			transactionRunner(delegate(SQLiteConnection d, SQLiteTransaction e)
+			transactionRunner(delegate(SQLiteConnection d, SQLiteTransaction e, IList<Action> postPersistActions)
 			{
 				using (SQLiteCommand sQLiteCommand = d.CreateCommand())
 				{
-					using (PluginList pluginList = new PluginList(d, e))
+					using (PcitureList pluginList = new PcitureList(d, e))
 					{
 						// Missing hosts are inserted first, because the route links below need
 						// their ids.
-						foreach (KeyValuePair<ushort, ViewToken> host in a.ReplaceRegistry.Hosts)
+						foreach (KeyValuePair<ushort, EditorScope> host in a.Route.Hosts)
 						{
 							if (host.Value.DbId == 0)
 							{
@@ -1247,68 +1245,63 @@ namespace IxdaRex
 							}
 						}
 					}
-					if (a.ReplaceRegistry.DbId == 0)
+					if (a.Route.DbId == 0)
 					{
-						using (VectorDictionary vectorDictionary = new VectorDictionary(d, e))
-						{
-							using GroupLayout a2 = new GroupLayout(d, e);
-							ToggleEmulator(vectorDictionary, a2, a.ReplaceRegistry);
-						}
+						ToggleEmulator(d, e, a.Route);
 					}
-					else if (a.ReplaceRegistry.PopularityUpdated)
+					else if (a.Route.PopularityUpdated)
 					{
-						using GroupSerializer a3 = new GroupSerializer(d, e);
-						ToggleEmulator(a3, a.ReplaceRegistry);
+						ToggleEmulator(d, e, a.Route, true);
 					}
-					using BookmarkConverter a4 = new BookmarkConverter(d, e);
+					using Assembly a4 = new Assembly(d, e);
 					long num = ToggleEmulator(b, a4, sQLiteCommand, a);
 				}
 			}, this, sessionInserted);
 		}
 
-		public void IncreaseDialog(ViewToken a)
+		public void ConnectBookmark(EditorScope a)
 		{
 			if (!IsPersistenceEnabled)
 			{
 				return;
 			}
 
-			if (!ExitOptions)
+			if (!RebuildControl)
 			{
 				throw new SessionHasNotBeenPersistedException("Session must be persisted into the database before SessionSaveAdHoc can be called.");
 			}
 
-			database.ExitOptions(delegate(SQLiteConnection c)
+			database.CopyResource(delegate(SQLiteConnection c)
 			{
-				using PageTree pageTree = new PageTree(c, null);
+				using TreeNodeProvider pageTree = new TreeNodeProvider(c, null);
 				pageTree.IDParam.Value = a.DbId;
 				pageTree.IPParam.Value = a.IPAddress.ToString();
 				pageTree.DNSParam.Value = a.HostName;
 				pageTree.DescriptionParam.Value = a.AliasName;
 				pageTree.HostIDParam.Value = a.HostID;
-				pageTree.JoinNode();
+				pageTree.RebuildControl();
 			});
 		}
 
-		public void ListFile()
+		public void ViewMenuItem()
 		{
 			// DbID is reset to 0 after the removal, so ExitOptions then reports the session as not
 			// persisted.
-			sessionOptions.ReduceProject(DbID);
+			sessionOptions.DisposeToolbox(DbID);
 			DbID = 0;
 		}
 
-		public void ReduceAction(SessionPersistenceMode mode)
+		public void SortWindow(SessionPersistenceMode mode)
 		{
 			// The mode is always kept in memory. It is written to the database only when the
 			// session has a row.
 			PersistenceMode = mode;
-			if(!IsPersistenceEnabled || !ExitOptions)
+			if(!IsPersistenceEnabled || !RebuildControl)
             {
 				return;
             }
 
-			database.ExitOptions(IncreaseClient);
+			database.CopyResource(IncreaseClient);
 		}
 
 		public void RebuildAction(DynamicDnsMode mode)
@@ -1321,48 +1314,28 @@ namespace IxdaRex
 				return;
 			}
 
-			if (!ExitOptions)
+			if (!RebuildControl)
 			{
 				return;
 			}
 
-			database.ExitOptions(ReplaceFunction);
-		}
-
-		public void UpdateToolbar(ViewToken a)
-		{
-			if (!IsPersistenceEnabled || !ExitOptions)
-			{
-				return;
-			}
-
-			database.ExitOptions(delegate(SQLiteConnection c)
-			{
-				// Hosts without a database id are not written here.
-				if (a.DbId != 0)
-				{
-					using ControlLoader controlLoader = new ControlLoader(c, null);
-					controlLoader.IDParam.Value = a.DbId;
-					controlLoader.IPParam.Value = a.IPAddress.ToString();
-					controlLoader.JoinNode();
-				}
-			});
+			database.CopyResource(ReplaceFunction);
 		}
 
 		public void TestReference(Hosts a)
 		{
-			if (!IsPersistenceEnabled || !ExitOptions)
+			if (!IsPersistenceEnabled || !RebuildControl)
 			{
 				return;
 			}
 
-			database.ExitOptions(delegate(SQLiteConnection c)
+			database.CopyResource(delegate(SQLiteConnection c)
 			{
 				// The target host is inserted first if needed, so Session.TargetHost never
 				// receives 0.
 				if (a.TargetHost.DbId == 0)
 				{
-					using PluginList a2 = new PluginList(c, null);
+					using PcitureList a2 = new PcitureList(c, null);
 					ToggleEmulator(a2, a.TargetHost);
 				}
 				using SQLiteCommand sQLiteCommand = c.CreateCommand();
@@ -1373,19 +1346,19 @@ namespace IxdaRex
 			});
 		}
 
-		public TextFileSerializer CleanProcess(DatabaseEventArgs a, Hosts b, DateTime c)
+		public ActionInvoker ExitPane(ConnectionList a, Hosts b, DateTime c)
 		{
 			if (!IsPersistenceEnabled)
 			{
 				return null;
 			}
 
-			return database.ReplaceRegistry(delegate (SQLiteConnection d)
+			return database.IncreaseConfig(delegate (SQLiteConnection d)
 			{
-				using ComponentManager componentManager = new ComponentManager(d, null);
+				using DiskManager componentManager = new DiskManager(d, null);
 				componentManager.SessionParam.Value = DbID;
-				componentManager.Timestamp.Value = MenuItemHelper.ReplaceRegistry(c);
-				object obj = componentManager.ewm();
+				componentManager.Timestamp.Value = ConnectionConverter.IncreaseConfig(c);
+				object obj = componentManager.dwo();
 				// A null scalar means no route matched the timestamp.
 				if (obj == null)
 				{
@@ -1393,7 +1366,7 @@ namespace IxdaRex
 				}
 
 				int num = Convert.ToInt32(obj);
-				TextFileSerializer textFileSerializer = a.Routes.ReplaceRegistry(num);
+				ActionInvoker textFileSerializer = a.Routes.GetByDbId(num);
 				if (textFileSerializer != null)
 				{
 					return textFileSerializer;
@@ -1404,7 +1377,7 @@ namespace IxdaRex
 			});
 		}
 
-		private static int ToggleEmulator(SolutionSite a, SolutionSite b)
+		private static int ToggleEmulator(ActivityTree a, ActivityTree b)
 		{
 			return a.TraceDatime.CompareTo(b.TraceDatime);
 		}

@@ -213,7 +213,7 @@ namespace IxdaRex
 			// The oldest sample time falls back to DateTime.MaxValue when the comparison against
 			// the reference value succeeds, for example when there are no sample sets. A later
 			// minimum taken over several sessions then ignores this one.
-			DateTime oldest = SampleSets.get_PrintOptions().FirstOrDefault();
+			DateTime oldest = SampleSets.Keys.FirstOrDefault();
 			DialogTree.IncreaseConfig(ref empty);
 			if (DomainResolver.IncreaseConfig(oldest, empty))
 			{
@@ -226,7 +226,7 @@ namespace IxdaRex
 		{
 			get
 			{
-				return SampleSets.get_PrintOptions().LastOrDefault();
+				return SampleSets.Keys.LastOrDefault();
 			}
 		}
 
@@ -272,7 +272,7 @@ namespace IxdaRex
 		public void IncreaseConfig()
 		{
 			SampleSets.Clear();
-			Routes.IncreaseConfig();
+			Routes.Clear();
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace IxdaRex
         {
             // FileShare.ReadWrite lets the file be read while another process holds it open for
             // writing, such as a live log.
-            using (var filestreaming = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var filestreaming = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var file = new StreamReader(filestreaming))
             {
                 var text = file.ReadToEnd();
@@ -35,7 +35,7 @@ namespace IxdaRex
 
         public static byte[] eax(string path)
         {
-            using (FileStream filestreaming = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (System.IO.FileStream filestreaming = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 // Sizes the buffer from the length at open time; a single Read may return fewer
                 // bytes, leaving zeros at the end.
@@ -49,7 +49,7 @@ namespace IxdaRex
         {
             // Appends, creating the file if it is missing; each line ends with Environment.NewLine
             // in UTF-8.
-            using (FileStream filestreaming = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
+            using (System.IO.FileStream filestreaming = new System.IO.FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
             using (var file = new StreamWriter(filestreaming, Encoding.UTF8))
             {
                 foreach (string line in lines)

@@ -93,7 +93,7 @@ namespace IxdaRex {
 	{
 		var childFiles = System.IO.Directory.GetFiles(directoryPath);
 		foreach (var cf in childFiles) {
-			var fi = new FileInfo (cf);
+			var fi = new System.IO.FileInfo (cf);
 
 			string zippedPath = cf.Substring (removePath);
 			zippedPath = ICSharpCode.SharpZipLib.Zip.ZipEntry.CleanName (zippedPath);
@@ -126,7 +126,7 @@ namespace IxdaRex {
 		if (captionHandle != null)
 			RebuildControl (outputDirectory);
 
-		var outStream = new MemoryStream();
+		var outStream = new System.IO.MemoryStream();
 		// Sets the library-wide default code page to UTF-8 so non-ASCII entry names are stored
 		// consistently; this affects every later zip made in the process.
 		ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;

@@ -156,7 +156,7 @@ namespace IxdaRex
             return SolutionHelper.dux(resource, true);
         }
 
-        public Stream GetResourceStream(string resource)
+        public System.IO.Stream GetResourceStream(string resource)
         {
             return SolutionHelper.RebuildControl(resource, true);
         }
@@ -217,7 +217,7 @@ namespace IxdaRex
             }
         }
 
-        public static FileStream duu(string directory, string name, string extension, bool throwIfMissing = true)
+        public static System.IO.FileStream duu(string directory, string name, string extension, bool throwIfMissing = true)
         {
             var url = IncreaseConfig(directory, name, extension, throwIfMissing);
             var fileName = url?.Path;
@@ -229,7 +229,7 @@ namespace IxdaRex
             return File.OpenRead(fileName);
         }
 
-        public static FileStream IncreaseConfig(string directory, string fileName, bool throwIfMissing = true)
+        public static System.IO.FileStream IncreaseConfig(string directory, string fileName, bool throwIfMissing = true)
         {
             string name = Path.GetFileNameWithoutExtension(fileName);
             string extension = Path.GetExtension(fileName);
@@ -237,7 +237,7 @@ namespace IxdaRex
             return duu(directory, name, extension, throwIfMissing);
         }
 
-        public static FileStream RebuildControl(string path, bool throwIfMissing = true)
+        public static System.IO.FileStream RebuildControl(string path, bool throwIfMissing = true)
         {
             string directory = Path.GetFileName(Path.GetDirectoryName(path));
             string name = Path.GetFileNameWithoutExtension(path);

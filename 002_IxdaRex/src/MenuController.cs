@@ -66,7 +66,7 @@ namespace IxdaRex
 			EditMenuSelectAll.Action = new ObjCRuntime.Selector("selectAll:");
 		
 			ViewMenu.IncreaseConfig += UpdateMenuStates;
-			ViewPutIconInStatusBar.State = DockingPaneProvider.Instance.IncreaseConfig ? NSCellStateValue.On : NSCellStateValue.Off;
+			ViewPutIconInStatusBar.State = DockingPaneProvider.Instance.ShowTrayIcon ? NSCellStateValue.On : NSCellStateValue.Off;
 			ViewPutIconInStatusBar.IncreaseConfig += ToggleStatusBarIcon;
 			ViewEnterFullScreen.IncreaseConfig += ToggleFullScreen;
 
@@ -674,6 +674,57 @@ namespace IxdaRex
 				summaryItems.ForEach(a => a.IncreaseConfig(widest));
 			}
 		}
+
+		/// <summary>
+		/// Rebuilt each time Open Existing opens, from the stored workspaces; the running one is
+		/// marked by the row suffix. Rows rename and delete their workspace in place, and picking
+		/// another workspace saves the window states and opens it.
+		/// </summary>
+		void CopyResource()
+		{
+			ISquad running = ComponentEditor.PingServer.GetRunningSquad();
+			WorkspaceOpenExisting.Menu.RemoveAllItems();
+			List<ResourceProvider> squadItems = new List<ResourceProvider>();
+
+			foreach (ISquad squad in ComponentEditor.PingServer.GetAllStoredSquads()) {
+				bool isRunning = running != null && running.Guid == squad.Guid;
+				NSMenuItem squadMenuItem = new NSMenuItem();
+				ResourceProvider item = new ResourceProvider(WorkspaceOpenExisting.Menu, squadMenuItem, squad.Description, isRunning);
+				squadMenuItem.View = item;
+				squadItems.Add(item);
+				item.CopyResource += async delegate {
+					WorkspaceOpenExisting.Menu.CancelTrackingWithoutAnimation();
+					var prompt = await DirectoryEditor.IncreaseConfig(Strings.MenuWorkspaceRenameWorkspace, Strings.ButtonOK, Strings.ButtonCancel, null, squad.Description);
+					if (prompt.PromptAccepted) {
+						ComponentEditor.PingServer.RenameOtherSquad(squad.Guid.ToString(), prompt.TextValue);
+					}
+				};
+				if (!isRunning) {
+					item.RebuildControl += () => {
+						ComponentEditor.PingServer.DeleteSquad(squad.Guid.ToString());
+						WorkspaceOpenExisting.Menu.RemoveItem(squadMenuItem);
+					};
+					squadMenuItem.Activated += delegate {
+						try {
+							try {
+								ComponentEditor.DisablePlugin();
+							} catch (Exception ex) {
+								ProcessSite.Instance.IncreaseConfig(ex, false);
+							}
+							ComponentEditor.PingServer.OpenSquad(squad.Guid.ToString());
+						} catch (Exception ex) {
+							ProcessSite.Instance.IncreaseConfig(ex);
+						}
+					};
+				}
+				WorkspaceOpenExisting.Menu.AddItem(squadMenuItem);
+			}
+
+			if (squadItems.Any()) {
+				float widest = squadItems.Max(a => a.MinWidth);
+				squadItems.ForEach(a => a.IncreaseConfig(widest));
+			}
+		}
 			
 		#endregion
 
@@ -829,7 +880,7 @@ namespace IxdaRex
 		/// </summary>
 		void UpdateMenuStates()
 		{
-			ViewPutIconInStatusBar.State = DockingPaneProvider.Instance.IncreaseConfig ? NSCellStateValue.On : NSCellStateValue.Off;
+			ViewPutIconInStatusBar.State = DockingPaneProvider.Instance.ShowTrayIcon ? NSCellStateValue.On : NSCellStateValue.Off;
 
 			// With no window, all data items are disabled and the full-screen title is reset to
 			// its Enter form.
@@ -861,10 +912,10 @@ namespace IxdaRex
 			IconTable manager2 = ComponentEditor.dsk(false);
 			if (manager2 != null) {
 				ViewCustomizeView.Enabled = true;
-				ViewCustomizeView.Submenu = ((PackageFactory)manager2).DisablePlugin.CustomizeColumnsMenu;
+				ViewCustomizeView.Submenu = ((PackageFactory)manager2).TableView.CustomizeColumnsMenu;
 
 				ViewEnterFullScreen.Enabled = true;
-				ViewEnterFullScreen.Title = ((PackageFactory)manager2).DisablePlugin.IsFullScreen ? Strings.MenuViewExitFullScreen : Strings.MenuViewEnterFullScreen;
+				ViewEnterFullScreen.Title = ((PackageFactory)manager2).IsFullScreen ? Strings.MenuViewExitFullScreen : Strings.MenuViewEnterFullScreen;
 			}
 
 			// Open Recent is hidden in free mode, and the File menu stub is enabled only when the
@@ -878,6 +929,38 @@ namespace IxdaRex
 
 		void UpdateWindowMenu()
 		{
+		}
+
+		/// <summary>
+		/// Rebuilt each time Open Recent opens: the stored sessions, newest first. Picking one
+		/// opens it in its window; a row's button deletes the session.
+		/// </summary>
+		void CheckPlugin()
+		{
+			FileOpenRecent.Menu.RemoveAllItems();
+			List<TreeNodeHelper> sessionItems = new List<TreeNodeHelper>();
+
+			foreach (ISessionSnapshot session in ComponentEditor.PingServer.GetAllStoredSessionsSlim().OrderByDescending(a => a.EndTime)) {
+				var item = new XmlFileStream(FileOpenRecent.Menu, session);
+				item.Activated += delegate {
+					try {
+						OpenSessionSnapshot(session);
+					} catch (Exception ex) {
+						ProcessSite.Instance.IncreaseConfig(ex);
+					}
+				};
+				item.SessionView.RebuildControl += delegate {
+					ComponentEditor.PingServer.DeleteSession(session.SessionID);
+					FileOpenRecent.Menu.RemoveItem(item);
+				};
+				FileOpenRecent.Menu.AddItem(item);
+				sessionItems.Add(item.SessionView);
+			}
+
+			if (sessionItems.Any()) {
+				float widest = sessionItems.Max(a => a.MinWidth);
+				sessionItems.ForEach(a => a.IncreaseConfig(widest));
+			}
 		}
 
 		void OpenSessionSnapshot(ISessionSnapshot sessionSnapshot)
@@ -1208,7 +1291,7 @@ namespace IxdaRex
 				if (manager == null) {
 					return;
 				}
-				((PackageFactory)manager).DisablePlugin.PerformClose(ComponentEditor.Instance);
+				((PackageFactory)manager).Window.PerformClose(ComponentEditor.Instance);
 			} catch (Exception ex) {
 				ProcessSite.Instance.IncreaseConfig(ex);
 			}
@@ -1262,7 +1345,7 @@ namespace IxdaRex
 			try {
 				bool isCurrentlyEnabled = ViewPutIconInStatusBar.State == NSCellStateValue.On;
 				ViewPutIconInStatusBar.State = isCurrentlyEnabled ? NSCellStateValue.Off : NSCellStateValue.On;
-				DockingPaneProvider.Instance.IncreaseConfig = !isCurrentlyEnabled;
+				DockingPaneProvider.Instance.ShowTrayIcon = !isCurrentlyEnabled;
 			} catch (Exception ex) {
 				ProcessSite.Instance.IncreaseConfig(ex);
 			}
@@ -1347,7 +1430,7 @@ namespace IxdaRex
 				// Without a window, the support request falls back to the shared default window.
 				NodeSite window = manager == null ?
 					BookmarkTree.managerMap :
-					((PackageFactory)manager).DisablePlugin;
+					((PackageFactory)manager).Window;
 				try {
 					var kitchenSink = new ExceptionBundle(new EmptySupportException());
 					ProcessSettings.IncreaseConfig(kitchenSink);

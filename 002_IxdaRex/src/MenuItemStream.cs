@@ -43,7 +43,7 @@ namespace IxdaRex
         /// </summary>
         private static void ForceConsistency(string bitmap)
         {
-            IEnumerable<string> files = Directory.EnumerateFiles(bitmap, "*.*", SearchOption.AllDirectories);
+            IEnumerable<string> files = System.IO.Directory.EnumerateFiles(bitmap, "*.*", SearchOption.AllDirectories);
             List<string> outFileNames = new List<string>();
             foreach (string filePath in files)
             {
@@ -75,10 +75,10 @@ namespace IxdaRex
         /// </summary>
         private static void RoomDictionary(string dir, ZipOutputStream zipStream, int dirPos)
         {
-            string[] files = Directory.GetFiles(dir);
+            string[] files = System.IO.Directory.GetFiles(dir);
             foreach (var file in files)
             {
-                var info = new FileInfo(file);
+                var info = new System.IO.FileInfo(file);
                 var entryName = file.Substring(dirPos);
                 entryName = ZipEntry.CleanName(entryName);
                 var newEntry = new ZipEntry(entryName);
@@ -86,7 +86,7 @@ namespace IxdaRex
                 newEntry.Size = info.Length;
                 zipStream.PutNextEntry(newEntry);
                 byte[] buffer = new byte[4096];
-                using (FileStream fs = File.OpenRead(file))
+                using (System.IO.FileStream fs = File.OpenRead(file))
                 {
                     StreamUtils.Copy(fs, zipStream, buffer);
                 }
@@ -94,7 +94,7 @@ namespace IxdaRex
                 zipStream.CloseEntry();
             }
 
-            string[] subDirs = Directory.GetDirectories(dir);
+            string[] subDirs = System.IO.Directory.GetDirectories(dir);
             foreach (var subDir in subDirs)
             {
                 RoomDictionary(subDir, zipStream, dirPos);
@@ -113,7 +113,7 @@ namespace IxdaRex
                 NormalizeToolbars(bitmap);
             }
 
-            MemoryStream outputMemStream = new MemoryStream();
+            System.IO.MemoryStream outputMemStream = new System.IO.MemoryStream();
             // Sets a process-wide default, so every later SharpZipLib use also writes UTF-8 entry
             // names.
             ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
@@ -145,7 +145,7 @@ namespace IxdaRex
             // Deleted first so the enumeration below does not pick up its previous contents.
             File.Delete(builderPath);
 
-            IEnumerable<string> files = Directory.EnumerateFiles(bitmap, "*.*", SearchOption.AllDirectories);
+            IEnumerable<string> files = System.IO.Directory.EnumerateFiles(bitmap, "*.*", SearchOption.AllDirectories);
             List<string> outFileNames = new List<string>();
             foreach (var filePath in files)
             {

@@ -156,7 +156,7 @@ namespace IxdaRex {
 			controlsByTagId[controlHtmlElement.LiteHtmlTagIdent] = nativeControl;
 			elementsByControl[nativeControl] = controlHtmlElement;
 			controlsByElement[controlHtmlElement] = nativeControl;
-			htmlView.AddSubview(nativeControl.get_NativeControl());
+			htmlView.AddSubview(nativeControl.NativeControl);
 
 			controlHtmlElement.RenderedPositionChanged += (element, position) => GroupConverter.IncreaseConfig(nativeControl, position.X, position.Y);
 			// A zero or negative width passes only the height, so the control keeps its own width.
@@ -170,9 +170,9 @@ namespace IxdaRex {
 			// Captured per control, so each attached pair has its own flag.
 			bool focusHack = false;
 			controlHtmlElement.GainedFocus += element => {
-				if (!focusHack) nativeControl.get_NativeControl().Window.MakeFirstResponder(nativeControl.get_NativeControl());
+				if (!focusHack) nativeControl.NativeControl.Window.MakeFirstResponder(nativeControl.NativeControl);
 			};
-			controlHtmlElement.IsDisabledStateChanged += element => nativeControl.get_NativeControl().Enabled = !element.IsDisabled;
+			controlHtmlElement.IsDisabledStateChanged += element => nativeControl.NativeControl.Enabled = !element.IsDisabled;
 			// Only the native view and the tag-id entry are dropped here; the two element/control
 			// dictionaries keep their entries.
 			controlHtmlElement.RemovedFromDom += element => {
@@ -180,7 +180,7 @@ namespace IxdaRex {
 				// An element removed without having been attached in this page is treated as an
 				// error rather than ignored.
 				if (!controlsByElement.TryGetValue(element, out control)) throw new Exception(BuilderResolver.IncreaseConfig(12198));
-				control.get_NativeControl().RemoveFromSuperview();
+				control.NativeControl.RemoveFromSuperview();
 				controlsByTagId.Remove(controlHtmlElement.LiteHtmlTagIdent);
 			};
 			// While the native control reports focus, focusHack is set so the GainedFocus handler
@@ -237,17 +237,17 @@ namespace IxdaRex {
 		private void CreateNativeControl(RadioControlHtmlElement htmlElement) {
 			var radioButton = new FunctionLayout(htmlElement.GroupName);
 			AttachControl(radioButton, htmlElement);
-			htmlElement.IsCheckedStateChanged += element => radioButton.set_EnableFunction(element.IsChecked);
-			radioButton.EnableFunction += sender => htmlElement.IsChecked = radioButton.get_EnableFunction();
+			htmlElement.IsCheckedStateChanged += element => radioButton.Checked = element.IsChecked;
+			radioButton.EnableFunction += sender => htmlElement.IsChecked = radioButton.Checked;
 			// Registered with the group only after the element's checked state handlers are
 			// attached.
 			radioGroups.IncreaseConfig(radioButton);
 			// The checked state is set before the attribute value so both reflect the element as
 			// first parsed.
-			radioButton.set_EnableFunction(htmlElement.IsChecked);
-			radioButton.set_EnableFunction(htmlElement.HtmlElement.GetAttribute(BuilderResolver.IncreaseConfig(12187)));
+			radioButton.Checked = htmlElement.IsChecked;
+			((DomainSerializer)radioButton).EnableFunction = htmlElement.HtmlElement.GetAttribute(BuilderResolver.IncreaseConfig(12187));
 			htmlElement.AttributeChanged += (element, html, attributeName) => {
-				if (RegistrySerializer.IncreaseConfig(attributeName, BuilderResolver.IncreaseConfig(12268))) radioButton.set_EnableFunction(html.GetAttribute(BuilderResolver.IncreaseConfig(12187)));
+				if (RegistrySerializer.IncreaseConfig(attributeName, BuilderResolver.IncreaseConfig(12268))) ((DomainSerializer)radioButton).EnableFunction = html.GetAttribute(BuilderResolver.IncreaseConfig(12187));
 				else if (RegistrySerializer.IncreaseConfig(attributeName, BuilderResolver.IncreaseConfig(12279))) ProjectQueue.IncreaseConfig(element).IsChecked = FileStream.IncreaseConfig(html).IsChecked;
 			};
 			ApplyDefaultFont(htmlElement, radioButton);
@@ -256,13 +256,13 @@ namespace IxdaRex {
 		private void CreateNativeControl(CheckableControlHtmlElement htmlElement) {
 			var checkBox = new ProcessConverter();
 			AttachControl(checkBox, htmlElement);
-			htmlElement.IsCheckedStateChanged += element => checkBox.set_EnableFunction(element.IsChecked);
-			checkBox.EnableFunction += sender => htmlElement.IsChecked = checkBox.get_EnableFunction();
-			checkBox.set_EnableFunction(htmlElement.IsChecked);
+			htmlElement.IsCheckedStateChanged += element => checkBox.Checked = element.IsChecked;
+			checkBox.EnableFunction += sender => htmlElement.IsChecked = checkBox.Checked;
+			checkBox.Checked = htmlElement.IsChecked;
 			var value = htmlElement.HtmlElement.GetAttribute(BuilderResolver.IncreaseConfig(12187)) ?? string.Empty;
-			checkBox.set_EnableFunction(value);
+			((DomainSerializer)checkBox).EnableFunction = value;
 			htmlElement.AttributeChanged += (element, html, attributeName) => {
-				if (RegistrySerializer.IncreaseConfig(attributeName, BuilderResolver.IncreaseConfig(12268))) checkBox.set_EnableFunction(html.GetAttribute(BuilderResolver.IncreaseConfig(12187)));
+				if (RegistrySerializer.IncreaseConfig(attributeName, BuilderResolver.IncreaseConfig(12268))) ((DomainSerializer)checkBox).EnableFunction = html.GetAttribute(BuilderResolver.IncreaseConfig(12187));
 			};
 			ApplyDefaultFont(htmlElement, checkBox);
 		}
@@ -339,7 +339,7 @@ namespace IxdaRex {
 			var color = container.DefaultFontColor;
 
 			control.Font = NSFont.FromFontName(fontName, WindowLayout.IncreaseConfig(fontSize));
-			control.EnableFunction(color);
+			control.SetTextColor(color);
 		}
 
 		private string ImportCss(string url, string baseurl) {

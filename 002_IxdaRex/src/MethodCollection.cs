@@ -54,7 +54,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<BuilderAttribute>(ref this.clickOnState, (BuilderAttribute)Delegate.Combine(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<BuilderAttribute>(ref this.clickOnState, (BuilderAttribute)System.Delegate.Combine(original, value), handler);
 				}while(handler != original);
 			}
 			remove
@@ -64,7 +64,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<BuilderAttribute>(ref this.clickOnState, (BuilderAttribute)Delegate.Remove(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<BuilderAttribute>(ref this.clickOnState, (BuilderAttribute)System.Delegate.Remove(original, value), handler);
 				}while(handler != original);
 			}
 		}
@@ -80,7 +80,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<DatabaseScope>(ref this.clickOnStateChange, (DatabaseScope)Delegate.Combine(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<DatabaseScope>(ref this.clickOnStateChange, (DatabaseScope)System.Delegate.Combine(original, value), handler);
 				}while(handler != original);
 			}
 			remove
@@ -90,7 +90,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<DatabaseScope>(ref this.clickOnStateChange, (DatabaseScope)Delegate.Remove(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<DatabaseScope>(ref this.clickOnStateChange, (DatabaseScope)System.Delegate.Remove(original, value), handler);
 				}while(handler != original);
 			}
 		}
@@ -105,7 +105,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<Action<ActionInfo>>(ref this.reloadTitleBottom, (Action<ActionInfo>)Delegate.Combine(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<Action<ActionInfo>>(ref this.reloadTitleBottom, (Action<ActionInfo>)System.Delegate.Combine(original, value), handler);
 				}while(handler != original);
 			}
 			remove
@@ -115,7 +115,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<Action<ActionInfo>>(ref this.reloadTitleBottom, (Action<ActionInfo>)Delegate.Remove(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<Action<ActionInfo>>(ref this.reloadTitleBottom, (Action<ActionInfo>)System.Delegate.Remove(original, value), handler);
 				}while(handler != original);
 			}
 		}
@@ -131,7 +131,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<DriveHelper>(ref this.clickOnColumnSortingChanged, (DriveHelper)Delegate.Combine(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<DriveHelper>(ref this.clickOnColumnSortingChanged, (DriveHelper)System.Delegate.Combine(original, value), handler);
 				}while(handler != original);
 			}
 			remove
@@ -141,7 +141,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<DriveHelper>(ref this.clickOnColumnSortingChanged, (DriveHelper)Delegate.Remove(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<DriveHelper>(ref this.clickOnColumnSortingChanged, (DriveHelper)System.Delegate.Remove(original, value), handler);
 				}while(handler != original);
 			}
 		}
@@ -157,7 +157,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<FormDesigner>(ref this.dataChanged, (FormDesigner)Delegate.Combine(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<FormDesigner>(ref this.dataChanged, (FormDesigner)System.Delegate.Combine(original, value), handler);
 				}while(handler != original);
 			}
 			remove
@@ -167,7 +167,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<FormDesigner>(ref this.dataChanged, (FormDesigner)Delegate.Remove(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<FormDesigner>(ref this.dataChanged, (FormDesigner)System.Delegate.Remove(original, value), handler);
 				}while(handler != original);
 			}
 		}
@@ -182,7 +182,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<Action<ActionInfo>>(ref this.rowDataConsumed, (Action<ActionInfo>)Delegate.Combine(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<Action<ActionInfo>>(ref this.rowDataConsumed, (Action<ActionInfo>)System.Delegate.Combine(original, value), handler);
 				}while(handler != original);
 			}
 			remove
@@ -192,7 +192,7 @@ namespace IxdaRex
 				do
 				{
 					original = handler;
-					handler = System.Threading.Interlocked.CompareExchange<Action<ActionInfo>>(ref this.rowDataConsumed, (Action<ActionInfo>)Delegate.Remove(original, value), handler);
+					handler = System.Threading.Interlocked.CompareExchange<Action<ActionInfo>>(ref this.rowDataConsumed, (Action<ActionInfo>)System.Delegate.Remove(original, value), handler);
 				}while(handler != original);
 			}
 		}

@@ -6,6 +6,6 @@ namespace IxdaRex {
         /// <summary>
         /// Async result is a string; the stream is passed in, not opened here.
         /// </summary>
-        Task<string> ReplaceRegistry(Stream p0, DockingPaneDictionary p1);
+        Task<string> ReplaceRegistry(System.IO.Stream p0, DockingPaneDictionary p1);
     }
 }

@@ -100,7 +100,7 @@ namespace IxdaRex
                             string filePath = o + name;
                             if (File.Exists(filePath))
                             {
-                                resultRows.Add(ReferenceTable.ReplaceRegistry(new FileInfo(filePath).Length, 1, string.Empty) + name);
+                                resultRows.Add(ReferenceTable.ReplaceRegistry(new System.IO.FileInfo(filePath).Length, 1, string.Empty) + name);
                                 existed = true;
                             }
                         }

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 
 using Seldevel.Model;
-using Seldevel.Model.Extraction;
 
 using Newtonsoft.Json;
 
@@ -33,7 +32,7 @@ namespace IxdaRex {
         /// </summary>
         private NetworkTree(
             ToolboxStream tabArchive,
-            Stream stream,
+            System.IO.Stream stream,
             string base64ControlByte,
             PartitionSettings platform,
             string os,
@@ -133,7 +132,7 @@ namespace IxdaRex {
 
         public static Task IncreaseConfig(
             ToolboxStream tabArchive,
-            Stream stream,
+            System.IO.Stream stream,
             string base64ControlByte,
             PartitionSettings platform,
             string os,
@@ -200,7 +199,7 @@ namespace IxdaRex {
             int len = e.Count();
             // An empty selection is rejected here, because the sizing below and e.First() both
             // need at least one sample.
-            if (len == 0) throw new PageSettings(BuilderResolver.IncreaseConfig(100786));
+            if (len == 0) throw new FormTable(BuilderResolver.IncreaseConfig(100786));
             // One slot per sample, one extra per start trace, and one more if the first sample is
             // not a start trace. For example, 10 samples with 2 start traces, the first not a
             // start trace, give 10 + 2 + 1 = 13 slots.
@@ -245,14 +244,14 @@ namespace IxdaRex {
 
                 // A new hop map is started only when the route object changes. Consecutive traces
                 // that share the same object reuse the previous map.
-                bool sameRoute = lastTrace != null && object.ReferenceEquals(trace.IncreaseConfig, lastTrace.IncreaseConfig);
+                bool sameRoute = lastTrace != null && object.ReferenceEquals(trace.Route, lastTrace.Route);
 
                 if (!sameRoute) {
-                    ushort len = trace.IncreaseConfig.Hosts.LastHopNumber;
+                    ushort len = trace.Route.Hosts.LastHopNumber;
 
                     lastMap = new ResourceDesigner {
                         SampleStart = tracesProcessed,
-                        HopCount = trace.IncreaseConfig.Hosts.LastHopNumber,
+                        HopCount = trace.Route.Hosts.LastHopNumber,
                         HostIndexes = new int[len]
                     };
                     hostMaps.Add(lastMap);
@@ -303,7 +302,7 @@ namespace IxdaRex {
 
                 EditorScope host;
 
-                if (!trace.IncreaseConfig.Hosts.TryGetHost((ushort)(j + 1), out host)) {
+                if (!trace.Route.Hosts.TryGetHost((ushort)(j + 1), out host)) {
                     // If no host, we'll just insert a null placeholder.
                     host = tabArchive.Hosts.EmptyHost;
                 }
@@ -349,7 +348,7 @@ namespace IxdaRex {
 
         private void AppendLatencies(ActivityTree trace, int tracesProcessed, Dictionary<string, int> hostKeys, ConnectionList db, Hosts hosts) {
             Dictionary<EditorScope, int> hostMatches = new Dictionary<EditorScope, int>();
-            foreach (var kvp in trace.IncreaseConfig.Hosts) {
+            foreach (var kvp in trace.Route.Hosts) {
                 ushort hostNumber = kvp.Key;
                 EditorScope host = kvp.Value;
 
@@ -378,7 +377,7 @@ namespace IxdaRex {
                 // A series already holding a value for this sample is skipped if its host is the
                 // empty placeholder. For any other host this is treated as an error.
                 if ((hmap.SampleCount + hmap.StartOffset) >= tracesProcessed) {
-                    if (!object.ReferenceEquals(host, hosts.EmptyHost)) throw new PageSettings(BuilderResolver.IncreaseConfig(100864));
+                    if (!object.ReferenceEquals(host, hosts.EmptyHost)) throw new FormTable(BuilderResolver.IncreaseConfig(100864));
                     continue;
                 }
 

@@ -92,7 +92,7 @@ namespace IxdaRex
 			return Data.ToString();
 		}
 
-		public void OrderAssistant(Stream stream)
+		public void OrderAssistant(System.IO.Stream stream)
 		{
 			using (var sw = new StreamWriter(stream, Encoding.UTF8))
 			{

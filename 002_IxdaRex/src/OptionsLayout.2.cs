@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace IxdaRex
 {
-    internal sealed class OptionsLayout
+    sealed partial class OptionsLayout
     {
         internal static EventHandler<ActivityTree> IncreaseConfig(object value)
         {

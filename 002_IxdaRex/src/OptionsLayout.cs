@@ -10,7 +10,7 @@ namespace IxdaRex
 	/// <summary>
 	/// Holds a single push-on/push-off button that is stretched to the view's width on layout.
 	/// </summary>
-	public sealed class OptionsLayout : NSView
+	public sealed partial class OptionsLayout : NSView
 	{
 		public NSButton Button;
 

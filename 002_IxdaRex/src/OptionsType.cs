@@ -8,8 +8,8 @@ namespace IxdaRex
 {
     sealed class OptionsType
     {
-        static readonly MemoryStream maximumDownloadSize = new MemoryStream(0);
-        static readonly MemoryStream valuesInitialized = new MemoryStream(0);
+        static readonly System.IO.MemoryStream maximumDownloadSize = new System.IO.MemoryStream(0);
+        static readonly System.IO.MemoryStream valuesInitialized = new System.IO.MemoryStream(0);
         static readonly int maxMessageLength = int.MaxValue;
         static readonly int idHeader = int.MinValue;
 
@@ -19,7 +19,7 @@ namespace IxdaRex
         {
         }
 
-        private static string ReplaceRegistry(Assembly assembly)
+        private static string ReplaceRegistry(System.Reflection.Assembly assembly)
         {
             string name = assembly.FullName;
             int comma = name.IndexOf(',');
@@ -27,7 +27,7 @@ namespace IxdaRex
             return name;
         }
 
-        static byte[] GetPublicKeyToken(Assembly assembly)
+        static byte[] GetPublicKeyToken(System.Reflection.Assembly assembly)
         {
             try
             {
@@ -49,7 +49,7 @@ namespace IxdaRex
             return null;
         }
 
-        internal static byte[] ReplaceRegistry(Stream input)
+        internal static byte[] ReplaceRegistry(System.IO.Stream input)
         {
             byte[] result;
             lock (addressHandle)
@@ -59,7 +59,7 @@ namespace IxdaRex
             return result;
         }
 
-        internal static byte[] ReplaceRegistry(long mode, Stream input)
+        internal static byte[] ReplaceRegistry(long mode, System.IO.Stream input)
         {
             try
             {
@@ -71,10 +71,10 @@ namespace IxdaRex
             }
         }
 
-        internal static byte[] JoinNode(long mode, Stream input)
+        internal static byte[] JoinNode(long mode, System.IO.Stream input)
         {
-            Stream targetStream = input;
-            MemoryStream result = null;
+            System.IO.Stream targetStream = input;
+            System.IO.MemoryStream result = null;
 
             const int StreamID_Length = 4;
 
@@ -108,7 +108,7 @@ namespace IxdaRex
                 }
                 if (keyIsEmpty)
                 {
-                    Assembly executingAssembly = Assembly.GetExecutingAssembly();
+                    System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
                     key = GetPublicKeyToken(executingAssembly);
                 }
                 des.Key = key;

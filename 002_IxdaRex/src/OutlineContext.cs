@@ -130,7 +130,7 @@ namespace IxdaRex
 				var length = response.Content.Headers.ContentLength != null ? response.Content.Headers.ContentLength.Value : -1L;
 				var hasLength = length != -1;
 
-				using (var writer = new BinaryWriter (new FileStream(tempFile, FileMode.Open, FileAccess.ReadWrite)))
+				using (var writer = new BinaryWriter (new System.IO.FileStream(tempFile, FileMode.Open, FileAccess.ReadWrite)))
 				using (var stream = await response.Content.ReadAsStreamAsync ()) {
 
 					long total = 0;
@@ -168,7 +168,7 @@ namespace IxdaRex
 			ZipFile zipFile = null;
 			try
 			{
-				FileStream archiveStream = File.OpenRead(archivePath);
+				System.IO.FileStream archiveStream = File.OpenRead(archivePath);
 				zipFile = new ZipFile(archiveStream);
 				foreach (ZipEntry entry in zipFile)
 				{
@@ -178,14 +178,14 @@ namespace IxdaRex
 					String entryName = entry.Name;
 
 					byte[] buffer = new byte[4096];
-					Stream entryStream = zipFile.GetInputStream(entry);
+					System.IO.Stream entryStream = zipFile.GetInputStream(entry);
 					string entryPath = Path.Combine (targetDirectory, entryName);
 					string entryDirectory = Path.GetDirectoryName (entryPath);  // Does not end with a slash
 					if (entryDirectory.Length > 0) {
-						Directory.CreateDirectory(entryDirectory);
+						System.IO.Directory.CreateDirectory(entryDirectory);
 					}
 					string outputPath = entryPath;
-					using (FileStream output = File.Create(outputPath))
+					using (System.IO.FileStream output = File.Create(outputPath))
 					{
 						StreamUtils.Copy (entryStream, output, buffer);
 					}
@@ -219,7 +219,7 @@ namespace IxdaRex
 				Arguments = string.Join(" ", new string[]{QuoteArgument(archivePath), " -d ", QuoteArgument(targetDirectory)})
 			};
 
-			var process = Process.Start (startInfo);
+			var process = System.Diagnostics.Process.Start (startInfo);
 			process.WaitForExit ();
 		}
 
@@ -237,7 +237,7 @@ namespace IxdaRex
 		void InstallUpdate(string archivePath)
 		{
 			var extractDirectory = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName());
-			Directory.CreateDirectory(extractDirectory);
+			System.IO.Directory.CreateDirectory(extractDirectory);
 			var extracted = Unzip (archivePath, extractDirectory);
 
 			if (!extracted) {
@@ -247,7 +247,7 @@ namespace IxdaRex
 				return;
 			}
 
-			var appPath = Directory.GetDirectories (extractDirectory, "*.app", SearchOption.TopDirectoryOnly) [0];
+			var appPath = System.IO.Directory.GetDirectories (extractDirectory, "*.app", SearchOption.TopDirectoryOnly) [0];
 			ComponentEditor.CopyResource += () => ReplaceApplication (appPath);
 			ComponentEditor.CloseTextFile ();
 			ComponentEditor.EnableFunction ();

@@ -9,7 +9,6 @@ namespace IxdaRex
     /// <summary>
     /// Base for the caches: an IDictionary whose members run under a single ReaderWriterLockSlim.
     /// </summary>
-    [System.Reflection.DefaultMember("Item")]
     public abstract class OutlineConverter<A, T1> : Toolbox<A, T1>, IDictionary<A, T1>, WindowSerializer
     {
         protected readonly IDictionary<A, T1> Items;

@@ -8,7 +8,6 @@ namespace IxdaRex
     /// Time-expiring cache: entries older than timeToLive since their last read are purged on
     /// lookups and on RebuildControl.
     /// </summary>
-    [System.Reflection.DefaultMember("Item")]
 	public sealed class PackageQueue<A, T1> : OutlineConverter<A, T1>
 	{
         private sealed class CommandSite : FastPriorityQueueNode
@@ -34,7 +33,7 @@ namespace IxdaRex
             expiryQueue = new DirectoryDesigner<CommandSite>();
             nodes = new Dictionary<A, CommandSite>();
             // Registers this cache with DiskConverter.
-            DiskConverter.IncreaseConfig.IncreaseConfig( this );
+            DiskConverter.Default.Register( this );
 		}
 		private void Touch( A key )
 		{

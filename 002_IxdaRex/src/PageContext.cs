@@ -46,7 +46,7 @@ namespace IxdaRex
             {
                 WriteManifest(directory);
             }
-            var stream = new MemoryStream();
+            var stream = new System.IO.MemoryStream();
             // Sets a process-wide SharpZipLib default so entry names are stored as UTF-8; this
             // affects every later zip in the process.
             ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
@@ -75,7 +75,7 @@ namespace IxdaRex
             // Deletes any old manifest first so it is not hashed and listed as one of its own
             // entries.
             File.Delete(manifestPath);
-            var files = Directory.EnumerateFiles(directory, ContextTree.ReplaceRegistry(215), SearchOption.AllDirectories);
+            var files = System.IO.Directory.EnumerateFiles(directory, ContextTree.ReplaceRegistry(215), SearchOption.AllDirectories);
             var lines = new List<string>();
             foreach (var file in files)
             {

@@ -59,13 +59,13 @@ namespace IxdaRex
         /// <param name="controller">The controller.</param>
         public PaneConverter(VectorEditor controller) 
         {
-            programVersion = QueueSet.get_IncreaseConfig().get_CopyResource();
+            programVersion = QueueSet.About.FullVersion;
             // The new ID is set while the instance is still unlocked, because the setter throws
             // once LockLicense has run.
             ID = Guid.NewGuid().ToString();
             this.controller = controller;
             this.controller.IncreaseConfig(this);
-            MachineID = QueueSet.get_RebuildControl();
+            MachineID = QueueSet.Identifier;
         }
 
         /// <summary>
@@ -656,7 +656,7 @@ namespace IxdaRex
             StoreHelper settings = this.controller.get_IncreaseConfig();
             MenuService bundle = null;
             DriveInvoker invoker = this.controller.get_IncreaseConfig();
-            this.MachineID = QueueSet.get_RebuildControl();
+            this.MachineID = QueueSet.Identifier;
             if (settings.get_IncreaseConfig())
             {
                 // A stored bundle is read only when settings report one. managerMap is passed as
@@ -863,13 +863,13 @@ namespace IxdaRex
             // machine, version, key and expiry checks are skipped.
             if (!TrialFallback)
             {
-                if (ToolbarDictionary.IncreaseConfig(Bundle.MachineSpecificID, QueueSet.get_RebuildControl()))
+                if (ToolbarDictionary.IncreaseConfig(Bundle.MachineSpecificID, QueueSet.Identifier))
                     this.SetInvalid(Seldevel.Licensing.InvalidReason.MachineIDMismatch, MethodEditor.managerMap);
-                if (ToolbarDictionary.IncreaseConfig(Bundle.BuildVersion, QueueSet.get_IncreaseConfig().get_CopyResource()))
+                if (ToolbarDictionary.IncreaseConfig(Bundle.BuildVersion, QueueSet.About.FullVersion))
                     this.SetInvalid(Seldevel.Licensing.InvalidReason.VersionMismatch, MethodEditor.managerMap);
                 if (ToolbarDictionary.IncreaseConfig(Bundle.LicenseKey, CompareKey))
                     this.SetInvalid(Seldevel.Licensing.InvalidReason.KeyCodeMismatch, MethodEditor.managerMap);
-                if (Bundle.get_EnableFunction())
+                if (Bundle.EnableFunction)
                     this.SetInvalid(Seldevel.Licensing.InvalidReason.BundleExpired, MethodEditor.managerMap);
                 // All four strict checks run before this test, so the rejection reports the last
                 // one that failed, and bundleRejected marks it for the fallback in ApplyBundle.
@@ -886,7 +886,7 @@ namespace IxdaRex
             }
             if (Bundle.IsSubscription)
             {
-                if (Bundle.get_CopyResource())
+                if (Bundle.CopyResource)
                 {
                     this.SetInvalid(Seldevel.Licensing.InvalidReason.SubscriptionExpired, Bundle.Message);
                     return;
@@ -898,16 +898,16 @@ namespace IxdaRex
                 // Decides whether maintenance covers this build, with a separate rule per platform
                 // and version relation. A false result rejects non-subscription bundles as
                 // MaintenanceExpired.
-                if (QueueSet.get_IncreaseConfig() == Seldevel.Common.ProductOS.iOS)
-                    flag = Bundle.get_CheckPlugin() && !Bundle.IncreaseConfig(QueueSet.get_IncreaseConfig().BuildDate);
-                else if (MenuItemSite.IncreaseConfig(Bundle.Version, QueueSet.get_IncreaseConfig().Version))
-                    flag = Bundle.get_CheckPlugin();
-                else if (CommandOptions.IncreaseConfig(Bundle.Version, QueueSet.get_IncreaseConfig().Version) && Bundle.get_CheckPlugin())
+                if (QueueSet.OS == Seldevel.Common.ProductOS.iOS)
+                    flag = Bundle.CheckPlugin && !Bundle.IncreaseConfig(QueueSet.About.BuildDate);
+                else if (MenuItemSite.IncreaseConfig(Bundle.Version, QueueSet.About.Version))
+                    flag = Bundle.CheckPlugin;
+                else if (CommandOptions.IncreaseConfig(Bundle.Version, QueueSet.About.Version) && Bundle.CheckPlugin)
                     flag = true;
-                else if (GroupInfo.IncreaseConfig(Bundle.Version, QueueSet.get_IncreaseConfig().Version) && !Bundle.get_CheckPlugin())
+                else if (GroupInfo.IncreaseConfig(Bundle.Version, QueueSet.About.Version) && !Bundle.CheckPlugin)
                     flag = false;
                 else
-                    flag = !Bundle.IncreaseConfig(QueueSet.get_IncreaseConfig().BuildDate);
+                    flag = !Bundle.IncreaseConfig(QueueSet.About.BuildDate);
                 if (!flag)
                 {
                     this.SetInvalid(Seldevel.Licensing.InvalidReason.MaintenanceExpired, Bundle.Message);
@@ -982,7 +982,7 @@ namespace IxdaRex
                 }
                 else
                 {
-                    if (Token.get_CopyResource().HasValue && Activator.IncreaseConfig(Token.get_CopyResource().Value, QueueSet.get_IncreaseConfig().BuildDate))
+                    if (Token.get_CopyResource().HasValue && Activator.IncreaseConfig(Token.get_CopyResource().Value, QueueSet.About.BuildDate))
                         this.SetInvalid(Seldevel.Licensing.InvalidReason.KeyMaintenanceExpired, MethodEditor.managerMap);
                     else if (Token.get_RebuildControl().HasValue && RegistryService.IncreaseConfig(DateTime.UtcNow, Token.get_RebuildControl().Value).TotalDays > 1.0)
                         this.SetInvalid(Seldevel.Licensing.InvalidReason.TempKeyExpired, MethodEditor.managerMap);

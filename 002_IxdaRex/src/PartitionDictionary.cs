@@ -58,7 +58,7 @@ namespace IxdaRex
 		{
 			// Nothing is written when the directory is absent. Callers get no signal that the
 			// write was skipped.
-			if (Directory.Exists (Path.GetDirectoryName (DatabasePath)))
+			if (System.IO.Directory.Exists (Path.GetDirectoryName (DatabasePath)))
 			{
 				File.WriteAllBytes (DatabasePath, data);
 

@@ -11,7 +11,7 @@ namespace IxdaRex
     {
         public static byte[] IncreaseConfig(string name, string message)
         {
-            var memStream = new MemoryStream();
+            var memStream = new System.IO.MemoryStream();
             using (var archive = new System.IO.Compression.ZipArchive(memStream, System.IO.Compression.ZipArchiveMode.Create, true))
             {
                 var zipEntry = archive.CreateEntry(name, System.IO.Compression.CompressionLevel.Fastest);
@@ -25,7 +25,7 @@ namespace IxdaRex
         // Archive name/file content pairs (like "file.txt", "file_content", "email.msg", "email_content")
         public static byte[] IncreaseConfig(params string[] nameOrContent)
         {
-            var memStream = new MemoryStream();
+            var memStream = new System.IO.MemoryStream();
 
             using (var archive = new ZipArchive(memStream, ZipArchiveMode.Create, true))
             {

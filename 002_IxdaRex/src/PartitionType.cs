@@ -15,7 +15,7 @@ namespace IxdaRex
 		/// <summary>
 		/// Raised with the exception that was caught, so subscribers can report it.
 		/// </summary>
-		event Action<Exception> UIException;
+		event Action<Exception> IncreaseConfig;
 		SolutionList LoadToolbox (Guid sessionID);
 		/// <summary>
 		/// Takes the original target along with the session ID.
@@ -27,7 +27,7 @@ namespace IxdaRex
 		/// <summary>
 		/// Looks up activity settings by collector ID.
 		/// </summary>
-		ActivitySettings EnableFunction (Guid CollectorID);
+		SessionSnapshot EnableFunction (Guid CollectorID);
 
 		void ExtractBitmap (int i);
 		string CloseTextFile (string target);

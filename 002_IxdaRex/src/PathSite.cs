@@ -8,7 +8,7 @@ namespace IxdaRex
 	public interface PathSite
     {
         ProductOS ProductOS { get; }
-        DatabaseLoader AboutInfo { get; }
+        FileEditor AboutInfo { get; }
         string AppDataFolder { get; }
 
         string IncreaseConfig();

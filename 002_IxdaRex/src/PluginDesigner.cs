@@ -70,7 +70,7 @@ namespace IxdaRex
 
 			// The file is never written, and the directory never created, when the directory is
 			// missing.
-			if (!Directory.Exists(Path.GetDirectoryName(CopyResource)))
+			if (!System.IO.Directory.Exists(Path.GetDirectoryName(CopyResource)))
 			{
 				return;
 			}

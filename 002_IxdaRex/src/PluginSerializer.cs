@@ -5,7 +5,7 @@ namespace IxdaRex
 {
     sealed class PluginSerializer
     {
-        static readonly Assembly _assembly;
+        static readonly System.Reflection.Assembly _assembly;
 
         /// <summary>
         /// Both resolve handlers are hooked before Assembly.Load, so the load below can be served
@@ -16,18 +16,18 @@ namespace IxdaRex
             AppDomain.CurrentDomain.ResourceResolve += OnResourceResolve;
             AppDomain.CurrentDomain.AssemblyResolve += OnAssemblyResolve;
 
-            var a = Assembly.GetExecutingAssembly();
+            var a = System.Reflection.Assembly.GetExecutingAssembly();
             var name = AssemblyName(a);
-            _assembly = Assembly.Load(name);
+            _assembly = System.Reflection.Assembly.Load(name);
         }
 
         internal static void LoadPlugins()
         {
         }
 
-        static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
+        static System.Reflection.Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
         {
-            var dll = Assembly.GetExecutingAssembly();
+            var dll = System.Reflection.Assembly.GetExecutingAssembly();
             var name = AssemblyName(dll);
             // Only requests whose name starts with the executing assembly's simple name plus '&'
             // are served here. Any other request returns null so other resolvers can try.
@@ -35,7 +35,7 @@ namespace IxdaRex
             {
                 var stream = dll.GetManifestResourceStream(name);
                 var data = stream.ReadBytes(97);
-                return Assembly.Load(data);
+                return System.Reflection.Assembly.Load(data);
             }
 
             return null;
@@ -45,7 +45,7 @@ namespace IxdaRex
         /// The display name is cut at the first comma to keep only the simple name, then '&amp;' is
         /// appended. If there is no comma, the whole name is used.
         /// </summary>
-        static string AssemblyName(Assembly a)
+        static string AssemblyName(System.Reflection.Assembly a)
         {
             var name = a.FullName;
             var idx = name.IndexOf(',');
@@ -54,7 +54,7 @@ namespace IxdaRex
             return name + '&';
         }
 
-        static Assembly OnResourceResolve(object sender, ResolveEventArgs args)
+        static System.Reflection.Assembly OnResourceResolve(object sender, ResolveEventArgs args)
         {
             // A resource request is answered only when the loaded assembly holds a resource with
             // that exact name.

@@ -21,7 +21,7 @@ namespace IxdaRex
 				byte[]	tmp	= Convert.FromBase64String (tail);
 				string	name	= Encoding.UTF8.GetString (tmp, 0, tmp.Length);
 
-				Stream	blk	= Assembly.GetExecutingAssembly ().GetManifestResourceStream (name);
+				System.IO.Stream	blk	= System.Reflection.Assembly.GetExecutingAssembly ().GetManifestResourceStream (name);
 
 				HeaderQueue = ConfigProvider.OrderAssistant (0x61L, blk);
 			}

@@ -187,7 +187,7 @@ namespace IxdaRex
 		{
 			foreach (KeyValuePair<IHost, AddinConverter> data in viewModels)
 			{
-				data.Value.CloseTextFile();
+				data.Value.RequestReload();
 			}
 		}
 		public void Reset()
@@ -198,7 +198,7 @@ namespace IxdaRex
 		{
 			foreach (KeyValuePair<IHost, AddinConverter> data in viewModels)
 			{
-				data.Value.ExtractBitmap();
+				data.Value.Shutdown();
 			}
 			viewModels.Clear();
 		}
@@ -221,7 +221,7 @@ namespace IxdaRex
 			// height of 600 and two graphs it gives 600 / 3 = 200, which must reach
 			// JitterHideHeight.
 			viewmodel.IsJitterEnabled = () => EffectiveMode == LicenseStatusMode.Professional && addinView.dhf.ShowJitterGraphs && GetControlHeight() / (viewModels.Count + 1) >= addinView.dhf.JitterHideHeight;
-			viewmodel.dmx = GetLatencyScale;
+			viewmodel.MaxLatencyProvider = GetLatencyScale;
 			// A collector id that resolves to nothing yields null. No graph is registered and no
 			// event fires, so callers of GetOrCreateViewModel and ToggleHost may get null.
 			ICollector collector = pingServer.GetCollectorByID(collectorid);
@@ -229,7 +229,7 @@ namespace IxdaRex
 			{
 				return null;
 			}
-			viewmodel.IncreaseConfig(collector, h, sharedTimeline, addinView.dhi, EffectiveMode);
+			viewmodel.Initialize(collector, h, sharedTimeline, addinView.dhi, EffectiveMode);
 			if (GetTribe == null)
 			{
 				StoreSet.IncreaseConfig(ref num);
@@ -242,22 +242,22 @@ namespace IxdaRex
 			int tribe = num ?? 0;
 			// Error forwarding is hooked up before the ordering value is set, so failures raised
 			// from then on reach UserError.
-			viewmodel.add_IncreaseConfig(new TemplateDesigner(OnUserError));
-			viewmodel.set_IncreaseConfig(tribe);
-			viewmodel.add_IncreaseConfig(new AddinConverter.OptionsSet(OnViewTimeChanged));
-			viewmodel.add_IncreaseConfig(new Action<AddinConverter>(OnCloseRequested));
+			viewmodel.LoadFailed += new TemplateDesigner(OnUserError);
+			viewmodel.HopNumber = tribe;
+			viewmodel.ViewChanged += new AddinConverter.OptionsSet(OnViewTimeChanged);
+			viewmodel.HostActionRequested += new Action<AddinConverter>(OnCloseRequested);
 			if (GetTribe != null)
 			{
 				foreach (KeyValuePair<IHost, AddinConverter> val in viewModels)
 				{
 					try
 					{
-						ICollector valCollector = (val.Value == null) ? null : val.Value.get_IncreaseConfig();
+						ICollector valCollector = (val.Value == null) ? null : val.Value.Collector;
 						// A graph without a collector is looked up under a fallback id instead of
 						// failing on a null CollectorId.
 						string valCollectorId = (valCollector == null) ? MethodEditor.managerMap : valCollector.CollectorId;
 						int tribe2 = GetTribe(val.Key, valCollectorId);
-						val.Value.set_IncreaseConfig(tribe2);
+						val.Value.HopNumber = tribe2;
 					}
 					catch (Exception ex)
 					{
@@ -269,7 +269,7 @@ namespace IxdaRex
 			// key is not added again. The added event still fires for the new instance.
 			if (viewModels.TryAdd(h, viewmodel))
 			{
-				hostsByKey.TryAdd(AddinConverter.CopyResource(collectorid, h.HostID), h);
+				hostsByKey.TryAdd(AddinConverter.MakeKey(collectorid, h.HostID), h);
 			}
 			Action<AspectHelper> addedAddinViewModel = this.timeGraphChanged;
 			if (addedAddinViewModel != null)
@@ -291,8 +291,8 @@ namespace IxdaRex
 			// one yet, the scale is 10.
 			if (addinView != null && addinView.dhf.ScaleSampleTimesMS == -2 && !this.ForSummary)
 			{
-				AddinConverter maxmodel = viewModels.Values.OrderByDescending((AddinConverter model) => model.get_IncreaseConfig()).FirstOrDefault((AddinConverter model) => model.get_RebuildControl() > 0f);
-				float maxTime = (maxmodel == null) ? 0f : maxmodel.get_RebuildControl();
+				AddinConverter maxmodel = viewModels.Values.OrderByDescending((AddinConverter model) => model.HopNumber).FirstOrDefault((AddinConverter model) => model.MaxLatency > 0f);
+				float maxTime = (maxmodel == null) ? 0f : maxmodel.MaxLatency;
 				if (maxTime <= 0f)
 				{
 					maxTime = 10f;
@@ -305,10 +305,10 @@ namespace IxdaRex
 					lastMaxScale = maxTime;
 					foreach (AddinConverter model in from model in viewModels.Values
 					                                 where model != changedmodel
-					                                 orderby model.get_IncreaseConfig() descending
+					                                 orderby model.HopNumber descending
 					                                 select model)
 					{
-						model.CheckPlugin();
+						model.RaiseMaxLatencyChanged();
 					}
 				}
 				return maxTime;
@@ -319,7 +319,7 @@ namespace IxdaRex
 			{
 				return addinView.dhf.ScaleSampleTimesMS;
 			}
-			float scale = changedmodel.get_RebuildControl();
+			float scale = changedmodel.MaxLatency;
 			// Written with a negation so that NaN, as well as zero and negatives, falls back to
 			// 10.
 			if (!(scale > 0f))
@@ -351,7 +351,7 @@ namespace IxdaRex
 			{
 				foreach (KeyValuePair<IHost, AddinConverter> v in viewModels)
 				{
-					v.Value.set_IncreaseConfig(time);
+					v.Value.ViewPeriod = time;
 				}
 			}
 			finally
@@ -363,7 +363,7 @@ namespace IxdaRex
 		{
 			foreach (KeyValuePair<IHost, AddinConverter> v in viewModels)
 			{
-				v.Value.EnableFunction();
+				v.Value.RaiseViewChanged();
 			}
 		}
 		public void SetViewTime(AddinConverter changedmodel, DateTime time)
@@ -379,44 +379,44 @@ namespace IxdaRex
 				return;
 			}
 			updating = true;
-			// When dhi is not in the mode tested by get_RebuildControl, the shared timeline takes
+			// When dhi is not auto-scrolling, the shared timeline takes
 			// the requested time. When it is, each graph below keeps its own valid end time where
 			// it has one.
-			if (!addinView.dhi.get_RebuildControl())
+			if (!addinView.dhi.AutoScroll)
 			{
-				addinView.dhi.set_CopyResource(time);
+				addinView.dhi.CustomEnd = time;
 			}
-			addinView.dhi.set_IncreaseConfig(timeShift);
+			addinView.dhi.CustomPeriod = timeShift;
 			try
 			{
 				foreach (KeyValuePair<IHost, AddinConverter> item in viewModels)
 				{
-					if (addinView.dhi.get_RebuildControl())
+					if (addinView.dhi.AutoScroll)
 					{
-						if (AspectCollection.IncreaseConfig(item.Value.get_EnableFunction(), DateTime.MinValue))
+						if (AspectCollection.IncreaseConfig(item.Value.MostRecentTime, DateTime.MinValue))
 						{
-							item.Value.set_IncreaseConfig(item.Value.get_EnableFunction());
+							item.Value.ViewRightTime = item.Value.MostRecentTime;
 						}
 						else
 						{
-							item.Value.set_IncreaseConfig(time);
+							item.Value.ViewRightTime = time;
 						}
 					}
-					else if (MethodLoader.IncreaseConfig(time, item.Value.get_EnableFunction()) && AspectCollection.IncreaseConfig(item.Value.get_EnableFunction(), DateTime.MinValue))
+					else if (MethodLoader.IncreaseConfig(time, item.Value.MostRecentTime) && AspectCollection.IncreaseConfig(item.Value.MostRecentTime, DateTime.MinValue))
 					{
-						item.Value.set_IncreaseConfig(item.Value.get_EnableFunction());
+						item.Value.ViewRightTime = item.Value.MostRecentTime;
 					}
 					else
 					{
-						item.Value.set_IncreaseConfig(time);
+						item.Value.ViewRightTime = time;
 					}
 					// A zero shift is replaced by the graph's own shift. From then on the replaced
 					// value carries over to the graphs that follow in the loop and to the event.
 					if (ControlTable.IncreaseConfig(timeShift, TimeSpan.Zero))
 					{
-						timeShift = item.Value.get_IncreaseConfig();
+						timeShift = item.Value.ViewPeriod;
 					}
-					item.Value.set_IncreaseConfig(timeShift);
+					item.Value.ViewPeriod = timeShift;
 				}
 				if (viewTimeChanged != null)
 				{
@@ -434,16 +434,16 @@ namespace IxdaRex
 		/// </summary>
 		private void OnViewTimeChanged(AddinConverter changedmodel, DateTime time, TimeSpan timeShift)
 		{
-			if (AspectCollection.IncreaseConfig(changedmodel.get_EnableFunction(), DateTime.MinValue) && AspectCollection.IncreaseConfig(changedmodel.get_IncreaseConfig(), DateTime.MinValue))
+			if (AspectCollection.IncreaseConfig(changedmodel.MostRecentTime, DateTime.MinValue) && AspectCollection.IncreaseConfig(changedmodel.ViewRightTime, DateTime.MinValue))
 			{
-				addinView.dhi.set_RebuildControl(DomainResolver.IncreaseConfig(changedmodel.get_IncreaseConfig(), changedmodel.get_EnableFunction()));
+				addinView.dhi.AutoScroll = DomainResolver.IncreaseConfig(changedmodel.ViewRightTime, changedmodel.MostRecentTime);
 			}
-			sharedTimeline.set_IncreaseConfig(timeShift);
+			sharedTimeline.Interval = timeShift;
 			SetViewTime(changedmodel, time, timeShift);
 		}
 		private IHost FindHost(string collectorID, int hostID)
 		{
-			string hostKey = AddinConverter.CopyResource(collectorID, hostID);
+			string hostKey = AddinConverter.MakeKey(collectorID, hostID);
 			IHost host = null;
 			hostsByKey.TryGetValue(hostKey, out host);
 			return host;
@@ -498,11 +498,11 @@ namespace IxdaRex
 		{
 			// Matches by host id and collector id, not by IHost reference, so an equal host held
 			// as a different object is still found.
-			return viewModels.Any((KeyValuePair<IHost, AddinConverter> item) => item.Value.Host.HostID == hostid && RegistrySerializer.IncreaseConfig(item.Value.get_IncreaseConfig().CollectorId, collectorid));
+			return viewModels.Any((KeyValuePair<IHost, AddinConverter> item) => item.Value.Host.HostID == hostid && RegistrySerializer.IncreaseConfig(item.Value.Collector.CollectorId, collectorid));
 		}
 		public void RemoveHost(int hostid, string collectorid)
 		{
-			KeyValuePair<IHost, AddinConverter> h = viewModels.FirstOrDefault((KeyValuePair<IHost, AddinConverter> item) => item.Key.HostID == hostid && RegistrySerializer.IncreaseConfig(item.Value.get_IncreaseConfig().CollectorId, collectorid));
+			KeyValuePair<IHost, AddinConverter> h = viewModels.FirstOrDefault((KeyValuePair<IHost, AddinConverter> item) => item.Key.HostID == hostid && RegistrySerializer.IncreaseConfig(item.Value.Collector.CollectorId, collectorid));
 			if (h.Key != null)
 			{
 				RemoveHost(h.Key);
@@ -515,7 +515,7 @@ namespace IxdaRex
 				// The graph is released before it leaves the map. The key and collector id are
 				// read from the removed graph so that the removed event carries the same identity
 				// as the added one.
-				viewModels[host].ExtractBitmap();
+				viewModels[host].Shutdown();
 				AddinConverter viewmodel;
 				viewModels.TryRemove(host, out viewmodel);
 				IHost temp;
@@ -527,7 +527,7 @@ namespace IxdaRex
 					{
 						TimegraphAdded = false,
 						HostID = host.HostID,
-						CollectorID = viewmodel.get_IncreaseConfig().CollectorId
+						CollectorID = viewmodel.Collector.CollectorId
 					});
 				}
 			}
@@ -571,33 +571,33 @@ namespace IxdaRex
 			// In open-data mode the first sample sets the graph's start value, and the window is
 			// re-anchored when a sample falls outside the current end. Otherwise the only effect
 			// is that the end moves forward.
-			if (forOpenData && addinView.dhi.get_RebuildControl())
+			if (forOpenData && addinView.dhi.AutoScroll)
 			{
-				if (viewModel.get_IncreaseConfig() == 0)
+				if (viewModel.HopNumber == 0)
 				{
-					viewModel.set_IncreaseConfig(newEvent.HopNumber);
+					viewModel.HopNumber = newEvent.HopNumber;
 				}
 				// The scroll check is made before the window is re-anchored, so it reflects the
 				// old window.
-				bool scrollBeforeStart = viewModel.ech(ConnectionConverter.IncreaseConfig(newEvent.TraceDate, viewModel.get_IncreaseConfig() - newEvent.TraceInterval.Ticks));
-				if (DeploymentEventArgs.IncreaseConfig(newEvent.TraceDate, viewModel.get_EnableFunction()))
+				bool scrollBeforeStart = viewModel.TrimFrom(ConnectionConverter.IncreaseConfig(newEvent.TraceDate, viewModel.TicksPerPoint - newEvent.TraceInterval.Ticks));
+				if (DeploymentEventArgs.IncreaseConfig(newEvent.TraceDate, viewModel.MostRecentTime))
 				{
-					viewModel.set_IncreaseConfig(newEvent.HopNumber);
-					viewModel.set_EnableFunction(newEvent.TraceDate);
-					viewModel.set_IncreaseConfig(viewModel.get_EnableFunction());
+					viewModel.HopNumber = newEvent.HopNumber;
+					viewModel.MostRecentTime = newEvent.TraceDate;
+					viewModel.ViewRightTime = viewModel.MostRecentTime;
 					if (viewRangeStarted != null)
 					{
-						viewRangeStarted(viewModel.get_RebuildControl(), viewModel.get_IncreaseConfig());
+						viewRangeStarted(viewModel.ViewLeftTime, viewModel.ViewRightTime);
 					}
 				}
 				else if (scrollBeforeStart)
 				{
-					viewModel.BatchBuildMenuItem();
+					viewModel.RequestReload();
 				}
 			}
-			else if (MethodLoader.IncreaseConfig(newEvent.TraceDate, viewModel.get_EnableFunction()))
+			else if (MethodLoader.IncreaseConfig(newEvent.TraceDate, viewModel.MostRecentTime))
 			{
-				viewModel.set_EnableFunction(newEvent.TraceDate);
+				viewModel.MostRecentTime = newEvent.TraceDate;
 			}
 		}
 	}

@@ -26,20 +26,20 @@ namespace IxdaRex
 		private List<ComboItem> items = new List<ComboItem>();
 	
 		public event DatabaseSerializer<StreamList> IncreaseConfig {
-			add { lostFocus = (DatabaseSerializer<StreamList>)Delegate.Combine(lostFocus, value); }
-			remove { lostFocus = (DatabaseSerializer<StreamList>)Delegate.Remove(lostFocus, value); }
+			add { lostFocus = (DatabaseSerializer<StreamList>)System.Delegate.Combine(lostFocus, value); }
+			remove { lostFocus = (DatabaseSerializer<StreamList>)System.Delegate.Remove(lostFocus, value); }
 		}
 
 		public event DatabaseSerializer<StreamList> RebuildControl
 		{
-			add { gotFocus = (DatabaseSerializer<StreamList>)Delegate.Combine(gotFocus, value); }
-			remove { gotFocus = (DatabaseSerializer<StreamList>)Delegate.Remove(gotFocus, value); }
+			add { gotFocus = (DatabaseSerializer<StreamList>)System.Delegate.Combine(gotFocus, value); }
+			remove { gotFocus = (DatabaseSerializer<StreamList>)System.Delegate.Remove(gotFocus, value); }
 		}
 
 		public event DatabaseSerializer<PluginHelper> CopyResource
 		{
-			add { editingEnded = (DatabaseSerializer<PluginHelper>)Delegate.Combine(editingEnded, value); }
-			remove { editingEnded = (DatabaseSerializer<PluginHelper>)Delegate.Remove(editingEnded, value); }
+			add { editingEnded = (DatabaseSerializer<PluginHelper>)System.Delegate.Combine(editingEnded, value); }
+			remove { editingEnded = (DatabaseSerializer<PluginHelper>)System.Delegate.Remove(editingEnded, value); }
 		}
 		
 		public NSControl NativeControl {

@@ -8,11 +8,9 @@ using System.Linq;
 
 using Seldevel.ImportExport;
 using Seldevel.Model;
-using Seldevel.Utility;
 using System.Threading;
 using System.Threading.Tasks;
 using IxdaRex;
-using Seldevel.DateTimeExtension;
 
 namespace IxdaRex
 {
@@ -24,8 +22,8 @@ namespace IxdaRex
         {
         }
 
-        public PptHeader PptHeader { get; private set; }
-        public PptMetadata PptMetadata { get; set; }
+        public AssemblyStack PptHeader { get; private set; }
+        public ContextHelper PptMetadata { get; set; }
 
         public uint PptCRC { get; set; }
         public int PptHostCount { get; set; }
@@ -41,7 +39,7 @@ namespace IxdaRex
         int ReadHopCount()
         {
             int hopCount = 0;           // hopCount is number of hops in a route
-            if (PptVersion.IsBefore(PptHeader.FileVersion, 2.32m))
+            if (PptHeader.FileVersion < 2.32m)
                 hopCount = Convert.ToInt32(reader.ReadByte());
             else
                 hopCount = reader.ReadInt32();
@@ -75,7 +73,7 @@ namespace IxdaRex
                 throw new FormatException();
 
             long remaining = (long)sampleCount * 2;
-            using (MemoryStream buffer = new MemoryStream())
+            using (System.IO.MemoryStream buffer = new System.IO.MemoryStream())
             {
                 while (remaining > 0)
                 {
@@ -117,11 +115,11 @@ namespace IxdaRex
                 PptHost host = new PptHost();
 
                 host.HostID = i;
-                host.IPAddress = reader.ReadString16();
-                host.HostName = reader.ReadString16();
+                host.IPAddress = SolutionTable.IncreaseConfig(reader);
+                host.HostName = SolutionTable.IncreaseConfig(reader);
 
-                if (PptVersion.IsAtLeast(PptHeader.FileVersion, 4.00m))
-                    host.UniqueID = reader.ReadString16();
+                if (PptHeader.FileVersion >= 4.00m)
+                    host.UniqueID = SolutionTable.IncreaseConfig(reader);
 
                 host.SampleCount = reader.ReadInt32();
                 host.StartOffset = reader.ReadInt32();
@@ -144,7 +142,7 @@ namespace IxdaRex
             for (int i = 0; i < PptCommentCount; i++)
             {
                 PptComment comment = new PptComment();
-                comment.Comment = reader.ReadString16();
+                comment.Comment = SolutionTable.IncreaseConfig(reader);
                 comment.SampleNum = reader.ReadInt32();
                 comment.HostNum = reader.ReadInt32();
 
@@ -152,14 +150,14 @@ namespace IxdaRex
             }
         }
 
-        void Import(Stream stream, string targetHostDefinition)
+        void Import(System.IO.Stream stream, string targetHostDefinition)
         {
             reader = new BinaryReader(stream, Encoding.UTF8);
 
             // Read the file header
             string targetIP = null;
             string targetDescription = null;
-            PptHeader = PptHeader.Read(reader, out targetIP, out targetDescription);
+            PptHeader = AssemblyStack.IncreaseConfig(reader, out targetIP, out targetDescription);
 
             // Determine if the import stream will need to be decompressed
             if (PptHeader.IsCompressed)
@@ -175,30 +173,30 @@ namespace IxdaRex
             }
 
             // Metadata
-            if (PptVersion.IsAtLeast(PptHeader.FileVersion, 4.10m))
-                PptMetadata = PptMetadata.Read(reader);
+            if (PptHeader.FileVersion >= 4.10m)
+                PptMetadata = ContextHelper.IncreaseConfig(reader);
             else
             {
                 // Version 4.1 moved the target IP and FQDN to the metadata section and added a time zone offset
-                PptMetadata = new PptMetadata();
+                PptMetadata = new ContextHelper();
                 PptMetadata.TargetIP = targetIP;
                 PptMetadata.TargetName = targetDescription;
             }
-            if (PptVersion.IsAtLeast(PptHeader.FileVersion, 4.01m))
+            if (PptHeader.FileVersion >= 4.01m)
             {
                 // Version 4.1 stores the time zone offset in the metadata section
-                if (PptVersion.IsBefore(PptHeader.FileVersion, 4.10m))
+                if (PptHeader.FileVersion < 4.10m)
                     PptMetadata.TimeOffset = reader.ReadInt16();
             }
             else
             {
                 // Versions before 4.0.1 did not store it, so just use the current value from the OS
-                if (PptVersion.IsBefore(PptHeader.FileVersion, 4.01m))
+                if (PptHeader.FileVersion < 4.01m)
                     PptMetadata.TimeOffset = (int)Math.Round(TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes * -1.0);
             }
 
             bool hasCrcFeature = false;
-            if (PptVersion.IsAtLeast(PptHeader.FileVersion, 4.01m))
+            if (PptHeader.FileVersion >= 4.01m)
             {
                 PptCRC = reader.ReadUInt32();
                 hasCrcFeature = true;
@@ -208,7 +206,7 @@ namespace IxdaRex
             bool doTargetCheck = !string.IsNullOrEmpty(targetHostDefinition);
             if (doTargetCheck)
             {
-                uint crcCheck = Crc32.Compute((Encoding.UTF8.GetBytes(targetHostDefinition)));
+                uint crcCheck = ControlSerializer.RebuildControl((Encoding.UTF8.GetBytes(targetHostDefinition)));
                 if (!hasCrcFeature || ((PptCRC != 0) && (crcCheck != PptCRC)))
                     throw new Seldevel.ImportExport.CrcValidationFailedException(hasCrcFeature);
             }
@@ -227,19 +225,19 @@ namespace IxdaRex
             PptSampleTimes = new List<DateTime>();
 
             // Built-in times. First one may not exist prior to version 2.3.1
-            if (PptVersion.IsAtLeast(PptHeader.FileVersion, 2.31m))
+            if (PptHeader.FileVersion >= 2.31m)
             {
                 double firstTime = reader.ReadDouble();
                 if (firstTime == 0)
                     PptSampleTimes.Add(DateTime.MinValue);
                 else
-                    PptSampleTimes.Add(firstTime.ToSampleDate(PptMetadata.TimeOffset));
+                    PptSampleTimes.Add(SolutionTable.IncreaseConfig(firstTime, PptMetadata.TimeOffset));
             }
             else
                 PptSampleTimes.Add(DateTime.MinValue);
 
             for (int i = 0; i < PptTotalSampleCount; i++)
-                PptSampleTimes.Add(reader.ReadDouble().ToSampleDate(PptMetadata.TimeOffset));
+                PptSampleTimes.Add(SolutionTable.IncreaseConfig(reader.ReadDouble(), PptMetadata.TimeOffset));
 
             ReadHosts();
 
@@ -306,18 +304,18 @@ namespace IxdaRex
         /// <param name="progress">Granular progress notifications</param>
         /// <param name="targetHostDefinition">This will typically be "ip fqdn" on one line (Windows line endings). Used to partially validate the file that the trace is being imported to</param>
         /// <returns></returns>
-        public static Task DecodeFile(TraceRepository repo, Stream importStream, ProgressInfo progress, string targetHostDefinition, int maxSampleCount = -1)
+        public static Task DecodeFile(ToolboxStream repo, System.IO.Stream importStream, ProgressInfo progress, string targetHostDefinition, int maxSampleCount = -1)
         {
             return Task.Run(() => DtDecodeFile(repo, importStream, progress, targetHostDefinition, maxSampleCount));
         }
 
-        public static void DtDecodeFile(TraceRepository repo, Stream importStream, ProgressInfo progress, string targetHostDefinition, int targetMaxSampleCount = -1)
+        public static void DtDecodeFile(ToolboxStream repo, System.IO.Stream importStream, ProgressInfo progress, string targetHostDefinition, int targetMaxSampleCount = -1)
         {
             PptImportDecipher decipher = new PptImportDecipher();
             decipher.ImportInternal(repo, importStream, progress, targetHostDefinition, targetMaxSampleCount);
         }
 
-        void ImportInternal(TraceRepository repo, Stream importStream, ProgressInfo progress, string targetHostDefinition, int targetMaxSampleCount = -1)
+        void ImportInternal(ToolboxStream repo, System.IO.Stream importStream, ProgressInfo progress, string targetHostDefinition, int targetMaxSampleCount = -1)
         {
             Import(importStream, targetHostDefinition);
 
@@ -355,7 +353,7 @@ namespace IxdaRex
             if (repo.Entities == null)
                 throw new Exception(BuilderResolver.IncreaseConfig(100372));
 
-            Host targetHost = repo.TargetHost;
+            EditorScope targetHost = repo.TargetHost;
 
             // Now create and add all of the targets and their resolved names. All targets are added before any samples to avoid errors and degraded performance with this technique
             foreach (var host in PptHosts)
@@ -385,18 +383,18 @@ namespace IxdaRex
 
                 int hostId = host.HostID + 2;       // "0" is host id of unknown host and "1" is global host id
 
-                Host targetRecord = new Host(hostId, rdnsHostName, address, description);
+                EditorScope targetRecord = new EditorScope(hostId, rdnsHostName, address, description);
 
                 repo.Hosts.AddHost(targetRecord);
             }
 
             // If the target host already existed before adding these traces, we don't need to add it again
-            if ((targetHost == null) || (!targetHost.MatchesAddress(targetIPAddress)))
+            if ((targetHost == null) || (!targetHost.dyp(targetIPAddress)))
             {
-                repo.SetTargetHost(repo.Hosts.GetOrAddHost(PptMetadata.TargetName, targetIPAddress));
+                repo.RebuildControl(repo.Hosts.GetOrAddHost(PptMetadata.TargetName, targetIPAddress));
             }
             else
-                repo.SetTargetHost(targetHost);     // Target host already exists, so use it
+                repo.RebuildControl(targetHost);     // Target host already exists, so use it
 
             TimeSpan sampleSetInterval = TimeSpan.Zero;         // The amount of time between samples
 
@@ -412,16 +410,16 @@ namespace IxdaRex
                         totalSampleSetCount++;
             }
 
-            Dictionary<int, Route> uniqueRoutes = new Dictionary<int, Route>();
+            Dictionary<int, ActionInvoker> uniqueRoutes = new Dictionary<int, ActionInvoker>();
 
             for (int i = 0; i < PptRoutes.Count; i++)
             {
                 PptRoute route = PptRoutes[i];
 
                 // The sample sets of this route, by sample index
-                IndexedMap<int, SampleSet> sampleSets = new IndexedMap<int, SampleSet>();
+                MemoryToken<int, ActivityTree> sampleSets = new MemoryToken<int, ActivityTree>();
 
-                Host[] targets = new Host[route.HopCount];
+                EditorScope[] targets = new EditorScope[route.HopCount];
                 for (int t = 0; t < route.HopCount; t++)
                 {
                     int targetIndex = route.HostIndexes[t];
@@ -440,7 +438,7 @@ namespace IxdaRex
                     }
                 }
 
-                Route routeBlueprint = new Route(targets);
+                ActionInvoker routeBlueprint = new ActionInvoker(targets);
 
                 // Create all SampleSets in the route. This assumes the route hosts haven't changed
                 for (int h = 0; h < route.HostIndexes.Length; h++)
@@ -460,10 +458,10 @@ namespace IxdaRex
                             cancelToken.ThrowIfCancellationRequested();
                         }
 
-                        SampleSet set;
+                        ActivityTree set;
                         if (!sampleSets.TryGetValue(loadSamples, out set))
                         {
-                            set = new SampleSet(routeBlueprint);
+                            set = new ActivityTree(routeBlueprint);
                             set.IsComplete = true;      // Mark it as complete as soon as possible to prevent a slowdown
 
                             set.TraceDatime = CalculateSymbolOffset(loadSamples, out sampleSetInterval);
@@ -479,19 +477,19 @@ namespace IxdaRex
                         int dataPointIndex = loadSamples - host.StartOffset;
 
                         // Get the next latency from the path, if it was not lost
-                        float sample = SampleValues.NoReply;
+                        float sample = GroupLoader.bxx;
                         if ((dataPointIndex >= 0) && (host.Latencies.Count > dataPointIndex))
                         {
                             short latency = host.Latencies[dataPointIndex];
-                            sample = latency.ToMilliseconds();
+                            sample = SolutionTable.RebuildControl(latency);
                         }
 
-                        if (sample == SampleValues.TtlNoReply)
+                        if (sample == GroupLoader.captionHandle)
                             set.IsStartTrace = true;
                         else
                         {
-                            if ((sample == SampleValues.Unknown) || (sample == SampleValues.Dupe) || (sample == SampleValues.ALL))
-                                sample = SampleValues.NoReply;
+                            if (GroupLoader.EnableFunction(sample) || GroupLoader.PublishReference(sample))
+                                sample = GroupLoader.bxx;
 
                             set.HostLatencies.Add((ushort)(h + 1), sample);
                         }
@@ -502,7 +500,7 @@ namespace IxdaRex
                 
                 if (uniqueRoutes.ContainsKey(routeBlueprint.GetHashCode()))
                 {
-                    routeBlueprint = repo.Entities.Routes.AddOrGetRoute(routeBlueprint, out routeAlreadyExists);
+                    routeBlueprint = repo.Entities.Routes.GetRoute(routeBlueprint, out routeAlreadyExists);
 
                     if (!routeAlreadyExists)
                         uniqueRoutes.Add(routeBlueprint.GetHashCode(), routeBlueprint);
@@ -510,14 +508,14 @@ namespace IxdaRex
                 else
                 {
                     routeAlreadyExists = false;
-                    repo.Entities.Routes.AddRoute(routeBlueprint);
+                    repo.Entities.Routes.Add(routeBlueprint);
                     uniqueRoutes.Add(routeBlueprint.GetHashCode(), routeBlueprint);
                 }
 
                 if (routeAlreadyExists)
                 {
                     // The route already exists, so attach each sample set to it
-                    foreach (SampleSet sample in sampleSets.Values)
+                    foreach (ActivityTree sample in sampleSets.Values)
                     {
                         cancelToken.ThrowIfCancellationRequested();
 
@@ -536,12 +534,12 @@ namespace IxdaRex
                 else
                 {
                     // Bulk add
-                    repo.Entities.SampleSets.AddRange(sampleSets.Values);
+                    repo.Entities.SampleSets.PrintOptions(sampleSets.Values);
                     if (targetMaxSampleCount != -1)
                     {
                         int maxSampleSetsToBeAdded = targetMaxSampleCount;
                         if (maxSampleSetsToBeAdded < repo.Entities.SampleSets.Count)
-                            repo.Entities.SampleSets.RemoveRange(0, repo.Entities.SampleSets.Count - maxSampleSetsToBeAdded);
+                            repo.Entities.SampleSets.PrintOptions(0, repo.Entities.SampleSets.Count - maxSampleSetsToBeAdded);
                     }
                 }
             }
@@ -550,7 +548,7 @@ namespace IxdaRex
             foreach (var comment in PptComments)
             {
                 if (comment.SampleNum + 1 < PptSampleTimes.Count)
-                    repo.Entities.Comments.Add(new Comment() { Date = PptSampleTimes[comment.SampleNum + 1], Contents = comment.Comment });
+                    repo.Entities.Comments.Add(new IconList(PptSampleTimes[comment.SampleNum + 1], comment.Comment));
             }
         }
 

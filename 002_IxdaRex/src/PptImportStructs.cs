@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.IO;
 
-using Seldevel.DateTimeExtension;
-using Seldevel.Utility;
 
 
 namespace IxdaRex
@@ -18,9 +16,9 @@ namespace IxdaRex
         {
             PptHeader header = new PptHeader();
 
-            header.FileVersion = reader.ReadString16();
+            header.FileVersion = SolutionTable.IncreaseConfig(reader);
 
-            targetIPAddress = reader.ReadString16();
+            targetIPAddress = SolutionTable.IncreaseConfig(reader);
             if ((UriHostNameType.Unknown != Uri.CheckHostName(targetIPAddress)) && (targetIPAddress != BuilderResolver.IncreaseConfig(3865)))
             {
                 IPAddress outIpAddress;
@@ -30,9 +28,9 @@ namespace IxdaRex
             else
                 targetIPAddress = BuilderResolver.IncreaseConfig(3882);
 
-            targetName = reader.ReadString16();
+            targetName = SolutionTable.IncreaseConfig(reader);
 
-            header.ProgramVersion = reader.ReadString16();
+            header.ProgramVersion = SolutionTable.IncreaseConfig(reader);
 
             header.IsCompressed = reader.ReadBoolean();
 
@@ -49,8 +47,8 @@ namespace IxdaRex
         {
             PptMetadata metadata = new PptMetadata();
 
-            metadata.TargetIP = reader.ReadString16();
-            metadata.TargetName = reader.ReadString16();
+            metadata.TargetIP = SolutionTable.IncreaseConfig(reader);
+            metadata.TargetName = SolutionTable.IncreaseConfig(reader);
             metadata.TimeOffset = reader.ReadInt16();
 
             return metadata;

@@ -1,4 +1,3 @@
-using MetaUI.UX;
 using Foundation;
 using AppKit;
 using System.Net.Sockets;

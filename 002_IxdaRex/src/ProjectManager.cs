@@ -118,7 +118,7 @@ namespace IxdaRex
         /// </summary>
         public void RebuildControl(CGContext context, CGRect bounds)
         {
-            TimeSpan totalSpan = RegistryService.IncreaseConfig(dataSource.get_EnableFunction(), dataSource.get_CopyResource());
+            TimeSpan totalSpan = RegistryService.IncreaseConfig(dataSource.MostRecentTime, dataSource.OldestPossibleTime);
             // Nothing is drawn when the total span equals zero, which also keeps the divisions
             // below from dividing by zero.
             if (ControlTable.IncreaseConfig(totalSpan, TimeSpan.Zero))
@@ -128,8 +128,8 @@ namespace IxdaRex
 
             // Start and end become fractions of the total span and then x positions. For example,
             // 0.25 of a 400-wide view gives x = 100.
-            nfloat startFraction = TreeNodeEventArgs.IncreaseConfig(RegistryService.IncreaseConfig(dataSource.get_RebuildControl(), dataSource.get_CopyResource()).TotalMilliseconds / totalSpan.TotalMilliseconds);
-            nfloat endFraction = TreeNodeEventArgs.IncreaseConfig(RegistryService.IncreaseConfig(dataSource.get_IncreaseConfig(), dataSource.get_CopyResource()).TotalMilliseconds / totalSpan.TotalMilliseconds);
+            nfloat startFraction = TreeNodeEventArgs.IncreaseConfig(RegistryService.IncreaseConfig(dataSource.ViewLeftTime, dataSource.OldestPossibleTime).TotalMilliseconds / totalSpan.TotalMilliseconds);
+            nfloat endFraction = TreeNodeEventArgs.IncreaseConfig(RegistryService.IncreaseConfig(dataSource.ViewRightTime, dataSource.OldestPossibleTime).TotalMilliseconds / totalSpan.TotalMilliseconds);
             nfloat startX = AddinToken.IncreaseConfig(bounds.Width, startFraction);
             nfloat endX = AddinToken.IncreaseConfig(bounds.Width, endFraction);
             nfloat middleY = EmulatorEditor.IncreaseConfig(bounds.Height, WindowLayout.IncreaseConfig(2));
@@ -165,8 +165,8 @@ namespace IxdaRex
             float screenScale = GetNativeScreenScale();
             // One stroke is one data element wide, expressed in points.
             float lineWidth = 1f / elementsPerPoint;
-            TimeSpan timeSpan = RegistryService.IncreaseConfig(ConnectionConverter.IncreaseConfig(dataSource.get_IncreaseConfig(), dataSource.get_IncreaseConfig()), dataSource.get_IncreaseConfig());
-            float offset = (float)((double)timeSpan.Ticks / dataSource.get_IncreaseConfig()) / elementsPerPoint;
+            TimeSpan timeSpan = RegistryService.IncreaseConfig(ConnectionConverter.IncreaseConfig(dataSource.ViewRightTime, dataSource.TicksPerPoint), dataSource.ViewRightTime);
+            float offset = (float)((double)timeSpan.Ticks / dataSource.TicksPerPoint) / elementsPerPoint;
             // Snaps the offset to whole device pixels: multiply by the screen scale, floor, then
             // divide. For example, 3.7 at scale 2 gives 7.4, floored to 7, so 3.5.
             offset *= screenScale;
@@ -186,12 +186,12 @@ namespace IxdaRex
                 gridPath.MoveToPoint(new CGPoint(0f, latencyHeight));
                 gridPath.AddLineToPoint(new CGPoint(bounds.Width, ComponentProvider.IncreaseConfig(latencyHeight)));
             }
-            TimeSpan visibleSpan = dataSource.get_IncreaseConfig();
+            TimeSpan visibleSpan = dataSource.ViewPeriod;
             // Ticks per pixel ties the dash phase to time, so dashes move with the data instead of
             // staying fixed to the view.
             long ticksPerPixel = XmlFileAttribute.IncreaseConfig(EmulatorEditor.IncreaseConfig(RegistryLayout.IncreaseConfig(visibleSpan.Ticks), bounds.Width));
             nfloat dashStart = ComponentProvider.IncreaseConfig(-1f * offset);
-            TimeSpan sinceStart = RegistryService.IncreaseConfig(ConnectionConverter.IncreaseConfig(dataSource.get_IncreaseConfig(), ticksPerPixel), dataSource.get_CopyResource());
+            TimeSpan sinceStart = RegistryService.IncreaseConfig(ConnectionConverter.IncreaseConfig(dataSource.ViewRightTime, ticksPerPixel), dataSource.OldestPossibleTime);
             nfloat dashPhase = LineFactory.IncreaseConfig(dashStart, System.NMath.Floor(RegistryLayout.IncreaseConfig(sinceStart.Ticks / ticksPerPixel)));
             context.SetLineDash(dashPhase, new nfloat[]
             {

@@ -62,7 +62,7 @@ namespace IxdaRex
 		/// </summary>
 		public System.TypeCode TypeCode
 		{
-			get { return PluginTree.IncreaseConfig(typeof(T)); }
+			get { return PluginTree.TypeCodeOf(typeof(T)); }
 			set { throw new InvalidOperationException(); }
 		}
 

@@ -29,7 +29,7 @@ namespace IxdaRex
 		sealed class DirectoryEventArgs
 		{
 			internal BitmapScope Scope;
-			internal Stream Stream;
+			internal System.IO.Stream Stream;
 			internal string SessionID;
 			internal ConnectionSerializer Platform;
 			internal string OS;
@@ -61,7 +61,7 @@ namespace IxdaRex
 		/// <param name="colWidth">Col width.</param>
 		/// <param name="SortDescription">Sort description.</param>
 		public static Task SaveItemAsync(
-			BitmapScope Scope, Stream Stream, string SessionID, ConnectionSerializer Platform, string OS, string Build, 
+			BitmapScope Scope, System.IO.Stream Stream, string SessionID, ConnectionSerializer Platform, string OS, string Build, 
 			int colWidth = -1, ImageTable SortDescription = null)
 		{
 			var args = new DirectoryEventArgs
@@ -82,7 +82,7 @@ namespace IxdaRex
 		}
 
 		ProjectResolver(
-			BitmapScope Scope, Stream Stream, string SessionID, ConnectionSerializer Platform, string OS, string Build, 
+			BitmapScope Scope, System.IO.Stream Stream, string SessionID, ConnectionSerializer Platform, string OS, string Build, 
 			int colWidth = -1, ImageTable SortDescription = null)
 		{
 			// A null or empty session ID is stored as file ID 0.

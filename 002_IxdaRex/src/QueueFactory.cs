@@ -656,6 +656,54 @@ namespace IxdaRex
 
 			return model;
 		}
+
+		// The readers take the columns in the order the rows are saved: ID first, then the saved
+		// values in the order of their insert parameters.
+		private static HostMaskAlertBinding GetHostMaskAlertBindingFromReader(SQLiteDataReader reader)
+		{
+			StoreTable ipMask;
+			StoreTable.IncreaseConfig(reader.GetString(2), out ipMask);
+			return new HostMaskAlertBinding { ID = reader.GetInt32(0), AlertID = reader.GetInt32(1), IPMask = ipMask };
+		}
+
+		private static SessionHostAlertBinding GetSessionHostAlertBindingFromReader(SQLiteDataReader reader)
+		{
+			return new SessionHostAlertBinding(reader.GetInt32(0), reader.GetInt32(1), reader.GetString(2), reader.GetInt32(3));
+		}
+
+		private static AlertConfig GetAlertConfigFromReader(SQLiteDataReader reader)
+		{
+			return new AlertConfig
+			{
+				ID = reader.GetInt32(0),
+				Name = reader.GetString(1),
+				ConditionID = reader.GetInt32(2),
+				ActionIDs = reader.GetString(3).Split(new[] { BuilderResolver.IncreaseConfig(2661) }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList()
+			};
+		}
+
+		private static AlertConditionConfig GetAlertConditionConfigFromReader(SQLiteDataReader reader)
+		{
+			return new AlertConditionConfig
+			{
+				ID = reader.GetInt32(0),
+				Name = reader.GetString(1),
+				ConfigData = JObject.Parse(reader.GetString(2)),
+				ConditionType = reader.GetString(3)
+			};
+		}
+
+		private static AlertActionConfig GetAlertActionConfigFromReader(SQLiteDataReader reader)
+		{
+			return new AlertActionConfig
+			{
+				ID = reader.GetInt32(0),
+				Name = reader.GetString(1),
+				ConfigData = JObject.Parse(reader.GetString(2)),
+				ActionType = reader.GetString(3),
+				StateTrigger = ConditionStateTrigger.GetFromValue(reader.GetInt32(4))
+			};
+		}
 		#endregion
 
 		#region Log Methods
@@ -719,6 +767,23 @@ namespace IxdaRex
 						yield return GetQueueEntryFromReader(reader);
 				}
 			}
+		}
+
+		private static AlertLogEntry GetQueueEntryFromReader(SQLiteDataReader reader)
+		{
+			return new AlertLogEntry
+			{
+				ID = reader.GetInt32(0),
+				AlertID = reader.GetInt32(1),
+				AlertActionID = reader.GetInt32(2),
+				AlertActionType = reader.GetString(3),
+				AlertConditionID = reader.GetInt32(4),
+				SessionID = reader.GetString(5),
+				HostID = reader.GetInt32(6),
+				Timestamp = ConnectionConverter.RebuildControl(reader.GetInt64(7)),
+				ConditionState = (ConditionTriggeredState)reader.GetInt32(8),
+				ActionDesc = reader.GetValue(9) as string
+			};
 		}
 		#endregion
 	}

@@ -14,7 +14,7 @@ namespace IxdaRex
             private set { productInfo = value; }
         }
         public static Seldevel.Common.ProductOS OS{get{return ProductInfo.ProductOS;}}
-        public static DatabaseLoader About{get{return ProductInfo.AboutInfo;}}
+        public static FileEditor About{get{return ProductInfo.AboutInfo;}}
         [System.Diagnostics.DebuggerBrowsable( System.Diagnostics.DebuggerBrowsableState.Never )]
         private static DirectoryScope features = new DirectoryScope();
         public static DirectoryScope Features

@@ -30,7 +30,7 @@ namespace IxdaRex
 		{
 			get
 			{
-				return (DefaultValue == null ? null : (System.TypeCode?)PluginTree.IncreaseConfig(DefaultValue)) ?? typeCode;
+				return (DefaultValue == null ? null : (System.TypeCode?)PluginTree.TypeCodeOf(DefaultValue)) ?? typeCode;
 			}
 			set
 			{

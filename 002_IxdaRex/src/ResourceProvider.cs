@@ -21,22 +21,22 @@ namespace IxdaRex
             this.showSuffix = showSuffix;
 
             var titleBuilder = new FileResolver(text);
-            title = titleBuilder.IncreaseConfig(Font)
-                .IncreaseConfig(NSLineBreakMode.Clipping)
-                .dvn();
+            title = titleBuilder.Font(Font)
+                .LineBreakMode(NSLineBreakMode.Clipping)
+                .Build();
 
             // The suffix is appended to the same attributed string, so titleSize below covers the
             // title and the suffix together.
             if (this.showSuffix)
             {
                 var suffixBuilder = new FileResolver(BuilderResolver.IncreaseConfig(17253));
-                title.Append(suffixBuilder.IncreaseConfig(Font)
-                                     .IncreaseConfig(NSLineBreakMode.Clipping)
-                                     .RebuildControl()
-                                     .dvn());
+                title.Append(suffixBuilder.Font(Font)
+                                     .LineBreakMode(NSLineBreakMode.Clipping)
+                                     .Italic()
+                                     .Build());
             }
 
-            titleSize = PcitureContext.IncreaseConfig(title);
+            titleSize = PcitureContext.GetSize(title);
 
             // Both buttons start hidden at a placeholder origin; IncreaseConfig moves them once
             // the row width is known.
@@ -101,7 +101,7 @@ namespace IxdaRex
                 {
                     // Button visibility is switched inside DrawRect, so it follows the highlight
                     // state whenever the row redraws.
-                    PcitureContext.IncreaseConfig(title, TextColorHighlighted);
+                    PcitureContext.SetForegroundColor(title, TextColorHighlighted);
                     rightButton.Hidden = false;
                     leftButton.Hidden = false;
 
@@ -115,7 +115,7 @@ namespace IxdaRex
                 }
                 else
                 {
-                    PcitureContext.IncreaseConfig(title, TextColor);
+                    PcitureContext.SetForegroundColor(title, TextColor);
                     rightButton.Hidden = true;
                     leftButton.Hidden = true;
                 }

@@ -6,7 +6,6 @@ using Newtonsoft.Json.Serialization;
 using Seldevel.Alerts;
 using Seldevel.Common;
 using Seldevel.Controller;
-using Seldevel.Logging;
 using Seldevel.Model;
 using Seldevel.Persistence;
 

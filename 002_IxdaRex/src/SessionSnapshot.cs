@@ -57,9 +57,9 @@ namespace IxdaRex
 		/// <summary>
 		/// Alias and DisplayName both parse TargetDescription again on every read.
 		/// </summary>
-		public string Alias { get { return TargetDescriptionParser.Parse(TargetDescription).Alias; } }
+		public string Alias { get { return ControlService.IncreaseConfig(TargetDescription).Alias; } }
 
-		public string DisplayName { get { return TargetDescriptionParser.Parse(TargetDescription).DisplayName; } }
+		public string DisplayName { get { return ControlService.IncreaseConfig(TargetDescription).RebuildControl; } }
 
 		public Seldevel.Persistence.SessionState State { get; set; }
 

@@ -7,7 +7,7 @@ namespace IxdaRex {
 		/// Splits at the first whitespace run into program and argument string; quoted paths
 		/// containing spaces are not handled, and empty input throws.
 		/// </summary>
-		static Process Start (string commandLine) {
+		static System.Diagnostics.Process Start (string commandLine) {
 			var split = commandLine.Split (new char[] { }, 2, StringSplitOptions.RemoveEmptyEntries);
 			var fileName = split[0];
 			var arguments = split.Length > 1 ? split[1] : string.Empty;
@@ -18,7 +18,7 @@ namespace IxdaRex {
 			startInfo.RedirectStandardError = true;
 			startInfo.RedirectStandardInput = true;
 			startInfo.RedirectStandardOutput = true;
-			var process = new Process ();
+			var process = new System.Diagnostics.Process ();
 			process.StartInfo = startInfo;
 			process.Start ();
 			return process;

@@ -52,7 +52,7 @@ namespace IxdaRex
 		/// Takes the normalized start time and returns a single ActionInvoker.
 		/// </summary>
 		ActionInvoker ExitPane (ConnectionList activityLog, Hosts hosts, DateTime normalizedStartTime);
-		void ProcessTextFile (ConnectionList activityLog, DateTime start, DateTime end);
+		void ProcessTextFile (ConnectionList activityLog, Hosts hosts, DateTime start, DateTime end);
 		void ExtractBitmap (IconList progress);
 		void DisposeToolbox (int systemID);
 		void ViewMenuItem ();

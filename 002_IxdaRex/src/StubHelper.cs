@@ -98,7 +98,7 @@ namespace IxdaRex
                     var arguments = file[1];
 
 
-                    Process p = new Process();
+                    System.Diagnostics.Process p = new System.Diagnostics.Process();
                     p.StartInfo = new ProcessStartInfo()
                     {
                         FileName = fileName,

@@ -17,13 +17,13 @@ namespace IxdaRex
 			// AppKit.
 			AutoEnablesItems = false;
 			// Passing null here leaves openAction to run from this menu's handler, after
-			// MenuOpening.
+			// IncreaseConfig.
 			MenuDelegate = new IconSet(null);
 			MenuDelegate.MenuOpening += () =>
 			{
-				if (MenuOpening != null)
+				if (IncreaseConfig != null)
 				{
-					MenuOpening();
+					IncreaseConfig();
 				}
 
 				if (openAction != null)
@@ -48,7 +48,7 @@ namespace IxdaRex
 
 		public event Action<NSMenuItem> ItemHighlighted;
 
-		public event Action MenuOpening;
+		public event Action IncreaseConfig;
 
 		/// <summary>
 		/// The cast assumes Delegate was only ever set through this property or the constructor.

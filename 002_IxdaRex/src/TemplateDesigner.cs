@@ -5,7 +5,6 @@ using Foundation;
 using Newtonsoft.Json;
 using ScreenService;
 using Seldevel.Alerts;
-using Seldevel.Service;
 
 namespace IxdaRex
 {

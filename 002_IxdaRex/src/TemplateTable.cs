@@ -435,8 +435,8 @@ namespace IxdaRex
             }
         }
 
-        GroupResolver RootGroup;
-        protected GroupResolver Collectors
+        CollectorList RootGroup;
+        protected CollectorList Collectors
         {
             get
             {
@@ -453,6 +453,27 @@ namespace IxdaRex
         public ActionLoader get_EnableFunction()
         {
             return Imagevm;
+        }
+
+        /// <summary>
+        /// The defaults for new traces come from the stored server configuration. The send loops
+        /// get the thread priority setter, and the trimming loop runs on a background thread until
+        /// Dispose.
+        /// </summary>
+        public TemplateTable ( IServerTransport a, ISettingStorage b, Action c ) : base ( a, BuilderResolver.IncreaseConfig ( 1955 ), true )
+        {
+            dai = b;
+            Collectors = new CollectorList ( );
+            Paths = new List<ConfigFactory> ( );
+            progressInfos = new Dictionary<string, ProgressInfo> ( );
+            Editor = new ContextCollection ( );
+            Imagevm = new ActionLoader ( true );
+            Subsection = new SymbolSettings ( c );
+            Subsection.ThreadSafeException += EnableFunction;
+            ServerConfiguration d = dai.GetServerConfiguration ( null );
+            DefaultConfigurationID = d.ID;
+            DefaultTraceInterval = d.Engine.TraceInterval;
+            new Thread ( EnableFunction ) { IsBackground = true }.Start ( );
         }
 
         /// <summary>
@@ -480,7 +501,7 @@ namespace IxdaRex
                     // a pass do not break the enumeration.
                     foreach ( ToolboxStream collector in Collectors.Values.ToList ( ) )
                     {
-                        if ( collector.get_IncreaseConfig ( ) != CollectorStatus.Running )
+                        if ( collector.Status != CollectorStatus.Running )
                         {
                             continue;
                         }
@@ -497,24 +518,24 @@ namespace IxdaRex
                             {
                                 if ( collector.Entities.SampleSets.Count ( ) > 1000 )
                                 {
-                                    var a = collector.Entities.SampleSets.get_PrintOptions ( ) [ collector.Entities.SampleSets.Count ( ) - 1000 ];
+                                    var a = collector.Entities.SampleSets.Values [ collector.Entities.SampleSets.Count ( ) - 1000 ];
                                     // Marking the oldest kept set as a trace start lets the kept
                                     // data be read as a trace that begins there.
                                     if ( !a.IsStartTrace )
                                     {
                                         a.IsStartTrace = true;
                                     }
-                                    SController = collector.Entities.SampleSets.get_PrintOptions ( ) [ collector.Entities.SampleSets.Count ( ) - 1000 ].TraceDatime;
+                                    SController = collector.Entities.SampleSets.Values [ collector.Entities.SampleSets.Count ( ) - 1000 ].TraceDatime;
                                     // The span handed on to ProcessTextFile runs from DateTime(0)
                                     // up to a value derived from the cutoff and one second.
-                                    collector.get_IncreaseConfig ( ).ProcessTextFile ( collector.Entities, new DateTime ( 0 ), DomainQueue.IncreaseConfig ( SController, TimeSpan.FromSeconds ( 1 ) ) );
+                                    collector.Session.ProcessTextFile ( collector.Entities, collector.Hosts, new DateTime ( 0 ), DomainQueue.IncreaseConfig ( SController, TimeSpan.FromSeconds ( 1 ) ) );
                                 }
                                 else if ( collector.Entities.SampleSets.Count ( ) > 0 )
                                 {
                                     // When there are 1000 sets or fewer, the cutoff is the first
                                     // set's time, so the search below keeps everything from that
                                     // set on.
-                                    SController = collector.Entities.SampleSets.get_PrintOptions ( ) [ 0 ].TraceDatime;
+                                    SController = collector.Entities.SampleSets.Values [ 0 ].TraceDatime;
                                 }
                             }
 
@@ -566,7 +587,7 @@ namespace IxdaRex
                                 // Walks back to a set that is both stored (DbId not 0) and
                                 // complete. Only sets before it are trimmed, so unsaved or partial
                                 // data stays. The walk stops at index 0.
-                                while ( i > 0 && ( ( EffectPainter = collector.Entities.SampleSets.get_PrintOptions ( ) [ i ] ).DbId == 0 || !EffectPainter.IsComplete ) )
+                                while ( i > 0 && ( ( EffectPainter = collector.Entities.SampleSets.Values [ i ] ).DbId == 0 || !EffectPainter.IsComplete ) )
                                 {
                                     i--;
                                 }
@@ -582,9 +603,9 @@ namespace IxdaRex
                                 foreach ( var route in LineEventArgs.IncreaseConfig ( collector.Entities.Routes.Values ) )
                                 {
                                     var a = false;
-                                    foreach ( var b in collector.Entities.SampleSets.get_PrintOptions ( ) )
+                                    foreach ( var b in collector.Entities.SampleSets.Values )
                                     {
-                                        if ( route == b.get_IncreaseConfig ( ) )
+                                        if ( route == b.Route )
                                         {
                                             a = true;
                                             break;
@@ -629,15 +650,15 @@ namespace IxdaRex
         {
             if ( drawer != null )
             {
-                drawer.remove_RebuildControl ( EnableFunction );
-                drawer.remove_CopyResource ( CheckPlugin );
+                drawer.RebuildControl -= EnableFunction;
+                drawer.CopyResource -= CheckPlugin;
             }
 
             drawer = permissions;
             if ( drawer != null )
             {
-                drawer.add_RebuildControl ( EnableFunction );
-                drawer.add_CopyResource ( CheckPlugin );
+                drawer.RebuildControl += EnableFunction;
+                drawer.CopyResource += CheckPlugin;
             }
         }
 
@@ -701,17 +722,17 @@ namespace IxdaRex
         ToolboxStream EnableFunction ( string a = null, TimeSpan b = default ( TimeSpan ), string c = null )
         {
             ToolboxStream d = new ToolboxStream ( this, Subsection, Transport, c );
-            d.set_IncreaseConfig ( b > default ( TimeSpan ) ? b : DefaultTraceInterval );
+            d.TraceInterval = b > default ( TimeSpan ) ? b : DefaultTraceInterval;
             d.SetConfiguration ( a ?? DefaultConfigurationID );
 
-            d.add_StatusChanged ( EnableFunction );
-            d.add_TraceHopEvent ( IncreaseConfig );
-            d.add_IncreaseConfig ( new ComponentToken ( RebuildControl ) );
-            d.add_IncreaseConfig ( new MenuItemToken ( CopyResource ) );
-            d.add_IncreaseConfig ( new TemplateDesigner ( EnableFunction ) );
-            d.add_ConfigurationChanged ( EnableFunction );
-            d.add_TraceIntervalChanged ( EnableFunction );
-            Collectors.IncreaseConfig ( d );
+            d.StatusChanged += EnableFunction;
+            d.TraceHopEvent += IncreaseConfig;
+            d.NextTraceStarted += RebuildControl;
+            d.TraceCompleted += CopyResource;
+            d.EngineException += EnableFunction;
+            d.ConfigurationChanged += EnableFunction;
+            d.TraceIntervalChanged += EnableFunction;
+            Collectors.AddCollector ( d );
             GlyphDictionary?.Invoke ( d );
 
             return d;
@@ -779,9 +800,9 @@ namespace IxdaRex
                 TraceInterval = ( int ) a.GetTraceInterval ( ).TotalMilliseconds,
                 SquadDbId = eventset.DbId,
                 SessionID = a.SessionID,
-                RunningState = a.get_IncreaseConfig ( ) == CollectorStatus.Running ? ( int ) SquadSessionRunningState.IsRunning : ( int ) SquadSessionRunningState.IsNotRunning
+                RunningState = a.Status == CollectorStatus.Running ? ( int ) SquadSessionRunningState.IsRunning : ( int ) SquadSessionRunningState.IsNotRunning
             };
-            drawer.get_SquadStorage ( ).CheckPlugin ( b );
+            drawer.SquadStorage.CheckPlugin ( b );
         }
 
         public ICollector GetCollectorByID ( string collectorID )
@@ -814,22 +835,22 @@ namespace IxdaRex
                 DeleteSession(newSessionID);
             }
             ToolboxStream stream = EnableFunction ( configID, traceInterval, newSessionID );
-            stream.get_IncreaseConfig ( ).set_OriginalTarget ( targetDescription );
+            stream.Session.OriginalTarget = targetDescription;
             SolutionList _coll = null;
             if ( IsPersistenceInitialized ( ) )
             {
                 _coll = drawer.BatchBuildMenuItem ( stream.IncreaseConfig ( ), targetDescription );
-                _coll.set_OriginalTarget ( targetDescription );
+                _coll.OriginalTarget = targetDescription;
                 // New sessions start in AdHoc mode only when the server settings ask for it.
                 // Otherwise the default mode is used.
                 SessionPersistenceMode _persitMode = dai.GetServerSettings ( ).AdHocSettings.StartNewSessionsAdHocMode ? SessionPersistenceMode.AdHoc : default ( SessionPersistenceMode );
                 _coll.SortWindow ( _persitMode );
-                stream.AggregateRequests = drawer.get_AggregateSampleRequests ( );
+                stream.AggregateRequests = drawer.AggregateSampleRequests;
             }
 
             // When persistence is not set up, the collector is given null here and runs without
             // storage.
-            stream.set_IncreaseConfig ( _coll );
+            stream.Session = _coll;
 
             stream.IncreaseConfig(targetDescription, targetIP, targetHostname);
             EnableFunction(stream);
@@ -874,7 +895,7 @@ namespace IxdaRex
                 if ( _storedSummary != null )
                 {
                     var stream = EnableFunction ( null, TimeSpan.Zero, null );
-                    stream.AggregateRequests = drawer.get_AggregateSampleRequests ( );
+                    stream.AggregateRequests = drawer.AggregateSampleRequests;
 
                     stream.RebuildControl ( _storedSummary );
                     if ( b )
@@ -882,7 +903,7 @@ namespace IxdaRex
                         EnableFunction ( stream );
                     }
 
-                    var _cachedHostStats = drawer.get_AggregateSampleRequests ( ).CopyResource ( stream.get_IncreaseConfig ( ).get_DbID ( ) );
+                    var _cachedHostStats = drawer.AggregateSampleRequests.CopyResource ( stream.Session.DbID );
                     if ( _cachedHostStats != null )
                     {
                         stream.IncreaseConfig ( _cachedHostStats );
@@ -915,7 +936,7 @@ namespace IxdaRex
                 {
                     if ( openSession != null )
                     {
-                        drawer.get_SquadStorage ( ).DeployCommand ( openSession.SessionID, eventset.DbId );
+                        drawer.SquadStorage.DeployCommand ( openSession.SessionID, eventset.DbId );
                     }
                 }
             }
@@ -930,15 +951,14 @@ namespace IxdaRex
 
         public async Task<byte[]> SavePP2(string collectorID, string machineInfo, PartitionSettings platform, string os, string build, int numOfSamples, ILicense license)
         {
-            using (var fileStream = new MemoryStream ( ))
+            using (var fileStream = new System.IO.MemoryStream ( ))
             {
                 var collector = CheckPlugin ( collectorID );
 
                 try
                 {
-                    // A numOfSamples of 1 or less is passed on as a separate true flag. When no
-                    // licence is given, the collector's own licence is used.
-                    await FieldPane.EnableFunction ( platform, os, build, null, PP2DataRetrieverMode.Category4Data, collector.Entities, collector.Hosts, collector.btu, collector.get_IncreaseConfig ( ).ToString ( ), license ?? collector.License, machineInfo, numOfSamples, fileStream, numOfSamples <= 1 );
+                    // numOfSamples counts the newest traces to write; -1 writes them all.
+                    await NetworkTree.IncreaseConfig ( collector, fileStream, machineInfo, platform, os, build, numOfSamples );
                     return fileStream.ToArray ( );
                 }
                 catch ( Exception )
@@ -950,7 +970,7 @@ namespace IxdaRex
             }
         }
 
-        public void SaveCsv(string collectorID, Stream csvDataStream, bool wideFormat = false, string dateFormat = "u", FunctionHelper focusRange = null)
+        public void SaveCsv(string collectorID, System.IO.Stream csvDataStream, bool wideFormat = false, string dateFormat = "u", FunctionHelper focusRange = null)
         {
             var collector = CheckPlugin(collectorID);
 
@@ -982,7 +1002,7 @@ namespace IxdaRex
         public async Task<string> LoadPP2(byte[] fileBytes, string machineInfo, string loaderID, int numOfSamples, bool importToDB, string newSessionID, string targetDescription)
         {
             string resultLog;
-            using ( var fileStream = new MemoryStream ( fileBytes ) )
+            using ( var fileStream = new System.IO.MemoryStream ( fileBytes ) )
             {
                 ProgressInfo info = ead(loaderID);
                 ToolboxStream collector = null;
@@ -994,12 +1014,12 @@ namespace IxdaRex
                
                 Action syncDetectorChange = () =>
                 {
-                    collector.get_IncreaseConfig ( ).LoadToolbox(collector.Entities, collector.Hosts, info);
+                    collector.Session.LoadToolbox(collector.Entities, collector.Hosts, info);
                 };
 
                 Action syncRendererChange = () =>
                 {
-                    collector.RebuildControl(info);
+                    collector.IncreaseConfig(info);
                 };
 
                 if (importToDB)
@@ -1011,27 +1031,25 @@ namespace IxdaRex
                         newSessionID = Guid.NewGuid ( ).ToString ( );
                     }
 
-                    collector = await Task.Run ( ( ) => EnableFunction ( newSessionID, true ) );
-                    // EntityUpdateInfo is saved here and restored only after the background task
-                    // ends.
-                    var restoreSetting = collector.EntityUpdateInfo;
+                    collector = await Task.Run ( ( ) => EnableFunction ( null, TimeSpan.Zero, newSessionID ) );
+                    collector.Session = drawer.BatchBuildMenuItem ( collector.IncreaseConfig ( ), targetDescription );
+                    collector.AggregateRequests = drawer.AggregateSampleRequests;
                     try
                     {
                         Task importTask = Task.Run ( asyncSchedEntitiesAndPacketLoad );
                         syncDetectorChange();
 
-                        FieldPane.EnableFunction ( machineInfo, fileStream, collector.Entities, collector.Hosts, info, numOfSamples );
-                        collector.SetConfiguration(collector.ConfigurationID, true);
+                        PptImportDecipher.DtDecodeFile ( collector, fileStream, info, machineInfo, numOfSamples );
+                        collector.SetConfiguration(collector.ConfigurationID);
 
                         await importTask;
-                        collector.EntityUpdateInfo = restoreSetting;
                         syncRendererChange();
                     }
                     finally
                     {
-                        drawer.get_AggregateSampleRequests ( ).ClearCachedToolbox ( collector.get_IncreaseConfig ( ).get_DbID ( ) );
+                        drawer.AggregateSampleRequests.IncreaseConfig ( collector.Session.DbID );
 
-                        var cachedTraceInfo = drawer.get_AggregateSampleRequests ( ).CopyResource ( collector.get_IncreaseConfig ( ).get_DbID ( ) );
+                        var cachedTraceInfo = drawer.AggregateSampleRequests.CopyResource ( collector.Session.DbID );
                         if ( cachedTraceInfo != null )
                         {
                             collector.IncreaseConfig ( cachedTraceInfo );
@@ -1046,19 +1064,20 @@ namespace IxdaRex
                 {
                     int numSamplesLoaded = 0;
 
-                    collector = await Task.Run ( ( ) => EnableFunction ( newSessionID, true ) );
+                    collector = await Task.Run ( ( ) => EnableFunction ( null, TimeSpan.Zero, newSessionID ) );
                     Task importTask = Task.Factory.StartNew(asyncSchedEntitiesAndPacketLoad);
                     syncDetectorChange();
                     try
                     {
-                        numSamplesLoaded = FieldPane.EnableFunction(machineInfo, fileStream, collector.Entities, collector.Hosts, info, numOfSamples);
+                        PptImportDecipher.DtDecodeFile(collector, fileStream, info, machineInfo, numOfSamples);
+                        numSamplesLoaded = collector.Entities.SampleSets.Count;
                         syncRendererChange();
-                        collector.SetConfiguration(collector.ConfigurationID, true);
+                        collector.SetConfiguration(collector.ConfigurationID);
                     }
                     finally
                     {
-                        drawer.get_AggregateSampleRequests().ClearCachedToolbox(collector.get_IncreaseConfig().get_DbID());
-                        var cachedTraceInfo = drawer.get_AggregateSampleRequests().CopyResource(collector.get_IncreaseConfig().get_DbID());
+                        drawer.AggregateSampleRequests.IncreaseConfig(collector.Session.DbID);
+                        var cachedTraceInfo = drawer.AggregateSampleRequests.CopyResource(collector.Session.DbID);
                         if (cachedTraceInfo != null)
                         {
                             collector.IncreaseConfig(cachedTraceInfo);
@@ -1137,6 +1156,24 @@ namespace IxdaRex
         }
 
         /// <summary>
+        /// The slim list leaves out sessions without samples. A session open in a collector is
+        /// marked active while it runs and paused otherwise.
+        /// </summary>
+        ISessionSnapshot[] EnableFunction ( bool a )
+        {
+            ISessionSnapshot[] b = a ? drawer.DeployCommand ( ) : drawer.PublishReference ( );
+            foreach ( var c in b )
+            {
+                var d = Collectors.Values.FirstOrDefault ( x => x.SessionID == c.SessionID );
+                if ( d != null )
+                {
+                    c.State = d.IsRunning ? SessionState.Active : SessionState.Pause;
+                }
+            }
+            return b;
+        }
+
+        /// <summary>
         /// Throws when persistence is not set up.
         /// </summary>
         public void IncremementAdHocLoadCycles(int deleteThreshold)
@@ -1159,7 +1196,7 @@ namespace IxdaRex
             foreach(var pair in Collectors)
             {
                 var collector = pair.Value;
-                switch(collector.get_IncreaseConfig())
+                switch(collector.Status)
                 {
                     case CollectorStatus.Uninitialized:
                         continue;
@@ -1177,7 +1214,7 @@ namespace IxdaRex
             {
                 if (collector != null)
                 {
-                    switch (collector.get_IncreaseConfig())
+                    switch (collector.Status)
                     {
                         case CollectorStatus.Running:
                             collector.Pause();
@@ -1189,7 +1226,7 @@ namespace IxdaRex
 
         public string[] GetRunningCollectorsIDs()
         {
-            return Collectors.Values.Where(c => c.get_IncreaseConfig() != CollectorStatus.Uninitialized).Select(c => c.CollectorId).ToArray();
+            return Collectors.Values.Where(c => c.Status != CollectorStatus.Uninitialized).Select(c => c.CollectorId).ToArray();
         }
         /// <summary>
         /// An open collector for the session is closed before the stored session is deleted.
@@ -1290,7 +1327,7 @@ namespace IxdaRex
                 Digit.Dispose();
                 Paths.Remove(Digit);
             }
-            drawer.get_SquadStorage().LoadToolbox(Digit.DbId);
+            drawer.SquadStorage.LoadToolbox(Digit.DbId);
             if (propagationTable != null)
             {
                 propagationTable();
@@ -1327,7 +1364,7 @@ namespace IxdaRex
                 SquadDbId = eventset.DbId
             };
 
-            drawer.get_SquadStorage().CloseTextFile ( newSummary );
+            drawer.SquadStorage.CloseTextFile ( newSummary );
 
             ConfigFactory summaryEntity = new ConfigFactory(this, false, Transport, description, newSummary.Guid.ToString());
             summaryEntity.DbId = newSummary.DbId;
@@ -1336,8 +1373,8 @@ namespace IxdaRex
                 Paths.Add(summaryEntity);
             }
 
-            summaryEntity.add_SummaryChanged(EnableFunction);
-            summaryEntity.add_SummaryRenamed(PublishReference);
+            summaryEntity.SummaryChanged += EnableFunction;
+            summaryEntity.SummaryRenamed += PublishReference;
 
             if (propagationTable != null)
             {
@@ -1375,7 +1412,7 @@ namespace IxdaRex
                     IsAllTargets = summaryEntity.IsAllTargets
                 };
 
-            drawer.get_SquadStorage().CloseTextFile(_dto);
+            drawer.SquadStorage.CloseTextFile(_dto);
         }
         /// <summary>
         /// HostAdded stores a summary entry, reusing an existing entry's DbId when there is one;
@@ -1404,7 +1441,7 @@ namespace IxdaRex
                         DbId = summaryInfo.CopyResource(a.CollectorID, a.HostID)?.DbId ?? 0
                     };
 
-                    drawer.get_SquadStorage().ExtractBitmap(sse);
+                    drawer.SquadStorage.ExtractBitmap(sse);
                 }
             }
             else if (a.ChangeType == SummaryChangeType.HostRemoved)
@@ -1423,7 +1460,7 @@ namespace IxdaRex
                     if (!string.IsNullOrEmpty(collectorSessionID))
                     {
                         int summaryHostID = a.HostID;
-                        drawer.get_SquadStorage().DisposeToolbox(summaryDbId, collectorSessionID, summaryHostID);
+                        drawer.SquadStorage.DisposeToolbox(summaryDbId, collectorSessionID, summaryHostID);
                     }
                 }
             }
@@ -1447,7 +1484,7 @@ namespace IxdaRex
             }
             foreach (var Digit in Paths.ToList())
             {
-                drawer.get_SquadStorage().LoadToolbox(Digit.DbId);
+                drawer.SquadStorage.LoadToolbox(Digit.DbId);
                 Paths.Remove(Digit);
             }
             if (propagationTable != null)
@@ -1529,12 +1566,12 @@ namespace IxdaRex
         void CheckPlugin(ToolboxStream a)
         {
             a.Close();
-            a.remove_StatusChanged(EnableFunction);
-            a.remove_TraceHopEvent(IncreaseConfig);
-            a.remove_IncreaseConfig(new ComponentToken(RebuildControl));
-            a.remove_IncreaseConfig(new MenuItemToken(CopyResource));
-            a.remove_IncreaseConfig(new TemplateDesigner(EnableFunction));
-            a.remove_ConfigurationChanged(EnableFunction);
+            a.StatusChanged -= EnableFunction;
+            a.TraceHopEvent -= IncreaseConfig;
+            a.NextTraceStarted -= RebuildControl;
+            a.TraceCompleted -= CopyResource;
+            a.EngineException -= EnableFunction;
+            a.ConfigurationChanged -= EnableFunction;
         }
 
         /// <summary>
@@ -1566,7 +1603,7 @@ namespace IxdaRex
             }
 
             // The squad that is open now is marked as running in the returned list.
-            ISquad[] response = drawer.get_SquadStorage ( ).IncreaseConfig ( );
+            ISquad[] response = drawer.SquadStorage.IncreaseConfig ( );
             var currentSquad = response.FirstOrDefault(s => s.Guid == eventset?.Guid);
             if (currentSquad != null)
             {
@@ -1625,8 +1662,8 @@ namespace IxdaRex
             {
                 foreach (var summary in Paths)
                 {
-                    summary.remove_SummaryRenamed(PublishReference);
-                    summary.remove_SummaryChanged(EnableFunction);
+                    summary.SummaryRenamed -= PublishReference;
+                    summary.SummaryChanged -= EnableFunction;
                     summary.Dispose();
                 }
                 Paths.Clear();
@@ -1650,16 +1687,16 @@ namespace IxdaRex
         public void RenameSquad(string description)
         {
             eventset.Description = description;
-            drawer.get_SquadStorage().CopyResource(eventset);
+            drawer.SquadStorage.CopyResource(eventset);
         }
 
         public void RenameOtherSquad(string squadGuid, string description)
         {
-            var squadToRename = drawer.get_SquadStorage().PublishReference(squadGuid);
+            var squadToRename = drawer.SquadStorage.PublishReference(squadGuid);
             if (squadToRename != null)
             {
                 squadToRename.Description = description;
-                drawer.get_SquadStorage().CopyResource(squadToRename);
+                drawer.SquadStorage.CopyResource(squadToRename);
             }
         }
 
@@ -1685,7 +1722,7 @@ namespace IxdaRex
                 Guid = Guid.NewGuid(),
                 IsNewlyCreated = true
             };
-            drawer.get_SquadStorage().CopyResource(newSquad);
+            drawer.SquadStorage.CopyResource(newSquad);
 
             Seldevel.Persistence.SquadSummary
                 all = new Seldevel.Persistence.SquadSummary
@@ -1696,7 +1733,7 @@ namespace IxdaRex
                     IsAllTargets = true
                 };
 
-            drawer.get_SquadStorage().CloseTextFile(all);
+            drawer.SquadStorage.CloseTextFile(all);
 
             OpenSquadResult operationResult = eag(newSquad.Guid.ToString(), true);
             if (SNodeParams != null)
@@ -1811,6 +1848,89 @@ namespace IxdaRex
             }
         }
 
+        /// <summary>
+        /// Closes the running squad and opens the stored one: its summaries first, then its
+        /// sessions, each in a collector with its stored configuration and interval, started again
+        /// when it was running, and then the summary hosts. b marks a squad that was just created.
+        /// </summary>
+        OpenSquadResult eag ( string a, bool b )
+        {
+            if ( eventset != null && string.Equals ( eventset.Guid.ToString ( ), a ) )
+            {
+                return new OpenSquadResult { Status = OpenSquadResultStatus.AlreadyOpen };
+            }
+
+            ISquad squad = drawer.SquadStorage.PublishReference ( a );
+            if ( squad == null )
+            {
+                return new OpenSquadResult { Status = OpenSquadResultStatus.SquadNotFound };
+            }
+
+            DeployCommand ( );
+            squad.IsNewlyCreated = b;
+            squad.IsCurrentlyRunning = true;
+            eventset = squad;
+            czr = new Semaphore ( 0, int.MaxValue );
+
+            ISquadSummary[] summaries = drawer.SquadStorage.BatchBuildMenuItem ( squad.DbId );
+            var opened = new List<KeyValuePair<ConfigFactory, ISquadSummary>> ( );
+            foreach ( var stored in summaries )
+            {
+                var summary = new ConfigFactory ( this, stored.IsAllTargets, Transport, stored.Description, stored.Guid.ToString ( ) );
+                summary.DbId = stored.DbId;
+                if ( stored.IsAllTargets )
+                {
+                    subDock = summary;
+                }
+                else
+                {
+                    lock ( Paths )
+                    {
+                        Paths.Add ( summary );
+                    }
+                }
+                opened.Add ( new KeyValuePair<ConfigFactory, ISquadSummary> ( summary, stored ) );
+            }
+
+            foreach ( ISquadSession stored in drawer.SquadStorage.EnableFunction ( squad.DbId ) )
+            {
+                ToolboxStream collector = EnableFunction ( stored.SessionID, true );
+                if ( collector == null )
+                {
+                    continue;
+                }
+                if ( GetConfiguration ( stored.ConfigID ) != null )
+                {
+                    collector.SetConfiguration ( stored.ConfigID );
+                }
+                collector.SetTraceInterval ( TimeSpan.FromMilliseconds ( stored.TraceInterval ) );
+                if ( stored.RunningState == ( int ) SquadSessionRunningState.IsRunning && collector.dxl ( ) )
+                {
+                    collector.Start ( );
+                }
+            }
+
+            foreach ( var pair in opened )
+            {
+                foreach ( ISquadSummaryEntry entry in pair.Value.Entries ?? new List<ISquadSummaryEntry> ( ) )
+                {
+                    ToolboxStream collector = Collectors.Values.FirstOrDefault ( x => x.SessionID == entry.SessionID );
+                    if ( collector != null )
+                    {
+                        pair.Key.CopyResource ( collector, collector.GetHost ( entry.HostID ), entry.DbId );
+                    }
+                }
+                if ( !pair.Key.IsAllTargets )
+                {
+                    pair.Key.SummaryChanged += EnableFunction;
+                    pair.Key.SummaryRenamed += PublishReference;
+                }
+            }
+
+            AttributeService?.Invoke ( squad );
+            return new OpenSquadResult { Status = OpenSquadResultStatus.Success };
+        }
+
         public OpenSquadResult OpenSquad(string squadGuid)
         {
             return eag(squadGuid, false);
@@ -1818,8 +1938,8 @@ namespace IxdaRex
 
         public void DeleteSquad(string squadGuid)
         {
-            var squad = drawer.get_SquadStorage().PublishReference(squadGuid);
-            drawer.get_SquadStorage().RebuildControl(squad.DbId);
+            var squad = drawer.SquadStorage.PublishReference(squadGuid);
+            drawer.SquadStorage.RebuildControl(squad.DbId);
             if (SNodeParams != null)
             {
                 SNodeParams();
@@ -1838,7 +1958,7 @@ namespace IxdaRex
         public ICollectorSessionData[] GetCollectorSessionData()
         {
             return (from c in Collectors.Values
-                    where c.get_IncreaseConfig() != CollectorStatus.Uninitialized
+                    where c.Status != CollectorStatus.Uninitialized
                     select new CollectorSessionData
                     {
                         CollectorID = c.CollectorId,

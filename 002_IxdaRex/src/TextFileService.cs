@@ -100,7 +100,7 @@ namespace IxdaRex
             _cancellationToken = _cancellationTokenSource.Token;
             // The process id truncated to 16 bits becomes the ICMP identifier; replies with any
             // other identifier are dropped, which filters out echo traffic from other processes.
-            _categoryInstance = (ushort)Process.GetCurrentProcess().Id;
+            _categoryInstance = (ushort)System.Diagnostics.Process.GetCurrentProcess().Id;
 
             // This buffer is built at start but is never sent by the code shown; each send builds
             // its own packet.

@@ -7,7 +7,6 @@ using Remoting;
 using ScreenService;
 using Seldevel.Alerts;
 using Seldevel.Model;
-using Seldevel.Logging;
 
 namespace IxdaRex
 {

@@ -40,12 +40,12 @@ namespace IxdaRex
             TraceGraphViewModel = new ActivatorProvider(this, colDefs);
             TraceGraphViewModel.GetTargetHost = GetTargetHost;
             TraceGraphViewModel.HostHasTimegraph = HostHasTimegraph;
-            TraceGraphViewModel.IncreaseConfig += new Action<Exception>(OnTraceGraphViewModelError);
+            TraceGraphViewModel.UpdateFailed += new Action<Exception>(OnTraceGraphViewModelError);
             TgvmCollection = new PluginStack(dhj, this, false, this.licenseService.GetCurrent().EffectiveMode);
-            TgvmCollection.IncreaseConfig += new TemplateDesigner(OnTgvmCollectionError);
-            TgvmCollection.IncreaseConfig += new Action<AspectHelper>(OnTgvmCollectionChanged);
-            TgvmCollection.dol = new PluginStack.DockingPaneScope(GetHostGraphIndex);
-            dhi.CheckPlugin += new Action(OnDisplaySettingsChanged);
+            TgvmCollection.UserError += new TemplateDesigner(OnTgvmCollectionError);
+            TgvmCollection.TimeGraphChanged += new Action<AspectHelper>(OnTgvmCollectionChanged);
+            TgvmCollection.GetTribe = new PluginStack.TribeProvider(GetHostGraphIndex);
+            dhi.FocusChanged += new Action(OnDisplaySettingsChanged);
             configurationId = dhj.GetDefaultConfigID();
             traceInterval = dhj.GetDefaultTraceInterval();
         }
@@ -73,11 +73,11 @@ namespace IxdaRex
                 if (isVisible)
                 {
                     if (savedRebuildControl)
-                        dhi.RebuildControl = true;
+                        dhi.AutoScroll = true;
                 }
                 else
                 {
-                    savedRebuildControl = dhi.RebuildControl;
+                    savedRebuildControl = dhi.AutoScroll;
                 }
                 IsVisibleChanged?.Invoke(isVisible);
             }
@@ -160,16 +160,16 @@ namespace IxdaRex
 
         private void OnTgvmCollectionChanged(AspectHelper args)
         {
-            TraceGraphViewModel.CopyResource();
-            if (!TgvmCollection.IncreaseConfig)
+            TraceGraphViewModel.RefreshTimegraphs();
+            if (!TgvmCollection.HasViewModels)
             {
-                if (dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.captionHandle)
+                if (dhi.Mode == AddinFactory.RangeMode.Fixed)
                 {
-                    dhi.IncreaseConfig = AddinFactory.ActivityEventArgs.timerPosition;
+                    dhi.Mode = AddinFactory.RangeMode.Live;
                 }
-                else if (dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.disabled)
+                else if (dhi.Mode == AddinFactory.RangeMode.AllData)
                 {
-                    dhi.RebuildControl = true;
+                    dhi.AutoScroll = true;
                 }
             }
         }
@@ -178,19 +178,19 @@ namespace IxdaRex
         {
             // Refreshes the graph for the first two display settings in every case, and for the
             // last two only when a rebuild is not pending during a running trace.
-            if (dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.categoryInstance
-                || dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.captionHandle
-                || (dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.disabled
-                    || dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.timerPosition)
-                   && !(dhi.RebuildControl && IsRunning))
+            if (dhi.Mode == AddinFactory.RangeMode.Custom
+                || dhi.Mode == AddinFactory.RangeMode.Fixed
+                || (dhi.Mode == AddinFactory.RangeMode.AllData
+                    || dhi.Mode == AddinFactory.RangeMode.Live)
+                   && !(dhi.AutoScroll && IsRunning))
             {
-                TraceGraphViewModel.IncreaseConfig(dhi.CheckPlugin);
+                TraceGraphViewModel.QueueFullUpdate(dhi.FocusEnd);
             }
         }
 
         protected void OnHostNameChanged(IHostNameResolutionArgs args)
         {
-            TraceGraphViewModel.RebuildControl(args.HostID, args.AliasName, args.HostName);
+            TraceGraphViewModel.SetHostText(args.HostID, args.AliasName, args.HostName);
 
             HostNameChanged?.Invoke(args);
 
@@ -209,30 +209,30 @@ namespace IxdaRex
         {
             // The collection receives every hop event, with visibility passed along, before the
             // display check, so it stays current even while the graph itself is not updated.
-            TgvmCollection.IncreaseConfig(args, IsVisible);
+            TgvmCollection.AddTraceEvent(args, IsVisible);
 
             // The display value is updated on the UI thread with a wait of at most 500 ms; a
             // timeout or a cancellation is swallowed, so a busy UI skips this update rather than
             // blocking or failing the collector's event delivery.
-            if (Activator.IncreaseConfig(dhi.IncreaseConfig, args.TraceDate))
+            if (Activator.IncreaseConfig(dhi.LatestSampleTime, args.TraceDate))
             {
                 try
                 {
-                    UIThreadRunner.Invoke(() => { dhi.IncreaseConfig = args.TraceDate; }, TimeSpan.FromMilliseconds(500));
+                    UIThreadRunner.Invoke(() => { dhi.LatestSampleTime = args.TraceDate; }, TimeSpan.FromMilliseconds(500));
                 }
                 catch (OperationCanceledException) { }
                 catch (TimeoutException) { }
             }
 
-            if (dhi.IncreaseConfig)
+            if (dhi.IsFollowingLatest)
             {
-                TraceGraphViewModel.IncreaseConfig(args.HostID, args.TraceDate, args.RouteHosts);
+                TraceGraphViewModel.QueueHostUpdate(args.HostID, args.TraceDate, args.RouteHosts);
             }
         }
 
         public int GetHostGraphIndex(IHost host)
         {
-            return TraceGraphViewModel.IncreaseConfig(host);
+            return TraceGraphViewModel.GetHop(host);
         }
 
         public bool IsTargetHost(IHost host)
@@ -247,7 +247,7 @@ namespace IxdaRex
 
         public void CreateTargetHostTimegraph()
         {
-            AddinConverter timegraph = TgvmCollection.RebuildControl(TargetHost, CollectorId);
+            AddinConverter timegraph = TgvmCollection.GetOrCreateViewModel(TargetHost, CollectorId);
         }
 
         public void AttachCollector(ICollector newCollector)
@@ -268,9 +268,9 @@ namespace IxdaRex
                 // Sessions that need aggregation over all their data are switched to a five-minute
                 // window and have a rebuild requested before the collector's data range and events
                 // are wired up.
-                dhi.IncreaseConfig = AddinFactory.ActivityEventArgs.managerMap;
-                dhi.IncreaseConfig = TimeSpan.FromMinutes(5);
-                dhi.RebuildControl = true;
+                dhi.Mode = AddinFactory.RangeMode.AllData;
+                dhi.CustomPeriod = TimeSpan.FromMinutes(5);
+                dhi.AutoScroll = true;
             }
 
             // A persistence mode chosen while no collector was attached is applied here once and
@@ -284,8 +284,8 @@ namespace IxdaRex
             // The shown range is taken from the collector's stored data before the event handlers
             // are attached, so hop events that arrive afterwards compare against this range.
             IDateTimeRange range = newCollector.GetDataTemporals();
-            dhi.RebuildControl = range.Start;
-            dhi.IncreaseConfig = range.End;
+            dhi.FirstSampleTime = range.Start;
+            dhi.LatestSampleTime = range.End;
 
             // Every handler attached here is removed again in DetachCollector; a handler added
             // here without a matching removal there keeps this object reachable from the
@@ -301,13 +301,13 @@ namespace IxdaRex
 
             SessionPersistenceModeChanged?.Invoke(newCollector.GetPersistenceMode());
 
-            TraceGraphViewModel.IncreaseConfig(collector);
+            TraceGraphViewModel.SetCollector(collector);
             CollectorAttached?.Invoke();
         }
 
         private void OnHostHasAlertChanged(IHostHasAlertChangedArgs args)
         {
-            TraceGraphViewModel.IncreaseConfig(args.HostID, args.HasAlert);
+            TraceGraphViewModel.SetHostOption(args.HostID, args.HasAlert);
         }
 
         private void OnConfigurationChanged(IConfigurationChangedArgs args)
@@ -382,7 +382,7 @@ namespace IxdaRex
 
         public AddinConverter CreateTimegraph(IHost host)
         {
-            return TgvmCollection.RebuildControl(host, CollectorId);
+            return TgvmCollection.GetOrCreateViewModel(host, CollectorId);
         }
 
         /// <summary>
@@ -391,8 +391,8 @@ namespace IxdaRex
         /// </summary>
         public float GetTargetHostAverageLatency(out TimeSpan period)
         {
-            period = dhi.IncreaseConfig;
-            return collector.GetTargetHostAverageLatency(dhi.EnableFunction, dhi.CopyResource);
+            period = dhi.CustomPeriod;
+            return collector.GetTargetHostAverageLatency(dhi.CustomStart, dhi.CustomEnd);
         }
 
         public IRouteHostStats GetTraceStats(int[] hostIds, DateTime start, DateTime end)
@@ -428,7 +428,7 @@ namespace IxdaRex
 
         private void RefreshTgvmCollection()
         {
-            TgvmCollection.IncreaseConfig();
+            TgvmCollection.CloseTextFiles();
         }
 
         public IHost GetHost(int hostId)
@@ -446,8 +446,8 @@ namespace IxdaRex
         /// </summary>
         public void DetachCollector(bool close)
         {
-            TraceGraphViewModel.RebuildControl();
-            TgvmCollection.CopyResource();
+            TraceGraphViewModel.Stop();
+            TgvmCollection.ClearAll();
 
             if (HasCollector)
             {
@@ -476,9 +476,9 @@ namespace IxdaRex
         {
             base.Dispose();
 
-            TraceGraphViewModel.CheckPlugin();
-            TgvmCollection.IncreaseConfig -= new TemplateDesigner(DeployCommand);
-            TgvmCollection.RebuildControl();
+            TraceGraphViewModel.Shutdown();
+            TgvmCollection.UserError -= new TemplateDesigner(DeployCommand);
+            TgvmCollection.Reset();
         }
 
         public IDateTimeRange GetDataTemporals()
@@ -517,7 +517,7 @@ namespace IxdaRex
 
         private bool HostHasTimegraph(IHost host)
         {
-            return TgvmCollection.ecr(host);
+            return TgvmCollection.ContainsHost(host);
         }
         private void OnTraceGraphViewModelError(Exception error)
         {

@@ -29,7 +29,7 @@ namespace IxdaRex
         /// entries are joined with commas. The projectId value is used as the sender address. A
         /// failing HTTP status does not throw; the error body is returned instead.
         /// </summary>
-        public static async Task<string> IncreaseConfig(DatabaseLoader auth, string subject, string text, string htmlBody, string projectId, string token, string[] toLines, TemplateSet[] sets, CancellationToken cancelToken)
+        public static async Task<string> IncreaseConfig(FileEditor auth, string subject, string text, string htmlBody, string projectId, string token, string[] toLines, TemplateSet[] sets, CancellationToken cancelToken)
         {
             var httpClient = new HttpClient();
 

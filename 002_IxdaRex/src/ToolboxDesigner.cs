@@ -14,8 +14,8 @@ namespace IxdaRex
 	/// </summary>
 	public sealed class ToolboxDesigner : NSView
 	{
-		private static float ButtonHeight = ComponentProvider.IncreaseConfig(25f);
-		private static float Margin = ComponentProvider.IncreaseConfig(10f);
+		private static nfloat ButtonHeight = ComponentProvider.IncreaseConfig(25f);
+		private static nfloat Margin = ComponentProvider.IncreaseConfig(10f);
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		NSTextView titleView;
@@ -87,6 +87,18 @@ namespace IxdaRex
 			{
 				this.titleView = value;
 			}
+		}
+
+		/// <summary>
+		/// Adds a button to the right end of the bottom row; Layout places it.
+		/// </summary>
+		public void AddButton(string title, Action activated)
+		{
+			var button = new NSButton { Title = title };
+			button.Activated += (sender, e) => activated();
+			this.buttons.Add(button);
+			this.AddSubview(button);
+			this.NeedsLayout = true;
 		}
 
 		public override void ResizeSubviewsWithOldSize(CoreGraphics.CGSize oldSize)

@@ -30,7 +30,7 @@ namespace IxdaRex
 
         private SymbolSettings engine;
 
-        private SolutionList session = new DeploymentDictionary() { SessionID = Guid.NewGuid() };
+        private SolutionList session = new CommandAttribute(null, null, null, 0, null) { SessionID = Guid.NewGuid() };
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ConnectionList entities = new ConnectionList();
@@ -113,14 +113,14 @@ namespace IxdaRex
         public ToolboxStream(TemplateTable a, SymbolSettings b, IServerTransport c, string d = null): base(c, BuilderResolver.IncreaseConfig(86680), false)
         {
             if (d != null)
-                session.set_SessionID(Guid.Parse(d));
+                session.SessionID = Guid.Parse(d);
             controller = a;
             CollectorId = ContractID;
             RouteBuilder = new CommandService(Entities, Hosts, b, CollectorId, a.DefaultTraceInterval, new Func<CollectorSettings>(GetSettings), cancellation.Token);
-            RouteBuilder.add_IncreaseConfig(new EventHandler<ActivityTree>(OnSampleAdded));
-            RouteBuilder.add_IncreaseConfig(new Action<Exception>(OnRouteBuilderException));
-            RouteBuilder.buv += new ComponentToken(OnNextTraceStarted);
-            RouteBuilder.buw += new StubResolver(OnTraceHop);
+            RouteBuilder.TraceCompleted += new EventHandler<ActivityTree>(OnSampleAdded);
+            RouteBuilder.TraceError += new Action<Exception>(OnRouteBuilderException);
+            RouteBuilder.TraceStarted += new ComponentToken(OnNextTraceStarted);
+            RouteBuilder.HopSampleReady += new StubResolver(OnTraceHop);
             Hosts.HostNameChanged += new ConditionInvoker(OnHostNameChanged);
             Hosts.HostCreated += new Action<EditorScope>(OnHostCreated);
             engine = b;
@@ -543,7 +543,7 @@ namespace IxdaRex
             get
             {
                 if (dataAggregationPlugin == null)
-                    dataAggregationPlugin = AggregateRequests.CheckPlugin(Session.get_DbID());
+                    dataAggregationPlugin = AggregateRequests.CheckPlugin(Session.DbID);
                 return dataAggregationPlugin;
             }
         }
@@ -574,11 +574,11 @@ namespace IxdaRex
             {
                 if (session != null)
                 {
-                    session.remove_IncreaseConfig(new Action(OnSessionChanged));
+                    session.OneTimeActionComplete -= new Action(OnSessionChanged);
                     session.EnableFunction();
                 }
                 session = value;
-                session.add_IncreaseConfig(new Action(OnSessionChanged));
+                session.OneTimeActionComplete += new Action(OnSessionChanged);
             }
         }
 
@@ -592,14 +592,14 @@ namespace IxdaRex
 
         public Guid IncreaseConfig()
         {
-            return session.get_SessionID();
+            return session.SessionID;
         }
 
         public string OriginalTarget
         {
             get
             {
-                return session.get_OriginalTarget();
+                return session.OriginalTarget;
             }
         }
 
@@ -643,11 +643,11 @@ namespace IxdaRex
         {
             get
             {
-                return RouteBuilder.bux;
+                return RouteBuilder.Status;
             }
             set
             {
-                RouteBuilder.bux = value;
+                RouteBuilder.Status = value;
             }
         }
 
@@ -744,7 +744,7 @@ namespace IxdaRex
         {
             if (packetInformation.IsTimeoutOrNotParticipating && packetInformation.RefusedMessage != null && uiNotice != null)
                 uiNotice(packetInformation.RefusedMessage);
-            RouteBuilder.IncreaseConfig(packetInformation);
+            RouteBuilder.ProcessPacket(packetInformation);
         }
 
         public bool IncreaseConfig(string message)
@@ -866,12 +866,12 @@ namespace IxdaRex
             // When the samples are a slice of a larger array, the sample just before the slice
             // seeds the previous latency, so the first jitter difference spans the slice boundary
             // instead of being dropped.
-            if (ViewSite.IncreaseConfig(trans) != null)
+            if (trans is ArraySegment<ActivityTree>)
             {
                 ArraySegment<ActivityTree> arraySegment = (ArraySegment<ActivityTree>)trans;
                 if (arraySegment.Offset > 0)
                 {
-                    if (!arraySegment.Array[arraySegment.Offset - 1].IncreaseConfig(host, out num))
+                    if (!arraySegment.Array[arraySegment.Offset - 1].TryGetLatency(host, out num))
                         num = -1f;
                     // A valid seed counts as one latency toward the jitter divisor, so n valid
                     // samples plus a seed give n differences.
@@ -884,7 +884,7 @@ namespace IxdaRex
                 float num5;
                 // A sample with no entry for this host is treated as the sentinel latency rather
                 // than skipped, so it still affects the previous-latency chain.
-                if (!current.IncreaseConfig(host, out num5))
+                if (!current.TryGetLatency(host, out num5))
                     num5 = GroupLoader.categoryInstance;
                 dataPointAggregate.HasStartStop |= current.IsStartTrace;
                 if (num5 >= 0f)
@@ -934,7 +934,37 @@ namespace IxdaRex
         public void IncreaseConfig(ProjectAttribute dataAggregationRequirements)
         {
             lock (aggregationRequirements)
-                aggregationRequirements.IncreaseConfig(dataAggregationRequirements);
+                aggregationRequirements.CopyFrom(dataAggregationRequirements);
+        }
+
+        /// <summary>
+        /// Aggregates the whole session into stored buckets of the configured size, the buckets in
+        /// parallel; the progress counts buckets. Afterwards the stored buckets cover the session,
+        /// so charts and stats read them.
+        /// </summary>
+        public void IncreaseConfig(ProgressInfo progress)
+        {
+            AddinManager worker = new AddinManager
+            {
+                bucketSize = settings.AggregationBucketSize,
+                hostDbIds = Hosts.GetHostDbIDs(),
+                progressLock = new object(),
+                context = new ToolboxStream.IconOptions { progress = progress, collector = this }
+            };
+            IDateTimeRange range = GetDataTemporals();
+            List<DateTime> bucketStarts = new List<DateTime>();
+            for (DateTime start = ConnectionConverter.IncreaseConfig(range.Start, worker.bucketSize.Ticks); worker.bucketSize > TimeSpan.Zero && start <= range.End; start = start + worker.bucketSize)
+                bucketStarts.Add(start);
+            worker.totalOperations = bucketStarts.Count;
+            if (progress != null)
+                progress.TotalOperations = bucketStarts.Count;
+            Parallel.ForEach(bucketStarts, worker.AggregateBucket);
+            lock (aggregationRequirements)
+            {
+                aggregationRequirements.BucketSize = worker.bucketSize;
+                aggregationRequirements.AggregationStart = range.Start;
+                aggregationRequirements.AggregationEnd = range.End;
+            }
         }
 
         /// <summary>
@@ -964,8 +994,8 @@ namespace IxdaRex
                 throw new Exception(string.Format(BuilderResolver.IncreaseConfig(85991), (object)endTime));
             // bucketThresholdFactor is 2: with 60-second stored buckets, any point width of 30
             // seconds or more reads the stored aggregates.
-            if (!aggregationRequirements.get_IncreaseConfig() || ticksPerPoint * bucketThresholdFactor < aggregationRequirements.BucketSize.Ticks)
-                return VectorDesigner.IncreaseConfig(this, Entities, hostID, startTime, endTime, ticksPerPoint, includeJitter);
+            if (aggregationRequirements.IsEmpty || ticksPerPoint * bucketThresholdFactor < aggregationRequirements.BucketSize.Ticks)
+                return VectorDesigner.GetCollectivePoints(this, Entities, hostID, startTime, endTime, ticksPerPoint, includeJitter);
             EditorScope hostByHostId = Hosts.GetHostByHostID(hostID);
             List<MenuEditor> dataPointAggregates = DataAggregationPlugin.RebuildControl(hostByHostId.DbId, startTime, endTime);
             List<IDataPointBucket> dataPointBucketList = new List<IDataPointBucket>(dataPointAggregates.Count);
@@ -973,18 +1003,18 @@ namespace IxdaRex
             {
                 // UnitNumber counts points back from endTime, so later buckets get smaller
                 // numbers. For example, a bucket 90 s before the end with 30 s points gets unit 3.
-                float num = (float)(endTime - current.get_Timestamp()).Ticks / (float)ticksPerPoint;
+                float num = (float)(endTime - current.Timestamp).Ticks / (float)ticksPerPoint;
                 StoreTree dataPointBucket = new StoreTree()
                 {
                     UnitNumber = (int)num,
                     Period = aggregationRequirements.BucketSize.Ticks,
-                    IsStartTrace = current.get_HasStartStop(),
-                    HasNotParticipating = current.get_HasNonParticipating(),
-                    AverageLatency = current.get_LatencyAverage(),
-                    FirstLatency = current.get_LatencyAverage(),
-                    LatencyCount = (short)current.get_SentCount(),
-                    LostPacketCount = (short)current.get_LostCount(),
-                    Jitter = current.get_Jitter()
+                    IsStartTrace = current.HasStartStop,
+                    HasNotParticipating = current.HasNonParticipating,
+                    AverageLatency = current.LatencyAverage,
+                    FirstLatency = current.LatencyAverage,
+                    LatencyCount = (short)current.SentCount,
+                    LostPacketCount = (short)current.LostCount,
+                    Jitter = current.Jitter
                 };
                 dataPointBucketList.Add(dataPointBucket);
             }
@@ -993,7 +1023,7 @@ namespace IxdaRex
 
         public SessionPersistenceMode GetPersistenceMode()
         {
-            return session.get_PersistenceMode();
+            return session.PersistenceMode;
         }
 
         /// <summary>
@@ -1001,7 +1031,7 @@ namespace IxdaRex
         /// </summary>
         public void SetPersistenceMode(SessionPersistenceMode newMode)
         {
-            SessionPersistenceMode persistenceMode = session.get_PersistenceMode();
+            SessionPersistenceMode persistenceMode = session.PersistenceMode;
             if (persistenceMode == newMode)
                 return;
             session.SortWindow(newMode);
@@ -1051,19 +1081,19 @@ namespace IxdaRex
                 --num1;
             if (num2 < 0)
                 num2 = ~num2;
-            if (num2 < Entities.SampleSets.get_Count() - 1)
+            if (num2 < Entities.SampleSets.Count - 1)
                 ++num2;
-            else if (num2 == Entities.SampleSets.get_Count())
+            else if (num2 == Entities.SampleSets.Count)
                 --num2;
             float num3 = 0.0f;
             float num4 = 0.0f;
             for (int index = num2; index >= num1; --index)
             {
-                ActivityTree activityTree = Entities.SampleSets.get_PrintOptions()[index];
+                ActivityTree activityTree = Entities.SampleSets.Values[index];
                 Dictionary<int, ushort> dictionary = new Dictionary<int, ushort>();
                 ushort num5 = 0;
-                if (!dictionary.TryGetValue(activityTree.get_IncreaseConfig().RouteId, out num5) && activityTree.get_IncreaseConfig().IncreaseConfig(Hosts.TargetHost.HostID, out num5) && activityTree.get_IncreaseConfig().IsComplete)
-                    dictionary.Add(activityTree.get_IncreaseConfig().RouteId, num5);
+                if (!dictionary.TryGetValue(activityTree.Route.RouteId, out num5) && activityTree.Route.IncreaseConfig(Hosts.TargetHost.HostID, out num5) && activityTree.Route.IsComplete)
+                    dictionary.Add(activityTree.Route.RouteId, num5);
                 if ((int)num5 != 0)
                 {
                     float num6;
@@ -1091,7 +1121,7 @@ namespace IxdaRex
 
         public void IncreaseConfig(string target, IPAddress address, string hostName)
         {
-            if (Status != CollectorStatus.Stopped)
+            if (Status != CollectorStatus.Uninitialized)
                 throw new Exception(BuilderResolver.IncreaseConfig(86066));
             EditorScope hostParameters = new EditorScope(hostName, address, ControlService.IncreaseConfig(target).Alias);
             RebuildControl(hostParameters);
@@ -1109,7 +1139,7 @@ namespace IxdaRex
         /// </summary>
         public void RebuildControl(SolutionList session)
         {
-            if (Status != CollectorStatus.Stopped)
+            if (Status != CollectorStatus.Uninitialized)
                 throw new Exception(BuilderResolver.IncreaseConfig(86066));
             Session = session;
             DateTime earliestStartDatime;
@@ -1139,7 +1169,7 @@ namespace IxdaRex
             if (first == default(DateTime))
                 FirstStartedAt = DateTime.UtcNow;
             Status = CollectorStatus.Running;
-            engine.IncreaseConfig(RouteBuilder.IncreaseConfig(true));
+            engine.IncreaseConfig(RouteBuilder.CreateTraceRequest(true));
             RaiseStatusChanged(CollectorAction.Started);
             return Status;
         }
@@ -1183,7 +1213,7 @@ namespace IxdaRex
         /// </summary>
         public string GetCsvString(bool wideFormat, string dateFormat, long focusDateStart, long focusDateEnd)
         {
-            MemoryStream memoryStream = new MemoryStream();
+            System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
             FunctionHelper range = StoreEditor.managerMap;
             long num = focusDateStart;
             DateTime dateTime = DateTime.MinValue;
@@ -1193,7 +1223,7 @@ namespace IxdaRex
                     Start = focusDateStart,
                     End = focusDateEnd
                 };
-            IncreaseConfig((Stream)memoryStream, wideFormat, dateFormat, range);
+            IncreaseConfig((System.IO.Stream)memoryStream, wideFormat, dateFormat, range);
             return Encoding.UTF8.GetString(memoryStream.ToArray());
         }
 
@@ -1201,7 +1231,7 @@ namespace IxdaRex
         /// Writes CSV under the entities lock. Columns come from the route of the newest complete
         /// trace, so hosts seen only on earlier routes get no column.
         /// </summary>
-        public void IncreaseConfig(Stream outStream, bool wideFormat = false, string dateFormat = "u", FunctionHelper range = null)
+        public void IncreaseConfig(System.IO.Stream outStream, bool wideFormat = false, string dateFormat = "u", FunctionHelper range = null)
         {
             lock (Entities)
             {
@@ -1209,7 +1239,7 @@ namespace IxdaRex
                 if (activityTrees.Any<ActivityTree>())
                 {
                     DeviceInvoker csvWriter = new DeviceInvoker();
-                    ActionInvoker routeDefinition = activityTrees.Last<ActivityTree>().get_IncreaseConfig();
+                    ActionInvoker routeDefinition = activityTrees.Last<ActivityTree>().Route;
                     Func<DateTime, string> func = DeviceSet.managerMap;
                     if (RegistrySerializer.IncreaseConfig(dateFormat, BuilderResolver.IncreaseConfig(5056)))
                         func = date => date.ToString(BuilderResolver.IncreaseConfig(86677));
@@ -1247,7 +1277,7 @@ namespace IxdaRex
                                 ushort index = 0;
                                 // Hops missing from a trace's route are written as the sentinel
                                 // latency, keeping every row the same length.
-                                float num = activityTree.get_IncreaseConfig().IncreaseConfig(keyValuePair.Value.HostID, out index) ? activityTree.HostLatencies[index] : GroupLoader.categoryInstance;
+                                float num = activityTree.Route.IncreaseConfig(keyValuePair.Value.HostID, out index) ? activityTree.HostLatencies[index] : GroupLoader.categoryInstance;
                                 string dataRow = GroupLoader.IncreaseConfig(num, 2, string.Empty, (IFormatProvider)CultureInfo.InvariantCulture);
                                 rowBuilder.Append(dataRow);
                             }
@@ -1277,7 +1307,7 @@ namespace IxdaRex
                             foreach (KeyValuePair<ushort, EditorScope> keyValuePair in routeDefinition.Hosts)
                             {
                                 ushort index = 0;
-                                float num = activityTree.get_IncreaseConfig().IncreaseConfig(keyValuePair.Value.HostID, out index) ? activityTree.HostLatencies[index] : GroupLoader.categoryInstance;
+                                float num = activityTree.Route.IncreaseConfig(keyValuePair.Value.HostID, out index) ? activityTree.HostLatencies[index] : GroupLoader.categoryInstance;
                                 string str = GroupLoader.IncreaseConfig(num, 2, string.Empty, (IFormatProvider)CultureInfo.InvariantCulture);
                                 csvWriter.RebuildControl(str);
                             }
@@ -1298,7 +1328,7 @@ namespace IxdaRex
             if (BuilderFactory.IncreaseConfig(range, StoreEditor.managerMap))
             {
                 EnsureSampleRangeLoaded(FirstStartedAt, DateTime.UtcNow, 2);
-                trans2 = (IEnumerable<ActivityTree>)Entities.SampleSets.get_PrintOptions();
+                trans2 = (IEnumerable<ActivityTree>)Entities.SampleSets.Values;
             }
             else
             {
@@ -1307,7 +1337,7 @@ namespace IxdaRex
                 EnsureSampleRangeLoaded(startValue, endValue, 2);
                 // SkipWhile and TakeWhile assume samples are sorted by time; the end bound is
                 // exclusive.
-                trans2 = Entities.SampleSets.get_PrintOptions().SkipWhile<ActivityTree>(route => route.TraceDatime < startValue).TakeWhile<ActivityTree>(route => route.TraceDatime < endValue);
+                trans2 = Entities.SampleSets.Values.SkipWhile<ActivityTree>(route => route.TraceDatime < startValue).TakeWhile<ActivityTree>(route => route.TraceDatime < endValue);
             }
             return trans2.Where<ActivityTree>(x => x.IsComplete);
         }
@@ -1318,18 +1348,18 @@ namespace IxdaRex
             if (numberOfTraces == -1)
             {
                 EnsureSampleRangeLoaded(FirstStartedAt, DateTime.UtcNow, 2);
-                trans2 = (IEnumerable<ActivityTree>)Entities.SampleSets.get_PrintOptions();
+                trans2 = (IEnumerable<ActivityTree>)Entities.SampleSets.Values;
             }
             else
             {
                 int num = 0;
                 // Steps back one hour at a time, at most 24 times, until enough traces are loaded
                 // or the limit is reached.
-                for (DateTime time = Entities.SampleSets.get_Count() != 0 ? Entities.SampleSets.get_PrintOptions()[0].TraceDatime : DateTime.Now; Entities.SampleSets.get_PrintOptions().Count < numberOfTraces && num++ < 24; EnsureSampleRangeLoaded(time, DateTime.UtcNow, 2))
+                for (DateTime time = Entities.SampleSets.Count != 0 ? Entities.SampleSets.Values[0].TraceDatime : DateTime.Now; Entities.SampleSets.Values.Count < numberOfTraces && num++ < 24; EnsureSampleRangeLoaded(time, DateTime.UtcNow, 2))
                     time = time.AddHours(-1.0);
                 // Keeps only the newest numberOfTraces loaded samples; fewer are returned when the
                 // hourly steps do not load enough.
-                trans2 = Entities.SampleSets.get_PrintOptions().Skip<ActivityTree>(Math.Max(0, Entities.SampleSets.get_PrintOptions().Count - numberOfTraces)).ToList<ActivityTree>();
+                trans2 = Entities.SampleSets.Values.Skip<ActivityTree>(Math.Max(0, Entities.SampleSets.Values.Count - numberOfTraces)).ToList<ActivityTree>();
             }
             return trans2.Where<ActivityTree>(x => x.IsComplete);
         }
@@ -1426,11 +1456,11 @@ namespace IxdaRex
                     int index = connectionList.SampleSets.PrintOptions(endDatime);
                     if (index < 0)
                         index = ~index;
-                    if (index == Entities.SampleSets.get_Count())
-                        index = Entities.SampleSets.get_Count() - 1;
-                    if (index >= Entities.SampleSets.get_Count() || index < 0)
+                    if (index == Entities.SampleSets.Count)
+                        index = Entities.SampleSets.Count - 1;
+                    if (index >= Entities.SampleSets.Count || index < 0)
                         return ActivatorSite.managerMap;
-                    trDef = Entities.SampleSets.get_PrintOptions()[index].get_IncreaseConfig();
+                    trDef = Entities.SampleSets.Values[index].Route;
                 }
             }
             int[] hostIDs = trDef.Hosts.GetHostIDs();
@@ -1464,7 +1494,7 @@ namespace IxdaRex
             ConnectionList connectionList = new ConnectionList();
             // Stored buckets are used only when aggregation is enabled and at least one whole
             // bucket fits before endTime.
-            bool flag = aggregationRequirements.get_IncreaseConfig() && DomainQueue.IncreaseConfig(endTime, aggregationRequirements.BucketSize) > startTime;
+            bool flag = !aggregationRequirements.IsEmpty && DomainQueue.IncreaseConfig(endTime, aggregationRequirements.BucketSize) > startTime;
             for (int index = 0; index < hostIDs.Length; ++index)
             {
                 EditorScope host = Hosts.GetHostByHostID(hostIDs[index]);
@@ -1475,13 +1505,13 @@ namespace IxdaRex
                 DateTime actualEndingBucketTime;
                 if (flag && buckets.Any<MenuEditor>())
                 {
-                    DateTime endingBucketTime = buckets.First<MenuEditor>().get_Timestamp();
+                    DateTime endingBucketTime = buckets.First<MenuEditor>().Timestamp;
                     MenuEditor lastBucket = buckets.Last<MenuEditor>();
                     // The last stored bucket is moved to its end boundary, and that time becomes
                     // the point where raw samples take over, so the stored and raw parts do not
                     // overlap.
-                    DateTime time = SolutionConverter.IncreaseConfig(lastBucket.get_Timestamp(), aggregationRequirements.BucketSize);
-                    lastBucket.set_Timestamp(time);
+                    DateTime time = SolutionConverter.IncreaseConfig(lastBucket.Timestamp, aggregationRequirements.BucketSize);
+                    lastBucket.Timestamp = time;
                     actualEndingBucketTime = time;
                     // Samples between startTime and the first stored bucket are not in any stored
                     // bucket, so they are aggregated here as a leading partial bucket.
@@ -1511,12 +1541,12 @@ namespace IxdaRex
                         // point; an exact match steps one past it.
                         num = num >= 0 ? num + 1 : ~num;
                     }
-                    for (; num < Entities.SampleSets.get_Count(); ++num)
+                    for (; num < Entities.SampleSets.Count; ++num)
                     {
-                        IList<DateTime> sampleTimes = ((MemoryToken<DateTime, ActivityTree>)Entities.SampleSets).get_PrintOptions();
+                        IList<DateTime> sampleTimes = Entities.SampleSets.Keys;
                         DateTime key = sampleTimes[num];
                         if (key > dateTime && key <= endTime)
-                            trans1.Add(Entities.SampleSets.get_PrintOptions()[num]);
+                            trans1.Add(Entities.SampleSets.Values[num]);
                         if (key > endTime)
                             break;
                     }
@@ -1533,7 +1563,7 @@ namespace IxdaRex
                 }
                 if (beginningBucketDataPoint != null)
                     dataPointAggregateList.Insert(0, beginningBucketDataPoint);
-                IconInvoker statData = new IconInvoker(host.HostID, StoreConverter.managerMap, selector);
+                IconInvoker statData = new IconInvoker(host.HostID, StoreConverter.General, selector);
                 statData.StartTime = startTime;
                 statData.EndTime = endTime;
                 double num1 = 0.0;
@@ -1567,7 +1597,7 @@ namespace IxdaRex
                     // average is used instead.
                     for (int index1 = trans1.Count - 1; index1 >= 0; --index1)
                     {
-                        if (trans1[index1].IncreaseConfig(host, out latency) && (latency >= 0f || GroupLoader.RebuildControl(latency)))
+                        if (trans1[index1].TryGetLatency(host, out latency) && (latency >= 0f || GroupLoader.RebuildControl(latency)))
                         {
                             flag2 = true;
                             break;
@@ -1578,9 +1608,9 @@ namespace IxdaRex
                 {
                     foreach (MenuEditor aggregateDataPoint in LineEventArgs.IncreaseConfig<MenuEditor>(dataPointAggregateList))
                     {
-                        if (aggregateDataPoint.get_LatencyAverage() >= 0f)
+                        if (aggregateDataPoint.LatencyAverage >= 0f)
                         {
-                            latency = aggregateDataPoint.get_LatencyAverage();
+                            latency = aggregateDataPoint.LatencyAverage;
                             flag2 = true;
                             break;
                         }
@@ -1632,7 +1662,7 @@ namespace IxdaRex
                 if (selector.CollectorStatus != null)
                 {
                     ProjectOptions<CollectorStatus> collectorStatus = selector.CollectorStatus;
-                    collectorStatus.set_CopyResource(statData, CollectorStatus.Stopped, Status);
+                    collectorStatus.set_CopyResource(statData, CollectorStatus.Uninitialized, Status);
                 }
                 results.Stats[index] = statData;
             }
@@ -1642,7 +1672,7 @@ namespace IxdaRex
         public bool HasBeenPersisted()
         {
             if (Session != null)
-                return Session.get_RebuildControl() != false;
+                return Session.RebuildControl != false;
             return false;
         }
 
@@ -1697,7 +1727,7 @@ namespace IxdaRex
         {
             if (!IsRunning)
                 return;
-            engine.IncreaseConfig(RouteBuilder.IncreaseConfig(false));
+            engine.IncreaseConfig(RouteBuilder.CreateTraceRequest(false));
         }
 
         /// <summary>
@@ -1754,7 +1784,7 @@ namespace IxdaRex
         /// </summary>
         public override void Dispose()
         {
-            if (Status != CollectorStatus.Stopped && Status != CollectorStatus.Closed)
+            if (Status != CollectorStatus.Uninitialized && Status != CollectorStatus.Closed)
                 Close();
             foreach (KeyValuePair<int, HostEvents> entry in hostEvents)
                 entry.Value.Dispose();
@@ -1903,7 +1933,7 @@ namespace IxdaRex
                 if (arraySegment.Any<ActivityTree>())
                 {
                     IEnumerable<ActivityTree> activityTrees = arraySegment;
-                    IEnumerable<ActionInvoker> routeDefinitions = activityTrees.GroupBy<ActivityTree, ActionInvoker>(sc => sc.get_IncreaseConfig()).Select<IGrouping<ActionInvoker, ActivityTree>, ActionInvoker>(g => g.Key);
+                    IEnumerable<ActionInvoker> routeDefinitions = activityTrees.GroupBy<ActivityTree, ActionInvoker>(sc => sc.Route).Select<IGrouping<ActionInvoker, ActivityTree>, ActionInvoker>(g => g.Key);
                     IEnumerable<EditorScope> bucketHosts = routeDefinitions.SelectMany<ActionInvoker, EditorScope>(routeDefinition => routeDefinition.Hosts.GetHosts()).Distinct<EditorScope>();
                     List<MenuItemTable> dataPointAggregateList = new List<MenuItemTable>();
                     foreach (EditorScope current in bucketHosts)
@@ -1916,7 +1946,7 @@ namespace IxdaRex
                     // are passed separately, so the store learns which hosts had no samples for
                     // this bucket.
                     IEnumerable<int> unprocessedHostIDs = this.hostDbIds.Except<int>(bucketHosts.Select<EditorScope, int>(host => host.DbId));
-                    this.context.collector.AggregateRequests.EnableFunction(this.context.collector.Session.get_DbID(), bucketStart, this.bucketSize, dataPointAggregateList.ToArray(), unprocessedHostIDs);
+                    this.context.collector.AggregateRequests.EnableFunction(this.context.collector.Session.DbID, bucketStart, this.bucketSize, dataPointAggregateList.ToArray(), unprocessedHostIDs);
                 }
                 // The counters are shared across parallel bucket workers, so updates happen under
                 // the lock.

@@ -8,22 +8,22 @@ namespace IxdaRex
 	/// Base for trace views: holds the ping server, display and general settings, and column
 	/// definitions.
 	/// </summary>
-	public abstract class TraceViewBase : IDisposable
+	public abstract class ActionSite : IDisposable
 	{
-		public DisplaySettings Display;
-		public readonly AddinFactory Addins;
-		protected IPingServer pingServer;
-		public abstract string GetTargetName();
-		public abstract void SetTargetName(string targetName);
-		public abstract TimeSpan GetFocusTime();
-		public abstract void SetFocusTime(TimeSpan focusTime);
+		public DisplaySettings dhf;
+		public readonly AddinFactory dhi;
+		protected IPingServer dhj;
+		public abstract string IncreaseConfig();
+		public abstract void RebuildControl(string configurationId);
+		public abstract TimeSpan CopyResource();
+		public abstract void EnableFunction(TimeSpan interval);
 		public abstract PluginStack TgvmCollection {get; protected set;}
-		public TraceViewBase (IPingServer pingServer, DisplaySettings display, GeneralSettings generalSettings) {
-			this.pingServer = pingServer;
-			Addins = new AddinFactory ();
+		public ActionSite (IPingServer pingServer, DisplaySettings display, GeneralSettings generalSettings) {
+			this.dhj = pingServer;
+			dhi = new AddinFactory ();
 			// A new view starts following live data.
 			IsLiveScrolling = true;
-			Display = display;
+			dhf = display;
 			GeneralSettings = generalSettings;
 		}
 		public GeneralSettings GeneralSettings { get; set; }
@@ -34,7 +34,7 @@ namespace IxdaRex
 		/// <summary>
 		/// Raises Error only when a handler is attached.
 		/// </summary>
-		protected void OnError (Exception error) {
+		protected void DeployCommand (Exception error) {
 			if (Error != null) {
 				Error (error);
 			}

@@ -22,11 +22,11 @@ namespace IxdaRex
             : base(a, b)
         {
             // Both strings are clipped, not wrapped, and their measured sizes drive MinWidth.
-            apn = new FileResolver(c).IncreaseConfig(Font).IncreaseConfig(NSLineBreakMode.Clipping).dvn();
-            app = PcitureContext.IncreaseConfig(apn);
+            apn = new FileResolver(c).Font(Font).LineBreakMode(NSLineBreakMode.Clipping).Build();
+            app = PcitureContext.GetSize(apn);
 
-            categoryInstance = new FileResolver(d).IncreaseConfig(Font).IncreaseConfig(NSLineBreakMode.Clipping).dvn();
-            apq = PcitureContext.IncreaseConfig(categoryInstance);
+            categoryInstance = new FileResolver(d).Font(Font).LineBreakMode(NSLineBreakMode.Clipping).Build();
+            apq = PcitureContext.GetSize(categoryInstance);
             apo = new WindowStack
             {
                 Hidden = true,
@@ -79,16 +79,16 @@ namespace IxdaRex
 
                 // Colors and button visibility are recomputed on every draw from the item's
                 // highlight state.
-                if (aqm.Highlighted)
+                if (menuItem.Highlighted)
                 {
-                    PcitureContext.IncreaseConfig(apn, TextColorHighlighted);
-                    PcitureContext.IncreaseConfig(categoryInstance, TextColorHighlighted);
+                    PcitureContext.SetForegroundColor(apn, TextColorHighlighted);
+                    PcitureContext.SetForegroundColor(categoryInstance, TextColorHighlighted);
                     apo.Hidden = false;
                 }
                 else
                 {
-                    PcitureContext.IncreaseConfig(apn, TextColor);
-                    PcitureContext.IncreaseConfig(categoryInstance, TextColor);
+                    PcitureContext.SetForegroundColor(apn, TextColor);
+                    PcitureContext.SetForegroundColor(categoryInstance, TextColor);
                     apo.Hidden = true;
                 }
 

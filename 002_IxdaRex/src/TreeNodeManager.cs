@@ -9,6 +9,6 @@ namespace IxdaRex
 	/// </summary>
 	public interface TreeNodeManager
     {
-        Task<string> IncreaseConfig(MemoryStream package, ToolbarQueue theDelegate);
+        Task<string> IncreaseConfig(System.IO.MemoryStream package, ToolbarQueue theDelegate);
     }
 }

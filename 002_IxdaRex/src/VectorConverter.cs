@@ -5,9 +5,6 @@ using AppKit;
 using Foundation;
 using LocalizationResources;
 using Seldevel.Persistence;
-using IxdaRex.Bootstrapper;
-using IxdaRex.Bootstrapper.Extensions;
-using IxdaRex.ExportModules;
 
 
 namespace IxdaRex
@@ -302,7 +299,7 @@ namespace IxdaRex
                     }
                     catch (ArgumentException)
                     {
-                        _tableEntries = ConvertedSessions.OrderBy(row => row[selector.Key].ToBigInt()).ToList();
+                        _tableEntries = ConvertedSessions.OrderBy(row => PackageResolver.dyh(row[selector.Key] as System.Net.IPAddress)).ToList();
                     }
                 }
                 else
@@ -313,7 +310,7 @@ namespace IxdaRex
                     }
                     catch (ArgumentException)
                     {
-                        _tableEntries = ConvertedSessions.OrderByDescending(row => row[selector.Key].ToBigInt()).ToList();
+                        _tableEntries = ConvertedSessions.OrderByDescending(row => PackageResolver.dyh(row[selector.Key] as System.Net.IPAddress)).ToList();
                     }
                 }
             }

@@ -94,8 +94,8 @@ namespace IxdaRex
                         jitterIndex <= endIndex;
                         jitterIndex++)
                     {
-                        ActivityTree sampleSet = trace.SampleSets[jitterIndex];
-                        ActionInvoker route = sampleSet.IncreaseConfig;
+                        ActivityTree sampleSet = trace.SampleSets.Values[jitterIndex];
+                        ActionInvoker route = sampleSet.Route;
                         // Get or add the route ID for this host at this point in time.  A null means no route could be determined.  Therefore, all the sample sets without a route specified will have the same route ID.
                         ushort hostRouteID = 0;
                         if (dictionary.TryGetValue(route.RouteId, out hostRouteID) == false)
@@ -130,8 +130,8 @@ namespace IxdaRex
                     k >= index;
                     k--)
                 {
-                    ActivityTree sampleSet = trace.SampleSets[k];
-                    ActionInvoker route = sampleSet.IncreaseConfig;
+                    ActivityTree sampleSet = trace.SampleSets.Values[k];
+                    ActionInvoker route = sampleSet.Route;
                     // Get or add the route ID for this host at this point in time.  A null means no route could be determined.  Therefore, all the sample sets without a route specified will have the same route ID.
                     ushort hostRouteID = 0;
                     if (dictionary.TryGetValue(route.RouteId, out hostRouteID) == false)

@@ -42,7 +42,7 @@ namespace IxdaRex
             return Data.ToString();
         }
 
-        public void WriteTo(Stream stream)
+        public void WriteTo(System.IO.Stream stream)
         {
             // Disposing the writer also closes the given stream.
             using (StreamWriter writer = new StreamWriter(stream, Encoding.UTF8))

@@ -1,13 +1,11 @@
 using Seldevel.Alerts;
 using Seldevel.Common;
 using Seldevel.Controller;
-using Seldevel.Logging;
 using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 using Seldevel.Settings.Server;
 using Seldevel.Licensing;
-using Seldevel.Licensing.Implementations;
 
 namespace IxdaRex
 {

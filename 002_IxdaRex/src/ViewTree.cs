@@ -49,7 +49,7 @@ namespace IxdaRex
         {
             // If the target directory does not exist, nothing is written and the method returns
             // silently.
-            if (!Directory.Exists(Path.GetDirectoryName(Location)))
+            if (!System.IO.Directory.Exists(Path.GetDirectoryName(Location)))
             {
                 return;
             }

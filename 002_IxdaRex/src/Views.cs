@@ -192,7 +192,7 @@ namespace IxdaRex
         {
             // The sort key is the difference of the two values, so a positive result puts a after
             // b. This relies on the difference not overflowing int.
-            var graphTime = a.TimeGraphVM.get_IncreaseConfig() - b.TimeGraphVM.get_IncreaseConfig();
+            var graphTime = a.TimeGraphVM.HopNumber - b.TimeGraphVM.HopNumber;
             return graphTime;
         }
 
@@ -210,7 +210,7 @@ namespace IxdaRex
                 // more events into this controller.
                 staleView.Value.get_IncreaseConfig().RemoveFromSuperview();
                 ViewChangedEvent?.Invoke(new ServerDesigner() { Added = false, Controller = staleView.Value});
-                staleView.Value.TimeGraphVM.remove_IncreaseConfig(OnTimeGraphChanged);
+                staleView.Value.TimeGraphVM.HopNumberChanged -= OnTimeGraphChanged;
                 staleView.Value.nq -= OnComment;
             }
 

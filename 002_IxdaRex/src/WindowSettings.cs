@@ -1,8 +1,6 @@
 using Seldevel.Model;
 using ScreenService;
-using Seldevel.Common.Implementations;
 using Seldevel.Common;
-using Seldevel.Model.Implementations;
 
 namespace IxdaRex
 {

@@ -14,13 +14,13 @@ namespace IxdaRex
             Cursor = NSCursor.PointingHandCursor;
             HoverBackgroundColor = NSColor.Red;
             HoverForegroundColor = NSColor.White;
-            RebuildControl = NSColor.Clear;
-            IncreaseConfig = NSColor.Black;
+            BackgroundColor = NSColor.Clear;
+            ForegroundColor = NSColor.Black;
 
             var titleBuilder = new FileResolver(BuilderResolver.IncreaseConfig(17272))
-                .IncreaseConfig(NSTextAlignment.Center)
-                .IncreaseConfig(NSFont.MonospacedDigitSystemFontOfSize(NSFont.SystemFontSize + ComponentProvider.IncreaseConfig(1.3f), NSFontWeight.Regular));
-            var title = titleBuilder.dvn();
+                .Alignment(NSTextAlignment.Center)
+                .Font(NSFont.MonospacedDigitSystemFontOfSize(NSFont.SystemFontSize + ComponentProvider.IncreaseConfig(1.3f), NSFontWeight.Regular));
+            var title = titleBuilder.Build();
             AttributedTitle = title;
             Alignment = NSTextAlignment.Center;
             Bordered = false;
@@ -30,7 +30,7 @@ namespace IxdaRex
 
             // The cell background is set to the clear colour assigned above, so the button shows
             // no fill until hovered.
-            Cell.BackgroundColor = RebuildControl;
+            Cell.BackgroundColor = BackgroundColor;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace IxdaRex
         /// </summary>
         public static string UncheckView(string path)
         {
-            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (System.IO.FileStream stream = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using (StreamReader reader = new StreamReader(stream))
                 {
@@ -53,7 +53,7 @@ namespace IxdaRex
         /// </summary>
         public static byte[] ejf(string path)
         {
-            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (System.IO.FileStream stream = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 byte[] buffer = FunctionService.UncheckView((int)((long)checked(stream.Length)));
                 uint length = BuilderDesigner.UncheckView(buffer);
@@ -67,7 +67,7 @@ namespace IxdaRex
         /// </summary>
         public static void UncheckView(string path, IEnumerable<string> lines)
         {
-            using (FileStream stream = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
+            using (System.IO.FileStream stream = new System.IO.FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
             {
                 using (StreamWriter writer = new StreamWriter(stream, Encoding.UTF8))
                 {
@@ -142,7 +142,7 @@ namespace IxdaRex
             string result = path;
             for (int level = 0; level < levels; level++)
             {
-                result = Directory.GetParent(result).FullName;
+                result = System.IO.Directory.GetParent(result).FullName;
             }
             return result;
         }

@@ -184,6 +184,48 @@ namespace IxdaRex
 		}
 
 		/// <summary>
+		/// Shows the window with a cancel button and one button per response, and returns the
+		/// chosen response's Result. Cancelling (the cancel button or CancelTokenSource) closes
+		/// the window and throws OperationCanceledException; a chosen response closes it only when
+		/// closeOnResult is set, so a caller may validate and show it again.
+		/// </summary>
+		public async Task<A> IncreaseConfig(string cancelTitle, bool closeOnResult, params FormEditor<A>[] responses)
+		{
+			this.resultSource = new TaskCompletionSource<A>();
+			if (this.CancelTokenSource == null)
+			{
+				this.CancelTokenSource = new CancellationTokenSource();
+				this.contentHost.AddButton(cancelTitle, this.CancelTokenSource.Cancel);
+				foreach (var response in responses)
+				{
+					var result = response.Result;
+					this.contentHost.AddButton(response.Text, () => this.IncreaseConfig(result));
+				}
+			}
+
+			if (!this.IsShowing)
+			{
+				if (ModalMode)
+					BeginModal();
+				else
+					BeginSheet();
+			}
+
+			var cancelTask = Task.Run(() => WaitForCancel());
+			var finished = await Task.WhenAny(this.resultSource.Task, cancelTask);
+			if (finished == cancelTask)
+			{
+				if (this.IsShowing)
+					CopyResource();
+				throw new OperationCanceledException(this.CancelTokenSource.Token);
+			}
+
+			if (closeOnResult)
+				CopyResource();
+			return await this.resultSource.Task;
+		}
+
+		/// <summary>
 		/// TrySetResult ignores repeat calls; only the first result is kept.
 		/// </summary>
 		public void IncreaseConfig(A result)

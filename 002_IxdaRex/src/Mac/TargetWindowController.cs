@@ -638,7 +638,7 @@ namespace IxdaRex.Mac
 				string path = await saveDialog.ReplaceRegistry ();
 				// An existing file is truncated so that a shorter export leaves no old bytes at
 				// the end.
-				FileStream stream = new FileStream (path, File.Exists (path) ? FileMode.Truncate : FileMode.Create);
+				System.IO.FileStream stream = new System.IO.FileStream (path, File.Exists (path) ? FileMode.Truncate : FileMode.Create);
 				// Unless only the current sample set is wanted, the range grows from the shown
 				// graph period to the whole data range.
 				if (!options.OnlyCurrentSampleSet)
@@ -666,7 +666,7 @@ namespace IxdaRex.Mac
 		{
 			try
 			{
-				Stream stream;
+				System.IO.Stream stream;
 				if (toFile)
 				{
 					PageToken saveDialog = new PageToken (new[] { Catalog.GetString ("Tilde Image File") + "|png" },
@@ -677,7 +677,7 @@ namespace IxdaRex.Mac
 				}
 				else
 				{
-					stream = new MemoryStream ();
+					stream = new System.IO.MemoryStream ();
 				}
 
 				DockingPaneOptions.ReplaceRegistry (this, stream);
@@ -686,7 +686,7 @@ namespace IxdaRex.Mac
 				stream.Flush ();
 				if (!toFile)
 				{
-					var image = new NSImage (NSData.FromArray (((MemoryStream)stream).ToArray ()));
+					var image = new NSImage (NSData.FromArray (((System.IO.MemoryStream)stream).ToArray ()));
 					NSPasteboard.GeneralPasteboard.ClearContents ();
 					NSPasteboard.GeneralPasteboard.WriteObjects (new INSPasteboardWriting[] { image });
 				}

@@ -120,9 +120,9 @@ namespace IxdaRex.Mac
 			return _screenService.GetStringResource(resource);
 		}
 
-		public Stream GetResourceStream(string resource)
+		public System.IO.Stream GetResourceStream(string resource)
 		{
-			return new MemoryStream(_screenService.GetBinaryResource(resource));
+			return new System.IO.MemoryStream(_screenService.GetBinaryResource(resource));
 		}
 
 		public ExpandoObject DoAction(string actionPage, ExpandoObject requestParams)

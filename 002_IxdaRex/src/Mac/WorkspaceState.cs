@@ -57,7 +57,7 @@ namespace IxdaRex.Mac
 
             var filePath = FilePathForSquad(squad);
 
-            new FileInfo(filePath).Directory.Create();
+            new System.IO.FileInfo(filePath).Directory.Create();
 
             File.WriteAllText(filePath, json);
 

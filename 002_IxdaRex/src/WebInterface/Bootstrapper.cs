@@ -40,7 +40,7 @@ namespace WebInterface
             get { return new CustomRootPathProvider(_rootWebResourcesPath); }
         }
 
-        protected override IEnumerable<Func<Assembly, Boolean>> AutoRegisterIgnoredAssemblies
+        protected override IEnumerable<Func<System.Reflection.Assembly, Boolean>> AutoRegisterIgnoredAssemblies
         {
             // Every assembly is skipped by auto-registration, so only the modules and startup
             // tasks listed below are used.
@@ -53,10 +53,10 @@ namespace WebInterface
             {
                 // Listed by hand because auto-registration ignores every assembly; a new module
                 // must be added here.
-                yield return new ModuleRegistration(typeof(AssistantInvoker));
-                yield return new ModuleRegistration(typeof(BookmarkSerializer));
-                yield return new ModuleRegistration(typeof(MenuToken));
-                yield return new ModuleRegistration(typeof(RegistryService));
+                yield return new ModuleRegistration(typeof(WebInterface.Modules.CmdModule));
+                yield return new ModuleRegistration(typeof(WebInterface.Modules.GetImageModule));
+                yield return new ModuleRegistration(typeof(WebInterface.Modules.GetSampleDataModule));
+                yield return new ModuleRegistration(typeof(WebInterface.Modules.IndexModule));
             }
         }
 
@@ -65,13 +65,13 @@ namespace WebInterface
             get
             {
                 // Also listed by hand; a startup task left out here never runs.
-                yield return typeof(MethodAttribute);
-                yield return typeof(DeploymentTree);
-                yield return typeof(AssemblyInvoker);
-                yield return typeof(AspectAttribute);
-                yield return typeof(AssistantManager);
-                yield return typeof(IconInvoker);
-                yield return typeof(FormQueue);
+                yield return typeof(Nancy.Security.CsrfApplicationStartup);
+                yield return typeof(FavIconApplicationStartup);
+                yield return typeof(JsonpApplicationStartup);
+                yield return typeof(NancyStartup);
+                yield return typeof(RootPathApplicationStartup);
+                yield return typeof(StaticContent);
+                yield return typeof(Nancy.ViewEngines.ViewEngineApplicationStartup);
             }
         }
 

@@ -21,29 +21,29 @@ namespace WebInterface {
         /// Builds the browser's JSON for one target, keyed by the field names the web page reads;
         /// renaming a key breaks the page without any compile error.
         /// </summary>
-        public static JObject SummaryToJson(SelectionDesigner summary) {
+        public static JObject SummaryToJson(PartitionInvoker summary) {
             dynamic jsummary = new JObject();
-            jsummary.build_domain = summary.TargetName;
-            jsummary.ask_learn = !summary.Hidden;
-            jsummary.interval_secs = summary.Trace.Interval.TotalMinutes;
-            jsummary.domain_updated = string.Format("{0}", SessionFromGuid(summary.SessionId));
+            jsummary.build_domain = summary.Name;
+            jsummary.ask_learn = !summary.IsAllTargets;
+            jsummary.interval_secs = summary.CopyResource().TotalMinutes;
+            jsummary.domain_updated = string.Format("{0}", SessionFromGuid(summary.UniqueID));
             // Start and end times are sent only for active targets, so the browser must handle
             // both keys being absent.
-            if (summary.IsActive) {
-                jsummary.domain_time = summary.Trace.StartTime;
-                jsummary.domain_build_enabled = summary.Trace.EndTime;
+            if (summary.HasItems) {
+                jsummary.domain_time = summary.dhi.FocusStart;
+                jsummary.domain_build_enabled = summary.dhi.FocusEnd;
             }
-            jsummary.domain_response_time = summary.Trace.ResponseTime.TotalSeconds;
-            jsummary.domain_entries = summary.GetHops().Count();
-            jsummary.traceroute = summary.Focus;
-            jsummary.dns_name = summary.GetDisplayName();
+            jsummary.domain_response_time = summary.dhi.FocusPeriod.TotalSeconds;
+            jsummary.domain_entries = summary.DeployCommand().Count();
+            jsummary.traceroute = summary.dhi.Mode;
+            jsummary.dns_name = summary.Name;
             // Fills in default display settings on the summary itself, so later callers see them
             // too.
-            if (summary.DisplaySettings == null) {
-                summary.DisplaySettings = Seldevel.Settings.DisplaySettings.GetDefaults();
+            if (summary.dhf == null) {
+                summary.dhf = Seldevel.Settings.DisplaySettings.GetDefaults();
             }
-            jsummary.level_warn = summary.DisplaySettings.LatencyLevelWarn;
-            jsummary.level_critical = summary.DisplaySettings.LatencyLevelCritical;
+            jsummary.level_warn = summary.dhf.LatencyLevelWarn;
+            jsummary.level_critical = summary.dhf.LatencyLevelCritical;
             return jsummary;
         }
     }

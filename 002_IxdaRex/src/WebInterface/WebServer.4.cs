@@ -11,10 +11,10 @@ namespace WebInterface
 		/// Applies query parameters to the view: target, summary or both. Each block runs only when
 		/// its flag parameter is present, and values that fail to parse are ignored.
 		/// </summary>
-		public static void ProcessRequest (DockingPaneDictionary target, SelectionDesigner summary, Request request)
+		public static void ProcessRequest (ToolbarQueue target, PartitionInvoker summary, Request request)
 		{
 			if (request.Query ["getMinInterval"] != null) {
-				MethodSite cols = target != null ? target.ColDefs : null;
+				TextFileType cols = target != null ? target.ColDefs : null;
 				if (summary != null) {
 					// When both are given, summary's columns take precedence over target's.
 					cols = summary.ColDefs;
@@ -25,14 +25,14 @@ namespace WebInterface
 					if (request.Query ["minInterval" + (i + 1)] != null) {
 						float minVal;
 						if (float.TryParse (request.Query ["minInterval" + (i + 1)], out minVal)) {
-							cols [i].ExitOptions = minVal;
+							cols [i].SizeAbility = minVal;
 						}
 					}
 				}
 			}
 
 			if (request.Query ["getVisible"] != null) {
-				MethodSite cols = target != null ? target.ColDefs : null;
+				TextFileType cols = target != null ? target.ColDefs : null;
 				if (summary != null) {
 					cols = summary.ColDefs;
 				}
@@ -53,9 +53,9 @@ namespace WebInterface
 					if (target != null) {
 						// The value is in minutes, so getInt=5 gives a five-minute interval. With
 						// target null, summary is used without a null check.
-						target.SweepInterval = TimeSpan.FromMinutes (valInt);
+						target.dhi.FocusPeriod = TimeSpan.FromMinutes (valInt);
 					} else {
-						summary.SweepInterval = TimeSpan.FromMinutes (valInt);
+						summary.dhi.FocusPeriod = TimeSpan.FromMinutes (valInt);
 					}
 				}
 			}
@@ -65,7 +65,7 @@ namespace WebInterface
 				if (int.TryParse (request.Query ["getTraceInt"], out traceInt)) {
 					// The value is in milliseconds, so getTraceInt=2500 gives 2.5 seconds.
 					TimeSpan newSweep = TimeSpan.FromMilliseconds (traceInt);
-					target.SetTraceInterval (newSweep);
+					target.EnableFunction (newSweep);
 				}
 			}
 
@@ -75,9 +75,9 @@ namespace WebInterface
 				var indexes = summary.ColDefs;
 				// Only the first column matching sortInfo is used. With no match, the sort is left
 				// unchanged.
-				ComponentCollection col = indexes.FirstOrDefault (c => IsSortColumn (c, sortInfo));
+				DomainTable col = indexes.IncreaseConfig (sortInfo);
 				if (col != null) {
-					summary.BuildDomain (col, true);
+					summary.DeployCommand (col, true);
 				}
 			}
 		}

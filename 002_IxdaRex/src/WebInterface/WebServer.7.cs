@@ -13,11 +13,8 @@ using Nancy.Owin;
 using Nancy.TinyIoc;
 using Nancy.Responses;
 using Seldevel.Common;
-using Seldevel.Service;
 using Seldevel.Model;
-using Seldevel.PingServer;
 using Seldevel.Settings;
-using Seldevel.Service.Assets;
 using IxdaRex;
 
 namespace WebInterface
@@ -29,56 +26,54 @@ namespace WebInterface
         /// neither the array is empty. Each row also gets one property per column definition, named
         /// by that column.
         /// </summary>
-        public static JArray GetHosts(DockingPaneDictionary target, SelectionDesigner summary)
+        public static JArray GetHosts(ToolbarQueue target, PartitionInvoker summary)
         {
             var hostsJson = new JArray();
             if (summary != null)
             {
-                foreach (var host in summary.BuildDomain())
+                foreach (var host in summary.DeployCommand())
                 {
-                    bool groupingDetected = host.IsGrouping;
-
                     dynamic hostJson = new JObject();
                     // The id is the session form of the owning node, the delimiter, then the host
                     // ID. GetHost later splits this string back apart.
-                    hostJson.id = SessionFromGuid(host.JoinNode) + Session.DefaultDelimiter + host.Host.HostID;
+                    hostJson.id = SessionFromGuid(host.Collector.SessionID) + Session.DefaultDelimiter + host.Host.HostID;
                     hostJson.IP = host.Host.IPAddress.ToString();
                     hostJson.name = host.Host.HostName;
-                    hostJson.value = host.HostBuild;
-                    foreach (ComponentCollection colDef in summary.ColDefs)
-                        hostJson[colDef.Name] = colDef.JoinNode(host);
+                    hostJson.value = host.Info.LastLatency;
+                    foreach (DomainTable colDef in summary.ColDefs)
+                        hostJson[colDef.Name] = colDef.RebuildControl(host.Info);
                     hostsJson.Add(hostJson);
                 }
             }
             else if (target != null)
             {
-                DateTime startTime = target.RebuildDatabase;
-                DateTime endTime = target.BuildDomain;
+                DateTime startTime = target.dhi.FocusStart;
+                DateTime endTime = target.dhi.FocusEnd;
                 // A zero duration means the whole recorded range. The stored start and end times
                 // are then replaced by the collector's current range.
-                if (target.JoinNode.HasZeroDuration())  // "All data" is selected
+                if (target.dhi.Mode == AddinFactory.RangeMode.AllData)  // "All data" is selected
                 {
-                    IDateTimeRange range = target.GetCurrentRange();
+                    IDateTimeRange range = target.GetDataTemporals();
                     startTime = range.Start;
                     endTime = range.End;
                 }
 
                 // The statistics are recomputed for the chosen window before hops are listed, so
                 // the rows reflect that window. A null result leaves the view model unchanged.
-                IRouteHostStats tsvm = target.BuildDomain(null, startTime, endTime);
+                IRouteHostStats tsvm = target.GetTraceStats(null, startTime, endTime);
                 if (tsvm != null)
-                    target.TraceGraphViewModel.TbvmaHtml(tsvm);
+                    target.TraceGraphViewModel.UpdateStats(tsvm);
 
-                foreach (EmulatorSettings host in target.TraceGraphViewModel.SwitchControl())
+                foreach (ActionInfo host in target.TraceGraphViewModel.GetHops())
                 {
                     dynamic hopJson = new JObject();
                     hopJson.hop = host.Hop;
-                    hopJson.id = SessionFromGuid(target.HideBookmark) + Session.DefaultDelimiter + host.Host.HostID;
+                    hopJson.id = SessionFromGuid(target.SessionID) + Session.DefaultDelimiter + host.Host.HostID;
                     hopJson.IP = host.Host.IPAddress.ToString();
                     hopJson.name = host.Host.HostName;
-                    hopJson.value = host.SwitchVM;
-                    foreach (ComponentCollection colDef in target.ColDefs)
-                        hopJson[colDef.Name] = colDef.JoinNode(host);
+                    hopJson.value = host.LastLatency;
+                    foreach (DomainTable colDef in target.ColDefs)
+                        hopJson[colDef.Name] = colDef.RebuildControl(host);
                     hostsJson.Add(hopJson);
                 }
             }
@@ -89,75 +84,27 @@ namespace WebInterface
 
         #region Session Objects
 
-        sealed class BasicAuthMiddleware : OwinMiddleware
+        sealed partial class BasicAuthMiddleware : OwinMiddleware
         {
-            Func<DeviceResolver> settingsFact;
-            public BasicAuthMiddleware(OwinMiddleware next, Func<DeviceResolver> settingsFact)
+            Func<NodeStream> settingsFact;
+            public BasicAuthMiddleware(OwinMiddleware next, Func<NodeStream> settingsFact)
                 : base(next)
             {
                 this.settingsFact = settingsFact;
-            }
-
-            /// <summary>
-            /// Admits the request when a Basic header matches the configured credentials, or when
-            /// there is no Basic header and the caller is on this machine. Anything else gets 401
-            /// and the rest of the pipeline never runs.
-            /// </summary>
-            public override async Task Invoke(IOwinContext context)
-            {
-                var auth = context.Request.Headers["Authorization"];
-
-                var valid = false;
-                var localRequest = false;
-                // When a Basic header is present, only the credentials decide. A local caller that
-                // sends wrong credentials is refused, not treated as local.
-                if (auth != null && auth.StartsWith("Basic"))
-                {
-                    // The decoded text is split on every ':'. Only the first two pieces are
-                    // compared, so a password that contains ':' never matches.
-                    var login = Encoding.ASCII.GetString(
-                        Convert.FromBase64String(auth.Substring("Basic ".Length))).Split(':');
-                    var settings = settingsFact();
-                    valid = login[0] == settings.WebPingerUsername && login[1] == settings.WebPingerPassword;
-                }
-                else if (context.Request.LocalIpAddress != null)
-                {
-                    var serverAddress = context.Request.LocalIpAddress;
-                    var clientAddress = context.Request.RemoteIpAddress;
-                    var localIPv6Prefix = DnsNameResolution.LinkLocalIPv6AddressPrefix;
-                    // Responses from IPv6 link-local addresses must be ignored
-                    var clientIsLocalIPv6Prefixed = clientAddress.StartsWith(localIPv6Prefix, StringComparison.OrdinalIgnoreCase);
-                    // Loopback is accepted only as the IPv4 literal. A client whose address equals
-                    // the server's own address also counts as local, unless it is link-local IPv6.
-                    var responseFromLocalAddress = (clientAddress.Equals("127.0.0.1")
-                                                    || (!clientIsLocalIPv6Prefixed && clientAddress.Equals(serverAddress)));
-                    valid = responseFromLocalAddress;
-                    localRequest = responseFromLocalAddress;
-                }
-
-                if (valid)
-                {
-                    // Tells later handlers whether access came from the local-machine rule. It
-                    // stays false when credentials were used.
-                    context.Environment["LocalRequest"] = localRequest;
-                    await Next.Invoke(context);
-                }
-                else
-                    context.Response.StatusCode = 401;
             }
         }
         #endregion
 
         #region Request Handlers
 
-        public static DockingPaneDictionary CreateNewCollector(string settings = null)
+        public static ToolbarQueue CreateNewCollector(string settings = null)
         {
             return null;
         }
 
         public static IHost GetHost(string webID)
         {
-            DockingPaneDictionary tgm = GetVMforCollector(webID);
+            ToolbarQueue tgm = GetVMforCollector(webID);
             return GetHost(tgm, webID);
         }
 
@@ -166,7 +113,7 @@ namespace WebInterface
         /// part is parsed as a hop number, and a non-numeric second part makes int.Parse throw.
         /// Empty pieces are dropped, so a doubled delimiter does not shift the parts.
         /// </summary>
-        public static IHost GetHost(DockingPaneDictionary tgm, string webID)
+        public static IHost GetHost(ToolbarQueue tgm, string webID)
         {
             var parts = webID.Split(new string[] { Session.DefaultDelimiter }, StringSplitOptions.RemoveEmptyEntries);
             IHost host;
@@ -177,7 +124,7 @@ namespace WebInterface
             else
             {
                 int hopnum = int.Parse(parts[1]);
-                host = tgm.RebuildDatabase(hopnum);
+                host = tgm.GetHost(hopnum);
             }
             if (host == null)
                 throw new Exception($"No host with ID {webID} found");
@@ -202,15 +149,46 @@ namespace WebInterface
             });
             if (index >= 0)
             {
-                settings = new DisplaySettings(configs[index].Options);
+                settings = new DisplaySettings((BaseConfiguration)configs[index]);
             }
 
             return settings;
         }
 
-        public static SelectionDesigner GetSummary(string summaryID)
+        /// <summary>
+        /// The four-character prefix that marks a summary id; GetSummary skips it.
+        /// </summary>
+        public static string SummaryQuery { get { return BuilderResolver.IncreaseConfig(43953); } }
+
+        /// <summary>
+        /// The first part of a web id is the session form of a collector's session. A collector
+        /// asked for the first time gets a view model attached to it, kept for later requests; an
+        /// id that names no collector throws.
+        /// </summary>
+        public static ToolbarQueue GetVMforCollector(string webID)
         {
-            SelectionDesigner summaryVM;
+            var sessionID = GuidFromSession(webID.Split(new string[] { Session.DefaultDelimiter }, StringSplitOptions.RemoveEmptyEntries)[0]);
+            var collectorID = PingServer.GetCollectorIDBySessionID(sessionID);
+            lock (WebView.Targets)
+            {
+                ToolbarQueue targetVM;
+                if (collectorID == null || !WebView.Targets.TryGetValue(collectorID, out targetVM))
+                {
+                    var collector = collectorID == null ? null : PingServer.GetCollectorByID(collectorID);
+                    if (collector == null)
+                        throw new TargetNotFoundException(String.Format("Target {0} is not being monitored", webID));
+                    targetVM = new ToolbarQueue(PingServer, Connection.LicenseService, GetCurrentDisplaySettings(collector.GetConfigurationID()),
+                        SettingStorage.GetClientSettings().General, TargetColDefs, (action, timeout) => action());
+                    targetVM.AttachCollector(collector);
+                    WebView.Targets[collectorID] = targetVM;
+                }
+                return targetVM;
+            }
+        }
+
+        public static PartitionInvoker GetSummary(string summaryID)
+        {
+            PartitionInvoker summaryVM;
             // The first four characters of summaryID are skipped, and the rest is the session form
             // of the node. A summaryID shorter than four characters throws.
             var realJoinNode = summaryID.Substring(4);
@@ -228,16 +206,16 @@ namespace WebInterface
                     // summary searched for by unique id.
                     if (Guid.Equals(summary.UniqueID, realJoinNode))
                     {
-                        summaryVM = new SelectionDesigner(
+                        summaryVM = new PartitionInvoker(
                                     PingServer,
+                                    action => action(),
                                     summary,
                                     GetCurrentDisplaySettings(summary.ConfigurationID),
                                     SettingStorage.GetClientSettings().General,
-                                    SummaryColDefs.ThicknessFromJSON(),
-                                    Connection.License.EffectiveMode,
-                                    isSummaryOfAll: true
+                                    SummaryColDefs,
+                                    Connection.License.EffectiveMode
                         );
-                        summaryVM.BuildDomain += new DialogSet((ex) =>
+                        summaryVM.Error += new TemplateDesigner((ex) =>
                         { OnThreadException?.Invoke(ex); });
                     }
                     else
@@ -245,16 +223,16 @@ namespace WebInterface
                         ISummary target = PingServer.FindSummaryByUniqueID(realJoinNode);
                         if (target != null)
                         {
-                            summaryVM = new SelectionDesigner(
+                            summaryVM = new PartitionInvoker(
                                     PingServer,
+                                    action => action(),
                                     target,
                                     GetCurrentDisplaySettings(target.ConfigurationID),
                                     SettingStorage.GetClientSettings().General,
-                                    SummaryColDefs.ThicknessFromJSON(),
-                                    Connection.License.EffectiveMode,
-                                    isSummaryOfAll: true
+                                    SummaryColDefs,
+                                    Connection.License.EffectiveMode
                                     );
-                            summaryVM.BuildDomain += new DialogSet((ex) =>
+                            summaryVM.Error += new TemplateDesigner((ex) =>
                             { OnThreadException?.Invoke(ex); });
                         }
                     }
@@ -268,11 +246,10 @@ namespace WebInterface
 
                     // Newly created views show session data with five-minute focus and break
                     // periods. Cached views keep whatever they already have.
-                    summaryVM.Visible = true;
-                    summaryVM.DateFilterType = DateFilterType.Session;
-                    summaryVM.DefaultFocusPeriod = TimeSpan.FromMinutes(5);
-                    summaryVM.FocusPeriod = TimeSpan.FromMinutes(5);
-                    summaryVM.BreakRun = TimeSpan.FromMinutes(5);
+                    summaryVM.dhi.Mode = AddinFactory.RangeMode.AllData;
+                    summaryVM.dhi.DefaultFocusPeriod = TimeSpan.FromMinutes(5);
+                    summaryVM.dhi.FocusPeriod = TimeSpan.FromMinutes(5);
+                    summaryVM.dhi.CustomPeriod = TimeSpan.FromMinutes(5);
                 }
                 return summaryVM;
             }

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
-using Seldevel.Model.Default;
 using Seldevel.Settings;
 using System.Linq;
 using System.Threading.Tasks;
-using Seldevel.Settings.Default;
 using Microsoft.Owin.Hosting;
 using Nancy.Owin;
 using Seldevel.Controller;
 using Seldevel.Utility;
+using IxdaRex;
+using Owin;
 using Seldevel.Model;
 using NLog;
 
@@ -19,7 +19,7 @@ namespace WebInterface
 		public static IBaseConfiguration[] Configurations;
 		public static CanvasCreationDelegate CreateNGraphicsCanvas;
 		public static string PP2MachineInfo;
-		public static IxdaRex.PlatformType PP2Platform;
+		public static IxdaRex.PartitionSettings PP2Platform;
 		public static string PP2os;
 		public static string PP2build;
 		public static WebView WebView = new WebView();
@@ -40,11 +40,11 @@ namespace WebInterface
 	            if (_connection != null) {
 	                _connection.PingServer.SettingsChangedEvent += PingServer_SettingsChangedEvent;
 	                _connection.PingServer.SummaryListUpdated += PingServer_SummaryListUpdated;
-	                // Column widths are scaled by 1.4 for the browser layout. The lambda
-	                // multiplies Width on each definition it is given, so each assignment of
+	                // Column widths are scaled by 1.4 for the browser layout. The loops multiply
+	                // the width of the connection's own definitions, so each assignment of
 	                // Connection scales those definitions again.
-	                TargetColDefs = Connection.TargetColumnDefs.Select(d => { d.Width *= 1.4f; return d; }).ToList();
-	                SummaryColDefs = Connection.SummaryColumnDefs.Select(d => { d.Width *= 1.4f; return d; }).ToList();
+	                TargetColDefs = Connection.TargetColumnDefs; foreach (var d in TargetColDefs) d.CopyResource *= 1.4f;
+	                SummaryColDefs = Connection.SummaryColumnDefs; foreach (var d in SummaryColDefs) d.CopyResource *= 1.4f;
 	            }
 	        }
 	    }
@@ -60,13 +60,13 @@ namespace WebInterface
 			// Ids are collected first and removed afterwards, because removing entries from
 			// Summaries while enumerating its Values would invalidate the enumerator.
 			foreach (var summary in WebView.Summaries.Values)
-				if (list.FirstOrDefault(dpd => dpd.Id == summary.AttachedSummaryInterface.Id) == null)
-					removelist.Add(summary.AttachedSummaryInterface.Id);
+				if (list.FirstOrDefault(dpd => dpd.UniqueID == summary.UniqueID) == null)
+					removelist.Add(summary.UniqueID);
 			foreach (var s in removelist)
 				WebView.Summaries.Remove(s);
 		}
-		public static TableDefinition TargetColDefs { get; private set; }
-		public static TableDefinition SummaryColDefs { get; private set; }
+		public static TextFileType TargetColDefs { get; private set; }
+		public static TextFileType SummaryColDefs { get; private set; }
 
 		public static IPingServer PingServer {
 	        get { return Connection.PingServer; }
@@ -77,22 +77,22 @@ namespace WebInterface
 			lock (PingServer) {
 				Configurations = PingServer.GetConfigurations();
 				foreach (var summary in WebView.Summaries.Values.Select(x=>x)) {
-					summary.AttachedSummaryInterface.DisplaySettings = GetCurrentDisplaySettings(summary.AttachedSummaryInterface.Id);
+					summary.dhf = GetCurrentDisplaySettings(summary.IncreaseConfig());
 				}
 				foreach (var target in WebView.Targets.Select(x => x.Value)) {
-					target.AttachedPingQueryInterface.DisplaySettings = GetCurrentDisplaySettings(target.AttachedPingQueryInterface.Id);
+					target.dhf = GetCurrentDisplaySettings(target.IncreaseConfig());
 				}
 			}
 		}
 
 		public static string RootWebResourcesPath { get; set; }
-		public static string UrlAndPort { get { return string.Format(Strings.WebServer_UrlAndPort_http___0__1_, Settings.Port, Strings.WebServer_UrlAndPort__); } }
+		public static string UrlAndPort { get { return string.Format("http://127.0.0.1:{0}/", Settings.Port); } }
 
 		/// <summary>
 		/// Packs a GUID's 16 bytes into a short session token. Input that does not parse as a GUID
 		/// is rethrown with the input string in the message.
 		/// </summary>
-		public static string SessionFromGuid(string guidString) { try { var guid = Guid.Parse(guidString); return guid.ToByteArray().SafeBase94(); } catch (Exception ex) { throw new Exception(guidString + Strings.WebServer_SafeBase94_is_not_string_of_valid_guid, ex); } }
+		public static string SessionFromGuid(string guidString) { try { var guid = Guid.Parse(guidString); return guid.ToByteArray().SafeBase94(); } catch (Exception ex) { throw new Exception(guidString + " is not string of valid guid", ex); } }
 		/// <summary>
 		/// Reverses SessionFromGuid. A decoded array of any length other than 16 yields an empty
 		/// string rather than an exception.
@@ -137,8 +137,8 @@ namespace WebInterface
         }
 
 	    public static SettingStorage SettingStorage { get; set;}
-		private static WebServerSettings _settings = new WebServerSettings();
-		public static WebServerSettings Settings { get { return _settings; }  set { _settings.CopyFrom(value);} }
+		private static NodeStream _settings = new NodeStream();
+		public static NodeStream Settings { get { return _settings; }  set { _settings.CopyFrom(value);} }
 
 		/// <summary>
 		/// Awaits the task so its exception is passed to OnThreadException when that handler is
@@ -158,7 +158,7 @@ namespace WebInterface
                 _LastPort = Settings.Port;
 				_lastAttemptedMode = true;
                 var nancyOptions = new NancyOptions { Bootstrapper = new Bootstrapper(RootWebResourcesPath) };
-				_webInstance = WebApp.Start(UrlAndPort, app => app.UseNancy(nancyOptions));
+				_webInstance = WebApp.Start(UrlAndPort, app => app.Use(typeof(ExceptionCatcherMiddleware)).Use(typeof(BasicAuthMiddleware), (Func<NodeStream>)(() => Settings)).UseNancy(nancyOptions));
             }, TaskCreationOptions.LongRunning).ErrorHandle();
         }
 

@@ -9,7 +9,7 @@ namespace WebInterface
     /// </summary>
     public class WebView
     {
-        public Dictionary<string, DockingPaneDictionary> Targets = new Dictionary<string, DockingPaneDictionary>();
-        public Dictionary<string, SelectionDesigner> Summaries = new Dictionary<string, SelectionDesigner>();
+        public Dictionary<string, ToolbarQueue> Targets = new Dictionary<string, ToolbarQueue>();
+        public Dictionary<string, PartitionInvoker> Summaries = new Dictionary<string, PartitionInvoker>();
     }
 }

@@ -23,6 +23,8 @@ namespace CoreFoundation
 
 		internal Thread Thread;
 
+		CFRunLoop () { }
+
 		public static CFRunLoop Main => main;
 
 		public static CFRunLoop Current {
@@ -105,9 +107,9 @@ namespace CoreFoundation
 
 	public class CFRunLoopSource
 	{
-		public CFRunLoopSource (IntPtr handle) { Handle = handle; }
+		readonly IntPtr handle;
 
-		public IntPtr Handle { get; }
+		public CFRunLoopSource (IntPtr handle) { this.handle = handle; }
 	}
 
 	[StructLayout (LayoutKind.Sequential)]
@@ -120,15 +122,9 @@ namespace CoreFoundation
 		public IntPtr CopyDescription;
 	}
 
-	[Flags]
 	public enum CFSocketCallBackType : ulong
 	{
-		NoCallBack = 0,
-		ReadCallBack = 1,
-		AcceptCallBack = 2,
 		DataCallBack = 3,
-		ConnectCallBack = 4,
-		WriteCallBack = 8
 	}
 
 	public struct DispatchTime

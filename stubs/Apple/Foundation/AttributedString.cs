@@ -92,6 +92,8 @@ namespace Foundation
 
 		public NSMutableAttributedString (string str, NSStringAttributes attributes) : base (str, attributes) { }
 
+		public NSMutableAttributedString (string str, CoreText.CTStringAttributes attributes) : base (str, attributes) { }
+
 		public NSMutableAttributedString (NSAttributedString other) : base (other) { }
 
 		// Gives each character in range a copy of its attributes changed by change; characters that
@@ -112,30 +114,20 @@ namespace Foundation
 		public void AddAttribute (NSString attributeName, NSObject value, NSRange range)
 			=> Change (range, a => a [attributeName] = value);
 
-		public void RemoveAttribute (string name, NSRange range)
-			=> Change (range, a => a.Remove (new NSString (name)));
-
-		public void SetAttributes (NSDictionary attributes, NSRange range)
-			=> Change (range, a => {
-				a.Clear ();
-				foreach (var pair in attributes)
-					a.Add (pair.Key, pair.Value);
-			});
-
-		public void AddAttributes (NSStringAttributes attributes, NSRange range)
-			=> Change (range, a => {
-				foreach (var pair in attributes.Dictionary)
-					a [pair.Key] = pair.Value;
-			});
-
-		// The bold or italic form of the font of each run (the system font where none is set).
+		// The bold or italic form of the font of each run (the system font where none is set), named
+		// as the font manager names converted fonts.
 		public void ApplyFontTraits (NSFontTraitMask traitMask, NSRange range)
 			=> Change (range, a => {
-				var font = a.TryGetValue (NSStringAttributeKey.Font, out var f) ? f as NSFont : null;
-				a [NSStringAttributeKey.Font] = (font ?? NSFont.SystemFontOfSize (0)).WithTraits (traitMask);
+				var font = (a.TryGetValue (NSStringAttributeKey.Font, out var f) ? f as NSFont : null) ?? NSFont.SystemFontOfSize (0);
+				var name = font.FontName;
+				if ((traitMask & NSFontTraitMask.Bold) != 0 && !name.Contains ("Bold"))
+					name += "-Bold";
+				if ((traitMask & NSFontTraitMask.Italic) != 0 && !name.Contains ("Italic"))
+					name += "-Italic";
+				a [NSStringAttributeKey.Font] = NSFont.FromFontName (name, font.PointSize);
 			});
 
-		public void Replace (NSRange range, NSAttributedString value)
+		void Replace (NSRange range, NSAttributedString value)
 		{
 			Text.Remove ((int) range.Location, (int) range.Length);
 			Attributes.RemoveRange ((int) range.Location, (int) range.Length);
@@ -143,27 +135,17 @@ namespace Foundation
 			Attributes.InsertRange ((int) range.Location, value.Attributes);
 		}
 
-		// New text takes the attributes of the first character it replaces (or of the one before).
-		public void Replace (NSRange range, string newValue)
-		{
-			var at = (int) range.Location;
-			var attributes = at < Attributes.Count ? Attributes [at] : at > 0 ? Attributes [at - 1] : new Dictionary<NSObject, NSObject> ();
-			Text.Remove (at, (int) range.Length);
-			Attributes.RemoveRange (at, (int) range.Length);
-			Text.Insert (at, newValue);
-			Attributes.InsertRange (at, Enumerable.Repeat (attributes, newValue.Length));
-		}
-
 		public void SetString (NSAttributedString attrString) => Replace (new NSRange (0, Length), attrString);
 
 		public void Append (NSAttributedString attrString) => Replace (new NSRange (Length, 0), attrString);
+	}
+}
 
-		public void Insert (NSAttributedString attrString, nint location) => Replace (new NSRange (location, 0), attrString);
-
-		public void DeleteRange (NSRange range) => Replace (range, string.Empty);
-
-		public void BeginEditing () { }
-
-		public void EndEditing () { }
+namespace AppKit
+{
+	// AppKit's drawing of attributed strings; nothing is drawn here.
+	public static class NSStringDrawing_NSAttributedString
+	{
+		public static void DrawInRect (this Foundation.NSAttributedString This, CGRect rect) { }
 	}
 }

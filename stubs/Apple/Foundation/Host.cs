@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using Microsoft.Win32.SafeHandles;
+using Mono.Unix;
 using Mono.Unix.Native;
 
 namespace Foundation
@@ -249,11 +249,11 @@ namespace Foundation
 
 		public int FileDescriptor { get; }
 
-		internal Stream Open (FileAccess access) => new FileStream (new SafeFileHandle ((IntPtr) FileDescriptor, false), access, 1);
+		internal Stream Open () => new UnixStream (FileDescriptor, false);
 
 		public NSData ReadDataToEndOfFile ()
 		{
-			using (var stream = Open (FileAccess.Read))
+			using (var stream = Open ())
 				return NSData.FromStream (stream);
 		}
 
@@ -261,7 +261,7 @@ namespace Foundation
 		public NSData AvailableData ()
 		{
 			var buffer = new byte [65536];
-			using (var stream = Open (FileAccess.Read)) {
+			using (var stream = Open ()) {
 				var read = stream.Read (buffer, 0, buffer.Length);
 				return NSData.FromArray (buffer.Take (read).ToArray ());
 			}
@@ -326,7 +326,7 @@ namespace Foundation
 			process = Process.Start (info);
 			if (StandardOutput is NSPipe pipe)
 				new Thread (() => {
-					using (var target = pipe.WriteHandle.Open (FileAccess.Write))
+					using (var target = pipe.WriteHandle.Open ())
 						process.StandardOutput.BaseStream.CopyTo (target);
 					pipe.WriteHandle.Close ();
 				}) { IsBackground = true }.Start ();

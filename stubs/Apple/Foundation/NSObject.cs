@@ -2,6 +2,8 @@
 // main-thread calls feed the main run loop that NSApplication.Run drains.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using CoreFoundation;
 
@@ -24,6 +26,28 @@ namespace Foundation
 		public IntPtr Handle { get; }
 
 		public virtual string Description => ToString ();
+
+		public ObjCRuntime.Class Class => new ObjCRuntime.Class (GetType ().Name);
+
+		// Keeps the managed peer of a native object alive; every object here is managed only.
+		public void MarkDirty () { }
+
+		// Sends the message: runs the method exported under the selector's name, with the argument
+		// when it takes one. An object that does not answer the selector throws, as on the host.
+		public NSObject PerformSelector (ObjCRuntime.Selector sel, NSObject obj)
+		{
+			foreach (var method in GetType ().GetMethods (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+				var export = method.GetCustomAttribute<ExportAttribute> ();
+				if (export == null || export.Selector != sel.Name)
+					continue;
+				try {
+					return method.Invoke (this, method.GetParameters ().Length == 0 ? null : new object [] { obj }) as NSObject;
+				} catch (TargetInvocationException ex) {
+					ExceptionDispatchInfo.Capture (ex.InnerException).Throw ();
+				}
+			}
+			throw new ObjCRuntime.ObjCException ($"-[{GetType ().Name} {sel.Name}]: unrecognized selector sent to instance");
+		}
 
 		public void BeginInvokeOnMainThread (Action action) => CFRunLoop.Main.Post (action);
 
@@ -80,5 +104,14 @@ namespace Foundation
 		public ExportAttribute (string selector) { Selector = selector; }
 
 		public string Selector { get; }
+	}
+}
+
+namespace ObjCRuntime
+{
+	// Raised for an Objective-C exception, such as a message an object does not answer.
+	public class ObjCException : Exception
+	{
+		public ObjCException (string message) : base (message) { }
 	}
 }

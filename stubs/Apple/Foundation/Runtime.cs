@@ -11,6 +11,8 @@ namespace Foundation
 {
 	public class NSThread : NSObject
 	{
+		NSThread () { }
+
 		public static bool IsMain => CFRunLoop.IsMainThread;
 
 		// The scheduling priority of the calling thread, from 0 to 1.
@@ -54,7 +56,6 @@ namespace Foundation
 
 		public static NSTimer CreateRepeatingScheduledTimer (TimeSpan when, Action<NSTimer> action) => new NSTimer (when, true, action);
 
-		public static NSTimer CreateRepeatingScheduledTimer (double seconds, Action<NSTimer> action) => CreateRepeatingScheduledTimer (TimeSpan.FromSeconds (seconds), action);
 
 		public bool IsValid {
 			get {
@@ -107,6 +108,8 @@ namespace Foundation
 
 		readonly List<Observer> observers = new List<Observer> ();
 
+		NSNotificationCenter () { }
+
 		public static NSNotificationCenter DefaultCenter { get; } = new NSNotificationCenter ();
 
 		// The handler hears notifications of that name (any, when null) from that object (any, when null).
@@ -116,12 +119,6 @@ namespace Foundation
 			lock (observers)
 				observers.Add (observer);
 			return observer;
-		}
-
-		public void RemoveObserver (NSObject observer)
-		{
-			lock (observers)
-				observers.Remove (observer as Observer);
 		}
 
 		public void PostNotification (NSNotification notification)

@@ -37,7 +37,8 @@ namespace Foundation
 			}
 		}
 
-		public nint Length => value.Length;
+		// Escapes what may not stand in a URL, leaving its reserved characters.
+		public NSString CreateStringByAddingPercentEscapes (NSStringEncoding enc) => new NSString (Uri.EscapeUriString (value));
 
 		public override bool Equals (object obj) => obj is NSString other && other.value == value;
 
@@ -52,19 +53,11 @@ namespace Foundation
 
 		public NSNumber (int value) { this.value = value; }
 
-		public NSNumber (double value) { this.value = value; }
-
 		public NSNumber (nfloat value) { this.value = value; }
-
-		public NSNumber (bool value) { this.value = value ? 1 : 0; }
 
 		public static NSNumber FromInt32 (int value) => new NSNumber (value);
 
 		public bool BoolValue => value != 0;
-
-		public int Int32Value => (int) value;
-
-		public double DoubleValue => value;
 
 		public override bool Equals (object obj) => obj is NSNumber other && other.value == value;
 
@@ -185,8 +178,6 @@ namespace Foundation
 			Location = start;
 			Length = len;
 		}
-
-		public override string ToString () => $"[Location={Location}, Length={Length}]";
 	}
 
 	public class NSIndexSet : NSObject, IEnumerable<nuint>
@@ -205,7 +196,7 @@ namespace Foundation
 			return set;
 		}
 
-		public nuint Count => (nuint) (ulong) indexes.Count;
+		public nuint [] ToArray () => indexes.ToArray ();
 
 		public IEnumerator<nuint> GetEnumerator () => indexes.GetEnumerator ();
 
@@ -217,8 +208,6 @@ namespace Foundation
 		readonly NSObject [] items;
 
 		internal NSArray (NSObject [] items) { this.items = items; }
-
-		public nuint Count => (nuint) (ulong) items.LongLength;
 
 		public T GetItem<T> (nuint index) where T : NSObject => (T) items [(long) (ulong) index];
 	}
@@ -234,13 +223,7 @@ namespace Foundation
 			set => throw new NotSupportedException ("NSDictionary is immutable");
 		}
 
-		public nuint Count => (nuint) (ulong) Items.Count;
-
-		public NSObject [] Keys => Items.Keys.ToArray ();
-
 		public bool TryGetValue (NSObject key, out NSObject value) => Items.TryGetValue (key, out value);
-
-		public bool ContainsKey (NSObject key) => Items.ContainsKey (key);
 
 		public IEnumerator<KeyValuePair<NSObject, NSObject>> GetEnumerator () => Items.GetEnumerator ();
 
@@ -259,8 +242,6 @@ namespace Foundation
 		public void Add (NSObject key, NSObject value) => Items.Add (key, value);
 
 		public void SetValueForKey (NSObject value, NSString key) => Items [key] = value;
-
-		public bool Remove (NSObject key) => Items.Remove (key);
 	}
 
 	public class NSError : NSObject

@@ -7,7 +7,7 @@ namespace System
 	{
 		readonly double v;
 
-		public nfloat (double value) { v = value; }
+		nfloat (double value) { v = value; }
 
 		public static readonly nfloat MaxValue = new nfloat (double.MaxValue);
 
@@ -20,17 +20,13 @@ namespace System
 		public static explicit operator float (nfloat value) => (float) value.v;
 		public static explicit operator int (nfloat value) => (int) value.v;
 		public static explicit operator long (nfloat value) => (long) value.v;
-		public static explicit operator nint (nfloat value) => new nint ((long) value.v);
+		public static explicit operator nint (nfloat value) => (nint) (long) value.v;
 
-		public static nfloat operator + (nfloat a) => a;
 		public static nfloat operator - (nfloat a) => new nfloat (-a.v);
 		public static nfloat operator + (nfloat a, nfloat b) => new nfloat (a.v + b.v);
 		public static nfloat operator - (nfloat a, nfloat b) => new nfloat (a.v - b.v);
 		public static nfloat operator * (nfloat a, nfloat b) => new nfloat (a.v * b.v);
 		public static nfloat operator / (nfloat a, nfloat b) => new nfloat (a.v / b.v);
-		public static nfloat operator % (nfloat a, nfloat b) => new nfloat (a.v % b.v);
-		public static nfloat operator ++ (nfloat a) => new nfloat (a.v + 1);
-		public static nfloat operator -- (nfloat a) => new nfloat (a.v - 1);
 		public static bool operator == (nfloat a, nfloat b) => a.v == b.v;
 		public static bool operator != (nfloat a, nfloat b) => a.v != b.v;
 		public static bool operator < (nfloat a, nfloat b) => a.v < b.v;
@@ -51,21 +47,18 @@ namespace System
 	{
 		readonly long v;
 
-		public nint (long value) { v = value; }
+		nint (long value) { v = value; }
 
 		public static implicit operator nint (int value) => new nint (value);
 		public static explicit operator nint (long value) => new nint (value);
 		public static implicit operator long (nint value) => value.v;
 		public static explicit operator int (nint value) => (int) value.v;
+		public static implicit operator IntPtr (nint value) => new IntPtr (value.v);
 
-		public static nint operator - (nint a) => new nint (-a.v);
 		public static nint operator + (nint a, nint b) => new nint (a.v + b.v);
 		public static nint operator - (nint a, nint b) => new nint (a.v - b.v);
 		public static nint operator * (nint a, nint b) => new nint (a.v * b.v);
-		public static nint operator / (nint a, nint b) => new nint (a.v / b.v);
-		public static nint operator % (nint a, nint b) => new nint (a.v % b.v);
 		public static nint operator ++ (nint a) => new nint (a.v + 1);
-		public static nint operator -- (nint a) => new nint (a.v - 1);
 		public static bool operator == (nint a, nint b) => a.v == b.v;
 		public static bool operator != (nint a, nint b) => a.v != b.v;
 		public static bool operator < (nint a, nint b) => a.v < b.v;
@@ -86,7 +79,7 @@ namespace System
 	{
 		readonly ulong v;
 
-		public nuint (ulong value) { v = value; }
+		nuint (ulong value) { v = value; }
 
 		public static implicit operator nuint (uint value) => new nuint (value);
 		public static explicit operator nuint (long value) => new nuint ((ulong) value);

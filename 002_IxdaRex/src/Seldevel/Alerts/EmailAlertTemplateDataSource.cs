@@ -121,11 +121,11 @@ namespace Seldevel.Alerts
             AlertConditionType = alertConditionConfig.ConditionType;
 
             int quantity = 3600; //Seconds
-            if (alertConditionConfig.ConfigData["Seconds to Examine"] != null)
+            if (alertConditionConfig.ConfigData["SecondsToExamine"] != null)
             {
                 // Parses the stored value as an integer, so a fractional or non-numeric setting
                 // throws here.
-                quantity = int.Parse(alertConditionConfig.ConfigData["Seconds to Examine"].ToString());
+                quantity = int.Parse(alertConditionConfig.ConfigData["SecondsToExamine"].ToString());
             }
 
             AlertConditionQuantity = quantity;
@@ -226,11 +226,11 @@ namespace Seldevel.Alerts
                 logRange.Start = now.AddSeconds(this.AlertConditionQuantity * -1).Ticks;
                 logRange.End = now.Ticks;
 
-                return collector?.GetTracesForPeriod(logRange);
+                return collector?.IncreaseConfig(logRange);
             }
             else
             {
-                return collector?.GetTracesForPeriod(this.AlertConditionQuantity);
+                return collector?.IncreaseConfig(this.AlertConditionQuantity);
             }
         }
 
@@ -268,7 +268,7 @@ namespace Seldevel.Alerts
 
                 // Rows come from the last sample's hosts, while the text form lists RouteHosts;
                 // both start from the same last sample.
-                foreach (var host in dataSource.LastSample.Result.Hosts)
+                foreach (var host in dataSource.LastSample.Route.Hosts)
                 {
                     // The host name is HTML-encoded before it goes into the table cell.
                     buffer.AppendLine($"    <tr><td>{host.Key}</td><td>{IxdaRex.PackageResolver.dyi(host.Value.IPAddress)}</td><td>{WebUtility.HtmlEncode(host.Value.PreferredName)}</td></tr>");
@@ -308,7 +308,7 @@ namespace Seldevel.Alerts
 
                 foreach (var host in routeHosts)
                 {
-                    var mapping = sample.Result.Hosts.FirstOrDefault(s => host.Value.Equals(s.Value));
+                    var mapping = sample.Route.Hosts.FirstOrDefault(s => host.Value.Equals(s.Value));
                     string valueToAdd;
                     // A default pair means the host was not in this trace's route, so a
                     // placeholder string is used instead of a latency.
@@ -338,8 +338,8 @@ namespace Seldevel.Alerts
             var collector = IxdaRex.AspectAttribute.IncreaseConfig(Collector);
             // The most recent sample set defines the route; a fallback is used when there is no
             // collector or no samples.
-            var lastSample = collector?.Entities.SampleSets.Reverse().FirstOrDefault() ?? IxdaRex.AssemblyFactory.managerMap;
-            var routeHosts = lastSample?.Result.Hosts ?? IxdaRex.LineResolver.managerMap;
+            var lastSample = collector?.Entities.SampleSets.Values.Reverse().FirstOrDefault() ?? IxdaRex.AssemblyFactory.managerMap;
+            var routeHosts = lastSample?.Route.Hosts ?? IxdaRex.LineResolver.managerMap;
             var samplesToInclude = GetTraceDataFromCollector(collector);
 
             return new HistoryDataSet

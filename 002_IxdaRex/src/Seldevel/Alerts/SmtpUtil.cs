@@ -48,7 +48,7 @@ namespace Seldevel.Alerts
             string htmlBody, IEnumerable<SmtpAttachment> attachments = null)
         {
             MimeMessage m = new MimeMessage();
-            m.From.Add(new MailboxAddress(emailSettings.NotificationEmailSenderName, emailSettings.NotificationEmailSenderAddress));
+            m.From.Add(new MailboxAddress(string.Empty, emailSettings.ReturnAddress));
 
             string [] toAddresses = to.Split(',');
             foreach (var address in toAddresses)
@@ -70,7 +70,8 @@ namespace Seldevel.Alerts
                     // sending.
                     using (attachment.DataStream)
                     {
-                        MemoryStream memorySteam = attachment.DataStream.ReadAsMemoryStream();
+                        MemoryStream memorySteam = new MemoryStream();
+                        attachment.DataStream.CopyTo(memorySteam);
 
                         bodyBuilder.Attachments.Add(attachment.FileName, memorySteam.ToArray());
 
@@ -101,11 +102,10 @@ namespace Seldevel.Alerts
             var timeoutSource = new System.Threading.CancellationTokenSource(timeout);
             var cancelToken = timeoutSource.Token;
 
-            await smtp.ConnectAsync(emailSettings.NotificationEmailServerHost, emailSettings.NotificationEmailServerPort, emailSettings.NotificationEmailUseSTARTTLS, cancelToken);
-            if (emailSettings.NotificationEmailAuthenticate)
+            await smtp.ConnectAsync(emailSettings.SmtpServer, emailSettings.ServerPort, emailSettings.UseStartTls ? MailKit.Security.SecureSocketOptions.StartTls : MailKit.Security.SecureSocketOptions.None, cancelToken);
+            if (emailSettings.UseSmtpAuth)
             {
-                // Logs in with the From setting as the user name.
-                await smtp.AuthenticateAsync(emailSettings.NotificationEmailFrom, emailSettings.NotificationEmailPassword, cancelToken);
+                await smtp.AuthenticateAsync(emailSettings.SmtpServerUsername, emailSettings.SmtpServerPassword, cancelToken);
             }
             await smtp.SendAsync(m, cancelToken);
             // Disconnects with QUIT. The client is not disposed here.

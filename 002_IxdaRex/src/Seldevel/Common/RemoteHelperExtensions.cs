@@ -2,7 +2,6 @@ using MetaUI;
 using Remoting;
 using Seldevel.Common;
 using Seldevel.ExceptionManagement;
-using Seldevel.ExceptionManagement.Server;
 using IxdaRex;
 using IxdaRex;
 using System.Text;

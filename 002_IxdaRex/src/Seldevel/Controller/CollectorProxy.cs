@@ -201,6 +201,31 @@ namespace Seldevel.Controller {
       return DoRemoteFunction <Seldevel.Controller.CollectorStatus>(GetMemberName(BuilderResolver.IncreaseConfig(87132)), new object[0] {});
     }
 
+    public Seldevel.Controller.CollectorStatus GetStatus ()
+    {
+      return DoRemoteFunction <Seldevel.Controller.CollectorStatus>(GetMemberName(), new object[0] {});
+    }
+
+    public Seldevel.Controller.CollectorStatus Close ()
+    {
+      return DoRemoteFunction <Seldevel.Controller.CollectorStatus>(GetMemberName(), new object[0] {});
+    }
+
+    public string GetConfigurationID ()
+    {
+      return DoRemoteFunction <String>(GetMemberName(), new object[0] {});
+    }
+
+    public TimeSpan GetTraceInterval ()
+    {
+      return DoRemoteFunction <TimeSpan>(GetMemberName(), new object[0] {});
+    }
+
+    public IRouteHostStats GetTraceStatsByHostIDs (int[] hostIDs, DateTime startDatime, DateTime endDatime, int[] StatDefIDs)
+    {
+      return DoRemoteFunction<IRouteHostStats>(GetMemberName(), new object[4] { hostIDs, startDatime, endDatime, StatDefIDs });
+    }
+
     public Seldevel.Controller.CollectorStatus Pause ()
     {
       return DoRemoteFunction <Seldevel.Controller.CollectorStatus>(GetMemberName(BuilderResolver.IncreaseConfig(87143)), new object[0] {});

@@ -5,8 +5,6 @@ using Seldevel.Settings;
 
 namespace Seldevel.Settings
 {
-    public delegate void DisplaySettingsChangedHandler( DisplaySettings sender );
-
     public class DisplaySettings : SettingsBase
     {
         public DisplaySettings( BaseConfiguration BaseSettings )

@@ -4,8 +4,6 @@ using Seldevel.Settings;
 
 namespace Seldevel.Settings
 {
-    public delegate void GeneralSettingsChangedHandler( GeneralSettings sender );
-
     public class GeneralSettings : SettingsBase
     {
         public GeneralSettings()

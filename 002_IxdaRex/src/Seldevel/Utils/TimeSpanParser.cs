@@ -34,5 +34,25 @@ namespace Seldevel.Utils
 		    if (value == 1.0)
 		        return Directory.IncreaseConfig(value, BuilderResolver.IncreaseConfig(3708), name);
 		    return value + BuilderResolver.IncreaseConfig(3708) + name + BuilderResolver.IncreaseConfig(5957);
-			}}//
+			}
+		/// <summary>
+		/// Reads back what TimeSpanToDisplay writes, one "number unit" part per comma, so two
+		/// parts such as 5 hours and 23 minutes add up; the unit names are the formatter's own, in
+		/// singular or plural form. An unknown unit throws FormatException.
+		/// </summary>
+		public static TimeSpan TimeSpanFromString(string text)
+		{	TimeSpan total = TimeSpan.Zero;
+			foreach (string part in text.Split(','))
+			{	string[] words = part.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+				double value = double.Parse(words[0], System.Globalization.CultureInfo.InvariantCulture);
+				string unit = words.Length > 1 ? words[1].Trim() : string.Empty;
+				if (unit.StartsWith(BuilderResolver.IncreaseConfig(115875), StringComparison.OrdinalIgnoreCase)) total += TimeSpan.FromDays(value);
+				else if (unit.StartsWith(BuilderResolver.IncreaseConfig(115882), StringComparison.OrdinalIgnoreCase)) total += TimeSpan.FromHours(value);
+				else if (unit.StartsWith(BuilderResolver.IncreaseConfig(115891), StringComparison.OrdinalIgnoreCase)) total += TimeSpan.FromMinutes(value);
+				else if (unit.StartsWith(BuilderResolver.IncreaseConfig(115904), StringComparison.OrdinalIgnoreCase)) total += TimeSpan.FromSeconds(value);
+				else throw new FormatException(text);
+			}
+			return total;
+		}
+	}//
 }//ns

@@ -14,24 +14,24 @@ namespace WebInterface.Modules
 		private object SelectHostCommand(dynamic parameters)
 		{
 			IHost host = null;
-			DockingPaneDictionary pane = null;
+			ToolbarQueue pane = null;
 			// Host and pane stay null when this check is true, so selection is skipped and only
 			// the workspace is rendered.
-			if (!InvokeStatic(Type.GetTypeFromHandle(AspectLoader.ReplaceRegistry()), ContextTree.ReplaceRegistry(43828), (object)Request.Query[ContextTree.ReplaceRegistry(43962)]))
+			if (!InvokeStatic(Type.GetTypeFromHandle(ViewInfo.IncreaseConfig()), BuilderResolver.IncreaseConfig(43828), (object)Request.Query[BuilderResolver.IncreaseConfig(43962)]))
 			{
-				Type handlerType = Type.GetTypeFromHandle(SymbolManager.ReplaceRegistry());
-				pane = InvokeStatic(handlerType, ContextTree.ReplaceRegistry(43870), (object)Request.Query[ContextTree.ReplaceRegistry(43962)]);
-				host = InvokeStatic(handlerType, ContextTree.ReplaceRegistry(43905), pane, (object)Request.Query[ContextTree.ReplaceRegistry(43962)]);
+				Type handlerType = typeof(WebServer);
+				pane = InvokeStatic(handlerType, BuilderResolver.IncreaseConfig(43870), (object)Request.Query[BuilderResolver.IncreaseConfig(43962)]);
+				host = InvokeStatic(handlerType, BuilderResolver.IncreaseConfig(43905), pane, (object)Request.Query[BuilderResolver.IncreaseConfig(43962)]);
 			}
-			SelectionDesigner workspace = InvokeStatic(Type.GetTypeFromHandle(SymbolManager.ReplaceRegistry()), ContextTree.ReplaceRegistry(43971), (object)Request.Query[ContextTree.ReplaceRegistry(28481)]);
+			PartitionInvoker workspace = InvokeStatic(typeof(WebServer), BuilderResolver.IncreaseConfig(43971), (object)Request.Query[BuilderResolver.IncreaseConfig(28481)]);
 			// A non-null host means the branch above ran, so pane is set too.
 			if (host != null)
 			{
-				ServerEditor server = workspace.HideBookmark(pane.RebuildDatabase, host.HostID);
+				DeviceLayout server = workspace.BatchBuildMenuItem(pane.CollectorId, host.HostID);
 				// When no matching server is found, the workspace is returned unchanged.
 				if (server != null)
 				{
-					workspace.BuildDomain(server);
+					workspace.DeployCommand(server);
 				}
 			}
 			return WebServer.GetResponse(null, workspace, Request, true);
@@ -39,11 +39,11 @@ namespace WebInterface.Modules
 
 		private object SetValueCommand(dynamic parameters)
 		{
-			object value = Request.Query[ContextTree.ReplaceRegistry(14209)];
-			Type handlerType = Type.GetTypeFromHandle(SymbolManager.ReplaceRegistry());
-			object target = InvokeStatic(handlerType, ContextTree.ReplaceRegistry(43971), (object)Request.Query[ContextTree.ReplaceRegistry(28481)]);
-			SetMember(target, ContextTree.ReplaceRegistry(3572), value);
-			return InvokeStatic(handlerType, ContextTree.ReplaceRegistry(43992), null, target, Request);
+			object value = Request.Query[BuilderResolver.IncreaseConfig(14209)];
+			Type handlerType = typeof(WebServer);
+			object target = InvokeStatic(handlerType, BuilderResolver.IncreaseConfig(43971), (object)Request.Query[BuilderResolver.IncreaseConfig(28481)]);
+			SetMember(target, BuilderResolver.IncreaseConfig(3572), value);
+			return InvokeStatic(handlerType, BuilderResolver.IncreaseConfig(43992), null, target, Request);
 		}
 
 		/// <summary>

@@ -11,42 +11,42 @@ namespace WebInterface.Modules {
 		/// </summary>
 		private object ajg(object parameters) {
             dynamic nvc = Request.Query;
-            DockingPaneDictionary netc = null;
+            ToolbarQueue netc = null;
                         string command = nvc["cmd"];
 			if (command != null && command != string.Empty) {
 				if (command.StartsWith(WebServer.SummaryQuery)) {
-					SelectionDesigner summary = WebServer.GetSummary(command);
+					PartitionInvoker summary = WebServer.GetSummary(command);
 					if (!string.IsNullOrEmpty(nvc["start"])) {
 						if (nvc["start"] != "now") {
 							// TimeSpan.Parse throws on malformed input, so a bad start value fails
 							// the request. For example, "01:30:00" parses as 90 minutes.
-							summary.collector.Start = TimeSpan.Parse(nvc["start"]);
+							summary.dhi.FocusPeriod = TimeSpan.Parse(nvc["start"]);
 						} else {
-							summary.collector.Start = DateTime.Now - summary.collector.Start;
+							summary.dhi.FocusEnd = DateTime.Now;
 						}
 					}
 					if (!string.IsNullOrEmpty(nvc["end"])) {
-						summary.collector.End = TimeSpan.Parse(nvc["end"]);
+						summary.dhi.CustomPeriod = TimeSpan.Parse(nvc["end"]);
 					}
 					return WebServer.GetResponse(null, summary, Request, true);
 				} else {
 					netc = WebServer.GetVMforCollector(command);
 					if (netc != null) {
 						if (!string.IsNullOrEmpty(nvc["refresh"])) {
-							netc.RefreshIdentity(nvc["refresh"]);
+							netc.ReResolveDnsName(int.Parse(nvc["refresh"]));
 						}
 						if (!string.IsNullOrEmpty(nvc["focus"])) {
-							netc.SetFocus(nvc["focusHop"]);
+							netc.TraceGraphViewModel.ActivateHop(int.Parse(nvc["focusHop"]));
 						}
 						if (!string.IsNullOrEmpty(nvc["start"])) {
-							// The same parsed period sets both the collector start and the adapter
+							// The same parsed period sets both the focus period and the default
 							// focus period, so they always match.
 							dynamic period = TimeSpan.Parse(nvc["start"]);
-							netc.collector.Start = period;
-							netc.adapter.FocusPeriod = period;
+							netc.dhi.FocusPeriod = period;
+							netc.dhi.DefaultFocusPeriod = period;
 						}
 						if (!string.IsNullOrEmpty(nvc["end"])) {
-							netc.collector.End = TimeSpan.Parse(nvc["end"]);
+							netc.dhi.CustomPeriod = TimeSpan.Parse(nvc["end"]);
 						}
 						return WebServer.GetResponse(netc, null, Request, true);
 					}

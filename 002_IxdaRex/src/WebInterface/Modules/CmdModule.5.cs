@@ -31,7 +31,7 @@ namespace WebInterface.Modules
 		/// Exactly one of the two views is filled: ids with the summary prefix get a summary,
 		/// others a collector view. An empty id leaves both null for GetResponse.
 		/// </summary>
-		private dynamic GetCollectorView (dynamic parameters)		{			object a = ((string)(Request.Query["id"]));			DockingPaneDictionary b = null;			SelectionDesigner c = null;			if ((((string)(a)) == string.Empty))				{				}			else if ((((string)(a)).StartsWith(((Seldevel.Model.ModelType.Summary))) == true))				{					c = WebServer.GetSummary(((string)(a)));				}			else				{					b = WebServer.GetVMforCollector(((string)(a)));				}			return ((object)(WebServer.GetResponse(b, c, Request, true)));
+		private dynamic GetCollectorView (dynamic parameters)		{			object a = ((string)(Request.Query["id"]));			ToolbarQueue b = null;			PartitionInvoker c = null;			if ((((string)(a)) == string.Empty))				{				}			else if ((((string)(a)).StartsWith(((WebServer.SummaryQuery))) == true))				{					c = WebServer.GetSummary(((string)(a)));				}			else				{					b = WebServer.GetVMforCollector(((string)(a)));				}			return ((object)(WebServer.GetResponse(b, c, Request, true)));
 		}
 		/// <summary>
 		/// Runs the action once, immediately.

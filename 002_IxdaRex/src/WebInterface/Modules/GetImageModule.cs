@@ -28,54 +28,44 @@ namespace WebInterface.Modules
 				width = isValidWidth ? width : 550;
 
 
-				NetMeasure.VisualSettings altSettingsFocused = null;
-				if (!String.IsNullOrEmpty(Request.Query["altSettings"])) {
-					altSettingsFocused = VisualSettingsSerializer.Deserialize(Request.Query["altSettings"]);
-				}
 				var imgDimensions = new NGraphics.Size(width, height);
 				var image = WebServer.CreateNGraphicsCanvas(imgDimensions);
 				var vm = WebServer.GetVMforCollector(startingAddresses);
 				lock (vm)
 				{
-					var currentSetting = vm.SettingnodeList;
-					var timeFrame = vm.TGetVisibleArea();
+					var currentSetting = vm.dhf;
+					var timeFrame = vm.GetDataTemporals();
 					var visTgvmCollection = vm.TgvmCollection;
-					var visHostHistory = vm.ManagerFiStatistics;
-					if (altSettingsFocused != null)
-					{
-						currentSetting = altSettingsFocused.SettingnodeList;
-						visTgvmCollection = altSettingsFocused.TgvmCollection;
-						visHostHistory = altSettingsFocused.ManagerFiStatistics;
-					}
+					var visHostHistory = vm.dhi;
 
 					visHostHistory.DefaultFocusPeriod = currentSetting.FocusPeriod;
-					visHostHistory.GraphArea = currentSetting.FocusPeriod;
+					visHostHistory.FocusPeriod = currentSetting.FocusPeriod;
 
-					if (visHostHistory.ModifyRegisty.TotalSeconds == 0)
+					if (visHostHistory.CustomPeriod.TotalSeconds == 0)
 					{
-						visHostHistory.ModifyRegisty = TimeSpan.FromMinutes(10);
+						visHostHistory.CustomPeriod = TimeSpan.FromMinutes(10);
 					}
 
-					visHostHistory.UncheckGrid = timeFrame.End;
-					visHostHistory.VmChangeSngOff = timeFrame.End;
-					visHostHistory.UpdateFrequency = timeFrame.Start;
+					visHostHistory.LatestSampleTime = timeFrame.End;
+					visHostHistory.FocusEnd = timeFrame.End;
+					visHostHistory.FirstSampleTime = timeFrame.Start;
 
 					var host = WebServer.GetHost(startingAddresses);
-					var theHost = visTgvmCollection.FindByHost(host);
+					var theHost = visTgvmCollection.GetViewModel(host);
 					if (theHost == null)
 					{
-						theHost = visTgvmCollection.MakeNew(host, vm.BRebuildDatabase);
+						theHost = visTgvmCollection.GetOrCreateViewModel(host, vm.CollectorId);
 					}
 
-					theHost.Timeout = visHostHistory.ModifyRegisty;
+					theHost.ViewPeriod = visHostHistory.CustomPeriod;
 
-					var m = new ForegroundRenderer(null, visTgvmCollection, currentSetting);
+					var m = new IxdaRex.RegistryTree(vm.TraceGraphViewModel, visTgvmCollection, currentSetting);
 
 
 
 
 					if (WebServer.CreateNGraphicsCanvas == null) { throw new System.Exception("GetGraph Delegate is not set"); }
-					m.OnCanvasSizeChanged(theHost, (ICanvas)image, new NGraphics.Size(width, height));
+					m.FormatStub(theHost, (ICanvas)image, new NGraphics.Size(width, height));
 
 				}
 

@@ -20,11 +20,11 @@ namespace WebInterface.Modules
 
                     lock (vm)
                     {
-                        var ds = new MemoryStream();
+                        var ds = new System.IO.MemoryStream();
 
                         // Blocks until the XML is fully written, so the stream is complete before
                         // it is sent.
-                        vm.BuildDomain(ds, -1).Wait();
+                        vm.SaveSessionAsync(ds, WebServer.PP2MachineInfo, WebServer.PP2Platform, WebServer.PP2os, WebServer.PP2build, -1).Wait();
 
                         // Rewind so the response reads the XML from the start instead of sending
                         // nothing.

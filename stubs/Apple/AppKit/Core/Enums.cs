@@ -157,12 +157,6 @@ namespace AppKit
 		Center = 2,
 	}
 
-	public enum NSSelectionAffinity : ulong
-	{
-		Upstream = 0,
-		Downstream = 1,
-	}
-
 	public enum NSLineBreakMode : ulong
 	{
 		Clipping = 2,

@@ -159,17 +159,6 @@ namespace AppKit
 		public nfloat CapHeight => PointSize * 0.7f;
 
 		public NSFontDescriptor FontDescriptor => new NSFontDescriptor (FontName);
-
-		// This font with the traits added to its name (as the font manager's converted font).
-		internal NSFont WithTraits (NSFontTraitMask traits)
-		{
-			var name = FontName;
-			if ((traits & NSFontTraitMask.Bold) != 0 && !name.Contains ("Bold"))
-				name += "-Bold";
-			if ((traits & NSFontTraitMask.Italic) != 0 && !name.Contains ("Italic"))
-				name += "-Italic";
-			return new NSFont (name, PointSize);
-		}
 	}
 
 	public class NSImage : NSObject, INSPasteboardWriting

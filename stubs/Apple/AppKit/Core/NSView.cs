@@ -325,18 +325,7 @@ namespace AppKit
 
 		public virtual NSImageScale ImageScale { get; set; }
 
-		NSCellStateValue state;
-
-		// Observable as "state".
-		public virtual NSCellStateValue State {
-			get => state;
-			set {
-				var old = state;
-				state = value;
-				if (old != value)
-					DidChangeValue ("state", new NSNumber ((int) old), new NSNumber ((int) value));
-			}
-		}
+		public virtual NSCellStateValue State { get; set; }
 
 		public virtual void DrawWithFrame (CGRect cellFrame, NSView inView) { }
 

@@ -7,6 +7,7 @@ using System.Threading;
 using System.IO;
 using System.Text;
 using IxdaRex;
+using LocalizationResources;
 using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.Settings;
@@ -109,26 +110,26 @@ namespace Seldevel.Alerts.Actions
 		public string DefaultLogFileName { get; set; }
 
 		/// <summary>
-		/// Assumes Collector is a HardCollector; any other type gives a null reference here.
+		/// Assumes Collector is a ToolboxStream; any other type gives a null reference here.
 		/// </summary>
 		protected override void PerformStart ()
 		{
-			(Collector as HardCollector).TraceCompleteEvent += HardCollector_TraceCompleteEvent;
+			(Collector as ToolboxStream).TraceCompleted += HardCollector_TraceCompleteEvent;
 		}
 
 		protected override void PerformStop ()
 		{
-			(Collector as HardCollector).TraceCompleteEvent -= HardCollector_TraceCompleteEvent;
+			(Collector as ToolboxStream).TraceCompleted -= HardCollector_TraceCompleteEvent;
 		}
 
 		private string GetTemplatedFilePath (AlertTemplateDataSource dataSource)
 		{
 			// The path itself is a template, so one action can write to a different file per host.
 			string renderedLogFilePath = RenderTemplateFilePath (LogFile, dataSource, null);
-			string normalized = FileUtilities.NormalizePath (renderedLogFilePath, null, true);
+			string normalized = ActivatorStream.IncreaseConfig (renderedLogFilePath, null, true);
 			// Creates the parent directory on every call; doing this for an existing directory is
 			// harmless.
-			DirectoryInfo logFileDir = Directory.CreateDirectory (Path.GetDirectoryName (normalized));
+			System.IO.DirectoryInfo logFileDir = System.IO.Directory.CreateDirectory (Path.GetDirectoryName (normalized));
 			return normalized;
 		}
 
@@ -139,7 +140,7 @@ namespace Seldevel.Alerts.Actions
 			return rendered.Split (new char[] { '\n', '\r' });
 		}
 
-		private void AddTraceDataToTemplateSource (LogTemplateDataSource dataSource, TraceSampleSet sampleSet)
+		private void AddTraceDataToTemplateSource (LogTemplateDataSource dataSource, ActivityTree sampleSet)
 		{
 			dataSource.TraceStarted = sampleSet.TraceDatime;
 			foreach (var h in sampleSet.Route.Hosts) {
@@ -155,7 +156,7 @@ namespace Seldevel.Alerts.Actions
 				// value the error text. For example 12.3456 ms is written as 12.35.
 				if (h.Value >= 0) {
 					dataSource.HopLatencies.Add (Math.Round (h.Value, 2).ToString ());
-				} else if (LatencyUtilities.IsTimeout (h.Value)) {
+				} else if (GroupLoader.RebuildControl (h.Value)) {
 					dataSource.HopLatencies.Add ("TIMEOUT");
 				} else {
 					dataSource.HopLatencies.Add (Strings.Error);
@@ -163,7 +164,7 @@ namespace Seldevel.Alerts.Actions
 			}
 		}
 		
-		private LogTemplateDataSource CreateLogTemplateDataSource (TraceSampleSet sampleSet)
+		private LogTemplateDataSource CreateLogTemplateDataSource (ActivityTree sampleSet)
 		{
 			AlertTemplateDataSource defaultDataSource = CreateDefaultTemplateDataSource ();
 			LogTemplateDataSource dataSource = new LogTemplateDataSource () {
@@ -185,7 +186,7 @@ namespace Seldevel.Alerts.Actions
 		public override string PerformTestAlert ()
 		{
 			JObject result = new JObject ();
-			HardCollector collector = Collector as HardCollector;
+			ToolboxStream collector = Collector as ToolboxStream;
 			if (collector == null) {
 				throw new Exception (Strings.LogToFileTestAlertDataNotAvailableMessage);
 			}
@@ -246,7 +247,7 @@ namespace Seldevel.Alerts.Actions
 		
 		private void WriteLogEntry (ITraceEventArgs traceEventArgs)
 		{
-			var sampleSet = (Collector as HardCollector).Entities.SampleSets.Values.Reverse ().
+			var sampleSet = (Collector as ToolboxStream).Entities.SampleSets.Values.Reverse ().
 				FirstOrDefault (t => t.TraceNumber == traceEventArgs.TraceNumber);
 
 			LogTemplateDataSource dataSource = CreateLogTemplateDataSource(sampleSet);

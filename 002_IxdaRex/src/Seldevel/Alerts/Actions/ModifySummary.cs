@@ -3,6 +3,7 @@ using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.Settings;
 using IxdaRex;
+using LocalizationResources;
 
 namespace Seldevel.Alerts.Actions
 {

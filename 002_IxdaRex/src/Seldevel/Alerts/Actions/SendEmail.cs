@@ -6,20 +6,16 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Seldevel.Core;
 using Seldevel.Common;
 using Seldevel.Controller;
-using Seldevel.Controller.Notifications;
 using System.Runtime.Remoting;
 using MetaUI;
 using LiteHtmlSharp;
 using Seldevel.Settings;
-using Seldevel.Priority;
 using MimeKit;
 using MailKit.Net.Smtp;
 using MailKit;
 using Seldevel.Model;
-using Seldevel.Requests;
 using System.Data.SQLite;
 using Mustache;
 using Mono.Posix;
@@ -28,7 +24,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Seldevel.Settings.Server;
-using Seldevel.Settings.Extensions;
 using Seldevel.Utils;
 
 namespace Seldevel.Alerts.Actions
@@ -37,9 +32,9 @@ namespace Seldevel.Alerts.Actions
     {
         public delegate NGraphics.IImageCanvas CreatePlatformCanvasDelegate(
             NGraphics.Size size);
-        public delegate void PP2ExportPlatformInfoDelegate(out string machineInfo, out PartitionSettings platform, out string os, out string build);
+        public delegate void PP2ExportPlatformInfoDelegate(out string machineInfo, out IxdaRex.PartitionSettings platform, out string os, out string build);
 
-        public static string DEFAULT_OF_LAST = TimeSpan.FromMinutes(60).ToDurationString();
+        public static string DEFAULT_OF_LAST = TimeSpan.FromMinutes(60).ToDisplayString();
         public static double DEFAULT_IMAGE_WIDTH = 700;
         public static double DEFAULT_TIMEGRAPH_HEIGHT = 200;
 
@@ -352,7 +347,7 @@ namespace Seldevel.Alerts.Actions
             else if (attachToken.Token == "data")
             {
                 string os, machineInfo, build;
-                PartitionSettings pm;
+                IxdaRex.PartitionSettings pm;
                 // Gets the machine and platform details that ExportData writes alongside the
                 // samples.
                 PP2ExportPlatformInfo(out machineInfo, out pm, out os, out build);
@@ -365,7 +360,7 @@ namespace Seldevel.Alerts.Actions
                 if (attachToken.Params.TryGetValue("samples", out tmp2))
                     dataLimit = Convert.ToInt32(tmp2);
 
-                FocusPeriod excerpt;
+                IxdaRex.FunctionHelper excerpt;
 
                 object tmp;
                 if (!attachToken.Params.TryGetValue("of_last", out tmp))
@@ -375,7 +370,7 @@ namespace Seldevel.Alerts.Actions
                     tmp = DEFAULT_OF_LAST;
                 }
 
-                var coll = templateDataSource.Collector.GetAsCore();
+                var coll = IxdaRex.AspectAttribute.IncreaseConfig(templateDataSource.Collector);
 
                 var dataTemporals = coll.GetDataTemporals();
 
@@ -383,7 +378,7 @@ namespace Seldevel.Alerts.Actions
 
                 // The window ends at the newest data, not at the current time. For example, with
                 // data ending at 10:00 and of_last "60 seconds", the export covers 09:59 to 10:00.
-                excerpt = new FocusPeriod()
+                excerpt = new IxdaRex.FunctionHelper()
                 {
                     End = dataTemporals.End.Ticks,
                     Start = dataTemporals.End.Subtract(ofLast).Ticks
@@ -392,7 +387,7 @@ namespace Seldevel.Alerts.Actions
                 var attachFileName = AlertAction.GetAttachmentFilename(templateDataSource.Collector, attachToken.Token);
 
                 var stream = new MemoryStream();
-                templateDataSource.Collector.GetAsCore().ExportData(stream, machineInfo, pm, os, build, dataLimit, excerpt).Wait();
+                IxdaRex.NetworkTree.IncreaseConfig(coll, stream, machineInfo, pm, os, build, dataLimit, excerpt).Wait();
 
                 // ExportData leaves the stream positioned at its end. Without rewinding it, the
                 // attachment would be read as empty.
@@ -421,14 +416,13 @@ namespace Seldevel.Alerts.Actions
             // Blocks on the async call, because this method is synchronous and already runs on the
             // send task.
             var statDefs = pingServer.GetAllHostStatDefs().GetAwaiter().GetResult();
-            var defs = new StatDefCollection(statDefs);
+            var defs = new IxdaRex.ActionLoader(statDefs);
 
-            var style = MetaUI.StyleDefinition.GetDefaultStyle();
-            style.StatDefs = defs;
+            var style = IxdaRex.SolutionCollection.IncreaseConfig(IxdaRex.MemoryCollection.categoryInstance, defs);
 
             var displaySettings = DisplaySettings.GetDefaults();
 
-            var controller = new PP2Controller(
+            var controller = new IxdaRex.ToolbarQueue(
                 pingServer,
                 licenseService,
                 displaySettings,
@@ -436,42 +430,42 @@ namespace Seldevel.Alerts.Actions
                 style,
                 (a,t)=>a());
 
-            controller.ExceptionRaised += (ex) => TriggerContextException(ex);
+            controller.Error += (ex) => TriggerContextException(ex);
             
-            controller.LoadCollector(templateDataSource.Collector);
+            controller.AttachCollector(templateDataSource.Collector);
 
             // Focus, visible period and range are all pinned to the end of the loaded data, so
             // each image shows the last ofLast of the data.
-            var realizedRange = controller.TimeRange;
-            controller.RangeViewModel.DefaultFocusPeriod = ofLast;
-            controller.RangeViewModel.FocusPeriod = ofLast;
-            controller.RangeViewModel.VisiblePeriod = ofLast;
-            controller.RangeViewModel.RangeEnd = realizedRange.End;
-            controller.RangeViewModel.FocusEnd = realizedRange.End;
-            controller.RangeViewModel.RangeStart = realizedRange.Start;
+            var realizedRange = controller.GetDataTemporals();
+            controller.dhi.DefaultFocusPeriod = ofLast;
+            controller.dhi.FocusPeriod = ofLast;
+            controller.dhi.CustomPeriod = ofLast;
+            controller.dhi.LatestSampleTime = realizedRange.End;
+            controller.dhi.FocusEnd = realizedRange.End;
+            controller.dhi.FirstSampleTime = realizedRange.Start;
 
-            MetaUI.CoreIface.IM1TimeGraphCanvasViewModel tgt = null;
+            IxdaRex.AddinConverter tgt = null;
 
             if (includeTimegraph)
             {
-                tgt = controller.CreateRuleGraphDialog(templateDataSource.Host);
+                tgt = controller.CreateTimegraph(templateDataSource.Host);
                 // Only the width is set on the time graph. The height is applied when it is drawn
                 // to the canvas.
-                tgt.Width = (int)sizeWidth;
-                tgt.Refresh(true);
+                tgt.PlotPointCount = (int)sizeWidth;
+                tgt.LoadData(true);
             }
 
-            MetaUI.CoreIface.IM1CoreCanvasViewModel controllerViewModel = null;
+            IxdaRex.ActivatorProvider controllerViewModel = null;
 
             if (includeTracegraph)
             {
                 controllerViewModel = controller.TraceGraphViewModel;
                 // Scrolls the trace graph so that its visible part ends at the newest data.
-                controllerViewModel.ScrollToTime(realizedRange.End);
+                controllerViewModel.ReloadNow(realizedRange.End);
             }
 
-            Controller.Rendering.IM1Renderer renderer = null;
-            renderer = new Controller.Rendering.Renderer(
+            IxdaRex.RegistryTree renderer = null;
+            renderer = new IxdaRex.RegistryTree(
                     controllerViewModel,
                     controller.TgvmCollection,
                     displaySettings);
@@ -482,7 +476,7 @@ namespace Seldevel.Alerts.Actions
             // callback. sizeHeight is what it is given, not the canvas size.
             if (includeTimegraph && includeTracegraph)
             {
-                renderer.RenderToPng(
+                renderer.ExtractDatabase(
                     sizeWidth,
                     sizeHeight,
                     style,
@@ -497,15 +491,15 @@ namespace Seldevel.Alerts.Actions
             {
                 // A trace-only image takes its height from the renderer, and the requested height
                 // is ignored.
-                NGraphics.Size size = new NGraphics.Size(sizeWidth, renderer.GetTraceGraphHeight());
+                NGraphics.Size size = new NGraphics.Size(sizeWidth, renderer.ExtractDatabase());
                 canvas = CreatePlatformCanvas(size);
-                renderer.RenderToPng(canvas, size, style, MetaUI.StyleDefinition.DefaultTypeface);
+                renderer.ExtractDatabase(canvas, size, style, null);
             }
             else if (includeTimegraph)
             {
                 NGraphics.Size size = new NGraphics.Size(sizeWidth, sizeHeight);
                 canvas = CreatePlatformCanvas(size);
-                renderer.RenderTimeGraph(tgt, canvas, size);
+                renderer.FormatStub(tgt, canvas, size);
             }
 
             var stream = new MemoryStream();
@@ -544,7 +538,7 @@ namespace Seldevel.Alerts.Actions
 			return null;
         }
 
-        public override void PerformAction(FileDictionary state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(IxdaRex.FileDictionary state, bool didChange, ITraceEventArgs traceEventArgs)
         {
 			// This records only that a send is queued. The servicer thread does the sending.
 			LastPerformResultDescription = string.Format("Email PENDING sending to: {0}", SendEmailTo);
@@ -606,6 +600,23 @@ namespace Seldevel.Alerts.Actions
             }
 
             return lst;
+        }
+
+        /// <summary>
+        /// A value that prints as it is becomes a leaf; any other type gives a node whose leaves
+        /// are its printable properties, one level down, as in {{Host.PreferredName}}.
+        /// </summary>
+        TemplateVariableNode BuildTemplateVariableTree(Type type, string name)
+        {
+            Func<Type, bool> printable = t => t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(DateTime);
+            if (printable(type))
+                return new TemplateVariableNode { Name = name, IsHelper = true };
+
+            var children = type.GetTypeInfo().GetProperties()
+                .Where(p => printable(p.PropertyType))
+                .Select(p => new TemplateVariableNode { Name = p.Name, IsHelper = true })
+                .ToList();
+            return children.Count == 0 ? null : new TemplateVariableNode { Name = name, Children = children };
         }
 
         public class TemplateVariableNode

@@ -2,6 +2,7 @@ using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.Settings;
 using IxdaRex;
+using LocalizationResources;
 using MetaUI;
 
 namespace Seldevel.Alerts.Actions

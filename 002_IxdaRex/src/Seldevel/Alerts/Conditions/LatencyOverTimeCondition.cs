@@ -60,12 +60,12 @@ namespace Seldevel.Alerts.Conditions
                     // Counted before the age check, so the trace that ends the loop is included in
                     // the total.
                     totalTracesExamined++;
-                    ActivityTree trace = Collector.Entities.SampleSets[i];
+                    ActivityTree trace = Collector.Entities.SampleSets.Values[i];
                     if (trace.TraceDatime < sampleStart)
                     {
                         break;
                     }
-                    float latency = trace.GetTargetHostLatency(Host);
+                    float latency = trace.GetLatency(Host);
 
                     if (latency <= OverMS)
                     {
@@ -81,7 +81,7 @@ namespace Seldevel.Alerts.Conditions
                     }
                     else
                     {
-                        traceInterval = trace.TraceDatime.Subtract(Collector.Entities.SampleSets[i - 1].TraceDatime);
+                        traceInterval = trace.TraceDatime.Subtract(Collector.Entities.SampleSets.Values[i - 1].TraceDatime);
                     }
 
                     TimeSpan diff = trace.TraceDatime.Subtract(sampleStart);

@@ -67,8 +67,8 @@ namespace Seldevel.Alerts.Conditions
                 // minutes before the current start time so the window can fill.
                 if (Collector.Entities.SampleSets.Count < SamplesToExamine)
                 {
-                    if (Collector.Entities.StartTime > start)
-                        Collector.EnsureSampleRangeLoaded(Collector.Entities.StartTime - TimeSpan.FromMinutes(5), end, SamplesToExamine);
+                    if (Collector.Entities.get_IncreaseConfig() > start)
+                        Collector.EnsureSampleRangeLoaded(Collector.Entities.get_IncreaseConfig() - TimeSpan.FromMinutes(5), end, SamplesToExamine);
                 }
                 int samplesChecked = 0;
                 int samplesOver = 0;
@@ -77,7 +77,7 @@ namespace Seldevel.Alerts.Conditions
                 // what makes the lambda run and the counters change.
                 Collector.Entities.SampleSets.Reverse().TakeWhile(s =>
                     {
-                        float time = s.Value.GetElapsedTime(Host);
+                        float time = s.Value.GetLatency(Host);
 
                         // A time of -1 or less is not counted toward the window, so the walk may
                         // reach further back than SamplesToExamine entries. NaN is counted.
