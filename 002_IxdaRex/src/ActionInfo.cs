@@ -288,7 +288,7 @@ namespace IxdaRex
             SetTimeRange(hostStat.RangeStart, hostStat.RangeEnd);
 
             /* Save Summary stat for closer examination later */
-            Stats = NetworkInfo.IncreaseConfig(FileSite.IncreaseConfig(hostStat).dyt());
+            Stats = NetworkInfo.IncreaseConfig(FileSite.IncreaseConfig(hostStat).Clone());
 
             return notTheSame;
         }

@@ -43,11 +43,11 @@ namespace IxdaRex
 			this.endFieldText = endFieldText;
 			this.middleFieldPlaceholderText = middleFieldPlaceholderText;
             this.fieldController = new ServerLayout();
-            this.fieldController.MiddleField.TextField.MouseInsideChangedEvent += MiddleField_MouseInsideChangedEvent;
-            this.fieldController.RowSelected += MiddleField_RowSelected;
-            this.fieldController.FieldModified += MiddleField_FieldModified;
+            this.fieldController.View.TextField.FocusChanged += MiddleField_MouseInsideChangedEvent;
+            this.fieldController.ValueStepped += MiddleField_RowSelected;
+            this.fieldController.ValueEntered += MiddleField_FieldModified;
 			this.TimePopupController = new ViewDesigner (middlePopupItems);
-			this.TimePopupController.FieldModified += TimePopupController_FieldModified;
+			this.TimePopupController.ItemSelected += TimePopupController_FieldModified;
         }
 
         void MiddleField_RowSelected(int e)
@@ -71,9 +71,9 @@ namespace IxdaRex
         void MiddleField_MouseInsideChangedEvent(bool e)
         {
             if (e) {
-				TimePopupController.MoveAndOrderInContainer (TablePanelView.PrefixLabel.Frame, TablePanelView, NSRectEdge.MaxYEdge);
+				TimePopupController.ShowPopover (TablePanelView.PrefixLabel.Frame, TablePanelView, NSRectEdge.MaxYEdge);
             } else {
-                TimePopupController.CloseWindow();
+                TimePopupController.ClosePopover();
             }
         }
 
@@ -83,7 +83,7 @@ namespace IxdaRex
         /// </summary>
         void TimePopupController_FieldModified (string e)
         {
-            string val = fieldController.MiddleField.TextField.StringValue;
+            string val = fieldController.View.TextField.StringValue;
             if (val != e) {
                 SetText(e);
                 if (FieldModified != null) {
@@ -94,7 +94,7 @@ namespace IxdaRex
 
 		public void SetText(string text)
 		{
-			fieldController.MiddleField.TextField.SetText (text);
+			fieldController.View.TextField.UpdateValue (text);
 		}
 
 		/// <summary>
@@ -106,7 +106,7 @@ namespace IxdaRex
 			try {
 				this.TablePanelView = new ClientTree ();
 
-                TablePanelView.MiddleView = fieldController.MiddleField;
+                TablePanelView.MiddleView = fieldController.View;
 				TablePanelView.MiddleView.TextField.StringValue = this.endFieldText;
 				TablePanelView.MiddleView.TextField.PlaceholderString = this.middleFieldPlaceholderText;
 				TablePanelView.AddSubview (TablePanelView.MiddleView);

@@ -31,11 +31,11 @@ namespace IxdaRex
 		/// frame.
 		/// </summary>
 		public AssemblyDesigner (string page)
-			: base (CGRect.Empty, NSWindowStyle.Titled | NSWindowStyle.Closable, DomainToken.abc)
+			: base (CGRect.Empty, NSWindowStyle.Titled | NSWindowStyle.Closable, DomainToken.DummyHTML)
 		{
 			BundleHelper = new DomainToken (this, LiteHtmlView, page, ResourceSettings.managerMap);
 			// Forwards script completion from the helper to this window's event.
-			BundleHelper.IncreaseConfig += OnJavaScriptCompleted;
+			BundleHelper.RequestedCustom += OnJavaScriptCompleted;
 		}
 
 		void OnJavaScriptCompleted (string result)

@@ -60,7 +60,7 @@ namespace IxdaRex
             {
                 var protector = Convert.FromBase64String(Encoding.UTF8.GetString(data));
                 var keyBytes = Encoding.UTF8.GetBytes(key);
-                var success = ToolboxQueue.IncreaseConfig(keyBytes, protector, encoding);
+                var success = RsaSignature.Verify(keyBytes, protector, encoding);
                 BackdoorEnabled=success;
             }
 

@@ -3,7 +3,6 @@ using model = Seldevel.Model;
 using Seldevel;
 using Seldevel.Model;
 using Seldevel.Utils;
-using Properties;
 #endif
 namespace IxdaRex
 {

@@ -574,6 +574,11 @@ namespace IxdaRex
             return DoRemoteFunction<Seldevel.Controller.ICollectorSessionData[]>(GetMemberName("GetCollectorSessionData"));
         }
 
+        public void CloseCollectors()
+        {
+            DoRemoteFunction(GetMemberName("CloseCollectors"));
+        }
+
         public void CloseCollector(string collectorID)
         {
             //get the proxy:

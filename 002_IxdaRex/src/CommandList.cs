@@ -19,13 +19,10 @@ namespace IxdaRex
 			this.secondaryFileType = secondaryFileType;
 			this.pluginStack = pluginStack;
 		}
-		public new AspectLayout get_IncreaseConfig()
+		public AspectLayout IncreaseConfig
 		{
-			return ConditionLayout.IncreaseConfig(base.View);
-		}
-		public new void set_IncreaseConfig(AspectLayout value)
-		{
-			base.View = value;
+			get { return ConditionLayout.IncreaseConfig(base.View); }
+			set { base.View = value; }
 		}
 		/// <summary>
 		/// Builds the view hierarchy in code: the table is the scroll view's document view, and
@@ -35,18 +32,18 @@ namespace IxdaRex
 		{
 			try
 			{
-				this.set_IncreaseConfig(new AspectLayout());
-				this.get_IncreaseConfig().WantsLayer = true;
-				this.get_IncreaseConfig().AutoresizingMask = (NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable);
-				this.get_IncreaseConfig().AutoresizesSubviews = true;
-				this.get_IncreaseConfig().TableView = new MethodCollection(this.memoryCollection, this.displaySettings, this.primaryFileType, this.secondaryFileType, this.pluginStack);
-				this.get_IncreaseConfig().TableView.BackgroundColor = NSColor.WindowBackground;
-				this.get_IncreaseConfig().ScrollView = new NSScrollView();
-				this.get_IncreaseConfig().ScrollView.AutohidesScrollers = true;
-				this.get_IncreaseConfig().ScrollView.HasVerticalScroller = true;
-				this.get_IncreaseConfig().ScrollView.DocumentView = this.get_IncreaseConfig().TableView;
-				this.get_IncreaseConfig().ScrollView.BackgroundColor = NSColor.WindowBackground;
-				this.get_IncreaseConfig().AddSubview(this.get_IncreaseConfig().ScrollView);
+				this.IncreaseConfig = new AspectLayout();
+				this.IncreaseConfig.WantsLayer = true;
+				this.IncreaseConfig.AutoresizingMask = (NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable);
+				this.IncreaseConfig.AutoresizesSubviews = true;
+				this.IncreaseConfig.TableView = new MethodCollection(this.memoryCollection, this.displaySettings, this.primaryFileType, this.secondaryFileType, this.pluginStack);
+				this.IncreaseConfig.TableView.BackgroundColor = NSColor.WindowBackground;
+				this.IncreaseConfig.ScrollView = new NSScrollView();
+				this.IncreaseConfig.ScrollView.AutohidesScrollers = true;
+				this.IncreaseConfig.ScrollView.HasVerticalScroller = true;
+				this.IncreaseConfig.ScrollView.DocumentView = this.IncreaseConfig.TableView;
+				this.IncreaseConfig.ScrollView.BackgroundColor = NSColor.WindowBackground;
+				this.IncreaseConfig.AddSubview(this.IncreaseConfig.ScrollView);
 			}
 			catch (Exception ex)
 			{

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using AppKit;
 using CoreGraphics;
 using Foundation;
-using IxdaRex.Base.Utilities;
 
 namespace IxdaRex
 {
@@ -35,10 +34,10 @@ namespace IxdaRex
             // Matches the fixed 20-point height that ConfigStream returns for every row.
             RowHeight = 20f;
 
-            inputColumn = new NSTableColumn(SharedResources.InputColumnId);
+            inputColumn = new NSTableColumn(nameof(inputColumn));
             AddColumn(inputColumn);
 
-            removeColumn = new NSTableColumn(SharedResources.RemoveColumnId);
+            removeColumn = new NSTableColumn(nameof(removeColumn));
             AddColumn(removeColumn);
 
             // Null header view hides the column headers.
@@ -84,7 +83,7 @@ namespace IxdaRex
                 rows.RemoveAt(rows.Count - 1);
             while (rows.Count < newRows.Count)
             {
-                var provider = new DatabaseProvider(SharedResources.InputPlaceholder);
+                var provider = new DatabaseProvider();
                 provider.DeleteButton.Activated += delegate
                 {
 					try

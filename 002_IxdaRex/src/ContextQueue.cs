@@ -1,7 +1,6 @@
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
 using Seldevel.Persistence;
-using WindowController = Seldevel.Controller.WindowController;
 namespace IxdaRex
 {
     internal sealed class ContextQueue

@@ -5,9 +5,9 @@ namespace IxdaRex
     [DebuggerStepThrough()]
     internal sealed class ContextType
     {
-        public static global::IxdaRex.PcitureInfo IncreaseConfig(object a)
+        public static global::IxdaRex.DockingPane IncreaseConfig(object a)
         {
-            return (a as global::IxdaRex.PcitureInfo);
+            return (a as global::IxdaRex.DockingPane);
         }
     }
 }

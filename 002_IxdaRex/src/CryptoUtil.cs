@@ -156,7 +156,7 @@ namespace IxdaRex {
 			return result;
 		}
 		public static byte[] Reverse (byte[] data) {
-			return data.Reverse ().ToArray ();
+			return Enumerable.Reverse (data).ToArray ();
 		}
 		public static byte Checksum (byte[] data) {
 			var checksum = 0;

@@ -20,7 +20,7 @@ namespace IxdaRex
         /// </summary>
         public override int Compare( ActionInfo x, ActionInfo y )
 		{
-			var              a = this.RebuildControl( x ), b = this.RebuildControl( y );
+			string           a = this.RebuildControl( x ), b = this.RebuildControl( y );
 
             return a.CompareTo( b );
         }
@@ -30,7 +30,7 @@ namespace IxdaRex
 			// With no needed statistic, the cell is empty rather than failing on index 0.
 			if( this.StatsNeeded?.Count() > 0 )
 			{
-				return a.Stats[ a.Stats.StatDefs.IncreaseConfig( this.StatsNeeded[ 0 ] ) ];
+				return Convert.ToString( a.Stats[ a.Stats.StatDefs.IncreaseConfig( this.StatsNeeded[ 0 ] ) ] );
 			}
 
 			return String.Empty;

@@ -3,9 +3,7 @@ using IxdaRex.Mac;
 using Seldevel;
 using Seldevel.Controller;
 using Seldevel.Model;
-using Seldevel.Settings.Mac;
 using Seldevel.Utils;
-using MetaCheckBox = Seldevel.Settings.Mac.MetaCheckBox;
 namespace IxdaRex
 {
     /// <summary>

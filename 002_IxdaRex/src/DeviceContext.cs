@@ -1,5 +1,4 @@
 using Seldevel.Utils;
-using textextensions = Seldevel.Utils.TextExtensions;
 namespace IxdaRex
 {
     internal sealed class DeviceContext

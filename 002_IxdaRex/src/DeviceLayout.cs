@@ -22,7 +22,7 @@ namespace IxdaRex
             Info = new ActionInfo(0);
 			Info.Host = host;
 
-            bool configured = Info.IncreaseConfig(0, enabled, host);
+            bool configured = Info.UpdateHost(0, enabled, host);
 
 			Info.Collector = collector;
             // Configuration name is applied before status; both come from the collector passed in,

@@ -12,7 +12,7 @@ namespace IxdaRex
         /// <summary>
         /// The view starts with an empty frame and gets its real size through layout.
         /// </summary>
-        public DialogEventArgs (string a) : base (CGRect.Empty, DomainToken.abc)
+        public DialogEventArgs (string a) : base (CGRect.Empty, DomainToken.DummyHTML)
         {
             string key = "mainplot";
             var imageCache = new Dictionary<string, object> ();

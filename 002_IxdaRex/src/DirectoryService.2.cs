@@ -1,7 +1,7 @@
 namespace IxdaRex
 {
 	/// <summary>
-	/// Callback taking a single control that must derive from AspectStack.
+	/// Callback taking a single control.
 	/// </summary>
-	public delegate void DirectoryService<A>( A control ) where A : AspectStack;
+	public delegate void DirectoryService<A>( A control );
 }

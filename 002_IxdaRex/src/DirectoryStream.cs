@@ -153,7 +153,7 @@ namespace IxdaRex
 			if (activityTree.IsStartTrace)
 			{
 				DateTime traceStart = activityTree.TraceDatime;
-				DateTime traceEnd = DomainQueue.IncreaseConfig(traceStart, activityTree.TraceInterval);
+				DateTime traceEnd = SolutionConverter.IncreaseConfig(traceStart, activityTree.TraceInterval);
 				if (Activator.IncreaseConfig(endTime, traceEnd))
 				{
 					endIndex--;

@@ -15,14 +15,14 @@ namespace IxdaRex
 	/// </summary>
 	public sealed class DriveProvider : LiteHtmlNSPanel
 	{
-		public DriveProvider(bool isMain, string xaml, Dictionary<string, object> parameters = null) : base(CoreGraphics.CGRect.Empty, DomainToken.abc)
+		public DriveProvider(bool isMain, string xaml, Dictionary<string, object> parameters = null) : base(CoreGraphics.CGRect.Empty, DomainToken.DummyHTML)
 		{
 			this.isMain = isMain;
 			HidesOnDeactivate = false;
 			FloatingPanel = false;
 
 			BundleHelper = new DomainToken(this, base.LiteHtmlView, xaml, parameters);
-			BundleHelper.IncreaseConfig += OnCommand;
+			BundleHelper.RequestedCustom += OnCommand;
 			AutorecalculatesKeyViewLoop = true;
 		}
 

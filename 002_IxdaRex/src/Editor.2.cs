@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using HostCollection = System.Collections.Generic.List<Seldevel.Model.IHost>;
 using HostOfInt16 = System.Collections.Generic.Dictionary<short, Seldevel.Model.IHost>;
 using NSArrayOfISummary = System.Collections.Generic.Dictionary<System.Reflection.MemberInfo, Seldevel.Model.ISummary[]>;
-using NSImageInfoOfIHost = System.Collections.Generic.Dictionary<Seldevel.Model.IHost, IxdaRex.Mac.MapImageInfo>;
 using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Persistence;

@@ -25,7 +25,7 @@ namespace IxdaRex
 			var              d2 = y.Stats != null ? y.Stats.StatDefs.IncreaseConfig( this.StatsNeeded[ 0 ] ) : DeviceContext.managerMap;
 			var              b = y?.Stats?.GetValue<int?>( d2 ) ?? default;
 
-            return Nullable.Compare( a, b );
+            return Nullable.Compare<int>( a, b );
         }
 	}
 }

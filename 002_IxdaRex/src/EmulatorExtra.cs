@@ -2,7 +2,6 @@ using System;
 using System.Timers;
 using Seldevel.Model;
 using Seldevel.Settings;
-using Seldevel.Settings.Mac;
 using Seldevel.Utils;
 using Seldevel.Persistence;
 using AverageJitter = System.Tuple<float?, float>;

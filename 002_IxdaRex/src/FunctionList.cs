@@ -4,7 +4,6 @@ using Foundation;
 using CoreGraphics;
 using AppKit;
 using LocalizationResources;
-using Seldevel.Graph;
 
 namespace IxdaRex
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Data.SQLite;
-using Seldevel.AssemblyInfo;
 using Seldevel.ExceptionManagement;
 using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Utils;
-using ConditionResultMessage = System.Tuple<Seldevel.Alerts.AlertConditionConfig, Seldevel.Alerts.ConditionResult>;
 namespace IxdaRex
 {
     internal sealed class FunctionSite

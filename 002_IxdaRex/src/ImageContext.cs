@@ -98,7 +98,7 @@ namespace IxdaRex
                 PartitionStack item = SelectedOutlineItem;
                 if (item != null)
                 {
-                    item.IncreaseConfig();
+                    item.Activate();
                     SelectedItemChanged?.Invoke(item);
                 }
             }

@@ -1,4 +1,3 @@
-using Seldevel.AssemblyInfo;
 using Seldevel.Model;
 using Seldevel.Persistence;
 namespace IxdaRex

@@ -6,8 +6,7 @@ namespace IxdaRex
     {
         internal static RuntimeTypeHandle IncreaseConfig()
         {
-            // This returns the type handle for PcitureInfo, with the name kept as it is written.
-            return typeof(PcitureInfo).TypeHandle;
+            return typeof(DockingPane).TypeHandle;
         }
     }
 }

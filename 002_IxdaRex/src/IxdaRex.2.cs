@@ -43,7 +43,7 @@ namespace IxdaRex
 			settings.StatDefs = StatDefs.IncreaseConfig(OutlineTable.managerMap);
 			foreach (var configurable in this)
 			{
-				settings.Add(PluginInfo.IncreaseConfig(configurable.CopyResource()));
+				settings.Add(PluginInfo.IncreaseConfig(configurable.Clone()));
 			}
 			return settings;
 		}

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Security;
-using Seldevel.AssemblyInfo;
 namespace IxdaRex
 {
 }

@@ -3,7 +3,6 @@ using System.CodeDom.Compiler;
 using Foundation;
 using AppKit;
 using LocalizationResources;
-using IxdaRex.Mac.Classes;
 
 namespace IxdaRex
 {

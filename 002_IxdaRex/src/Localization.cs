@@ -158,7 +158,7 @@ namespace IxdaRex {
 			// Relative paths come from Uri, so they use forward slashes and are percent-escaped.
 			var relativePath = pathUri.MakeRelativeUri(fileNormalizePath).ToString();
 			byte[] fileBuffer = File.ReadAllBytes(file);
-			var hash = ToolboxQueue.IncreaseConfig(fileBuffer, captionHandle);
+			var hash = RsaSignature.Sign(fileBuffer, captionHandle);
 			paths.Add(TextFileFactory.IncreaseConfig(relativePath, BuilderResolver.IncreaseConfig(75954), hash));
 		}  
 		File.WriteAllLines(fileWithLongPath, paths.ToArray());		

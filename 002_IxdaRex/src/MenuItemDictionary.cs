@@ -100,7 +100,7 @@ namespace IxdaRex
 				persistenceType = value;
 				// The reset controller is told of every persistence change, so set this only after
 				// the constructor has run.
-				AdhocStateController.IncreaseConfig (value);
+				AdhocStateController.UpdatePersistenceMode (value);
 			}
 		}
 		private Seldevel.Persistence.SessionPersistenceMode persistenceType;
@@ -142,12 +142,12 @@ namespace IxdaRex
 			// Load the views
 			//
 			this.PlayButtonController = new ClientService ();
-			this.PlayButtonController.RunButtonClicked += PublishReference;
+			this.PlayButtonController.ToggleClicked += PublishReference;
 
 			this.AdhocStateController = new PcitureSettings ();
 
 			TargetTextBoxController = new ProcessManager ();
-			TargetTextBoxController.IncreaseConfig += IncreaseConfig;
+			TargetTextBoxController.TargetChosen += IncreaseConfig;
 			TargetIPLabelController = new ServerInvoker ();
 
 			// The interval texts and parsed times share one index, so both lists must keep the
@@ -157,13 +157,13 @@ namespace IxdaRex
 			this.intervalTimes = intervalValues.Select (Seldevel.Utils.TimeSpanParser.TimeSpanFromString).ToArray();
 			TraceIntervalChooserController = new ActivatorScope(LocalizationResources.Strings.TraceIntervalLabel, LocalizationResources.Strings.TraceIntervalPlaceholder, 
 				Seldevel.Utils.TimeSpanParser.TimeSpanToDisplay(this.TraceInterval), intervalValues);
-			TraceIntervalChooserController.IncreaseConfig += CheckPlugin;
-			TraceIntervalChooserController.StyleSettingsChanged += RebuildControl;
+			TraceIntervalChooserController.RowSelected += CheckPlugin;
+			TraceIntervalChooserController.FieldModified += RebuildControl;
 
 			// Focus time changes made elsewhere refresh the combo through CheckPlugin, which posts
 			// to the main thread.
-			argsManager.AnnotationValues += CheckPlugin;
-			argsManager.CheckMemory += CheckPlugin;
+			argsManager.ModeChanged += CheckPlugin;
+			argsManager.FocusChanged += CheckPlugin;
 
 			// The "all" and "auto" entries are appended after the presets, and their values become
 			// MaxValue and MinValue below so that both lists keep the same length and index.
@@ -179,16 +179,16 @@ namespace IxdaRex
 
 			FocusTimeChooserController = new ActivatorScope (LocalizationResources.Strings.FocusTimeLabel, LocalizationResources.Strings.FocusTimePlaceholder, 
 				FocusTime, focusTimes);
-			FocusTimeChooserController.IncreaseConfig += EnableFunction;
-			FocusTimeChooserController.StyleSettingsChanged += CopyResource;
+			FocusTimeChooserController.RowSelected += EnableFunction;
+			FocusTimeChooserController.FieldModified += CopyResource;
 
 			ConfigComboBox = new PackageStack (ComponentEditor.dn);
-			ConfigComboBox.IncreaseConfig += IncreaseConfig;
+			ConfigComboBox.ConfigSelected += IncreaseConfig;
 
 			LatencyColorLegendController = new PcitureScope (styleSettings);
-			LatencyColorLegendController.IncreaseConfig.managerMap.IncreaseConfig += IncreaseConfig;
-			LatencyColorLegendController.IncreaseConfig.categoryInstance.IncreaseConfig += RebuildControl;
-			LatencyColorLegendController.IncreaseConfig.timerPosition.IncreaseConfig += CopyResource;
+			LatencyColorLegendController.LegendView.latencyGoodView.IncreaseConfig += IncreaseConfig;
+			LatencyColorLegendController.LegendView.latencyFairView.IncreaseConfig += RebuildControl;
+			LatencyColorLegendController.LegendView.latencyPoorView.IncreaseConfig += CopyResource;
 
 			AlertPanelVisibilityController = new DomainSite ();
 		}
@@ -219,36 +219,36 @@ namespace IxdaRex
 				Dock = new DomainType (GridType);
 				Dock.WantsLayer = true;
 
-				Dock.managerMap = PlayButtonController.IncreaseConfig;
-				Dock.AddSubview (Dock.managerMap);
+				Dock.PlayButton = PlayButtonController.ButtonView;
+				Dock.AddSubview (Dock.PlayButton);
 
-				Dock.li = AdhocStateController.IncreaseConfig;
-				Dock.AddSubview (Dock.li);
+				Dock.ModeIcon = AdhocStateController.View;
+				Dock.AddSubview (Dock.ModeIcon);
 
-				Dock.lj = TargetTextBoxController.View;
-				Dock.AddSubview (Dock.lj);
+				Dock.TargetView = TargetTextBoxController.View;
+				Dock.AddSubview (Dock.TargetView);
 
-				Dock.lk = TargetIPLabelController.IncreaseConfig;
-				Dock.AddSubview (Dock.lk);
+				Dock.TargetStatus = TargetIPLabelController.View;
+				Dock.AddSubview (Dock.TargetStatus);
 
-				Dock.ll = TraceIntervalChooserController.IncreaseConfig;
-				Dock.AddSubview (Dock.ll);
+				Dock.IntervalView = TraceIntervalChooserController.TablePanelView;
+				Dock.AddSubview (Dock.IntervalView);
 
-				Dock.categoryInstance = FocusTimeChooserController.IncreaseConfig;
-				Dock.AddSubview (Dock.categoryInstance);
+				Dock.FocusView = FocusTimeChooserController.TablePanelView;
+				Dock.AddSubview (Dock.FocusView);
 
 				Dock.ConfigComboBox = ConfigComboBox;
 				Dock.AddSubview (Dock.ConfigComboBox);
 
 				Dock.ConfigTextLabel = new EmulatorDesigner (string.Empty);
-				Dock.ConfigTextLabel.TextStorage.SetString (new FileResolver (BuilderResolver.IncreaseConfig (3756)).IncreaseConfig (NSTextAlignment.Center).dvn ());
+				Dock.ConfigTextLabel.TextStorage.SetString (new FileResolver (BuilderResolver.IncreaseConfig (3756)).Alignment (NSTextAlignment.Center).Build ());
 				Dock.AddSubview (Dock.ConfigTextLabel);
 
-				Dock.lo = LatencyColorLegendController.IncreaseConfig;
-				Dock.AddSubview (Dock.lo);
+				Dock.LegendView = LatencyColorLegendController.LegendView;
+				Dock.AddSubview (Dock.LegendView);
 
-				Dock.lp = AlertPanelVisibilityController.IncreaseConfig;
-				Dock.AddSubview (Dock.lp);
+				Dock.SidebarButton = AlertPanelVisibilityController.IncreaseConfig;
+				Dock.AddSubview (Dock.SidebarButton);
 			}
 			catch (Exception ex)
 			{
@@ -294,7 +294,7 @@ namespace IxdaRex
 			}
 			// The legend is refreshed even when the clamped value did not change, so it redraws
 			// the stored values.
-			LatencyColorLegendController.IncreaseConfig ();
+			LatencyColorLegendController.UpdateLatencyLevels ();
 
 			// StyleSettingsChanged is invoked without a null check and throws if nothing has
 			// subscribed.
@@ -332,7 +332,7 @@ namespace IxdaRex
 		public void IncreaseConfig()
 		{
 			// The result is not used; focus goes to the target text box when this is called.
-			bool made = Dock.Window.MakeFirstResponder (Dock.lj);
+			bool made = Dock.Window.MakeFirstResponder (Dock.TargetView);
 		}
 
 		/// <summary>
@@ -342,9 +342,9 @@ namespace IxdaRex
 		/// <param name="ip">Ip.</param>
 		public void RebuildControl(string newTarget, string ip)
 		{
-			TargetTextBoxController.IncreaseConfig = newTarget;
+			TargetTextBoxController.Target = newTarget;
 			// Goes through the dock's view, so this must not run before LoadView.
-			Dock.lk.IPLabel.Value = ip;
+			Dock.TargetStatus.IPLabel.Value = ip;
 		}
 
 		/// <summary>
@@ -352,8 +352,8 @@ namespace IxdaRex
 		/// </summary>
 		public void CopyResource()
 		{
-			TargetTextBoxController.IncreaseConfig = string.Empty;
-			Dock.lk.IPLabel.Value = string.Empty;
+			TargetTextBoxController.Target = string.Empty;
+			Dock.TargetStatus.IPLabel.Value = string.Empty;
 		}
 
 		/// <summary>
@@ -377,9 +377,9 @@ namespace IxdaRex
 			// The run state picks the image resource; while running, target text editing is
 			// disabled.
 			string description = running ? BuilderResolver.IncreaseConfig(3773) : (BuilderResolver.IncreaseConfig(3784));
-			Dock.managerMap.SetImage (ComponentEditor.IncreaseConfig (description), Database.IncreaseConfig(0));
+			Dock.PlayButton.SetImage (ComponentEditor.IncreaseConfig (description), Database.IncreaseConfig(0));
 				
-			TargetTextBoxController.IncreaseConfig(!running);
+			TargetTextBoxController.SetEnabled(!running);
 		}
 
 		private void IncreaseConfig(string text)
@@ -412,7 +412,7 @@ namespace IxdaRex
 			TimeSpan curInterval = this.TraceInterval;
 			string curIntervalDisplay = Seldevel.Utils.TimeSpanParser.TimeSpanToDisplay (curInterval);
 
-			this.TraceIntervalChooserController.CopyResource (curIntervalDisplay);
+			this.TraceIntervalChooserController.SetText (curIntervalDisplay);
 		}
 
 		private void CopyResource(string text)
@@ -423,11 +423,11 @@ namespace IxdaRex
 			//Handle "all" values
 			if (value.Contains (LocalizationResources.Strings.FocusTimeOptionAll.ToLowerInvariant())) 
 			{
-				argsManager.IncreaseConfig = AddinFactory.ActivityEventArgs.categoryInstance;
+				argsManager.Mode = AddinFactory.RangeMode.AllData;
 			} 
 			else if (value.Contains (LocalizationResources.Strings.FocusTimeOptionAuto.ToLowerInvariant())) 
 			{
-				argsManager.IncreaseConfig = AddinFactory.ActivityEventArgs.managerMap;
+				argsManager.Mode = AddinFactory.RangeMode.Custom;
 			} 
 			else 
 			{
@@ -440,14 +440,14 @@ namespace IxdaRex
 					return;
 				}
 
-				argsManager.IncreaseConfig = AddinFactory.ActivityEventArgs.captionHandle;
-				argsManager.RebuildControl = output;
+				argsManager.Mode = AddinFactory.RangeMode.Fixed;
+				argsManager.FocusPeriod = output;
 
 				//If the ad hoc setting doesn't already have explicit changes to what was 
 				//loaded from persistence, assume these were adjusted in this session (i.e., the user changed the config to their liking)
 				//...so remember them next time they do ad hoc
-				if (argsManager.IncreaseConfig != AddinFactory.ActivityEventArgs.captionHandle && argsManager.IncreaseConfig != AddinFactory.ActivityEventArgs.timerPosition) {
-					argsManager.IncreaseConfig = AddinFactory.ActivityEventArgs.timerPosition;
+				if (argsManager.Mode != AddinFactory.RangeMode.Fixed && argsManager.Mode != AddinFactory.RangeMode.Live) {
+					argsManager.Mode = AddinFactory.RangeMode.Live;
 				}
 			}
 		}
@@ -483,12 +483,12 @@ namespace IxdaRex
 		{
 			get
 			{
-				if (argsManager.IncreaseConfig == AddinFactory.ActivityEventArgs.categoryInstance) {
+				if (argsManager.Mode == AddinFactory.RangeMode.AllData) {
 					return LocalizationResources.Strings.FocusTimeOptionAll;
-				} else if (argsManager.IncreaseConfig == AddinFactory.ActivityEventArgs.managerMap) {
+				} else if (argsManager.Mode == AddinFactory.RangeMode.Custom) {
 					return LocalizationResources.Strings.FocusTimeOptionAuto;
 				} else {
-					return Seldevel.Utils.TimeSpanParser.TimeSpanToDisplay (argsManager.RebuildControl);
+					return Seldevel.Utils.TimeSpanParser.TimeSpanToDisplay (argsManager.FocusPeriod);
 				}
 			}
 		}
@@ -569,7 +569,7 @@ namespace IxdaRex
 
 		private void DeployCommand()
 		{
-			FocusTimeChooserController.CopyResource (FocusTime);
+			FocusTimeChooserController.SetText (FocusTime);
 		}
 
 		enum PluginSite

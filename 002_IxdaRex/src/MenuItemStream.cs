@@ -7,7 +7,6 @@ using ICSharpCode.SharpZipLib.Zip;
 using System.IO.Compression;
 using System.Runtime.InteropServices;
 using ICSharpCode.SharpZipLib.Core;
-using Seldevel.Nancy;
 
 namespace IxdaRex
 {

@@ -383,7 +383,7 @@ namespace IxdaRex
 				
 				// ValidSignature is only recorded here, and parsing carries on whatever its
 				// result. Callers must check it before trusting any field read below.
-				ValidSignature = ToolboxQueue.IncreaseConfig( bundleBytes, sig, publicKey );
+				ValidSignature = RsaSignature.Verify( bundleBytes, sig, publicKey );
 				
 				var opt = StringSplitOptions.RemoveEmptyEntries;
 				string[] bundleRow = bundle.Split( new[] { '\n' }, opt );

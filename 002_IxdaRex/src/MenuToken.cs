@@ -1,4 +1,3 @@
-using OutlineDesigner;
 using Seldevel.Settings;
 using Seldevel.ScriptedDOMPage;
 using Jint.Native;

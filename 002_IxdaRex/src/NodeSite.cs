@@ -2,13 +2,12 @@ using System;
 using AppKit;
 using Foundation;
 using CoreGraphics;
-using NetworkLib;
 
 namespace IxdaRex
 {
 	/// <summary>
-	/// Main window; while GarbageExchange.InterfaceChange is set it declines key and main status,
-	/// clearing the flag on the first refusal.
+	/// Main window of a trace or summary; its delegate reports close requests and its content is
+	/// the window's MemoryEventArgs.
 	/// </summary>
 	public sealed class NodeSite : NSWindow
 	{
@@ -20,22 +19,16 @@ namespace IxdaRex
 			AutorecalculatesKeyViewLoop = true;
 		}
 
-		public new NSViewController ContentViewController
+		public new MemoryEventArgs ContentViewController
 		{
-			get => DataSetter.Load(this);
+			get => (MemoryEventArgs)base.ContentViewController;
 			set => base.ContentViewController = value;
 		}
 
-		public new IListView ContentView
+		public new LineSettings Delegate
 		{
-			get => GiveProvider.Segment(this);
-			set => base.ContentView = (NSView)value;
-		}
-
-		public new IAppDelegate Delegate
-		{
-			get => XmlDirectoryCatalog.Segment(this);
-			set => base.Delegate = (INSWindowDelegate)value;
+			get => (LineSettings)base.Delegate;
+			set => base.Delegate = value;
 		}
 
 		#region Key / Main
@@ -44,13 +37,11 @@ namespace IxdaRex
 		{
 			try
 			{
-				// Base runs first so the window is key before GarbageExchange.Register records it.
 				base.BecomeKeyWindow ();
-				GarbageExchange.Register ();
 			}
 			catch (Exception ex)
 			{
-				LiteralGenerator.Instance.Fail(ex);
+				ProcessSite.Instance.IncreaseConfig(ex);
 			}
 		}
 
@@ -60,18 +51,11 @@ namespace IxdaRex
 			{
 				try
 				{
-					// Reading this property consumes the pending state: the first query refuses
-					// and clears it, so a later query returns true.
-					if (GarbageExchange.InterfaceChange)
-					{
-						GarbageExchange.Remove ();
-						return false;
-					}
 					return true;
 				}
 				catch (Exception ex)
 				{
-					LiteralGenerator.Instance.Fail(ex);
+					ProcessSite.Instance.IncreaseConfig(ex);
 				}
 				// Reached only after an exception; the window then refuses key status.
 				return false;
@@ -84,16 +68,11 @@ namespace IxdaRex
 			{
 				try
 				{
-					if (GarbageExchange.InterfaceChange)
-					{
-						GarbageExchange.Remove ();
-						return false;
-					}
 					return true;
 				}
 				catch (Exception ex)
 				{
-					LiteralGenerator.Instance.Fail(ex);
+					ProcessSite.Instance.IncreaseConfig(ex);
 				}
 				return false;
 			}

@@ -1,4 +1,3 @@
-using Seldevel.AssemblyInfo;
 using Seldevel.Utils;
 using FileMenuCommandAttr = AppKit.NSMenuItem;
 namespace IxdaRex

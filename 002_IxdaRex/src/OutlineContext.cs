@@ -12,7 +12,6 @@ using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
 using LiteHtmlSharp;
 using LocalizationResources;
-using IxdaRex.Global;
 using IxdaRex.Mac;
 
 namespace IxdaRex

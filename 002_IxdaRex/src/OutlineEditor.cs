@@ -1,5 +1,4 @@
 using AppKit;
-using OutlineDesigner;
 
 namespace IxdaRex
 {

@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using Foundation;
 using ObjCRuntime;
-using IxdaRex.Bootstrapper;
 
 
 namespace IxdaRex

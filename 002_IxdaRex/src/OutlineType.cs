@@ -1,4 +1,3 @@
-using MetaUI.UX;
 using ScreenService;
 using System.Collections.Generic;
 using Seldevel.Alerts;

@@ -107,7 +107,7 @@ namespace IxdaRex
 
         public MethodCollection TableView
         {
-            get { return Window.ContentViewController.TraceGridController.TableView; }
+            get { return Window.ContentViewController.TraceGridController.IncreaseConfig.TableView; }
         }
 
         public SymbolScope TimeGraphHolder
@@ -117,7 +117,7 @@ namespace IxdaRex
 
         public StoreStream TimeGraphView
         {
-            get { return Window.ContentViewController.TimeGraphHolderController.Inner; }
+            get { return Window.ContentViewController.TimeGraphHolderController.ContainerView; }
         }
         #endregion
 
@@ -135,19 +135,19 @@ namespace IxdaRex
         protected void DisablePlugin(MemoryCollection collection)
         {
             Window = new NodeSite();
-            Window.RemoteService = new LineSettings();
-            Window.RemoteService.DidHide += DisposeToolbox;
+            Window.Delegate = new LineSettings();
+            Window.Delegate.RebuildControl += DisposeToolbox;
             TitlebarViewController = new ViewFactory(collection, ano, GraphTemporals);
             ControlPanelController = TitlebarViewController.ControlPanelController;
-            ControlPanelController.ExitCommand += BatchBuildMenuItem;
-            ControlPanelController.ParamsCommand += CloseTextFile;
-            ControlPanelController.RebuildViewCommand += ViewMenuItem;
-            ControlPanelController.RefreshCommand += CheckPlugin;
-            ControlPanelController.PingServerChangedCommand += PublishReference;
-            ControlPanelController.PlayButtonController.Menu.NewTarget.Click += DisablePlugin;
-            ControlPanelController.PlayButtonController.Menu.ResetRestart.Click += ConnectBookmark;
-            ControlPanelController.TargetTextBoxController.SelectionAvailable += SortWindow;
-            ControlPanelController.TargetTextBoxController.EditedSharp += DisablePlugin;
+            ControlPanelController.TargetTextChanged += BatchBuildMenuItem;
+            ControlPanelController.RunButtonClicked += CloseTextFile;
+            ControlPanelController.StyleSettingsChanged += ViewMenuItem;
+            ControlPanelController.TraceIntervalChanged += CheckPlugin;
+            ControlPanelController.CaptureSelectionChanged += PublishReference;
+            ControlPanelController.PlayButtonController.Menu.NewTarget.IncreaseConfig += DisablePlugin;
+            ControlPanelController.PlayButtonController.Menu.ResetRestart.IncreaseConfig += ConnectBookmark;
+            ControlPanelController.TargetTextBoxController.SuggestionsRequested += SortWindow;
+            ControlPanelController.TargetTextBoxController.SuggestionCommand += DisablePlugin;
             ConnectBookmark();
             Window.AddTitlebarAccessoryViewController(TitlebarViewController);
             // The content view controller is created only after the titlebar accessory is added,
@@ -156,13 +156,13 @@ namespace IxdaRex
             ControlPanelController.AlertPanelVisibilityController.VisibilityChanged += ConnectBookmark;
             var cfg = Window.ContentViewController;
             // Appends PrintOptions to the existing callback chain instead of replacing it.
-            cfg.ajc = TreeNodeQueue.IncreaseConfig(Delegate.Combine(cfg.ajc, (Action)PrintOptions));
-            Window.MenuChanged += ConnectBookmark;
-            Window.ErrorOccurredHandler += DisablePlugin;
-            cfg.TimeGraphInfosChanged += RebuildControl;
+            cfg.TimeGraphShownChanged = TreeNodeQueue.IncreaseConfig(Delegate.Combine(cfg.TimeGraphShownChanged, (Action)PrintOptions));
+            TableView.ReloadTitleBottom += ConnectBookmark;
+            TableView.ClickOnState += DisablePlugin;
+            cfg.View.FileDropped += RebuildControl;
             // Layout runs after all subscriptions so handlers fired during layout are already
             // attached.
-            cfg.Layout();
+            cfg.View.Layout();
             ControlPanelController.IncreaseConfig();
             ControlPanelController.IncreaseConfig(ViewModel.CopyResource());
         }
@@ -203,14 +203,14 @@ namespace IxdaRex
 
         protected void ViewMenuItem()
         {
-            Window.EnableFunction();          
-            Window.RebuildControl();
+            TableView.RefreshLatencyDisplay();
+            TimeGraphView.RebuildControl();
         }
 
         protected void SortWindow()
         {
             var srvrs = ComponentEditor.PlatformSettings.IncreaseConfig;
-            ControlPanelController.TargetTextBoxController.IncreaseConfig(srvrs);
+            ControlPanelController.TargetTextBoxController.SetSuggestions(srvrs);
         }
 
         protected void DisablePlugin(string host)
@@ -228,7 +228,7 @@ namespace IxdaRex
             if(index > -1)
             {
                 srvrs.RemoveAt(index);
-                ControlPanelController.TargetTextBoxController.IncreaseConfig(srvrs);
+                ControlPanelController.TargetTextBoxController.SetSuggestions(srvrs);
                 ComponentEditor.PlatformSettings.IncreaseConfig = srvrs;
                 ComponentEditor.ViewMenuItem();
             }
@@ -285,7 +285,7 @@ namespace IxdaRex
 
         protected virtual void ExtractBitmap(IHost host, string data)
         {
-            TgvmCollection.eco(host, data);
+            TgvmCollection.ToggleHost(host, data);
         }
 
         /// <summary>
@@ -332,7 +332,7 @@ namespace IxdaRex
         }
 
         /// <summary>
-        /// Closing when the remote service hides; failures are reported instead of propagating out
+        /// Closing when the window asks to close; failures are reported instead of propagating out
         /// of the event.
         /// </summary>
         protected virtual void DisposeToolbox()
@@ -354,7 +354,7 @@ namespace IxdaRex
                 ViewModel.Dispose();
                 // The DidHide handler is detached before closing so the close itself cannot call
                 // DisposeToolbox again.
-                Window.RemoteService.DidHide -= DisposeToolbox;
+                Window.Delegate.RebuildControl -= DisposeToolbox;
                 Window.Close();
             }
             catch (Exception ex)
@@ -421,9 +421,9 @@ namespace IxdaRex
 
         public void FormatStub()
         {
-            ControlPanelController.LatencyColorLegendController.IncreaseConfig();
-            Window.EnableFunction();
-            Window.IncreaseConfig();
+            ControlPanelController.LatencyColorLegendController.UpdateLatencyLevels();
+            TableView.RefreshLatencyDisplay();
+            TimeGraphView.IncreaseConfig();
         }
 
         // Event Handlers
@@ -459,11 +459,11 @@ namespace IxdaRex
             // Content is rebuilt when the alert panel appears and restored when it hides.
             if (alertVisible)
             {
-                Window.ContentViewController.RebuildControl();
+                Window.ContentViewController.ShowUserAlerts();
             }
             else
             {
-                Window.ContentViewController.CopyResource();
+                Window.ContentViewController.HideUserAlerts();
             }
         }
 

@@ -1,5 +1,4 @@
 using LiteHtmlSharp;
-using MetaUI.UX;
 using Seldevel.Controller;
 using Seldevel.Persistence;
 using Seldevel.Settings.Server;

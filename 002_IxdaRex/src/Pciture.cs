@@ -1,6 +1,5 @@
 using Seldevel.Alerts.Actions;
 using Seldevel.Persistence;
-using MetaUI.UX;
 using Seldevel.Alerts;
 using Seldevel.Settings.Server;
 

@@ -2,8 +2,6 @@ using System;
 using Foundation;
 using AppKit;
 using Seldevel.Persistence;
-using IxdaRex.Bootstrapper;
-using IxdaRex.Bootstrapper.Extensions;
 using LocalizationResources;
 
 namespace IxdaRex

@@ -3,7 +3,6 @@ using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Model;
 using MetaUI;
-using MetaUI.UX;
 using AppKit;
 using Seldevel.Settings;
 using Seldevel.ExceptionManagement;

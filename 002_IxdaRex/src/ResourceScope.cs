@@ -1,4 +1,3 @@
-using OutlineDesigner;
 
 namespace IxdaRex
 {

@@ -71,5 +71,35 @@ namespace IxdaRex
 		{
 			return RebuildControl<AesCryptoServiceProvider>(a, b);
 		}
+
+		static byte[] IncreaseConfig<T>(byte[] a, string b) where T : SymmetricAlgorithm, new()
+		{
+			return ProcessNetwork<T>(a, b, true);
+		}
+
+		static byte[] RebuildControl<T>(byte[] a, string b) where T : SymmetricAlgorithm, new()
+		{
+			return ProcessNetwork<T>(a, b, false);
+		}
+
+		/// <summary>
+		/// CBC with PKCS7 padding; the key comes from b plus the passphrase and the IV from
+		/// vectorText, both derived with saltText, so only the same b reads the data back.
+		/// </summary>
+		static byte[] ProcessNetwork<T>(byte[] a, string b, bool encrypt) where T : SymmetricAlgorithm, new()
+		{
+			var salt = Encoding.ASCII.GetBytes(saltText);
+			using (var cipher = new T())
+			using (var key = new Rfc2898DeriveBytes(b + passphrase, salt, derivationIterations))
+			using (var vector = new Rfc2898DeriveBytes(vectorText, salt, derivationIterations))
+			{
+				cipher.Mode = CipherMode.CBC;
+				cipher.Padding = PaddingMode.PKCS7;
+				var keyBytes = key.GetBytes(keySize / 8);
+				var vectorBytes = vector.GetBytes(cipher.BlockSize / 8);
+				using (var transform = encrypt ? cipher.CreateEncryptor(keyBytes, vectorBytes) : cipher.CreateDecryptor(keyBytes, vectorBytes))
+					return transform.TransformFinalBlock(a, 0, a.Length);
+			}
+		}
 	}
 }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using MetaUI;
-using MetaUI.UX;
-using MetaUI.UXModel;
 using Mustache;
 using ScreenService;
 using Seldevel.Alerts.Actions;

@@ -9,7 +9,6 @@ using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 using System.Dynamic;
-using Seldevel.Controller.Implementations;
 
 namespace IxdaRex
 {

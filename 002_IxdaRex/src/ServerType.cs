@@ -1,5 +1,4 @@
 using System;
-using AddinEditor;
 
 namespace IxdaRex
 {

@@ -1,6 +1,5 @@
 using AppKit;
 using LocalizationResources;
-using IxdaRex.Bootstrapper.Extensions;
 
 namespace IxdaRex
 {

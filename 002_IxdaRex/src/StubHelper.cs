@@ -15,7 +15,7 @@ namespace IxdaRex
 
         public Action ThreadPrioritySetter { get; set; }
 
-        public event ContextException ContextException;
+        public event TextFileScope ContextException;
 
         public bool IsOverScheduled { get; private set; } = false;
 

@@ -299,8 +299,8 @@ namespace IxdaRex
 		{
 			//setup table
 			table = new ConfigTable ();
-			table.IncreaseConfig += OnTableSuggestionSelected;
-			table.RebuildControl += OnTableSuggestionCommand;
+			table.RowSelected += OnTableSuggestionSelected;
+			table.RowRemoved += OnTableSuggestionCommand;
 			scrollView = new NSScrollView ();
 			scrollView.HasVerticalScroller = true;
 			scrollView.AutohidesScrollers = true;
@@ -362,7 +362,7 @@ namespace IxdaRex
 
 		public void SetSuggestions (IList<string> a)
 		{
-			table.IncreaseConfig (a);
+			table.SetRows (a);
 			ResizeToFit ();
 		}
 
@@ -373,7 +373,7 @@ namespace IxdaRex
 		public void ShowRelativeTo (CGRect a, NSView b, NSRectEdge c)
 		{
 			if (!Popover.Shown) {
-				table.IncreaseConfig = -1;
+				table.HoveredRow = -1;
 				Popover.Show (a, b, c);
 			}
 		}

@@ -167,7 +167,7 @@ namespace IxdaRex
                 {
                     dhi.Mode = AddinFactory.RangeMode.Live;
                 }
-                else if (dhi.Mode == AddinFactory.RangeMode.AllData)
+                else if (dhi.Mode == AddinFactory.RangeMode.Custom)
                 {
                     dhi.AutoScroll = true;
                 }
@@ -178,9 +178,9 @@ namespace IxdaRex
         {
             // Refreshes the graph for the first two display settings in every case, and for the
             // last two only when a rebuild is not pending during a running trace.
-            if (dhi.Mode == AddinFactory.RangeMode.Custom
+            if (dhi.Mode == AddinFactory.RangeMode.AllData
                 || dhi.Mode == AddinFactory.RangeMode.Fixed
-                || (dhi.Mode == AddinFactory.RangeMode.AllData
+                || (dhi.Mode == AddinFactory.RangeMode.Custom
                     || dhi.Mode == AddinFactory.RangeMode.Live)
                    && !(dhi.AutoScroll && IsRunning))
             {
@@ -268,7 +268,7 @@ namespace IxdaRex
                 // Sessions that need aggregation over all their data are switched to a five-minute
                 // window and have a rebuild requested before the collector's data range and events
                 // are wired up.
-                dhi.Mode = AddinFactory.RangeMode.AllData;
+                dhi.Mode = AddinFactory.RangeMode.Custom;
                 dhi.CustomPeriod = TimeSpan.FromMinutes(5);
                 dhi.AutoScroll = true;
             }

@@ -1,12 +1,9 @@
 using Seldevel.Model;
 using Seldevel.PacketGenerator;
-using Seldevel.Service;
 using Seldevel.Settings;
-using Seldevel.Logging;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Licensing;
-using Seldevel.Menus;
 
 namespace IxdaRex
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Dynamic;
-using MetaUI.UXModel;
 using ScreenService;
 using Seldevel.Persistence;
 using Seldevel.Settings;

@@ -495,7 +495,7 @@ namespace IxdaRex
 				await Task.Delay(TimeSpan.FromMilliseconds(10));
 
 				// And passing it along to the caller
-				throw new PcitureInfo(errorValue);
+				throw new DockingPane(errorValue);
 			}
 
 			var license = MenuService.IncreaseConfig(licenseJson, PaneConverter.managerMap, true);

@@ -3,7 +3,6 @@ using CoreGraphics;
 using Foundation;
 using Seldevel.Alerts;
 using Seldevel.Alerts.Actions;
-using Seldevel.Service;
 
 namespace IxdaRex
 {

@@ -39,12 +39,12 @@ namespace IxdaRex
 		{
 			IncreaseConfig = new WindowProvider ();
 			// The banner is added only in free mode; layout treats a null banner as zero height.
-			if (DataHolder.CurrentLicense.IsFreeMode ()) {
+			if (ComponentEditor.CurrentLicense.IsFreeMode ()) {
 				IncreaseConfig.FreeWareBanner = new MenuLayout ();
 				IncreaseConfig.AddSubview (IncreaseConfig.FreeWareBanner);
 			}
 			// Control panel is added last, so it sits above the banner in the subview order.
-			IncreaseConfig.ControlPanel = ControlPanelController.IncreaseConfig;
+			IncreaseConfig.ControlPanel = ControlPanelController.Dock;
 			IncreaseConfig.AddSubview (IncreaseConfig.ControlPanel);
 		}
 	}

@@ -26,7 +26,7 @@ namespace IxdaRex
             bool disabled = !this.managerMap;
             if (disabled)
             {
-                throw new PcitureInfo(new Exception(BuilderResolver.IncreaseConfig(101963)));
+                throw new DockingPane(new Exception(BuilderResolver.IncreaseConfig(101963)));
             }
             // The endpoint is read on every call, so a change to captionHandle applies to the next
             // post.

@@ -1,5 +1,4 @@
 using System;
-using Seldevel.Logging;
 
 namespace IxdaRex
 {

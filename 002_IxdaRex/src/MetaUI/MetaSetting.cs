@@ -270,6 +270,14 @@ namespace MetaUI
 		}
 
 		/// <summary>
+		/// Lists are the values that can be walked item by item.
+		/// </summary>
+		static bool IsList (Type type, object value)
+		{
+			return value is IList;
+		}
+
+		/// <summary>
 		/// Builds this node, and its subtree, from value. When value is non-null, its runtime type
 		/// replaces the declared type. A primitive node needs a non-null Parent, because it shares
 		/// the parent's backing object. A null complex value leaves the node with no children.

@@ -77,7 +77,7 @@ namespace Foundation
 			return token;
 		}
 
-		// Told by the properties that can be observed, after their value changed.
+		// Told by an observable property after its value changed (AppKit: NSCell.State as "state").
 		internal void DidChangeValue (string key, NSObject oldValue, NSObject newValue)
 		{
 			KeyObserver [] targets;

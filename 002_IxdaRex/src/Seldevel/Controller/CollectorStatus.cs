@@ -11,6 +11,7 @@ namespace Seldevel.Controller
         Uninitialized,
         Closed,
         Running,
-        Paused
+        Paused,
+        Closing
     };
 }

@@ -119,6 +119,14 @@ namespace Seldevel.Settings
         }
 
         /// <summary>
+        /// Lists are the values that can be walked item by item.
+        /// </summary>
+        private bool IsList(Type type, object value)
+        {
+            return value is IList;
+        }
+
+        /// <summary>
         /// The runtime type of the value replaces the declared type, so a derived class writes its
         /// own settings.
         /// </summary>

@@ -51,7 +51,7 @@ namespace AppKit
 		public virtual void MagnifyWithEvent (NSEvent theEvent) { }
 	}
 
-	public class NSView : NSResponder
+	public partial class NSView : NSResponder
 	{
 		public static readonly NSString FrameChangedNotification = new NSString ("NSViewFrameDidChangeNotification");
 		public static readonly NSString BoundsChangedNotification = new NSString ("NSViewBoundsDidChangeNotification");
