@@ -308,7 +308,7 @@ namespace IxdaRex
 				JSEngine.EngineName = ConfigSet.IncreaseConfig(BuilderResolver.IncreaseConfig(82763), url);
 				// The engine name is set before running so script errors are labelled with the url
 				// that triggered them.
-				JSEngine.IncreaseConfig(script);
+				JSEngine.Execute(script);
 			}
 		}
 
@@ -642,7 +642,7 @@ namespace IxdaRex
 				{
 					//执行js
 					JSEngine.EngineName = ConfigSet.IncreaseConfig(control.ID, BuilderResolver.IncreaseConfig(83303));
-					JSEngine.IncreaseConfig(control.OnChangeExpression);
+					JSEngine.Execute(control.OnChangeExpression);
 				}
 			}
 			catch (Exception ex)
@@ -662,7 +662,7 @@ namespace IxdaRex
 			{
 				//执行js
 				JSEngine.EngineName = ConfigSet.IncreaseConfig(control.ID, BuilderResolver.IncreaseConfig(83332));
-				JSEngine.IncreaseConfig(control.OnClickExpression);
+				JSEngine.Execute(control.OnClickExpression);
 			}
 		}
 

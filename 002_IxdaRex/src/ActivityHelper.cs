@@ -14,7 +14,7 @@ namespace IxdaRex
 	public static class ActivityHelper
 	{
 		private static ConcurrentDictionary<IPAddress, Task<IPHostEntry>> pendingLookups = new ConcurrentDictionary<IPAddress, Task<IPHostEntry>>();
-		private static ToolbarScope lookupLimiter = new ToolbarScope(BuilderResolver.IncreaseConfig(88662),35,TimeSpan.FromSeconds(5.0*5));
+		private static TaskWorkerPool lookupLimiter = new TaskWorkerPool(BuilderResolver.IncreaseConfig(88662),35,TimeSpan.FromSeconds(5.0*5));
 		private static object syncRoot = new object();
 
 		public static Task<IPHostEntry> GetHostEntryAsync(IPAddress address)
@@ -28,7 +28,7 @@ namespace IxdaRex
 			// Serialises creation so two callers missing at once do not both start a lookup.
 			lock( syncRoot )
 			{    
-                task = lookupLimiter.IncreaseConfig(() => LookUpHostEntry(address));
+                task = lookupLimiter.Enqueue(() => LookUpHostEntry(address));
                 
 				// The entry is dropped when the lookup finishes, so later calls start a fresh
 				// lookup instead of reusing the result.

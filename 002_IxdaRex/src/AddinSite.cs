@@ -33,7 +33,7 @@ namespace IxdaRex
             {
                 // Text is written straight to the text storage after conversion, bypassing the
                 // base Value setter.
-                TextStorage.SetString(new ClientConverter(value).ReplaceRegistry(NSLineBreakMode.TruncatingTail).euq());
+                TextStorage.SetString(new FileResolver(value).LineBreakMode(NSLineBreakMode.TruncatingTail).Build());
             }
         }
     }

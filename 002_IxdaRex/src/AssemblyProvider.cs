@@ -26,6 +26,20 @@ namespace IxdaRex
 		};
 
 		/// <summary>
+		/// Walks the chain by following only the first inner exception of a flattened
+		/// AggregateException; any other exception type ends the chain after itself, and a null
+		/// argument yields nothing.
+		/// </summary>
+		public static IEnumerable<Exception> IncreaseConfig(this Exception ex)
+		{
+			Exception curEx = ex;
+			while (curEx != null) {
+				yield return curEx;
+				curEx = curEx is AggregateException ? ((AggregateException)curEx).Flatten().InnerExceptions.FirstOrDefault() : null;
+			}
+		}
+
+		/// <summary>
 		/// Returns the first exception in the chain whose exact type isn't ignored, or the
 		/// exception itself if none qualifies.
 		/// </summary>

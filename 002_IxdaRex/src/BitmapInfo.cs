@@ -413,7 +413,7 @@ namespace IxdaRex
 					cell = IPCell = new ConfigResolver (rb, this, column);
 					// Only the IP cell can raise a row update request; this forwards it through
 					// CellsUpdateRequested.
-					IPCell.EnableFunction += OnCellsUpdateRequested;
+					IPCell.LinkClicked += OnCellsUpdateRequested;
 				} else {
 					cell = new PageOptions (this, column);
 					string name = column.Name;
@@ -508,7 +508,7 @@ namespace IxdaRex
 					// timerPosition rows from whatever rows come next.
 					context.MoveTo (WindowLayout.IncreaseConfig (0), this.Bounds.Height);
 					context.AddLineToPoint (this.Bounds.Width, this.Bounds.Height);
-					context.SetStrokeColor (VectorStack.IncreaseConfig (NodeConverter.LoadToolbox (0f, 0f, 0.72f, 1f)));
+					context.SetStrokeColor (VectorStack.IncreaseConfig (ReferenceStack.FromRgbF (0f, 0f, 0.72f, 1f)));
 					context.SetLineWidth (ComponentProvider.IncreaseConfig (2));
 					context.StrokePath ();
 				}

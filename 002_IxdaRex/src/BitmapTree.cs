@@ -190,11 +190,11 @@ namespace IxdaRex
                 {
                     if (isShowing)
                     {
-                        _console.RebuildControl(row.Backing.Host, row.Backing.Collector.CollectorId);
+                        _console.GetOrCreateViewModel(row.Backing.Host, row.Backing.Collector.CollectorId);
                     }
                     else
                     {
-                        _console.ect(row.Backing.Host.HostID, row.Backing.Collector.CollectorId);
+                        _console.RemoveHost(row.Backing.Host.HostID, row.Backing.Collector.CollectorId);
                     }
                 }
             }

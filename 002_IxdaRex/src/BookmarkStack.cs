@@ -10,9 +10,9 @@ namespace IxdaRex
 	public sealed class BookmarkStack : NSViewController
 	{
 		public static int Value;
-		ImageInvoker mode;
+		MemoryCollection mode;
 		
-		public BookmarkStack(ImageInvoker mode)
+		public BookmarkStack(MemoryCollection mode)
 		{
 			this.mode = mode;
 		}
@@ -21,20 +21,20 @@ namespace IxdaRex
        public override void LoadView ()
 		{
 			AlertsView = new UserAlertsView ();
-			AlertsView.InitialPageName = ContextTree.ReplaceRegistry(15293);
+			AlertsView.InitialPageName = BuilderResolver.IncreaseConfig(15293);
 		}
 		
 		public void LoadInitialPage()
 		{
-			AlertsView.GetPage(null, IconFactory.addressHandle);
+			AlertsView.GetPage(AlertsView.InitialPageName, null);
 		}
 		
 		/// <summary>
 		/// The targets are rebuilt only while the initial page is shown. An explicit selection
-		/// always wins. Otherwise, in idHeader mode the last available host becomes the single
+		/// always wins. Otherwise, in trace-window mode the last available host becomes the single
 		/// target, and in every other case the list is emptied.
 		/// </summary>
-		public void UpdateAlertTargets(IEnumerable<EmulatorSettings> available, IEnumerable<EmulatorSettings> selected)
+		public void UpdateAlertTargets(IEnumerable<ActionInfo> available, IEnumerable<ActionInfo> selected)
 		{
 			if (AlertsView.AlertTargets == null)
 				AlertsView.AlertTargets = new List<AlertTarget>();
@@ -49,9 +49,9 @@ namespace IxdaRex
 			if (selected != null && selected.Any()) {
                 AlertsView.AlertTargets = selected.Select(s => new AlertTarget { HostId = s.Host.HostID, SessionId = s.Collector.SessionID }).ToList();
 			}
-			else if (mode == ImageInvoker.idHeader) {
-				// When there is no available list, this falls back to MethodLayout.addressHandle.
-				var target = (available == null) ? MethodLayout.addressHandle : available.LastOrDefault();
+			else if (mode == MemoryCollection.categoryInstance) {
+				// When there is no available list, this falls back to null.
+				var target = (available == null) ? null : available.LastOrDefault();
 				if (target != null) {
 					AlertsView.AlertTargets = new List<AlertTarget> { new AlertTarget { HostId = target.Host.HostID, SessionId = target.Collector.SessionID } };
 				}

@@ -103,7 +103,7 @@ namespace IxdaRex
 		}
 
 		void OpenAccountPage() {
-			string url = CommandSettings.CheckPlugin(ComponentEditor.CurrentLicense);
+			string url = ResourceFactory.nameAvailable;
 			bool opened = NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(url));
 		}
 		
@@ -142,7 +142,7 @@ namespace IxdaRex
 		{
 			try
 			{
-				ComponentEditor.LicenseService.SetMaintenanceReminder(MaintenanceReminderMode.Disabled, null);
+				ComponentEditor.LicenseService.SetMaintenanceReminder(MaintenanceReminderMode.Never, null);
 				dismissed.Invoke();
 			}
 			catch (Exception ex)

@@ -65,7 +65,7 @@ namespace IxdaRex
 				// readable on a selected background.
 				text.AddAttribute (NSStringAttributeKey.ForegroundColor, qo.Selected ? PageOptions.qk : NSColor.Blue, textRange);
 				text.AddAttribute (NSStringAttributeKey.Cursor, NSCursor.PointingHandCursor, textRange);
-				text.AddAttribute (NSStringAttributeKey.Link, new NSUrl (AppResources.LicensesUrl), textRange);
+				text.AddAttribute (NSStringAttributeKey.Link, new NSUrl (BuilderResolver.IncreaseConfig (11585)), textRange);
 				TextStorage.SetString (text);
 			}
 		}

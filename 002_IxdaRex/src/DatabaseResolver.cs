@@ -22,15 +22,15 @@ namespace IxdaRex
 		public static void IncreaseConfig(IconTable controller, System.IO.Stream stream)
 		{
 			IImageCanvas canvas = null;
-			var rend = new RegistryTree(controller.DisablePlugin.TraceGraphViewModel, controller.DisablePlugin.TgvmCollection, controller.ano);
-			var bounds = ((PackageFactory)controller).DisablePlugin.IncreaseConfig.Frame.Width;
-			var firstChartData = ((PackageFactory)controller).DisablePlugin.IncreaseConfig.TimeGraphHolderController.IncreaseConfig.FirstOrDefault();
+			var rend = new RegistryTree(controller.get_DisablePlugin().TraceGraphViewModel, controller.get_DisablePlugin().TgvmCollection, controller.ano);
+			var bounds = controller.ContentViewController.View.Frame.Width;
+			var firstChartData = controller.TimeGraphHolder.GraphViews.FirstOrDefault();
 			// When no time graph exists, the graph height is 0.
-			double graphHeight = firstChartData == null ? 0 : (double)firstChartData.IncreaseConfig.Frame.Height;
-			MethodStream pageData = ((PackageFactory)controller).DisablePlugin.dtm();
+			double graphHeight = firstChartData == null ? 0 : (double)firstChartData.get_IncreaseConfig().Frame.Height;
+			MethodStream pageData = controller.TableView.SaveUserLayout();
 			// The canvas is created only when the renderer calls back with its final size. The
 			// renderer must do so before line 280 runs, or that line fails on null.
-			rend.ExtractDatabase(bounds, graphHeight, controller.DisablePlugin.ColDefs, pageData,
+			rend.ExtractDatabase(bounds, graphHeight, controller.get_DisablePlugin().ColDefs, pageData,
 				(width, height) => canvas = global::NGraphics.Platforms.Current.CreateImageCanvas(new global::NGraphics.Size(width, height), 1.0, true));
 
 			canvas.GetImage().SaveAsPng(stream);
@@ -38,19 +38,19 @@ namespace IxdaRex
 
 		public static async Task IncreaseConfig(IconTable controller)
 		{
-			NodeSite traceController = ((PackageFactory)controller).DisablePlugin;
-			CGRect imageBounds = traceController.IncreaseConfig.Bounds;
+			ControlDesigner traceController = controller.ContentViewController.View;
+			CGRect imageBounds = traceController.Bounds;
 			VectorStream textRenderer = new VectorStream(new CTFont(BuilderResolver.IncreaseConfig(2590), 11));
 			string watermarkFormat = Strings.ImageExportWatermark;
-			string version = QueueSet.IncreaseConfig.ToString();
+			string version = QueueSet.About.ToString();
 			string watermark = string.Format(watermarkFormat, version);
 			// If the one-line watermark is wider than the view, the version is rejoined with a
 			// line break and measured again.
-			CGSize watermarkSize = textRenderer.IncreaseConfig(watermark);
-			if(watermarkSize.Width > traceController.IncreaseConfig.Bounds.Width)
+			CGSize watermarkSize = textRenderer.GetSize(watermark);
+			if(watermarkSize.Width > traceController.Bounds.Width)
 			{
 				watermark = string.Format(watermarkFormat, ConfigSet.IncreaseConfig(version, Environment.NewLine));
-				watermarkSize = textRenderer.IncreaseConfig(watermark);
+				watermarkSize = textRenderer.GetSize(watermark);
 			}
 			// The 6 points add padding around the watermark text.
 			watermarkSize.Height += 6;
@@ -66,17 +66,17 @@ namespace IxdaRex
 			context.SetFillColor(NSColor.FromHsba(0, 0, 0.94f, 1).CGColor);
 			context.FillRect(imageBounds);
 			// This flips the y axis so that views drawn top-down land upright in the bitmap.
-			context.ConcatCTM(new CGAffineTransform(1, 0, 0, -1, 0, traceController.IncreaseConfig.Bounds.Height + watermarkSize.Height));
-			traceController.IncreaseConfig.TraceGrid.WantsLayer = true;
-			traceController.IncreaseConfig.TraceGrid.Layer.RenderInContext(context);
+			context.ConcatCTM(new CGAffineTransform(1, 0, 0, -1, 0, traceController.Bounds.Height + watermarkSize.Height));
+			traceController.TraceGrid.WantsLayer = true;
+			traceController.TraceGrid.Layer.RenderInContext(context);
 			context.SaveState();
 			// The time graph is drawn below the grid. Save and restore keep that shift from moving
 			// the watermark.
-			context.TranslateCTM(0, traceController.IncreaseConfig.TraceGrid.Frame.Bottom);
-			traceController.IncreaseConfig.TimeGraphHolder.WantsLayer = true;
-			traceController.IncreaseConfig.TimeGraphHolder.Layer.RenderInContext(context);
+			context.TranslateCTM(0, traceController.TraceGrid.Frame.Bottom);
+			traceController.TimeGraphHolder.WantsLayer = true;
+			traceController.TimeGraphHolder.Layer.RenderInContext(context);
 			context.RestoreState();
-			textRenderer.RebuildControl(context, watermark, imageBounds.Width / 2 - watermarkSize.Width / 2, imageBounds.Height - watermarkSize.Height * 2, watermarkSize.Height / 2 + 3, VectorStack.IncreaseConfig(NodeConverter.RebuildControl));
+			textRenderer.DrawAt(context, watermark, imageBounds.Width / 2 - watermarkSize.Width / 2, imageBounds.Height - watermarkSize.Height * 2, watermarkSize.Height / 2 + 3, VectorStack.IncreaseConfig(ReferenceStack.GrayColor));
 			// Smoothing is switched back off and the global graphics state is restored before
 			// encoding, so later drawing is unaffected.
 			VectorStream.SmoothFonts = false;
@@ -87,7 +87,7 @@ namespace IxdaRex
 				ClientSite saveDialog = new ClientSite(new string[]
 				{
 					BuilderResolver.IncreaseConfig(2617)
-				}, Strings.ImageExportDialogTitle, controller.DisablePlugin.TargetHost.PreferredName);
+				}, Strings.ImageExportDialogTitle, controller.get_DisablePlugin().TargetHost.PreferredName);
 				string fileName = await saveDialog.IncreaseConfig();
 				imageData.Save(fileName, true);
 			}

@@ -58,7 +58,7 @@ namespace IxdaRex
             get { return Environment.UserName; }
         }
 
-        public string GetPassword()
+        public string IncreaseConfig()
         {
             return ActionFactory.ProcessTextFile();
         }

@@ -34,14 +34,14 @@ namespace IxdaRex
 			Enabled = enabled;
 		}
 
-		public string get_IncreaseConfig()
+		public string IncreaseConfig
 		{
-			return Collector.CollectorId;
+			get { return Collector.CollectorId; }
 		}
 
-		public string get_RebuildControl()
+		public string RebuildControl
 		{
-			return Collector.SessionID;
+			get { return Collector.SessionID; }
 		}
 
 		public ICollector Collector

@@ -29,17 +29,17 @@ namespace IxdaRex
 				float max_yValue = float.NaN;
 
 				//draw latency ruler headers
-				AddinConverter.GroupCollection lc = converter.IncreaseConfig (renderer.managerMap, (double)Bounds.Height);
+				AddinConverter.GroupCollection lc = converter.GetLatencyScale (renderer.managerMap, (double)Bounds.Height);
 				for (int j = 0; j < lc.LatencyHeights.Count; j++) {
 					var label = ConfigSet.IncreaseConfig (String.Format (lc.FormatString, (j + 1) * lc.LatencyIncrement), BuilderResolver.IncreaseConfig (3798));
-					var stringSize = renderer.FontHelper.IncreaseConfig (label);
+					var stringSize = renderer.FontHelper.GetSize (label);
 					max_yValue = lc.LatencyHeights[j] + 2;
 
-					renderer.FontHelper.IncreaseConfig (context, label,
+					renderer.FontHelper.Draw (context, label,
 						x: stringSize.Width + 5,
 						y: max_yValue,
-						ascender: renderer.FontHelper.CapHeight,
-						color: VectorStack.IncreaseConfig (EmulatorAttribute.categoryHeader));
+						heightNumeral: renderer.FontHelper.CapHeight,
+						colour: VectorStack.IncreaseConfig (Bookmark.LabelUnderlineColor));
 				}
 			} catch (Exception ex) {
 				ProcessSite.Instance.IncreaseConfig (ex);

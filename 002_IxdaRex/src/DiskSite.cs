@@ -104,7 +104,7 @@ namespace IxdaRex
 			var bytes = System.Convert.FromBase64String(base64);
 			string str = System.Text.Encoding.UTF8.GetString(bytes);
 
-			var lines = TextFileSettings.GetLines (str);
+			var lines = DriveTable.ParseKeyValues (str);
 
 			lines.TryGetValue ("LSUpsiteTree", out this.targetNetwork);
 
@@ -201,7 +201,7 @@ namespace IxdaRex
 		/// <param name="pcap">Icon.</param>
 		public static DiskSite LoadItem(string pcap)
 		{
-			var lines = TextFileSettings.GetLines (pcap);
+			var lines = DriveTable.ParseKeyValues (pcap);
 
 			var session = new DiskSite ();
 

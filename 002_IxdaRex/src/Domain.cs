@@ -33,12 +33,12 @@ namespace IxdaRex
                     return NSColor.Clear.CGColor;
                 }
                 if (latency < qo.rd.LatencyLevelWarn) {
-                    return VectorStack.IncreaseConfig (EmulatorAttribute.managerMap);
+                    return VectorStack.IncreaseConfig (Bookmark.GraphEndLabelLightColor);
                 }
                 if (latency < qo.rd.LatencyLevelCritical) {
-                    return VectorStack.IncreaseConfig (EmulatorAttribute.categoryInstance);
+                    return VectorStack.IncreaseConfig (Bookmark.TaskStatusBarBackgroundColor);
                 } else {
-                    return VectorStack.IncreaseConfig (EmulatorAttribute.timerPosition);
+                    return VectorStack.IncreaseConfig (Bookmark.StatusBarBackgroundColorPreview);
                 }
             }
         }

@@ -43,7 +43,7 @@ namespace IxdaRex
             _instanceName = instanceName;
             _nodeSet = new NodeSet();
             _scope = new MenuItemScope();
-            _scope.managerMap = CommandSettings.dyy(ComponentEditor.CurrentLicense);
+            _scope.managerMap = ComponentEditor.CurrentLicense.ShortName();
             _scope.captionHandle = instanceName;
             _scope.categoryInstance = instanceName;
             _scope.timerPosition = "licensingdialog";

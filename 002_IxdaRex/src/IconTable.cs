@@ -17,13 +17,9 @@ namespace IxdaRex
 	using Seldevel.Controller;
 	using Seldevel.ImportExport;
 	using Seldevel.Model;
-	using Seldevel.Mtr;
 	using Seldevel.Persistence;
-	using Seldevel.Controller.Localization;
 	using Seldevel.Settings;
-	using Seldevel.Settings.Common;
 	using Seldevel.ViewModel;
-	using IxdaRex.Export;
 	using IxdaRex.Mac;
 	using ScreenResources;
 	
@@ -47,19 +43,19 @@ namespace IxdaRex
 			
 			base.DisablePlugin (MemoryCollection.categoryInstance);
 
-			base.get_DisablePlugin ().IsTargetHost = this.get_DisablePlugin ().ebz;
+			TableView.IsTargetHost = this.get_DisablePlugin ().IsTargetHost;
 
-			base.get_DisablePlugin ().GetTargetHost = this.GetTargetHost;
+			TableView.GetTargetHost = this.GetTargetHost;
 					
-			timeGraphSerializer = new ViewSerializer (new TemplateInvoker (base.get_DisablePlugin ().dtp), TgvmCollection);
+			timeGraphSerializer = new ViewSerializer (new TemplateInvoker (TableView.GetSelectedControls), TgvmCollection);
 
-			base.get_DisablePlugin ().IncreaseConfig (timeGraphSerializer);
+			TableView.UpdateRightClickSubmenu (timeGraphSerializer);
 			
-			ControlPanelController.AdhocStateController.Menu.DiscardOnClose.add_IncreaseConfig (this.OnDiscardOnClose);
-			ControlPanelController.AdhocStateController.Menu.Keep.add_IncreaseConfig (OnKeep);
-			ControlPanelController.AdhocStateController.Menu.CloseTarget.add_IncreaseConfig (OnCloseTarget);
-			ControlPanelController.AdhocStateController.Menu.HideTarget.add_IncreaseConfig (OnHideTarget);
-			ControlPanelController.AdhocStateController.get_IncreaseConfig ().add_IncreaseConfig (this.TogglePersistence);
+			ControlPanelController.AdhocStateController.Menu.DiscardOnClose.IncreaseConfig += this.OnDiscardOnClose;
+			ControlPanelController.AdhocStateController.Menu.Keep.IncreaseConfig += OnKeep;
+			ControlPanelController.AdhocStateController.Menu.CloseTarget.IncreaseConfig += OnCloseTarget;
+			ControlPanelController.AdhocStateController.Menu.HideTarget.IncreaseConfig += OnHideTarget;
+			ControlPanelController.AdhocStateController.View.LongPress += this.TogglePersistence;
 			
 			UpdateTitle ();
 		}
@@ -113,9 +109,9 @@ namespace IxdaRex
 		{
 			var mode = this.get_DisablePlugin ().SessionPersistenceMode;
 			if (mode == SessionPersistenceMode.AdHoc) {
-				this.get_DisablePlugin ().DeployCommand (SessionPersistenceMode.PersistLocally);
+				this.get_DisablePlugin ().SetSessionPersistenceMode (SessionPersistenceMode.PersistLocally);
 			} else {
-				this.get_DisablePlugin ().DeployCommand (SessionPersistenceMode.AdHoc);
+				this.get_DisablePlugin ().SetSessionPersistenceMode (SessionPersistenceMode.AdHoc);
 			}
 		}
 
@@ -126,32 +122,32 @@ namespace IxdaRex
 			// Stats updates are debounced to 50 ms so a burst of samples causes one refresh.
 			this.get_DisablePlugin ().TraceGraphViewModel.StatUpdateDebounceWait = TimeSpan.FromMilliseconds (50d);
 
-			this.get_DisablePlugin ().dhi.set_IncreaseConfig (TimeGraphViewPeriodSet.All);
+			this.get_DisablePlugin ().dhi.Mode = AddinFactory.RangeMode.Custom;
 
 			this.get_DisablePlugin ().dhi.DefaultFocusPeriod = ano.FocusPeriod;
-			this.get_DisablePlugin ().dhi.set_IncreaseConfig (ano.GraphPeriod);
+			this.get_DisablePlugin ().dhi.CustomPeriod = ano.GraphPeriod;
 
-			this.get_DisablePlugin ().add_DeployCommand (OnCollectorStatusChanged);
-			this.get_DisablePlugin ().TraceGraphViewModel.add_IncreaseConfig (this.OnStatsUpdated);
+			this.get_DisablePlugin ().CollectorStatusChanged += OnCollectorStatusChanged;
+			this.get_DisablePlugin ().TraceGraphViewModel.HopsChanged += this.OnStatsUpdated;
 			
 			// Removing before adding keeps the handler from being attached twice if this runs more
 			// than once.
-			this.get_DisablePlugin ().remove_DeployCommand (this.OnSessionPersistenceModeChanged);
-			this.get_DisablePlugin ().add_DeployCommand (this.OnSessionPersistenceModeChanged);
+			this.get_DisablePlugin ().SessionPersistenceModeChanged -= this.OnSessionPersistenceModeChanged;
+			this.get_DisablePlugin ().SessionPersistenceModeChanged += this.OnSessionPersistenceModeChanged;
 
-			this.get_DisablePlugin ().add_DeployCommand (this.OnConfigurationChanged);
+			this.get_DisablePlugin ().ConfigurationChanged += this.OnConfigurationChanged;
 
-			this.get_DisablePlugin ().add_DeployCommand (this.OnTraceIntervalChanged);
+			this.get_DisablePlugin ().TraceIntervalChanged += this.OnTraceIntervalChanged;
 
 		}
 
 		void UpdateTitle ()
 		{
-			var title = TextFileFactory.IncreaseConfig (ComponentEditor.AppDisplayName, BuilderResolver.IncreaseConfig (3708), CommandSettings.dyx (ComponentEditor.CurrentLicense));
-			if (this.get_DisablePlugin ().get_CloseTextFile ()) {
-				base.get_DisablePlugin ().Title = string.Format (BuilderResolver.IncreaseConfig (12788), this.get_DisablePlugin ().OriginalTarget, title);
+			var title = TextFileFactory.IncreaseConfig (ComponentEditor.AppDisplayName, BuilderResolver.IncreaseConfig (3708), ComponentEditor.CurrentLicense.Name ());
+			if (this.get_DisablePlugin ().HasCollector) {
+				Window.Title = string.Format (BuilderResolver.IncreaseConfig (12788), this.get_DisablePlugin ().OriginalTarget, title);
 			} else {
-				base.get_DisablePlugin ().Title = title;
+				Window.Title = title;
 			}
 		}
 
@@ -159,12 +155,12 @@ namespace IxdaRex
 		{
 			// The prompt appears only when this window already has a running session; otherwise
 			// the file loads directly.
-			if (this.get_DisablePlugin ().get_CloseTextFile () && this.get_DisablePlugin ().get_BatchBuildMenuItem ()) {
+			if (this.get_DisablePlugin ().HasCollector && this.get_DisablePlugin ().IsRunning) {
 				var cancellation = new CancellationTokenSource ();
 
 				var prompt = ConfigSet.IncreaseConfig (BuilderResolver.IncreaseConfig (12807), fileName);
 
-				var choice = await ViewService.IncreaseConfig (base.get_DisablePlugin (), cancellation, NSAlertStyle.Informational, ComponentEditor.AppDisplayName, prompt,
+				var choice = await ViewService.IncreaseConfig (Window, cancellation, NSAlertStyle.Informational, ComponentEditor.AppDisplayName, prompt,
 				             	FormEditor<int>.IncreaseConfig (BuilderResolver.IncreaseConfig (4138), (int)TraceViewOpenChoice.Cancel),
 				             	FormEditor<int>.IncreaseConfig (BuilderResolver.IncreaseConfig (12866), (int)TraceViewOpenChoice.NewWindow),
 				             	FormEditor<int>.IncreaseConfig (BuilderResolver.IncreaseConfig (12887), (int)TraceViewOpenChoice.CreateNewTrace));
@@ -195,35 +191,35 @@ namespace IxdaRex
 		{
 			// Returns null when there is no session or it cannot be saved, so only windows with a
 			// restorable session contribute layout state.
-			if (!this.get_DisablePlugin ().get_CloseTextFile ())
+			if (!this.get_DisablePlugin ().HasCollector)
 				return null;
 			
-			if (!this.get_DisablePlugin ().DisposeToolbox ())
+			if (!this.get_DisablePlugin ().HasBeenPersisted ())
 				return null;
 			
 			var state = new WindowState ();
 			var details = new TraceWindowDetails ();
 			state.WindowDetails = details;
 
-			state.SplitterBarLocation = base.get_DisablePlugin ().get_IncreaseConfig ().get_IncreaseConfig ();
-			state.WindowPosition = ContextSite.IncreaseConfig (base.get_DisablePlugin ().Frame);
+			state.SplitterBarLocation = ContentViewController.View.TimeGraphHeight;
+			state.WindowPosition = ContextSite.IncreaseConfig (Window.Frame);
 
-			details.SessionID = this.get_DisablePlugin ().get_BatchBuildMenuItem ();
-			details.ColumnDisplayStates = base.get_DisablePlugin ().dtm ();
+			details.SessionID = this.get_DisablePlugin ().SessionID;
+			details.ColumnDisplayStates = TableView.SaveUserLayout ();
 
-            details.TimeGraphHostIDs = TgvmCollection.ecl().Select(tgvm => tgvm.Host.HostID).ToList();
+            details.TimeGraphHostIDs = TgvmCollection.GetViewModels().Select(tgvm => tgvm.Host.HostID).ToList();
 
-			details.TimeGraphViewPeriod = GraphTemporals.get_IncreaseConfig ();
-			if (GraphTemporals.get_IncreaseConfig () == TimeGraphViewPeriodSet.All) {
+			details.TimeGraphViewPeriod = GraphTemporals.CustomPeriod;
+			if (GraphTemporals.Mode == AddinFactory.RangeMode.Custom) {
 				// The saved focus period packs the view choice into one number: -1 means All, -2
 				// means FocusPeriod, and any other value is the custom span in milliseconds (a
 				// 10-minute span is stored as 600000). DisablePlugin(WindowState) decodes the same
 				// convention, so both sides must change together.
 				details.FocusPeriod = -1;
-			}	else if (GraphTemporals.get_IncreaseConfig () == TimeGraphViewPeriodSet.FocusPeriod) {
+			}	else if (GraphTemporals.Mode == AddinFactory.RangeMode.AllData) {
 				details.FocusPeriod = -2;
 			}	else {
-				details.FocusPeriod = GraphTemporals.get_RebuildControl ().TotalMilliseconds;
+				details.FocusPeriod = GraphTemporals.FocusPeriod.TotalMilliseconds;
 			}
 
 			return state;
@@ -233,7 +229,7 @@ namespace IxdaRex
 		{
 			base.DisablePlugin ();
 
-			switch (this.get_DisablePlugin ().get_DeployCommand ()) {
+			switch (this.get_DisablePlugin ().Status) {
 			case Seldevel.Controller.CollectorStatus.Running:
 			case Seldevel.Controller.CollectorStatus.Paused:
 				var mode = this.get_DisablePlugin ().SessionPersistenceMode;
@@ -264,7 +260,7 @@ namespace IxdaRex
 		{
 			base.CheckPlugin ();
 			
-			if (this.get_DisablePlugin ().get_CloseTextFile ()) {
+			if (this.get_DisablePlugin ().HasCollector) {
 				this.get_DisablePlugin ().EnableFunction (ControlPanelController.TraceInterval);
 			}
 		}
@@ -292,7 +288,7 @@ namespace IxdaRex
 				return false;
 			
 			if (ComponentEditor.CurrentLicense.IsFreeMode ()) {
-				if (!this.get_DisablePlugin ().ebz (host)) {
+				if (!this.get_DisablePlugin ().IsTargetHost (host)) {
 					return false;
 				}
 			}
@@ -306,9 +302,9 @@ namespace IxdaRex
 		/// </summary>
 		public void SortWindow ()
 		{
-			if (this.get_DisablePlugin ().get_BatchBuildMenuItem ()) {
+			if (this.get_DisablePlugin ().IsRunning) {
 				this.resumeAfterHide = true;
-				this.get_DisablePlugin ().LoadToolbox ();
+				this.get_DisablePlugin ().Pause ();
 			}
 		}
 
@@ -317,16 +313,16 @@ namespace IxdaRex
 			// The flag is cleared before resuming so a second show does not resume again.
 			if (this.resumeAfterHide) {
 				this.resumeAfterHide = false;
-				this.get_DisablePlugin ().BatchBuildMenuItem ();
+				this.get_DisablePlugin ().Start ();
 			}
 		}
 
 		protected async override void CloseTextFile ()
 		{
-			if (this.get_DisablePlugin ().get_BatchBuildMenuItem ()) {
-				this.get_DisablePlugin ().LoadToolbox ();
+			if (this.get_DisablePlugin ().IsRunning) {
+				this.get_DisablePlugin ().Pause ();
 			} else {
-				var target = this.ControlPanelController.TargetTextBoxController.get_IncreaseConfig ();
+				var target = this.ControlPanelController.TargetTextBoxController.Target;
 				await StartTrace (target);
 			}
 		}
@@ -349,15 +345,15 @@ namespace IxdaRex
 				// When the parsed target matches the current session's original target, the
 				// existing trace is resumed instead of starting a new one; any other target falls
 				// through to a fresh lookup.
-				if (reuseCurrent && this.get_DisablePlugin ().get_CloseTextFile ()) {
-					if (RegistrySerializer.IncreaseConfig (this.get_DisablePlugin ().OriginalTarget, c.get_RebuildControl ())) {
+				if (reuseCurrent && this.get_DisablePlugin ().HasCollector) {
+					if (RegistrySerializer.IncreaseConfig (this.get_DisablePlugin ().OriginalTarget, c.RebuildControl)) {
 						try {
-							this.get_DisablePlugin ().BatchBuildMenuItem ();
+							this.get_DisablePlugin ().Start ();
 							return;
 						} catch (RequiresImportToStartException) {
 							// Resuming can require an import first; after it completes the start
 							// is retried recursively with the same arguments.
-							await this.ContentViewController.IncreaseConfig (this.get_DisablePlugin ().Collector);
+							await this.ContentViewController.ImportCollectorAsync (this.get_DisablePlugin ().Collector);
 							await this.StartTrace (target, reuseCurrent);
 						} catch (OperationCanceledException) {
 							return;
@@ -365,7 +361,7 @@ namespace IxdaRex
 					}
 				}
 			} catch (NetworkConverter ex) {
-				await ViewService.IncreaseConfig (base.get_DisablePlugin (), LocalizationResources.Strings.InvalidTraceTarget, ex.Message);
+				await ViewService.IncreaseConfig (Window, LocalizationResources.Strings.InvalidTraceTarget, ex.Message, NSAlertStyle.Warning);
 				return;
 			}
 
@@ -373,8 +369,8 @@ namespace IxdaRex
 			var lookup = TextFile.ecv (c);
 
 			var timeout = TimeSpan.FromMilliseconds (500);
-			Task confirmTask = ViewService.IncreaseConfig (timeout, base.get_DisablePlugin (), cts, NSAlertStyle.Informational,
-			     LocalizationResources.Strings.DnsLookingUpTitle, ConfigSet.IncreaseConfig (LocalizationResources.Strings.DnsLookingUpMessage, c.get_RebuildControl ()),
+			Task confirmTask = ViewService.IncreaseConfig (timeout, Window, cts, NSAlertStyle.Informational,
+			     LocalizationResources.Strings.DnsLookingUpTitle, ConfigSet.IncreaseConfig (LocalizationResources.Strings.DnsLookingUpMessage, c.RebuildControl),
 			     FormEditor<bool>.IncreaseConfig (LocalizationResources.Strings.DnsCancelLookup, true));
 
 			// Whichever finishes first wins: the lookup, or the lookup dialog (shown after a 500
@@ -394,28 +390,28 @@ namespace IxdaRex
 				// The current session is torn down only after the lookup succeeds, so a failed or
 				// cancelled lookup leaves the existing trace in place.
 				this.ReduceQueue();
-				var collectorId = ComponentEditor.PingServer.CreateNewTrace (c.get_RebuildControl (), ipAddress, c.Hostname);
+				var collectorId = ComponentEditor.PingServer.CreateNewTrace (c.RebuildControl, ipAddress, c.Hostname, this.get_DisablePlugin ().IncreaseConfig (), this.get_DisablePlugin ().CopyResource (), null, true);
 				var cvl = ComponentEditor.PingServer.GetCollectorByID (collectorId);
 
 				this.LoadCollector (cvl);
 
-				this.get_DisablePlugin ().CloseTextFile ();
+				this.get_DisablePlugin ().CreateTargetHostTimegraph ();
 			} catch (PaneSettings ex) {
-				await ViewService.IncreaseConfig (base.get_DisablePlugin (), LocalizationResources.Strings.InvalidTraceTarget, ex.Message);
+				await ViewService.IncreaseConfig (Window, LocalizationResources.Strings.InvalidTraceTarget, ex.Message, NSAlertStyle.Warning);
 			}
 		}
 
 		public void ReduceQueue ()
 		{
-			this.get_DisablePlugin ().DisposeToolbox (true);
-			this.get_DisablePlugin ().dhi.CopyResource ();
+			this.get_DisablePlugin ().DetachCollector (true);
+			this.get_DisablePlugin ().dhi.ResetTimes ();
 		}
 
 		void LoadCollector (ICollector collector)
 		{
 			// A collector waiting for import takes this window's configuration and interval; an
 			// existing collector instead pushes its own settings into the view model.
-			if (collector.GetStatus () == Seldevel.Controller.CollectorStatus.WaitingForImport) {
+			if (collector.GetStatus () == Seldevel.Controller.CollectorStatus.Uninitialized) {
 				collector.SetConfiguration (this.get_DisablePlugin ().IncreaseConfig ());
 				collector.SetTraceInterval (this.get_DisablePlugin ().CopyResource ());
 			}	else {
@@ -423,20 +419,20 @@ namespace IxdaRex
 				this.get_DisablePlugin ().EnableFunction (collector.GetTraceInterval ());
 			}
 			// The graph resets to show the whole session each time a collector is loaded.
-			this.get_DisablePlugin ().dhi.set_RebuildControl (true);
-			this.get_DisablePlugin ().dhi.set_IncreaseConfig (TimeGraphViewPeriodSet.All);
-			this.get_DisablePlugin ().DeployCommand (collector);
+			this.get_DisablePlugin ().dhi.AutoScroll = true;
+			this.get_DisablePlugin ().dhi.Mode = AddinFactory.RangeMode.Custom;
+			this.get_DisablePlugin ().AttachCollector (collector);
 			this.IncreaseConfig ();
-			this.get_DisablePlugin ().TraceGraphViewModel.IncreaseConfig (this.get_DisablePlugin ().dhi.get_CheckPlugin ());
-			this.get_DisablePlugin ().TraceGraphViewModel.IncreaseConfig ();
+			this.get_DisablePlugin ().TraceGraphViewModel.QueueFullUpdate (this.get_DisablePlugin ().dhi.FocusEnd);
+			this.get_DisablePlugin ().TraceGraphViewModel.Start ();
 			this.ShowCollectorStatus (new CollectorStatusEventArgs () { NewStatus = collector.GetStatus (), CollectorID = collector.CollectorId }); 
 		}
 
 		public void DisablePlugin (WindowState state)
 		{
-			base.get_DisablePlugin ().SetFrame (ContextSite.RebuildControl (state.WindowPosition), true);
-			base.get_DisablePlugin ().get_IncreaseConfig ().ajb = state.SplitterBarLocation;
-			base.get_DisablePlugin ().IncreaseConfig (state.WindowDetails.ColumnDisplayStates);
+			Window.SetFrame (ContextSite.RebuildControl (state.WindowPosition), true);
+			ContentViewController.View.StoredTimeGraphHeight = state.SplitterBarLocation;
+			TableView.RestoreUserLayout (state.WindowDetails.ColumnDisplayStates);
 			
 			var details = BookmarkHelper.IncreaseConfig (state.WindowDetails);
 			// Decodes the FocusPeriod convention written by EnableFunction: a positive value is a
@@ -444,28 +440,28 @@ namespace IxdaRex
 			// negative value leaves the current period untouched.
 			if (details.FocusPeriod > 0) {
 				var timeSpan = TimeSpan.FromMilliseconds (details.FocusPeriod);
-				GraphTemporals.set_IncreaseConfig (TimeGraphViewPeriodSet.Custom);
-				GraphTemporals.set_RebuildControl (timeSpan);
+				GraphTemporals.Mode = AddinFactory.RangeMode.Live;
+				GraphTemporals.FocusPeriod = timeSpan;
 			} else if (details.FocusPeriod == -1) {
-				GraphTemporals.set_IncreaseConfig (TimeGraphViewPeriodSet.All);
+				GraphTemporals.Mode = AddinFactory.RangeMode.Custom;
 			} else if (details.FocusPeriod == -2) {
-				GraphTemporals.set_IncreaseConfig (TimeGraphViewPeriodSet.FocusPeriod);
+				GraphTemporals.Mode = AddinFactory.RangeMode.AllData;
 			}
 
 			// A default (zero) TimeSpan means no period was saved; free mode ignores a saved
 			// period even when one is present.
 			if (details.TimeGraphViewPeriod != default (TimeSpan)) {
 				if (!ComponentEditor.CurrentLicense.IsFreeMode ()) {
-					GraphTemporals.set_IncreaseConfig (details.TimeGraphViewPeriod);
+					GraphTemporals.CustomPeriod = details.TimeGraphViewPeriod;
 				}
 			}
 
 			// Host IDs that no longer resolve to a host are skipped rather than failing the
 			// restore.
 			foreach (var h in details.TimeGraphHostIDs) {
-				var host = this.get_DisablePlugin ().CloseTextFile (h);
+				var host = this.get_DisablePlugin ().GetHost (h);
 				if (host != null) {
-					var eda = TgvmCollection.RebuildControl (host, this.get_DisablePlugin ().get_CloseTextFile ());
+					var eda = TgvmCollection.GetOrCreateViewModel (host, this.get_DisablePlugin ().CollectorId);
 				}
 			}
 		}
@@ -482,15 +478,15 @@ namespace IxdaRex
 		{
 			try {
 				ReduceQueue();
-				var collector = await SelectionService.IncreaseConfig (base.get_DisablePlugin (), fileName);
+				var collector = await SelectionService.IncreaseConfig (Window, fileName);
 				this.LoadCollector (collector);
-				this.get_DisablePlugin ().CloseTextFile ();
+				this.get_DisablePlugin ().CreateTargetHostTimegraph ();
 			} catch (CrcValidationFailedException) { 
 				var d = new QueueEventArgs();
 				d.CopyResource ();
 			} catch (OperationCanceledException) {
 			} catch (Exception ex) {
-				ProcessSite.Instance.IncreaseConfig (ex, false, base.get_DisablePlugin ());
+				ProcessSite.Instance.IncreaseConfig (ex, false, Window);
 			}
 		}
 
@@ -507,12 +503,12 @@ namespace IxdaRex
 				using (var fs = new System.IO.FileStream (filename, FileMode.Create)) {
 					var accountSettings = ActionFactory.ProcessTextFile();
 
-					await this.get_DisablePlugin ().DeployCommand (fs, accountSettings, PartitionSettings.timerPosition, NSProcessInfo.ProcessInfo.OperatingSystemVersionString, QueueSet.get_IncreaseConfig ().ToString (), -1);
+					await this.get_DisablePlugin ().SaveSessionAsync (fs, accountSettings, PartitionSettings.Resolution, NSProcessInfo.ProcessInfo.OperatingSystemVersionString, QueueSet.About.ToString (), -1);
 				}
 
 			} catch (OperationCanceledException) {
 			} catch (Exception ex) {
-				ProcessSite.Instance.IncreaseConfig (ex, false, base.get_DisablePlugin ());
+				ProcessSite.Instance.IncreaseConfig (ex, false, Window);
 			}
 		}
 
@@ -520,10 +516,10 @@ namespace IxdaRex
 		{
 			try {
 				var c = new FunctionHelper();
-				c.Start = this.get_DisablePlugin ().dhi.get_PublishReference ().Ticks;
-				c.End = this.get_DisablePlugin ().dhi.get_CheckPlugin ().Ticks;
+				c.Start = this.get_DisablePlugin ().dhi.FocusStart.Ticks;
+				c.End = this.get_DisablePlugin ().dhi.FocusEnd.Ticks;
 
-				var dts = await ServerStream.IncreaseConfig (base.get_DisablePlugin (), c);
+				var dts = await ExportAsTextDialog.ShowAsync (Window, c);
 
 				var an = new [] { BuilderResolver.IncreaseConfig (14954) };
 				var fileDialogTitle = LocalizationResources.Strings.TextFileExportSaveDialogTitle;
@@ -537,12 +533,12 @@ namespace IxdaRex
 				// Unless only the current sample set was requested, the range widens from the
 				// visible graph span to the session's full start and end.
 				if (!dts.OnlyCurrentSampleSet) {
-					var lnk = this.get_DisablePlugin ().ebw ();
+					var lnk = this.get_DisablePlugin ().GetDataTemporals ();
 					c.Start = lnk.Start.Ticks;
 					c.End = lnk.End.Ticks;
 				}
 
-				this.get_DisablePlugin ().DeployCommand (stream, dts.WideFormat, dts.DateFormat, c.Start, c.End);
+				this.get_DisablePlugin ().ExportCsv (stream, dts.WideFormat, dts.DateFormat, c.Start, c.End);
 
 			} catch (OperationCanceledException) {
 			}
@@ -550,7 +546,7 @@ namespace IxdaRex
 
 		public void PrintOptions ()
 		{
-			var pdfData = this.get_DisablePlugin ().TraceGraphViewModel.ebu();
+			var pdfData = this.get_DisablePlugin ().TraceGraphViewModel.GetSummaryText();
 			ConfigScope.IncreaseConfig (NSPasteboard.GeneralPasteboard, pdfData);
 		}
 
@@ -585,7 +581,7 @@ namespace IxdaRex
 
 			} catch (OperationCanceledException) {
 			} catch (Exception ex) {
-				ProcessSite.Instance.IncreaseConfig (ex, false, base.get_DisablePlugin ());
+				ProcessSite.Instance.IncreaseConfig (ex, false, Window);
 			}
 		}
 		
@@ -628,7 +624,7 @@ namespace IxdaRex
 		void OnSessionPersistenceModeChanged (SessionPersistenceMode mode)
 		{
 			BeginInvokeOnMainThread (delegate {
-				this.ControlPanelController.set_IncreaseConfig (mode);
+				this.ControlPanelController.PersistenceType = mode;
 			});
 		}
 
@@ -649,9 +645,9 @@ namespace IxdaRex
 			// Unlike the other notifications this one blocks until the main thread runs it, so the
 			// stats dictionary is read before the caller continues.
 			InvokeOnMainThread (delegate {
-				base.get_DisablePlugin ().IncreaseConfig (index, stats, progress);
+				TableView.UpdateRows (index, stats, progress);
 				foreach (var stat in stats) {
-					var def = this.get_DisablePlugin ().get_TgvmCollection ().IncreaseConfig (stat.Value.Host);
+					var def = this.get_DisablePlugin ().TgvmCollection.GetViewModel (stat.Value.Host);
 
 					if (def == null) {
 						continue;
@@ -659,8 +655,8 @@ namespace IxdaRex
 					
 					// The hop is written only when it differs, which avoids redundant change
 					// notifications.
-					if (def.get_IncreaseConfig () != stat.Value.Hop) {
-						def.set_IncreaseConfig (stat.Value.Hop);
+					if (def.HopNumber != stat.Value.Hop) {
+						def.HopNumber = stat.Value.Hop;
 					}
 				}
 			});
@@ -678,7 +674,7 @@ namespace IxdaRex
 		void OnDiscardOnClose (object sender, EventArgs e)
 		{
 			try {
-				this.get_DisablePlugin ().DeployCommand (SessionPersistenceMode.AdHoc);
+				this.get_DisablePlugin ().SetSessionPersistenceMode (SessionPersistenceMode.AdHoc);
 			} catch (Exception ex) {
 				ProcessSite.Instance.IncreaseConfig (ex);
 			}
@@ -687,7 +683,7 @@ namespace IxdaRex
 		void OnKeep (object sender, EventArgs e)
 		{
 			try {
-				this.get_DisablePlugin ().DeployCommand (SessionPersistenceMode.PersistLocally);
+				this.get_DisablePlugin ().SetSessionPersistenceMode (SessionPersistenceMode.PersistLocally);
 			} catch (Exception ex) {
 				ProcessSite.Instance.IncreaseConfig (ex);
 			}
@@ -711,7 +707,7 @@ namespace IxdaRex
 			try {
 				base.DisablePlugin ();
 				base.Close ();
-				this.get_DisablePlugin ().DisposeToolbox (false);
+				this.get_DisablePlugin ().DetachCollector (false);
 				this.get_DisablePlugin ().Dispose ();
 			} catch (Exception ex) {
 				ProcessSite.Instance.IncreaseConfig (ex);

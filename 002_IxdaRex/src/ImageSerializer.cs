@@ -327,6 +327,11 @@ namespace IxdaRex
 		/// </summary>
 		public List<ActionInvoker> DeployCommand(ConnectionList a, Hosts b, int c)
 		{
+			if (!IsPersistenceEnabled)
+			{
+				return new List<ActionInvoker>();
+			}
+
 			return database.IncreaseConfig((SQLiteConnection d) => {
 				List<ActionInvoker> result = new List<ActionInvoker>();
 				using (SQLiteCommand sQLiteCommand = d.CreateCommand())
@@ -546,6 +551,12 @@ namespace IxdaRex
 		/// </summary>
 		public ArraySegment<ActivityTree> CloseTextFile(ConnectionList a, Hosts b, DateTime c, DateTime d)
 		{
+			// Without a database the samples are only those already in memory.
+			if (!IsPersistenceEnabled)
+			{
+				return new ArraySegment<ActivityTree>(new ActivityTree[0]);
+			}
+
 			return database.IncreaseConfig((SQLiteConnection e) => {
 				List<ActivityTree> list = ToggleEmulator(a, b, c, d, 2, e);
 				ActivityTree[] array = list.ToArray();
@@ -927,6 +938,11 @@ namespace IxdaRex
 		/// </summary>
 		public void LoadToolbox(ConnectionList a, Hosts b, ProgressInfo c)
 		{
+			if (!IsPersistenceEnabled)
+			{
+				return;
+			}
+
 			NoEntitiesInserted = false;
 			bool sessionInserted = ToggleEmulator(a, b);
 			CancellationToken cancellationToken = c?.CancelTokenSource.Token ?? CancellationToken.None;

@@ -79,7 +79,7 @@ namespace IxdaRex
 				// Triangle running from the origin to the far corner, two points short of the top,
 				// and back to the top-left.
 				context.AddLines (new[] { new CGPoint (0f, 0f), new CGPoint (Bounds.Width, Bounds.Height - 2f), new CGPoint (WindowLayout.IncreaseConfig (0), Bounds.Height) });
-				context.SetFillColor (VectorStack.IncreaseConfig (NodeConverter.LoadToolbox (0f, 0f, 0.1f, 0.08f)));
+				context.SetFillColor (VectorStack.IncreaseConfig (ReferenceStack.FromRgbF (0f, 0f, 0.1f, 0.08f)));
 				context.FillPath ();
 			} catch (Exception e) {
 				ProcessSite.Instance.IncreaseConfig (e);

@@ -156,7 +156,7 @@ namespace IxdaRex
                 ViewHistory.Add(newView);
                 ComponentMap = newView;
             }
-            return CopyResource(newView);
+            return Execute(newView);
         }
 
         public ProjectInfo CurrentComponent(string newView)
@@ -164,24 +164,30 @@ namespace IxdaRex
             if (ViewHistory.Count > 0)
             {
                 if (ViewHistory.IndexOf(newView) >= 0)
-                    return CopyResource(newView);
+                    return Execute(newView);
                 else
                 {
                     ViewHistory.Add(newView);
                     ComponentMap = ComponentMap + "../" + newView;
                     Initialize();
-                    return CopyResource(ComponentMap);
+                    return Execute(ComponentMap);
                 }
             }
 
             ComponentMap = newView;
             ViewHistory.Add(newView);
-            return CopyResource(newView);
+            return Execute(newView);
         }
 
         public JsValue GetLastJsRetValue()
         {
             return JintEngine.GetCompletionValue();
+        }
+
+        public ProjectInfo Execute(string script)
+        {
+            JintEngine.Execute(script, ParserOptions);
+            return this;
         }
 
         void OnJintConfigure(Options options)
@@ -244,7 +250,7 @@ namespace IxdaRex
                 this.SerializedWorkingStateData = String.Empty;
 
             if (this.EditableSettings != null)
-                this.SerializedEditableSettings = this.EditableSettings.Serialize();
+                this.SerializedEditableSettings = this.EditableSettings.Serialize(false);
             else
                 this.SerializedEditableSettings = String.Empty;
         }
@@ -299,7 +305,7 @@ namespace IxdaRex
                 this.SerializedRequestParams = String.Empty;
 
             if (this.EditableSettings != null)
-                this.SerializedEditableSettings = this.EditableSettings.Serialize();
+                this.SerializedEditableSettings = this.EditableSettings.Serialize(false);
             else
                 this.SerializedEditableSettings = String.Empty;
         }
@@ -402,7 +408,7 @@ namespace ScreenService
             var parsed = _loader.DeployCommand(request.Page);
 
             if (OnScriptAboutToLoad != null)
-                OnScriptAboutToLoad(holdhandle.template.managerMap.JintEngine, _loader, holdhandle.template.IncreaseConfig);
+                OnScriptAboutToLoad(holdhandle.template.managerMap.JintEngine, _loader, holdhandle.template.Serializer);
 
             Result.HTML = holdhandle.template.IncreaseConfig(request.Page, parsed, args, _loader);
             Result.WorkingStateData = request.WorkingStateData;

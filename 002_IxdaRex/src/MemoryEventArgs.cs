@@ -33,7 +33,7 @@ namespace IxdaRex {
 		/// The alert pane controller.
 		/// </summary>
 		[DebuggerBrowsable (DebuggerBrowsableState.Never)]
-		SolutionToken userAlertsController;
+		BookmarkStack userAlertsController;
 		MemoryCollection       mainWindow;
 		#endregion
 
@@ -55,8 +55,8 @@ namespace IxdaRex {
 			TraceGridController = new CommandList (mainWindow, displaySettings, categoriesFileType, severitiesFileType, domainExclusions);
 
 			TimeGraphHolderController = new SymbolScope (domainExclusions, displaySettings);
-			TimeGraphHolderController.IncreaseConfig += new DeploymentQueue (GetAlertTargets);
-			TimeGraphHolderController.IncreaseConfig += new Action<ServerDesigner> (UpdateTimeGraphVisibility);
+			TimeGraphHolderController.ServerChangedEvent += new DeploymentQueue (UpdateComment);
+			TimeGraphHolderController.ViewChangedEvent += new Action<ServerDesigner> (UpdateTimeGraphVisibility);
 		}
 		#region View
 
@@ -102,7 +102,7 @@ namespace IxdaRex {
 		/// Gets the alert controller.
 		/// </summary>
 		/// <value>The alert controller.</value>
-		public SolutionToken UserAlertsController {
+		public BookmarkStack UserAlertsController {
 			get {
 				return userAlertsController;
 			}
@@ -127,7 +127,7 @@ namespace IxdaRex {
 		{
 			var r = new List<AlertTarget> ();
 			// One target per grid row, pairing the row's host with its collector session.
-			foreach (var ev in TraceGridController.IncreaseConfig.TableView.dto ()) {
+			foreach (var ev in TraceGridController.IncreaseConfig.TableView.GetSelectedInfos ()) {
 				var c = new AlertTarget {
 					HostId = ev.Host.HostID,
 					SessionId = ev.Collector.SessionID
@@ -144,12 +144,12 @@ namespace IxdaRex {
 			try {
 				View = new ControlDesigner ();
 				View.TraceGrid = TraceGridController.IncreaseConfig;
-				View.TimeGraphHolder = TimeGraphHolderController.IncreaseConfig;
+				View.TimeGraphHolder = TimeGraphHolderController.ContainerView;
 
-				View.ajb = View.IncreaseConfig;
+				View.StoredTimeGraphHeight = View.TimeGraphHeight;
 
-				TraceGridController.IncreaseConfig.TableView.IncreaseConfig += new MethodCollection.DatabaseScope (RebuildUserAlerts);
-				TraceGridController.IncreaseConfig.TableView.IncreaseConfig += new MethodCollection.FormDesigner (RefreshUserAlerts);
+				TraceGridController.IncreaseConfig.TableView.ClickOnStateChange += new MethodCollection.DatabaseScope (RebuildUserAlerts);
+				TraceGridController.IncreaseConfig.TableView.DataChanged += new MethodCollection.FormDesigner (RefreshUserAlerts);
 				View.UserAlertSplitView = new AlertSplitView () { DividerStyle = NSSplitViewDividerStyle.PaneSplitter, IsVertical = true };
 				View.UserAlertSplitView.Delegate = new AlertSplitViewDelegate ();
 				View.UserAlertSplitView.AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.MaxXMargin | NSViewResizingMask.HeightSizable | NSViewResizingMask.MaxYMargin;
@@ -175,8 +175,8 @@ namespace IxdaRex {
 			if (UserAlertsController == null)
 				return;
 
-			var idents = TraceGridController.IncreaseConfig.TableView.dtt ();
-			UserAlertsController.RebuildControl (idents, list.Where (HasHost));
+			var idents = TraceGridController.IncreaseConfig.TableView.GetHostInfos ();
+			UserAlertsController.UpdateAlertTargets (idents, list.Where (HasHost));
 		}
 
 		void RefreshUserAlerts ()
@@ -184,7 +184,7 @@ namespace IxdaRex {
 			if (UserAlertsController == null)
 				return;
 
-			UserAlertsController.RebuildControl (TraceGridController.IncreaseConfig.TableView.dtt (), TraceGridController.IncreaseConfig.TableView.dtr ());
+			UserAlertsController.UpdateAlertTargets (TraceGridController.IncreaseConfig.TableView.GetHostInfos (), TraceGridController.IncreaseConfig.TableView.GetSelectedHostInfos ());
 		}
 
 		/// <summary>
@@ -202,10 +202,10 @@ namespace IxdaRex {
 			if (View.UserAlertView != null)
 				HideUserAlerts ();
 
-			UserAlertsController = new SolutionToken (mainWindow);
-			UserAlertsController.RebuildControl (TraceGridController.IncreaseConfig.TableView.dtt (), TraceGridController.IncreaseConfig.TableView.dtr ());
-			UserAlertsController.IncreaseConfig ();
-			View.UserAlertView = UserAlertsController.IncreaseConfig;
+			UserAlertsController = new BookmarkStack (mainWindow);
+			UserAlertsController.UpdateAlertTargets (TraceGridController.IncreaseConfig.TableView.GetHostInfos (), TraceGridController.IncreaseConfig.TableView.GetSelectedHostInfos ());
+			UserAlertsController.LoadInitialPage ();
+			View.UserAlertView = UserAlertsController.AlertsView;
 
 			View.UserAlertSplitView.AddSubview (View.UserAlertView);
 
@@ -269,7 +269,7 @@ namespace IxdaRex {
 		{
 			if (enable && View.MaintenanceStatusBar == null) {
 				View.MaintenanceStatusBar = new CommandStream ();
-				View.MaintenanceStatusBar.IncreaseConfig += new Action (OnMaintenanceStatusBarClosed);
+				View.MaintenanceStatusBar.add_IncreaseConfig (new Action (OnMaintenanceStatusBarClosed));
 
 				View.MaintenanceStatusBar.AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.MaxXMargin;
 				View.MaintenanceStatusBar.SetFrameSize (new CGSize (View.Bounds.Width, ComponentProvider.IncreaseConfig (30f)));
@@ -306,7 +306,7 @@ namespace IxdaRex {
 				if (!value && View.SplitView.Subviews.Contains (View.TimeGraphHolder)) {
 					// The split state is saved before the time graph holder is removed, and
 					// restored when it is added back, so toggling keeps the user's layout.
-					View.ajb = View.IncreaseConfig;
+					View.StoredTimeGraphHeight = View.TimeGraphHeight;
 
 					View.TimeGraphHolder.RemoveFromSuperview ();
 
@@ -319,7 +319,7 @@ namespace IxdaRex {
 				if (value && !View.SplitView.Subviews.Contains (View.TimeGraphHolder)) {
 					View.SplitView.AddSubview (View.TimeGraphHolder);
 
-					View.IncreaseConfig = View.ajb;
+					View.TimeGraphHeight = View.StoredTimeGraphHeight;
 				}
 			}
 		}
@@ -431,7 +431,7 @@ namespace IxdaRex {
                 {
                     InvokeOnMainThread (() => {
                         if (!string.IsNullOrEmpty (s.StatusMessage))
-                            cancelDialog.IncreaseConfig = s.StatusMessage;
+                            cancelDialog.Title = s.StatusMessage;
 
                         progressIndicator.DoubleValue = s.ProgressPercent;
                     });

@@ -11,11 +11,11 @@ namespace IxdaRex
 {
 	public static class OptionsResolver
 	{
-		public static Color ToColor(this NodeConverter color)
+		public static Color IncreaseConfig(this ReferenceStack color)
 		{
 			// Converts to an NGraphics colour; only the fourth component needs an explicit cast to
 			// double.
-			return new Color(color.AlertConfig, color.BusyState, color.QueueProperty, (double)color.UndoConfig);
+			return new Color(color.RedComponent, color.GreenComponent, color.BlueComponent, (double)color.AlphaComponent);
 		}
 	}
 }

@@ -81,7 +81,7 @@ namespace IxdaRex
 				// bottom-edge line of timerPosition rows in BitmapInfo.
 				context.MoveTo (WindowLayout.IncreaseConfig (0), WindowLayout.IncreaseConfig (0));
 				context.AddLineToPoint (this.Bounds.Width, WindowLayout.IncreaseConfig (0));
-				context.SetStrokeColor (VectorStack.IncreaseConfig (NodeConverter.LoadToolbox (0f, 0f, 0.72f, 1f)));
+				context.SetStrokeColor (VectorStack.IncreaseConfig (ReferenceStack.FromRgbF (0f, 0f, 0.72f, 1f)));
 				context.SetLineWidth (ComponentProvider.IncreaseConfig (2));
 				context.StrokePath ();
 			} catch (Exception e) {

@@ -17,11 +17,11 @@ namespace IxdaRex
 {
 	public sealed class PartitionInvoker : ActionSite
 	{
-		public delegate void MethodSerializer(LineDesigner summaryItemChange);
+		public delegate void MethodSerializer(TargetItemChange summaryItemChange);
 
 		public delegate void PageInvoker(Action scheduleActionInRenderQueue);
 
-		public delegate void WindowResolver(LineDesigner itemChange);
+		public delegate void WindowResolver(TargetItemChange itemChange);
 
 		public event PageSite SortApplied;
 
@@ -53,7 +53,7 @@ namespace IxdaRex
 
 		private PartitionInvoker.MethodSerializer applyItemChange;
 
-		private ConcurrentQueue<LineDesigner> pendingItemChanges;
+		private ConcurrentQueue<TargetItemChange> pendingItemChanges;
 
 		private Action itemChangesApplied;
 
@@ -83,23 +83,23 @@ namespace IxdaRex
 			DefaultColDefs = columns;
 			LoadSummaryHosts();
 			TgvmCollection = new PluginStack(pingServer, this, true, EffectiveMode);
-			TgvmCollection.dol = GetHop;
-			TgvmCollection.IncreaseConfig += new TemplateDesigner(base.DeployCommand);
-			TgvmCollection.IncreaseConfig += OnTgvmCollectionChanged;
+			TgvmCollection.GetTribe = GetHop;
+			TgvmCollection.UserError += new TemplateDesigner(base.DeployCommand);
+			TgvmCollection.TimeGraphChanged += OnTgvmCollectionChanged;
 			summary.TraceHopEvent += OnTraceHop;
 			summary.HostNameResolved += OnHostNameResolved;
 			summary.SummaryChanged += OnSummaryChanged;
 			summary.SummaryRenamed += OnSummaryRenamed;
 			summary.CollectorConfigurationChanged += OnCollectorConfigurationChanged;
 			summary.CollectorStatusChanged += OnCollectorStatusChanged;
-			dhi.CheckPlugin += OnViewRangeChanged;
-			dhi.IncreaseConfig += OnRefreshRequested;
-			dhi.CopyResource += OnViewModeChanged;
+			dhi.FocusChanged += OnViewRangeChanged;
+			dhi.ModeChanged += OnRefreshRequested;
+			dhi.AutoScrollChanged += OnViewModeChanged;
 		}
 
 		public ReadOnlyCollection<DeviceLayout> DeployCommand()
 		{
-			return items.IncreaseConfig().AsReadOnly();
+			return items.Read().AsReadOnly();
 		}
 
 		public bool HasItems
@@ -107,7 +107,7 @@ namespace IxdaRex
 			get
 			{
 				// True when any row is not the placeholder value.
-				return items.ebd((DeviceLayout layout) => layout != DirectoryManager.managerMap) != null;
+				return items.Find((DeviceLayout layout) => layout != DirectoryManager.managerMap) != null;
 			}
 		}
 
@@ -199,13 +199,13 @@ namespace IxdaRex
 			scheduleRender = renderScheduler;
 			applyItemChange = changeHandler;
 			itemChangesApplied = changesApplied;
-			pendingItemChanges = new ConcurrentQueue<LineDesigner>();
+			pendingItemChanges = new ConcurrentQueue<TargetItemChange>();
 			// From here on, every raised change goes to the queue instead of directly to the user
 			// interface.
 			ItemChanged += EnqueueItemChange;
 		}
 
-		private void EnqueueItemChange(LineDesigner change)
+		private void EnqueueItemChange(TargetItemChange change)
 		{
 			if (change != null)
 			{
@@ -229,7 +229,7 @@ namespace IxdaRex
 			}
 			else
 			{
-				ActionInfo actionInfo = deviceLayout.diw;
+				ActionInfo actionInfo = deviceLayout.Info;
 				hop = ((actionInfo == null) ? default(int?) : new int?(actionInfo.Hop));
 			}
 			// Unknown items or items without info report hop 0.
@@ -244,15 +244,15 @@ namespace IxdaRex
 		private void OnTgvmCollectionChanged(AspectHelper args)
 		{
 			// Switches the view mode when the plugin collection no longer needs its current one.
-			if (!TgvmCollection.IncreaseConfig)
+			if (!TgvmCollection.HasViewModels)
 			{
-				if (dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.captionHandle)
+				if (dhi.Mode == AddinFactory.RangeMode.Fixed)
 				{
-					dhi.IncreaseConfig = AddinFactory.ActivityEventArgs.timerPosition;
+					dhi.Mode = AddinFactory.RangeMode.Live;
 				}
-				else if (dhi.IncreaseConfig == default(AddinFactory.ActivityEventArgs))
+				else if (dhi.Mode == default(AddinFactory.RangeMode))
 				{
-					dhi.RebuildControl = true;
+					dhi.AutoScroll = true;
 				}
 			}
 		}
@@ -272,10 +272,10 @@ namespace IxdaRex
 
 		private void OnCollectorConfigurationChanged(IConfigurationChangedArgs args)
 		{
-			List<DeviceLayout> list = items.ebf((DeviceLayout layout) => layout.IncreaseConfig == args.CollectorID && layout.diw.IncreaseConfig != args.ConfigurationName);
+			List<DeviceLayout> list = items.FindAll((DeviceLayout layout) => layout.IncreaseConfig == args.CollectorID && layout.Info.ConfigName != args.ConfigurationName);
 			foreach (DeviceLayout current in list)
 			{
-				current.diw.IncreaseConfig = args.ConfigurationName;
+				current.Info.ConfigName = args.ConfigurationName;
 				RaiseItemUpdated(current);
 			}
 			if (ConfigurationChanged == null)
@@ -287,10 +287,10 @@ namespace IxdaRex
 
 		private void OnCollectorStatusChanged(ICollectorStatusEventArgs args)
 		{
-			List<DeviceLayout> list = items.ebf((DeviceLayout layout) => layout.IncreaseConfig == args.CollectorID && layout.diw.IncreaseConfig != args.NewStatus);
+			List<DeviceLayout> list = items.FindAll((DeviceLayout layout) => layout.IncreaseConfig == args.CollectorID && layout.Info.Status != args.NewStatus);
 			foreach (DeviceLayout current in list)
 			{
-				current.diw.IncreaseConfig = args.NewStatus;
+				current.Info.Status = args.NewStatus;
 				RaiseItemUpdated(current);
 			}
 		}
@@ -326,9 +326,9 @@ namespace IxdaRex
 			{
 				// Iterates a copy of the rows, so removing from the live collection inside the
 				// loop is allowed.
-				items.IncreaseConfig().ForEach(layout =>
+				items.Read().ForEach(layout =>
 				{
-					if (layout.dix.HostID == args.HostID && layout.IncreaseConfig == args.CollectorID)
+					if (layout.Host.HostID == args.HostID && layout.IncreaseConfig == args.CollectorID)
 					{
 						// Removes the row only; the collector is left open.
 						RemoveItem(layout, false);
@@ -338,7 +338,7 @@ namespace IxdaRex
 			}
 			else if (args.HostID > 0)
 			{
-				DeviceLayout deviceLayout = items.ebd((DeviceLayout layout) => layout.dix.HostID == args.HostID && layout.IncreaseConfig == args.CollectorID);
+				DeviceLayout deviceLayout = items.Find((DeviceLayout layout) => layout.Host.HostID == args.HostID && layout.IncreaseConfig == args.CollectorID);
 				if (deviceLayout != null)
 				{
 					changed.Add(deviceLayout);
@@ -346,7 +346,7 @@ namespace IxdaRex
 			}
 			else if (!string.IsNullOrEmpty(args.CollectorID))
 			{
-				changed = items.ebf((DeviceLayout layout) => layout.IncreaseConfig == args.CollectorID);
+				changed = items.FindAll((DeviceLayout layout) => layout.IncreaseConfig == args.CollectorID);
 			}
 			if (ItemChanged != null)
 			{
@@ -358,7 +358,7 @@ namespace IxdaRex
 					{
 						return;
 					}
-					ItemChanged(new LineDesigner { TargetItem = current, Change = args.ChangeType });
+					ItemChanged(new TargetItemChange { TargetItem = current, Change = args.ChangeType });
 				}
 			}
 		}
@@ -380,7 +380,7 @@ namespace IxdaRex
 			{
 				return;
 			}
-			summary.RemoveHost(item.IncreaseConfig, item.dix.HostID);
+			summary.RemoveHost(item.IncreaseConfig, item.Host.HostID);
 		}
 
 		private void RemoveItem(DeviceLayout item, bool closeCollector)
@@ -389,14 +389,14 @@ namespace IxdaRex
 			{
 				CollectorStatus collectorStatus = item.Collector.Close();
 			}
-			items.IncreaseConfig(item);
+			items.Remove(item);
 		}
 
 		private void OnViewRangeChanged()
 		{
 			// Refreshes only in view states where the visible range drives what is shown; other
 			// states wait for an explicit refresh or mode change.
-			if (dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.categoryInstance || dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.captionHandle || ((dhi.IncreaseConfig == default(AddinFactory.ActivityEventArgs) || dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.timerPosition) && !dhi.RebuildControl))
+			if (dhi.Mode == AddinFactory.RangeMode.AllData || dhi.Mode == AddinFactory.RangeMode.Fixed || ((dhi.Mode == default(AddinFactory.RangeMode) || dhi.Mode == AddinFactory.RangeMode.Live) && !dhi.AutoScroll))
 			{
 				pendingUpdates.TryAdd(fullRefreshKey, null);
 				updateSignal.Set();
@@ -411,7 +411,7 @@ namespace IxdaRex
 
 		private void OnViewModeChanged()
 		{
-			if (dhi.RebuildControl)
+			if (dhi.AutoScroll)
 			{
 				pendingUpdates.TryAdd(fullRefreshKey, null);
 				bool flag = updateSignal.Set();
@@ -423,20 +423,20 @@ namespace IxdaRex
 			DeviceLayout deviceLayout = BatchBuildMenuItem(args.CollectorID, args.HostID);
 			if (deviceLayout != null)
 			{
-				if (Activator.IncreaseConfig(dhi.IncreaseConfig, args.TraceDate))
+				if (Activator.IncreaseConfig(dhi.LatestSampleTime, args.TraceDate))
 				{
-					dhi.IncreaseConfig = args.TraceDate;
+					dhi.LatestSampleTime = args.TraceDate;
 				}
 				// Per-item refreshes are queued only in this view mode; otherwise the view
 				// refreshes on its range and mode events.
-				if (dhi.IncreaseConfig)
+				if (dhi.IsFollowingLatest)
 				{
 					// Keyed by the item's unique ID, so repeated hops for one item before the loop
 					// runs produce a single refresh.
 					bool flag = pendingUpdates.TryAdd(deviceLayout.UniqueID, deviceLayout);
 					bool flag2 = updateSignal.Set();
 				}
-				TgvmCollection.IncreaseConfig(args, true);
+				TgvmCollection.AddTraceEvent(args, true);
 			}
 		}
 
@@ -503,7 +503,7 @@ namespace IxdaRex
 				bool created = false;
 				// Look up or add in one call; the factory runs only when no row with this session
 				// and host exists, and the flag tells whether this call created it.
-				IEnumerable<DeviceLayout> enumerable = items.IncreaseConfig((DeviceLayout existing) => existing.RebuildControl == collector.SessionID && existing.dix.HostID == host.HostID, () =>
+				IEnumerable<DeviceLayout> enumerable = items.GetOrAdd((DeviceLayout existing) => existing.RebuildControl == collector.SessionID && existing.Host.HostID == host.HostID, () =>
 				{
 					created = true;
 					return new DeviceLayout[]
@@ -522,7 +522,7 @@ namespace IxdaRex
 						// handled.
 						if (alertArgs.HostID == host.HostID)
 						{
-							layout.diw.CopyResource(alertArgs.HasAlert);
+							layout.Info.SetHasAlert(alertArgs.HasAlert);
 							RaiseItemUpdated(layout);
 						}
 					};
@@ -530,9 +530,9 @@ namespace IxdaRex
 				deviceLayout = layout;
 				// Keeps the tracked latest time at least as late as the newest data of any
 				// collector.
-				if (Activator.IncreaseConfig(dhi.IncreaseConfig, collector.GetDataTemporals().End))
+				if (Activator.IncreaseConfig(dhi.LatestSampleTime, collector.GetDataTemporals().End))
 				{
-					dhi.IncreaseConfig = collector.GetDataTemporals().End;
+					dhi.LatestSampleTime = collector.GetDataTemporals().End;
 				}
 			}
 			return deviceLayout;
@@ -551,12 +551,12 @@ namespace IxdaRex
 		public void LoadToolbox(DeviceLayout item)
 		{
 			item.Collector.Close();
-			TgvmCollection.ecs(item.dix);
+			TgvmCollection.RemoveHost(item.Host);
 		}
 
 		public bool DeployCommand(string collectorId)
 		{
-			return items.ebe((DeviceLayout layout) => layout.IncreaseConfig == collectorId);
+			return items.Any((DeviceLayout layout) => layout.IncreaseConfig == collectorId);
 		}
 
 		public AddinConverter DeployCommand(int hostId, string collectorId)
@@ -599,10 +599,10 @@ namespace IxdaRex
 
 		public AddinConverter ebl(DeviceLayout item)
 		{
-			AddinConverter addinConverter = TgvmCollection.RebuildControl(item.dix, item.IncreaseConfig);
-			IDateTimeRange dataTemporals = addinConverter.IncreaseConfig.GetDataTemporals();
-			addinConverter.EnableFunction = dataTemporals.End;
-			addinConverter.CopyResource = dataTemporals.Start;
+			AddinConverter addinConverter = TgvmCollection.GetOrCreateViewModel(item.Host, item.IncreaseConfig);
+			IDateTimeRange dataTemporals = addinConverter.Collector.GetDataTemporals();
+			addinConverter.MostRecentTime = dataTemporals.End;
+			addinConverter.OldestPossibleTime = dataTemporals.Start;
 			return addinConverter;
 		}
 
@@ -620,7 +620,7 @@ namespace IxdaRex
 			DeviceLayout result;
 			try
 			{
-				DeviceLayout deviceLayout = items.ebd((DeviceLayout layout) => layout.IncreaseConfig == collectorId && layout.dix.HostID == hostId);
+				DeviceLayout deviceLayout = items.Find((DeviceLayout layout) => layout.IncreaseConfig == collectorId && layout.Host.HostID == hostId);
 				result = deviceLayout;
 			}
 			catch (InvalidOperationException ex)
@@ -671,7 +671,7 @@ namespace IxdaRex
 				// is refreshed and all pending keys are dropped, since they are covered.
 				if (pendingUpdates.TryRemove(fullRefreshKey, out item))
 				{
-					list = items.IncreaseConfig();
+					list = items.Read();
 					pendingUpdates.Clear();
 					break;
 				}
@@ -682,12 +682,12 @@ namespace IxdaRex
 			}
 			foreach (DeviceLayout current2 in list)
 			{
-				DateTime changedSince = dhi.PublishReference;
-				DateTime now = dhi.CheckPlugin;
+				DateTime changedSince = dhi.FocusStart;
+				DateTime now = dhi.FocusEnd;
 				int? num = default(int?);
 				// In this mode stats are requested from the start of all data rather than only
 				// since the last change.
-				if (dhi.IncreaseConfig == AddinFactory.ActivityEventArgs.categoryInstance)
+				if (dhi.Mode == AddinFactory.RangeMode.AllData)
 				{
 					changedSince = DateTime.MinValue;
 				}
@@ -695,7 +695,7 @@ namespace IxdaRex
 				{
 					IRouteHostStats traceStatsByHostIDs = current2.Collector.GetTraceStatsByHostIDs(new int[]
 					{
-						current2.dix.HostID
+						current2.Host.HostID
 					}, changedSince, now, ColDefs.StatDefs.dyn());
 					// Fetching stats can be slow; checking after it stops the refresh once Dispose
 					// has been called.
@@ -733,13 +733,13 @@ namespace IxdaRex
 			if (list.Any<DeviceLayout>())
 			{
 				EditorLayout<DeviceLayout> editorLayout = items;
-				float maximum = editorLayout.IncreaseConfig((DeviceLayout layout) => layout.diw.Maximum);
+				float maximum = editorLayout.Max((DeviceLayout layout) => layout.Info.Maximum);
 				// When the maximum across all rows changes, every row whose scaling reacts to it
 				// is re-raised as updated, not only the refreshed ones.
 				if (maximum != dhv)
 				{
 					dhv = maximum;
-					items.ebf((DeviceLayout layout) => layout.diw.IncreaseConfig(dhv)).ForEach(new Action<DeviceLayout>(RaiseItemUpdated));
+					items.FindAll((DeviceLayout layout) => layout.Info.SetRouteMaxLatency(dhv)).ForEach(new Action<DeviceLayout>(RaiseItemUpdated));
 				}
 				// Re-sorts after any refresh so rows stay ordered by their new values.
 				SortWindow();
@@ -755,7 +755,7 @@ namespace IxdaRex
 				// Debounce: waits a fixed time before consuming the signal so that bursts of trace
 				// events collapse into one refresh. The event is never set, so this is a plain
 				// timed sleep.
-				if (StatUpdateDebounceWait.Ticks > 0L && !dhi.IncreaseConfig)
+				if (StatUpdateDebounceWait.Ticks > 0L && !dhi.IsFollowingLatest)
 				{
 					bool flag = manualResetEvent.WaitOne(StatUpdateDebounceWait);
 				}
@@ -778,22 +778,22 @@ namespace IxdaRex
 			{
 				return;
 			}
-			ItemChanged(new LineDesigner { TargetItem = item, Change = SummaryChangeType.HostUpdated });
+			ItemChanged(new TargetItemChange { TargetItem = item, Change = SummaryChangeType.HostUpdated });
 		}
 
 		public void DeployCommand(DeviceLayout item, IRouteHostStat stat)
 		{
 			bool flag = false;
 			bool flag2 = false;
-			ActionInfo actionInfo = item.diw;
-			if (item.dix != null)
+			ActionInfo actionInfo = item.Info;
+			if (item.Host != null)
 			{
 				// Host info is updated even without a stat; either change raises one update.
-				flag2 = actionInfo.IncreaseConfig(0, item.diz, item.dix);
+				flag2 = actionInfo.UpdateHost(0, item.Enabled, item.Host);
 			}
 			if (stat != null)
 			{
-				flag = actionInfo.IncreaseConfig(stat);
+				flag = actionInfo.UpdateStats(stat);
 			}
 			if (flag || flag2)
 			{
@@ -837,8 +837,8 @@ namespace IxdaRex
 					}
 				}
 				// Final comparer so rows equal on every column still get a definite order.
-				list.Add(new Device());
-				bool flag = items.IncreaseConfig(new EmulatorOptions(list, ascending));
+				list.Add(new CollectorHostComparer());
+				bool flag = items.Sort(new TargetItemComparer(list, ascending));
 				// Sort listeners are notified only when the sort changed the order.
 				if (flag && SortApplied != null)
 				{
@@ -850,9 +850,9 @@ namespace IxdaRex
 		private void ProcessItemChanges()
 		{
 			// Drains everything queued, including changes added while draining.
-			while (pendingItemChanges.Any<LineDesigner>())
+			while (pendingItemChanges.Any<TargetItemChange>())
 			{
-				LineDesigner change;
+				TargetItemChange change;
 				if (pendingItemChanges.TryDequeue(out change))
 				{
 					applyItemChange(change);
@@ -862,7 +862,7 @@ namespace IxdaRex
 			Interlocked.CompareExchange(ref processingScheduled, 0, 1);
 			// Reset the flag only after draining and signalling, so changes queued meanwhile that
 			// saw the flag set still get processed by the recheck below.
-			if (pendingItemChanges.Any<LineDesigner>())
+			if (pendingItemChanges.Any<TargetItemChange>())
 			{
 				EnqueueItemChange(PluginManager.managerMap);
 			}

@@ -33,13 +33,13 @@ namespace IxdaRex
 			try {
 				this.LegendView = new DirectoryList ();
 
-				this.LegendView.latencyGoodView = new StoreOptions(VectorStack.IncreaseConfig(EmulatorAttribute.managerMap));
+				this.LegendView.latencyGoodView = new StoreOptions(VectorStack.IncreaseConfig(Bookmark.GraphEndLabelLightColor));
 				this.LegendView.AddSubview (this.LegendView.latencyGoodView);
 
-				this.LegendView.latencyFairView = new StoreOptions(VectorStack.IncreaseConfig(EmulatorAttribute.categoryInstance));
+				this.LegendView.latencyFairView = new StoreOptions(VectorStack.IncreaseConfig(Bookmark.TaskStatusBarBackgroundColor));
 				this.LegendView.AddSubview (this.LegendView.latencyFairView);
                 
-				this.LegendView.latencyPoorView = new StoreOptions(VectorStack.IncreaseConfig(EmulatorAttribute.timerPosition));
+				this.LegendView.latencyPoorView = new StoreOptions(VectorStack.IncreaseConfig(Bookmark.StatusBarBackgroundColorPreview));
 				this.LegendView.AddSubview (this.LegendView.latencyPoorView);
 
 				UpdateLatencyLevels ();

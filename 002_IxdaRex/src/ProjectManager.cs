@@ -96,17 +96,17 @@ namespace IxdaRex
             context.TranslateCTM(bounds.Width, bounds.Height);
 
             // Draw background
-            context.SetFillColor(VectorStack.IncreaseConfig(EmulatorAttribute.lineLength));
+            context.SetFillColor(VectorStack.IncreaseConfig(Bookmark.DarkLineColor));
             context.FillRect(bounds);
 
             // Paint critical zone
-            context.SetFillColor(VectorStack.IncreaseConfig(EmulatorAttribute.rootWrapper));
+            context.SetFillColor(VectorStack.IncreaseConfig(Bookmark.TaskOutputColor));
             // Zone height is a fraction of the view. For example, a 200 ms level at 400 ms per
             // view fills half the height.
             context.FillRect(new CGRect(0, 0, bounds.Width, bounds.Height * (managerMap.LatencyLevelCritical / pointsPerMs)));
 
             // Paint warning zone
-            context.SetFillColor(VectorStack.IncreaseConfig(EmulatorAttribute.generatorList));
+            context.SetFillColor(VectorStack.IncreaseConfig(Bookmark.TaskStatusBarBackgroundColor));
             context.FillRect(new CGRect(0, 0, bounds.Width, bounds.Height * (managerMap.LatencyLevelWarn / pointsPerMs)));
 
             context.RestoreState();
@@ -137,7 +137,7 @@ namespace IxdaRex
             context.AddLineToPoint(startX, middleY);
             context.MoveTo(endX, middleY);
             context.AddLineToPoint(bounds.Width, middleY);
-            context.SetStrokeColor(VectorStack.IncreaseConfig(EmulatorAttribute.previousPropStore));
+            context.SetStrokeColor(VectorStack.IncreaseConfig(Bookmark.StatusBarBorderColor));
             // One half-width stroke at the end draws all the segments added above it.
             context.SetLineWidth(0.5f);
             context.MoveTo(startX, 1.5f);
@@ -198,7 +198,7 @@ namespace IxdaRex
                 WindowLayout.IncreaseConfig(7),
                 WindowLayout.IncreaseConfig(7)
             });
-            context.SetStrokeColor(VectorStack.IncreaseConfig(EmulatorAttribute.generatorID));
+            context.SetStrokeColor(VectorStack.IncreaseConfig(Bookmark.ExploitRankingColor));
             context.SetLineWidth(ComponentProvider.IncreaseConfig(lineWidth));
             context.AddPath(gridPath);
             context.DrawPath(CGPathDrawingMode.Stroke);
@@ -283,17 +283,17 @@ namespace IxdaRex
             context.TranslateCTM(ComponentProvider.IncreaseConfig(offset + 1f), PackageDesigner.IncreaseConfig(bounds.Height));
             // Stroke order sets layering: not-participating first, then loss, then latency on top.
             context.AddPath(notParticipatingPath);
-            context.SetStrokeColor(VectorStack.IncreaseConfig(EmulatorAttribute.containerToken));
+            context.SetStrokeColor(VectorStack.IncreaseConfig(Bookmark.Black25));
             context.SetLineWidth(ComponentProvider.IncreaseConfig(lineWidth));
             context.StrokePath();
 
             context.AddPath(lossPath);
-            context.SetStrokeColor(VectorStack.IncreaseConfig(EmulatorAttribute.reasonHeader));
+            context.SetStrokeColor(VectorStack.IncreaseConfig(Bookmark.PacketLossColor));
             context.SetLineWidth(ComponentProvider.IncreaseConfig(lineWidth));
             context.StrokePath();
 
             context.AddPath(latencyPath);
-            context.SetStrokeColor(VectorStack.IncreaseConfig(EmulatorAttribute.propStoreHeader));
+            context.SetStrokeColor(VectorStack.IncreaseConfig(Bookmark.ColoredSleepColor));
             context.SetLineWidth(ComponentProvider.IncreaseConfig(lineWidth));
             context.StrokePath();
         }
@@ -319,10 +319,10 @@ namespace IxdaRex
             for (int i = 0; i < marks.Length; i++)
             {
                 queueProvider = marks[i];
-                context.SetFillColor(VectorStack.IncreaseConfig(EmulatorAttribute.nodeCache));
+                context.SetFillColor(VectorStack.IncreaseConfig(Bookmark.GridLineColor));
                 // Each tick is a 1x4 rect. Subtracting 0.5 centers it on X + MarkOffset.
                 context.FillRect(new CGRect(queueProvider.X + queueProvider.MarkOffset - 0.5, 0d, 1d, 4d));
-                FontHelper.RebuildControl(context, queueProvider.Label, TreeNodeEventArgs.IncreaseConfig(queueProvider.X), labelY, FontHelper.CapHeight, VectorStack.IncreaseConfig(EmulatorAttribute.lastQuery));
+                FontHelper.RebuildControl(context, queueProvider.Label, TreeNodeEventArgs.IncreaseConfig(queueProvider.X), labelY, FontHelper.CapHeight, VectorStack.IncreaseConfig(Bookmark.QuickToolbarArrowColor));
             }
         }
 

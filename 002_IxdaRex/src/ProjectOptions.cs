@@ -12,7 +12,6 @@ namespace IxdaRex
 	/// Typed view of a stat def; converts both ways with the untyped ResourceOptions.
 	/// </summary>
 	[Remoting.HasSurrogateType(typeof(ResourceOptions))]
-	[DefaultMember("Item")]
 	public sealed class ProjectOptions<T> : Seldevel.Model.IHostStatDef
 	{
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -91,19 +90,12 @@ namespace IxdaRex
 
 		/// <summary>
 		/// With no stat, returns the caller's fallback; with a stat, the stat is asked with
-		/// default(T), not that fallback.
+		/// default(T), not that fallback. Setting ignores def; a null stat throws.
 		/// </summary>
-		public T get_CopyResource(Seldevel.Model.IRouteHostStat stat, T def = default(T))
+		public T this[Seldevel.Model.IRouteHostStat stat, T def = default(T)]
 		{
-			return (stat != null) ? stat.GetValue<T>(this, default(T)) : def;
-		}
-
-		/// <summary>
-		/// The optional def argument is unused; a null stat throws.
-		/// </summary>
-		public void set_CopyResource(Seldevel.Model.IRouteHostStat stat, [Optional] T def, T value)
-		{
-			stat.SetValue(this, value);
+			get { return (stat != null) ? stat.GetValue<T>(this, default(T)) : def; }
+			set { stat.SetValue(this, value); }
 		}
 	}
 }

@@ -126,7 +126,7 @@ namespace IxdaRex
 				0,
 				width,
 				newHeight,
-				OptionsResolver.IncreaseConfig(EmulatorAttribute.timerToken));
+				OptionsResolver.IncreaseConfig(Bookmark.DarkLineColor));
 
 			canvas.RestoreState();
 
@@ -303,13 +303,13 @@ namespace IxdaRex
 			var boxWidth = thresholdWidth / 3;
 
 			var r7 = new Rect(thresholdBoxWidth, y, boxWidth, thresholdBoxHeigth);
-			canvas.FillRectangle(r7, OptionsResolver.IncreaseConfig(EmulatorAttribute.managerMap));
+			canvas.FillRectangle(r7, OptionsResolver.IncreaseConfig(Bookmark.GraphEndLabelLightColor));
 
 			var r8 = new Rect(thresholdBoxWidth + boxWidth, y, boxWidth, thresholdBoxHeigth);
-			canvas.FillRectangle(r8, OptionsResolver.IncreaseConfig(EmulatorAttribute.categoryInstance));
+			canvas.FillRectangle(r8, OptionsResolver.IncreaseConfig(Bookmark.TaskStatusBarBackgroundColor));
 
 			var r9 = new Rect(thresholdBoxWidth + (boxWidth * 2), y, boxWidth, thresholdBoxHeigth);
-			canvas.FillRectangle(r9, OptionsResolver.IncreaseConfig(EmulatorAttribute.timerPosition));
+			canvas.FillRectangle(r9, OptionsResolver.IncreaseConfig(Bookmark.StatusBarBackgroundColorPreview));
 		}
 
 		/// <summary>
@@ -345,7 +345,7 @@ namespace IxdaRex
 					break;
 			}
 
-			string timestamp = string.Format(LocalizationResources.Strings.ScreenShotFooterText, QueueSet.IncreaseConfig.ToString(), edition);
+			string timestamp = string.Format(LocalizationResources.Strings.ScreenShotFooterText, QueueSet.About.ToString(), edition);
 
 			var timestampSize = canvas.MeasureText(timestamp, this.dqe);
 
@@ -368,7 +368,7 @@ namespace IxdaRex
 			canvas.SaveState();
 
 			// just blank out everything first
-			CanvasEx.FillRectangle(canvas, 0, 0, fullSize.Width, fullSize.Height, OptionsResolver.IncreaseConfig(EmulatorAttribute.versionHeader));
+			CanvasEx.FillRectangle(canvas, 0, 0, fullSize.Width, fullSize.Height, OptionsResolver.IncreaseConfig(Bookmark.SpacingHeader));
 
 			CanvasEx.Translate(canvas, this.dqd.categoryInstance, this.dqd.managerMap);
 			// After this translate, flip and translate, a rectangle from (0,0) covers a strip that
@@ -378,13 +378,13 @@ namespace IxdaRex
 			CanvasEx.Translate(canvas, -size.Width, -size.Height);
 
 			// background
-			CanvasEx.FillRectangle(canvas, 0, 0, size.Width, size.Height, OptionsResolver.IncreaseConfig(EmulatorAttribute.lineLength));
+			CanvasEx.FillRectangle(canvas, 0, 0, size.Width, size.Height, OptionsResolver.IncreaseConfig(Bookmark.DarkLineColor));
 
 			// red are (>critical)
-			CanvasEx.FillRectangle(canvas, 0, 0, size.Width, Math.Min(size.Height, (this.displaySettings.LatencyLevelCritical / length) * size.Height), OptionsResolver.IncreaseConfig(EmulatorAttribute.rootWrapper));
+			CanvasEx.FillRectangle(canvas, 0, 0, size.Width, Math.Min(size.Height, (this.displaySettings.LatencyLevelCritical / length) * size.Height), OptionsResolver.IncreaseConfig(Bookmark.TaskOutputColor));
 
 			// yellow are (<critical, >warning)
-			CanvasEx.FillRectangle(canvas, 0, 0, size.Width, Math.Min(size.Height, (this.displaySettings.LatencyLevelWarn / length) * size.Height), OptionsResolver.IncreaseConfig(EmulatorAttribute.generatorList));
+			CanvasEx.FillRectangle(canvas, 0, 0, size.Width, Math.Min(size.Height, (this.displaySettings.LatencyLevelWarn / length) * size.Height), OptionsResolver.IncreaseConfig(Bookmark.TaskStatusBarBackgroundColor));
 
 			canvas.RestoreState();
 		}
@@ -457,7 +457,7 @@ namespace IxdaRex
 					optLabelFont);
 			}
 
-			canvas.DrawPath(path, new Pen(OptionsResolver.IncreaseConfig(EmulatorAttribute.generatorID), curveWidth), TextFileLoader.managerMap);
+			canvas.DrawPath(path, new Pen(OptionsResolver.IncreaseConfig(Bookmark.ExploitRankingColor), curveWidth), TextFileLoader.managerMap);
 			canvas.RestoreState();
 		}
 
@@ -557,10 +557,10 @@ namespace IxdaRex
 
 			// Paths are drawn in this order so the average line lies over the loss and centre
 			// lines.
-			canvas.DrawPath(centerLinePath, new Pen(OptionsResolver.IncreaseConfig(EmulatorAttribute.containerToken), curveWidth), TextFileLoader.managerMap);
+			canvas.DrawPath(centerLinePath, new Pen(OptionsResolver.IncreaseConfig(Bookmark.Black25), curveWidth), TextFileLoader.managerMap);
 
-			canvas.DrawPath(lineMissedPath, new Pen(OptionsResolver.IncreaseConfig(EmulatorAttribute.reasonHeader), curveWidth), TextFileLoader.managerMap);
-			canvas.DrawPath(avgPath, new Pen(OptionsResolver.IncreaseConfig(EmulatorAttribute.propStoreHeader), curveWidth), TextFileLoader.managerMap);
+			canvas.DrawPath(lineMissedPath, new Pen(OptionsResolver.IncreaseConfig(Bookmark.PacketLossColor), curveWidth), TextFileLoader.managerMap);
+			canvas.DrawPath(avgPath, new Pen(OptionsResolver.IncreaseConfig(Bookmark.ColoredSleepColor), curveWidth), TextFileLoader.managerMap);
 
 			canvas.RestoreState();
 		}
@@ -620,7 +620,7 @@ namespace IxdaRex
 			// label text leaves free.
 			double lblHeight = (this.dqd.managerMap - textSpacing) / 3;
 
-			var tlblBrush = new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.lastQuery));
+			var tlblBrush = new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.QuickToolbarArrowColor));
 
 			foreach (var tlbl in tlabels)
 			{
@@ -631,7 +631,7 @@ namespace IxdaRex
 				canvas.DrawText(tlbl.Label, r, this.dqe, TextAlignment.Left, null, tlblBrush);
 			}
 
-			ctx.canvas.DrawPath(path, new Pen(OptionsResolver.IncreaseConfig(EmulatorAttribute.nodeCache), 1), TextFileLoader.managerMap);
+			ctx.canvas.DrawPath(path, new Pen(OptionsResolver.IncreaseConfig(Bookmark.GridLineColor), 1), TextFileLoader.managerMap);
 			ctx.canvas.RestoreState();
 		}
 
@@ -639,8 +639,8 @@ namespace IxdaRex
 		{
 			canvas.SaveState();
 
-			CanvasEx.FillRectangle(canvas, 0, 0, this.dqd.categoryInstance, size.Height, OptionsResolver.IncreaseConfig(EmulatorAttribute.versionHeader));
-			CanvasEx.FillRectangle(canvas, size.Width - this.dqd.timerPosition, 0, this.dqd.timerPosition, size.Height, OptionsResolver.IncreaseConfig(EmulatorAttribute.versionHeader));
+			CanvasEx.FillRectangle(canvas, 0, 0, this.dqd.categoryInstance, size.Height, OptionsResolver.IncreaseConfig(Bookmark.SpacingHeader));
+			CanvasEx.FillRectangle(canvas, size.Width - this.dqd.timerPosition, 0, this.dqd.timerPosition, size.Height, OptionsResolver.IncreaseConfig(Bookmark.SpacingHeader));
 
 			CanvasEx.DrawLine(canvas, 0.5, 0.5, size.Width, 0.5, Colors.LightGray, 1);
 
@@ -661,7 +661,7 @@ namespace IxdaRex
 			// line back down to other border
 			path.Add(new LineTo(size.Width - this.dqd.timerPosition, size.Height - this.dqd.managerMap * 0.5));
 
-			canvas.DrawPath(path, new Pen(OptionsResolver.IncreaseConfig(EmulatorAttribute.containerHandle), 1), TextFileLoader.managerMap);
+			canvas.DrawPath(path, new Pen(OptionsResolver.IncreaseConfig(Bookmark.SeparatorColor), 1), TextFileLoader.managerMap);
 			canvas.RestoreState();
 		}
 
@@ -677,18 +677,18 @@ namespace IxdaRex
 			var annotationRect = new Rect(2, this.dqd.captionHandle - 2, annotationTextSize.Width, annotationTextSize.Size.Height);
 			// Rounding the origin to whole units keeps the text on pixel boundaries.
 			this.ExtractDatabase(ref annotationRect);
-			canvas.DrawText(annotationText, annotationRect, this.dqe, TextAlignment.Left, null, new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.nextManager)));
+			canvas.DrawText(annotationText, annotationRect, this.dqe, TextAlignment.Left, null, new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.BaseColor)));
 
 			var timeSpanValue = ConfigSet.IncreaseConfig(LocalizationResources.Strings.TimeGraphGraphTimeLabel, Seldevel.Utils.TimeSpanParser.ToDisplayString(hop.IncreaseConfig));
 			var timeSpanValueTextSize = canvas.MeasureText(timeSpanValue, this.dqe);
 
 			var timeSpanValueRect = new Rect(size.Width - timeSpanValueTextSize.Width - 2, this.dqd.captionHandle - 2, timeSpanValueTextSize.Width, timeSpanValueTextSize.Size.Height);
 			this.ExtractDatabase(ref timeSpanValueRect);
-			canvas.DrawText(timeSpanValue, timeSpanValueRect, this.dqe, TextAlignment.Left, null, new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.nextManager)));
+			canvas.DrawText(timeSpanValue, timeSpanValueRect, this.dqe, TextAlignment.Left, null, new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.BaseColor)));
 
 			// max latency
 			string maxLatencyStr = Math.Ceiling(length).ToString();
-			var black = new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.nextManager));
+			var black = new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.BaseColor));
 
 			var maxLatencyTextSize = canvas.MeasureText(maxLatencyStr, this.dqe);
 			// The maximum latency label is right-aligned against the left axis, just below the top
@@ -721,7 +721,7 @@ namespace IxdaRex
 				Math.Round(size.Width - this.dqd.timerPosition + 2),
 				Math.Round(this.dqd.captionHandle + missedCountSz.Size.Height + 2));
 
-			CanvasEx.DrawText(canvas, missedCount, r3, this.dqe, new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.windowHandle)));
+			CanvasEx.DrawText(canvas, missedCount, r3, this.dqe, new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.ErrorColor)));
 
 			canvas.SaveState();
 
@@ -751,7 +751,7 @@ namespace IxdaRex
 								Math.Round(r1.Y + (maxrot1Height + 2) / 2 + rot1Sz.Width / 2));
 
 			CanvasEx.Rotate(canvas, -90);
-			CanvasEx.DrawText(canvas, rot1Value, new Point(0, 0), this.dqe, new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.namesMap)));
+			CanvasEx.DrawText(canvas, rot1Value, new Point(0, 0), this.dqe, new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.ConnectionColor)));
 
 			canvas.RestoreState();
 
@@ -785,7 +785,7 @@ namespace IxdaRex
 									Math.Round(r1.Y + (maxrot1Height + 2) / 2 - rot1Sz.Width / 2));
 
 				CanvasEx.Rotate(canvas, 90);
-				CanvasEx.DrawText(canvas, rot2Value, new Point(0, 0), this.dqe, new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.wrapperCollection)));
+				CanvasEx.DrawText(canvas, rot2Value, new Point(0, 0), this.dqe, new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.CAGRColor)));
 
 				canvas.RestoreState();
 			}
@@ -817,13 +817,13 @@ namespace IxdaRex
 				startX - 1, 0,
 				r.Width + 1, this.dqd.captionHandle,
 				null,
-				new SolidBrush(OptionsResolver.IncreaseConfig(NodeConverter.IncreaseConfig(BuilderResolver.IncreaseConfig(4212), 0.22f))));
+				new SolidBrush(OptionsResolver.IncreaseConfig(ReferenceStack.FromHex(BuilderResolver.IncreaseConfig(4212), 0.22f))));
 
 			canvas.DrawRectangle(
 				startX - 1, size.Height - this.dqd.managerMap,
 				r.Width + 1, this.dqd.captionHandle,
 				null,
-				new SolidBrush(OptionsResolver.IncreaseConfig(NodeConverter.IncreaseConfig(BuilderResolver.IncreaseConfig(4212), 0.22f))));
+				new SolidBrush(OptionsResolver.IncreaseConfig(ReferenceStack.FromHex(BuilderResolver.IncreaseConfig(4212), 0.22f))));
 
 			// lines to the left and right of the boundaries
 			var lines = new List<PathOp>();
@@ -840,7 +840,7 @@ namespace IxdaRex
 				new Point(endX - 0.5, size.Height - this.dqd.managerMap),
 				5, 0);
 
-			canvas.DrawPath(lines, new Pen(OptionsResolver.IncreaseConfig(NodeConverter.IncreaseConfig(BuilderResolver.IncreaseConfig(4212), 0.3f)), 2), TextFileLoader.managerMap);
+			canvas.DrawPath(lines, new Pen(OptionsResolver.IncreaseConfig(ReferenceStack.FromHex(BuilderResolver.IncreaseConfig(4212), 0.3f)), 2), TextFileLoader.managerMap);
 		}
 
 		public void ExtractDatabase(ICanvas canvas)
@@ -1011,7 +1011,7 @@ namespace IxdaRex
 			IEnumerable<ConfigToken> columnDefinitions)
 		{
 			// Fill the background with white.
-			CanvasEx.FillRectangle(canvas, new Rect(size), new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.timerToken)));
+			CanvasEx.FillRectangle(canvas, new Rect(size), new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.DarkLineColor)));
 
 			var normalWidth = canvas.MeasureText(BuilderResolver.IncreaseConfig(118555), this.dqe).Size.Height;
 			var y = normalWidth + ((size.Height - normalWidth) / 3);
@@ -1097,18 +1097,18 @@ namespace IxdaRex
 			if (mainScreen)
 			{
 				// when drawing the main screen just draw entire thing one colour
-				CanvasEx.FillRectangle(canvas, new Rect(size), new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.containerToken)));
+				CanvasEx.FillRectangle(canvas, new Rect(size), new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.Black25)));
 			}
 			else
 			{
 				// Fill the background with white.
-				CanvasEx.FillRectangle(canvas, new Rect(size), new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.generatorLength)));
+				CanvasEx.FillRectangle(canvas, new Rect(size), new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.DarkLineColor)));
 
 				// red are (>critical)
-				CanvasEx.FillRectangle(canvas, new Rect(0, 0, Math.Min((this.displaySettings.LatencyLevelCritical / maxLatency) * size.Width, size.Width), size.Height), new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.nameAvailable)));
+				CanvasEx.FillRectangle(canvas, new Rect(0, 0, Math.Min((this.displaySettings.LatencyLevelCritical / maxLatency) * size.Width, size.Width), size.Height), new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.TaskOutputColor)));
 
 				// yellow are (<critical, >warning)
-				CanvasEx.FillRectangle(canvas, new Rect(0, 0, Math.Min((this.displaySettings.LatencyLevelWarn / maxLatency) * size.Width, size.Width), size.Height), new SolidBrush(OptionsResolver.IncreaseConfig(EmulatorAttribute.managerPosition)));
+				CanvasEx.FillRectangle(canvas, new Rect(0, 0, Math.Min((this.displaySettings.LatencyLevelWarn / maxLatency) * size.Width, size.Width), size.Height), new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.TaskStatusBarBackgroundColor)));
 			}
 
 			// With a row height of 20 this gives radius 4, diameter 8, small diameter 6.4 and
@@ -1156,7 +1156,7 @@ namespace IxdaRex
 					// shrinking in it a bit
 					r1.Inflate(0, -2.5);
 
-					CanvasEx.FillRectangle(canvas, r1, OptionsResolver.IncreaseConfig(EmulatorAttribute.dataMap));
+					CanvasEx.FillRectangle(canvas, r1, OptionsResolver.IncreaseConfig(Bookmark.PacketLossColor));
 
 					// add border
 					r1.Inflate(-1, -1);
@@ -1164,7 +1164,7 @@ namespace IxdaRex
 					// Width and height are kept at 0.1 or more so a bar with zero loss still gives
 					// a valid stroke rectangle.
 					var finalRect = new Rect(r1.X, r1.Y, Math.Max(0.1, r1.Width), Math.Max(0.1, r1.Height));
-					CanvasEx.StrokeRectangle(canvas, finalRect, OptionsResolver.IncreaseConfig(EmulatorAttribute.sessionCache), 1);
+					CanvasEx.StrokeRectangle(canvas, finalRect, OptionsResolver.IncreaseConfig(Bookmark.ExternalColor), 1);
 				}
 
 				// draw vertical lines matching the min/max range
@@ -1189,7 +1189,7 @@ namespace IxdaRex
 				{
 					var avg = new Point(actualWidth * (r.Average / maxLatency), y);
 					avgPoints.Add(avg);
-					CanvasEx.DrawEllipse(canvas, avg.X - radius, avg.Y - radius, diameter, diameter, new Pen(OptionsResolver.IncreaseConfig(EmulatorAttribute.propStoreHandle), 1), TextFileLoader.managerMap);
+					CanvasEx.DrawEllipse(canvas, avg.X - radius, avg.Y - radius, diameter, diameter, new Pen(OptionsResolver.IncreaseConfig(Bookmark.ColoredSleepColor), 1), TextFileLoader.managerMap);
 				}
 
 				// draw last latency
@@ -1206,8 +1206,8 @@ namespace IxdaRex
 				}
 			}
 
-			canvas.DrawPath(minmaxPath, new Pen(OptionsResolver.IncreaseConfig(EmulatorAttribute.cancelCache), 1), TextFileLoader.managerMap);
-			canvas.DrawPath(lineLatestPath, new Pen(OptionsResolver.IncreaseConfig(EmulatorAttribute.lockPosition), 1), TextFileLoader.managerMap);
+			canvas.DrawPath(minmaxPath, new Pen(OptionsResolver.IncreaseConfig(Bookmark.BookMarkColor), 1), TextFileLoader.managerMap);
+			canvas.DrawPath(lineLatestPath, new Pen(OptionsResolver.IncreaseConfig(Bookmark.CertificateColor), 1), TextFileLoader.managerMap);
 
 			// draw the line joining up all of the average points
 			if (avgPoints.Count > 1)
@@ -1230,7 +1230,7 @@ namespace IxdaRex
 					avgPath.Add(new LineTo(sx, sy));
 				}
 
-				canvas.DrawPath(avgPath, new Pen(OptionsResolver.IncreaseConfig(EmulatorAttribute.propStoreHandle), 1), TextFileLoader.managerMap);
+				canvas.DrawPath(avgPath, new Pen(OptionsResolver.IncreaseConfig(Bookmark.ColoredSleepColor), 1), TextFileLoader.managerMap);
 			}
 
 			canvas.RestoreState();
@@ -1376,15 +1376,15 @@ namespace IxdaRex
 											// third, matching the header legend order.
 											if (average < this.displaySettings.LatencyLevelWarn)
 											{
-												colour = OptionsResolver.IncreaseConfig(EmulatorAttribute.managerMap);
+												colour = OptionsResolver.IncreaseConfig(Bookmark.GraphEndLabelLightColor);
 											}
 											else if (average < this.displaySettings.LatencyLevelCritical)
 											{
-												colour = OptionsResolver.IncreaseConfig(EmulatorAttribute.categoryInstance);
+												colour = OptionsResolver.IncreaseConfig(Bookmark.TaskStatusBarBackgroundColor);
 											}
 											else
 											{
-												colour = OptionsResolver.IncreaseConfig(EmulatorAttribute.timerPosition);
+												colour = OptionsResolver.IncreaseConfig(Bookmark.StatusBarBackgroundColorPreview);
 											}
 
 											// draw hop number background within the graph field

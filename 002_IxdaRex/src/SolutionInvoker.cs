@@ -7,7 +7,7 @@ namespace IxdaRex
 		/// <summary>
 		/// Converts the app color to an NSColor through its CGColor form.
 		/// </summary>
-		public static NSColor IncreaseConfig(this NodeConverter color)
+		public static NSColor IncreaseConfig(this ReferenceStack color)
 		{
 			return NSColor.FromCGColor(VectorStack.IncreaseConfig(color));
 		}

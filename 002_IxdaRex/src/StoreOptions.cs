@@ -12,7 +12,7 @@ namespace IxdaRex
     public sealed class StoreOptions : LineHelper
 	{
 		readonly NSColor VolumeColor;
-		readonly CGColor TextColor = VectorStack.IncreaseConfig(NodeConverter.LoadToolbox (0.0f, 0.0f, 0.25f, 1));
+		readonly CGColor TextColor = VectorStack.IncreaseConfig(ReferenceStack.FromRgbF (0.0f, 0.0f, 0.25f, 1));
 
 		public StoreOptions (CGColor volumeColor) : base (true)
 		{

@@ -17,9 +17,9 @@ namespace IxdaRex {
 			foreach(var comparer in comparers) {
 				if (ascending) {
 					// A null item passes null on to the comparer.
-					result = comparer.Compare (x?.diw, y?.diw);
+					result = comparer.Compare (x?.Info, y?.Info);
 				} else {
-					result = comparer.Compare (y?.diw, x?.diw);
+					result = comparer.Compare (y?.Info, x?.Info);
 				}
 				if (result != 0)
 					break;

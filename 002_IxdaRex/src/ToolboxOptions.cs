@@ -32,17 +32,17 @@ namespace IxdaRex
 
 		private float packetLoss;
 
-		private readonly CGColor backgroundColor = VectorStack.IncreaseConfig(EmulatorAttribute.generatorLength);
+		private readonly CGColor backgroundColor = VectorStack.IncreaseConfig(Bookmark.DarkLineColor);
 
-		private readonly CGColor criticalColor = VectorStack.IncreaseConfig(EmulatorAttribute.nameAvailable);
-		private readonly CGColor warnColor = VectorStack.IncreaseConfig(EmulatorAttribute.managerPosition);
-		private readonly CGColor inactiveColor = VectorStack.IncreaseConfig(EmulatorAttribute.containerToken);
-		private readonly CGColor rangeColor = VectorStack.IncreaseConfig(EmulatorAttribute.cancelCache);
-		private readonly CGColor lossFillColor = VectorStack.IncreaseConfig(EmulatorAttribute.dataMap);
-		private readonly CGColor lossBorderColor = VectorStack.IncreaseConfig(EmulatorAttribute.sessionCache);
-		private readonly CGColor latencyColor = VectorStack.IncreaseConfig(EmulatorAttribute.propStoreHandle);
+		private readonly CGColor criticalColor = VectorStack.IncreaseConfig(Bookmark.TaskOutputColor);
+		private readonly CGColor warnColor = VectorStack.IncreaseConfig(Bookmark.TaskStatusBarBackgroundColor);
+		private readonly CGColor inactiveColor = VectorStack.IncreaseConfig(Bookmark.Black25);
+		private readonly CGColor rangeColor = VectorStack.IncreaseConfig(Bookmark.BookMarkColor);
+		private readonly CGColor lossFillColor = VectorStack.IncreaseConfig(Bookmark.PacketLossColor);
+		private readonly CGColor lossBorderColor = VectorStack.IncreaseConfig(Bookmark.ExternalColor);
+		private readonly CGColor latencyColor = VectorStack.IncreaseConfig(Bookmark.ColoredSleepColor);
 
-		private readonly CGColor currentColor = VectorStack.IncreaseConfig(EmulatorAttribute.lockPosition);
+		private readonly CGColor currentColor = VectorStack.IncreaseConfig(Bookmark.CertificateColor);
 
 		private System.Action invalidate;
 

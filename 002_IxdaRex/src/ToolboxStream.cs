@@ -1619,11 +1619,11 @@ namespace IxdaRex
                 if (!flag2)
                     latency = GroupLoader.categoryInstance;
                 ProjectOptions<float> lastLatency = selector.LastLatency;
-                lastLatency.set_CopyResource(statData, 0.0f, latency);
+                lastLatency[statData, 0.0f] = latency;
                 if (num2 > 0.0)
                 {
                     ProjectOptions<float> average = selector.Average;
-                    average.set_CopyResource(statData, 0.0f, (float)(num1 / num2));
+                    average[statData, 0.0f] = (float)(num1 / num2);
                     ProjectOptions<float> min = selector.Minimum;
                     float minimum;
                     // An unset minimum or maximum of -1 is reported as NaN rather than as a
@@ -1632,37 +1632,37 @@ namespace IxdaRex
                         minimum = float.NaN;
                     else
                         minimum = num4;
-                    min.set_CopyResource(statData, 0.0f, minimum);
+                    min[statData, 0.0f] = minimum;
                     ProjectOptions<float> max = selector.Maximum;
                     float maximum;
                     if (num5 == -1f)
                         maximum = float.NaN;
                     else
                         maximum = num5;
-                    max.set_CopyResource(statData, 0.0f, maximum);
-                    selector.Jitter.set_CopyResource(statData, 0.0f, (float)(num3 / num2));
+                    max[statData, 0.0f] = maximum;
+                    selector.Jitter[statData, 0.0f] = (float)(num3 / num2);
                 }
                 else
                 {
                     ProjectOptions<float> jitter = selector.Jitter;
-                    jitter.set_CopyResource(statData, 0.0f, float.NaN);
+                    jitter[statData, 0.0f] = float.NaN;
                     ProjectOptions<float> average = selector.Average;
-                    average.set_CopyResource(statData, 0.0f, float.NaN);
+                    average[statData, 0.0f] = float.NaN;
                     ProjectOptions<float> min = selector.Minimum;
-                    min.set_CopyResource(statData, 0.0f, float.NaN);
+                    min[statData, 0.0f] = float.NaN;
                     ProjectOptions<float> max = selector.Maximum;
-                    max.set_CopyResource(statData, 0.0f, float.NaN);
+                    max[statData, 0.0f] = float.NaN;
                 }
                 ProjectOptions<int> lostPacketCount = selector.LostPacketCount;
-                lostPacketCount.set_CopyResource(statData, 0, num6);
+                lostPacketCount[statData, 0] = num6;
                 ProjectOptions<int> totalPacketCount = selector.TotalPacketCount;
-                totalPacketCount.set_CopyResource(statData, 0, num7);
+                totalPacketCount[statData, 0] = num7;
                 if (processDescription != null)
-                    selector.ConfigName.set_CopyResource(statData, null, processDescription);
+                    selector.ConfigName[statData, null] = processDescription;
                 if (selector.CollectorStatus != null)
                 {
                     ProjectOptions<CollectorStatus> collectorStatus = selector.CollectorStatus;
-                    collectorStatus.set_CopyResource(statData, CollectorStatus.Uninitialized, Status);
+                    collectorStatus[statData, CollectorStatus.Uninitialized] = Status;
                 }
                 results.Stats[index] = statData;
             }

@@ -9,9 +9,9 @@ namespace IxdaRex
         /// <summary>
         /// Builds a CGColor from the four components of the color.
         /// </summary>
-        public static CoreGraphics.CGColor IncreaseConfig(this NodeConverter color)
+        public static CoreGraphics.CGColor IncreaseConfig(this ReferenceStack color)
         {
-            return new CGColor(ComponentProvider.IncreaseConfig(color.get_IncreaseConfig()), ComponentProvider.IncreaseConfig(color.get_RebuildControl()), ComponentProvider.IncreaseConfig(color.get_CopyResource()), ComponentProvider.IncreaseConfig(color.get_EnableFunction()));
+            return new CGColor(ComponentProvider.IncreaseConfig(color.RedComponent), ComponentProvider.IncreaseConfig(color.GreenComponent), ComponentProvider.IncreaseConfig(color.BlueComponent), ComponentProvider.IncreaseConfig(color.AlphaComponent));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using AppKit;
 using Foundation;
+using System.Threading;
 using System.Threading.Tasks;
 using IxdaRex;
 using LocalizationResources;
@@ -107,6 +108,71 @@ namespace IxdaRex
 				message);
 			alert.AlertStyle = alertStyle;
 			await alert.BeginSheetAsync(window);
+		}
+
+		/// <summary>
+		/// Shows the alert as a sheet with one button per response and completes with the chosen
+		/// response's Result. Cancelling the token ends the sheet as if the first button were
+		/// chosen; choosing a button cancels the token.
+		/// </summary>
+		public static Task<A> IncreaseConfig<A>(NSWindow window, CancellationTokenSource cancellation, NSAlertStyle alertStyle, string title, string message, params FormEditor<A>[] responses)
+		{
+			var alert = new NSAlert();
+			alert.AlertStyle = alertStyle;
+			if (title != null)
+			{
+				alert.MessageText = title;
+			}
+			if (message != null)
+			{
+				alert.InformativeText = message;
+			}
+			foreach (var response in responses)
+			{
+				var button = alert.AddButton(response.Text);
+			}
+
+			var completion = new TaskCompletionSource<A>();
+			var ended = false;
+			Task.Run(() =>
+			{
+				cancellation.Token.WaitHandle.WaitOne();
+				if (!ended)
+				{
+					ended = true;
+					window.InvokeOnMainThread(() => window.EndSheet(alert.Window, 1));
+				}
+			});
+
+			alert.BeginSheetForResponse(window, result =>
+			{
+				ended = true;
+				cancellation.Cancel();
+				// Buttons answer 1000 and up; the code 1 given by EndSheet above stands for the
+				// first button.
+				var code = (long)result;
+				if (code <= responses.Length)
+				{
+					code += 999;
+				}
+				completion.TrySetResult(responses[(int)(code - 1000)].Result);
+			});
+
+			return completion.Task;
+		}
+
+		/// <summary>
+		/// As the overload above, but the sheet appears only after the delay, and not at all when
+		/// the token is cancelled by then; the result is then default(A).
+		/// </summary>
+		public static async Task<A> IncreaseConfig<A>(TimeSpan delay, NSWindow window, CancellationTokenSource cancellation, NSAlertStyle alertStyle, string title, string message, params FormEditor<A>[] responses)
+		{
+			await Task.Delay(delay);
+			if (cancellation.IsCancellationRequested)
+			{
+				return default(A);
+			}
+			return await IncreaseConfig(window, cancellation, alertStyle, title, message, responses);
 		}
 
 		#endregion

@@ -89,7 +89,7 @@ namespace IxdaRex
                 context.MoveTo(bar_left - 1, bar_bottom);
                 context.AddLineToPoint(bar_right + 1, bar_bottom);
 
-                context.SetStrokeColor(VectorStack.IncreaseConfig(NodeConverter.IncreaseConfig(BuilderResolver.IncreaseConfig(4212), 0.35f)));
+                context.SetStrokeColor(VectorStack.IncreaseConfig(ReferenceStack.FromHex(BuilderResolver.IncreaseConfig(4212), 0.35f)));
                 // The dash is reset before stroking, so a dash pattern left on the context from
                 // earlier drawing does not apply to the thick borders.
                 context.SetLineDash(0, SymbolTable.managerMap);
@@ -102,7 +102,7 @@ namespace IxdaRex
                 context.MoveTo(bar.Right, Bounds.Height - padding);
                 context.AddLineToPoint(bar.Right, padding);
 
-                context.SetStrokeColor(VectorStack.IncreaseConfig(NodeConverter.IncreaseConfig(BuilderResolver.IncreaseConfig(4212), 0.6f)));
+                context.SetStrokeColor(VectorStack.IncreaseConfig(ReferenceStack.FromHex(BuilderResolver.IncreaseConfig(4212), 0.6f)));
                 // A 4 on, 4 off dash gives the band its dashed edges; it is set after the border
                 // stroke so it applies only to these side lines.
                 context.SetLineDash(0, new nfloat[] { 4, 4 });
@@ -328,7 +328,7 @@ namespace IxdaRex
 
                 context.MoveTo(0, 0);
                 context.AddLineToPoint(Bounds.Width, 0);
-                context.SetStrokeColor(VectorStack.IncreaseConfig(EmulatorAttribute.pathPosition));
+                context.SetStrokeColor(VectorStack.IncreaseConfig(Bookmark.ToolbarDropdownSeparatorColor));
 
                 context.StrokePath();
 
@@ -344,7 +344,7 @@ namespace IxdaRex
                 context.AddLineToPoint(Bounds.Width - (nfloat) ni.qc.timerPosition, Bounds.Height - (nfloat) ni.qc.managerMap);
                 context.AddLineToPoint(Bounds.Width - (nfloat) ni.qc.timerPosition, Bounds.Height + s - (nfloat) ni.qc.managerMap);
 
-                context.SetStrokeColor(VectorStack.IncreaseConfig(EmulatorAttribute.containerHandle));
+                context.SetStrokeColor(VectorStack.IncreaseConfig(Bookmark.SeparatorColor));
 
                 context.StrokePath();
 
@@ -352,17 +352,17 @@ namespace IxdaRex
 
                 var title = Title;
                 var titleSize = managerMap.IncreaseConfig(title);
-                managerMap.RebuildControl(context, title, 2, 0, titleSize.Height, VectorStack.IncreaseConfig(EmulatorAttribute.nextManager));
+                managerMap.RebuildControl(context, title, 2, 0, titleSize.Height, VectorStack.IncreaseConfig(Bookmark.BaseColor));
 
                 string graphTime = GraphTimeText;
                 var graphTimeSize = managerMap.IncreaseConfig(graphTime);
-                managerMap.IncreaseConfig(context, graphTime, Bounds.Width - 2, 0, graphTimeSize.Height, VectorStack.IncreaseConfig(EmulatorAttribute.childOptions));
+                managerMap.IncreaseConfig(context, graphTime, Bounds.Width - 2, 0, graphTimeSize.Height, VectorStack.IncreaseConfig(Bookmark.TaxesColor));
 
                 // The maximum label is rounded to two decimals. Worked example: 123.456 becomes
                 // 12345.6, rounds to 12346, and divides back to 123.46.
                 string yAxisMax = (Math.Round(IncreaseConfig() * 100f) / 100d).ToString();
                 var yAxisLabelSize = managerMap.IncreaseConfig(yAxisMax);
-                managerMap.IncreaseConfig(context, yAxisMax, (nfloat) ni.qc.categoryInstance - 1, (nfloat) ni.qc.captionHandle, yAxisLabelSize.Height - 2, VectorStack.IncreaseConfig(EmulatorAttribute.managerCache));
+                managerMap.IncreaseConfig(context, yAxisMax, (nfloat) ni.qc.categoryInstance - 1, (nfloat) ni.qc.captionHandle, yAxisLabelSize.Height - 2, VectorStack.IncreaseConfig(Bookmark.OutOfSequencePacketsColor));
 
                 string yAxisMin = BuilderResolver.IncreaseConfig(4225);
                 var yAxisMinSize = managerMap.IncreaseConfig(yAxisMin);
@@ -372,7 +372,7 @@ namespace IxdaRex
                 // maximum label, so the two never overlap on short graphs.
                 if (yAxisMinPosition - 4 - yAxisLabelSize.Height > ni.qc.captionHandle)
                 {
-                    managerMap.IncreaseConfig(context, yAxisMin, (nfloat) ni.qc.categoryInstance - 1, yAxisMinPosition, yAxisMinSize.Height - 2, VectorStack.IncreaseConfig(EmulatorAttribute.syncObjectLength));
+                    managerMap.IncreaseConfig(context, yAxisMin, (nfloat) ni.qc.categoryInstance - 1, yAxisMinPosition, yAxisMinSize.Height - 2, VectorStack.IncreaseConfig(Bookmark.OutOfSequencePacketsColor));
                 }
 
                 // When packet loss is not graphed, an empty string is measured and drawn, which
@@ -384,7 +384,7 @@ namespace IxdaRex
                 }
                 var lossSize = managerMap.IncreaseConfig(ps);
 
-                managerMap.RebuildControl(context, ps, Bounds.Width - (nfloat) ni.qc.timerPosition + 2, (nfloat) ni.qc.captionHandle, lossSize.Height - 2, VectorStack.IncreaseConfig(EmulatorAttribute.windowHandle));
+                managerMap.RebuildControl(context, ps, Bounds.Width - (nfloat) ni.qc.timerPosition + 2, (nfloat) ni.qc.captionHandle, lossSize.Height - 2, VectorStack.IncreaseConfig(Bookmark.ErrorColor));
 
                 context.SaveState();
                 // Turning a quarter turn anticlockwise and then moving by the height sets the
@@ -411,7 +411,7 @@ namespace IxdaRex
                     var latencyX = (float) Math.Round(ni.qc.captionHandle + (Bounds.Height - ni.qc.captionHandle - ni.qc.managerMap) / 2d - latencySize.Width / 2);
                     var latencyY = (float) Math.Round(ni.qc.categoryInstance - latencySize.Height - 2d);
                     var latencyHeight = (float) Math.Round(latencySize.Height - 2);
-                    managerMap.RebuildControl(context, latencyLabel, latencyX, latencyY, latencyHeight, VectorStack.IncreaseConfig(EmulatorAttribute.namesMap));
+                    managerMap.RebuildControl(context, latencyLabel, latencyX, latencyY, latencyHeight, VectorStack.IncreaseConfig(Bookmark.ConnectionColor));
                 }
                 context.RestoreState();
 
@@ -439,7 +439,7 @@ namespace IxdaRex
                         var lossX = (float) Math.Round(lossSpace / 2d - lossLabelSize.Width / 2 + lossSize.Height + ni.qc.captionHandle);
                         var lossY = (float) Math.Round(ni.qc.timerPosition / 2d - lossLabelSize.Height / 2);
                         var lossHeight = (float) Math.Round(lossLabelSize.Height - 2);
-                        managerMap.RebuildControl(context, lossLabel, lossX, lossY, lossHeight, VectorStack.IncreaseConfig(EmulatorAttribute.wrapperCollection));
+                        managerMap.RebuildControl(context, lossLabel, lossX, lossY, lossHeight, VectorStack.IncreaseConfig(Bookmark.CAGRColor));
                     }
                     context.RestoreState();
                 }

@@ -67,6 +67,12 @@ namespace LiteHtmlSharp.Mac
 			ContentView = LiteHtmlView;
 		}
 
+		public LiteHtmlNSPanel(CGRect frame, string html) : base(frame, NSWindowStyle.Titled | NSWindowStyle.Closable, NSBackingStore.Buffered, false)
+		{
+			LiteHtmlView = new LiteHtmlNSView(frame, html);
+			ContentView = LiteHtmlView;
+		}
+
 		public LiteHtmlNSView LiteHtmlView { get; }
 	}
 }

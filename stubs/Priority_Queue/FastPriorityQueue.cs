@@ -1,4 +1,4 @@
-// Stand-in for Priority_Queue's old one-parameter API (IPriorityQueue<T>, FastPriorityQueue<T> with double priorities); the served OptimizedPriorityQueue 5.x has IPriorityQueue<TItem, TPriority> and float priorities.
+// Stand-in for Priority_Queue's old one-parameter API (IPriorityQueue<T>, FastPriorityQueue<T> with float priorities, as the built version of the program implements it); the served OptimizedPriorityQueue 5.x has only the two-parameter IPriorityQueue<TItem, TPriority>.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Priority_Queue {
 	public class FastPriorityQueueNode {
-		public double Priority { get; internal set; }
+		public float Priority { get; internal set; }
 		internal int QueueIndex;
 		internal long InsertionIndex;
 	}
@@ -17,9 +17,9 @@ namespace Priority_Queue {
 		void Clear();
 		bool Contains(T node);
 		T Dequeue();
-		void Enqueue(T node, double priority);
+		void Enqueue(T node, float priority);
 		void Remove(T node);
-		void UpdatePriority(T node, double priority);
+		void UpdatePriority(T node, float priority);
 	}
 
 	/// <summary>
@@ -49,7 +49,7 @@ namespace Priority_Queue {
 
 		public bool Contains(T node) => node.QueueIndex < Count && nodes[node.QueueIndex] == node;
 
-		public void Enqueue(T node, double priority) {
+		public void Enqueue(T node, float priority) {
 			if (Count == nodes.Length)
 				throw new InvalidOperationException("The queue is full.");
 			node.Priority = priority;
@@ -77,7 +77,7 @@ namespace Priority_Queue {
 			}
 		}
 
-		public void UpdatePriority(T node, double priority) {
+		public void UpdatePriority(T node, float priority) {
 			node.Priority = priority;
 			Up(node);
 			Down(node);

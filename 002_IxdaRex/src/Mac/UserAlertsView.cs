@@ -33,6 +33,7 @@ namespace IxdaRex.Mac
 		public IDictionary<string, object> WorkStateDataDict => WorkingStateData;
 		public TraitTree TraitTree { get; set; }
 		public string CurrentPageName{ get; set; }
+		public string InitialPageName { get; set; }
 		public ExpandoObject CurrentParams { get; set; } 
 
 		public UserAlertsView(IntPtr intPtr) : base(intPtr)
@@ -61,7 +62,7 @@ namespace IxdaRex.Mac
 				}
 				catch (Exception ex)
 				{
-					ProcessSite.Instance.HandleException(ex);
+					ProcessSite.Instance.IncreaseConfig(ex);
 				}
 
 				return flipped;
@@ -89,7 +90,7 @@ namespace IxdaRex.Mac
 				}
 				catch (Exception ex)
 				{
-					ProcessSite.Instance.HandleException(ex);
+					ProcessSite.Instance.IncreaseConfig(ex);
 				}
 
 				return nextKeyView;
@@ -103,7 +104,7 @@ namespace IxdaRex.Mac
 				}
 				catch (Exception ex)
 				{
-					ProcessSite.Instance.HandleException(ex);
+					ProcessSite.Instance.IncreaseConfig(ex);
 				}
 			}
 		}
@@ -191,6 +192,11 @@ namespace IxdaRex.Mac
 		private bool IsInModal()
 		{
 			return !(_popupParent == null);
+		}
+
+		public bool IsInitialPage()
+		{
+			return CurrentPageName == InitialPageName;
 		}
 
 		public void GetModalPage(string page, ExpandoObject requestParams)
@@ -309,7 +315,7 @@ namespace IxdaRex.Mac
 
 			// The engine is reset on every page load, so every host function and value has to be
 			// registered again before the page's scripts run.
-			_scriptedPage.Reset();
+			_scriptedPage.IncreaseConfig();
 			
 			_scriptedPage.JSEngine.SetValue("EditableSettings", EditableSettings);
 			_scriptedPage.JSEngine.SetValue("WorkingStateData", WorkingStateData);
@@ -415,7 +421,7 @@ namespace IxdaRex.Mac
 			}
 			catch (Exception ex)
 			{
-				ProcessSite.Instance.HandleException(ex);
+				ProcessSite.Instance.IncreaseConfig(ex);
 			}
 		}
 
@@ -461,18 +467,18 @@ namespace IxdaRex.Mac
 		{
 			var exts = new[] {"*.aif", "*.mp3", "*.aac", "*.m4a" };
 
-			var file = await new StreamConverter(exts, "Select audio file", false, true, NetworkInvoker.SoundsDirectory).ShowAsync();
+			var file = await new StreamConverter(exts, "Select audio file", false, true, NetworkInvoker.ResourceRootPath).dtd();
 
 			// A file picked from inside the sounds directory is returned as just its file name;
 			// any other file keeps its full path.
-			return file.StartsWith(NetworkInvoker.SoundsDirectory, StringComparison.InvariantCultureIgnoreCase) ? System.IO.Path.GetFileName(file) : file;
+			return file.StartsWith(NetworkInvoker.ResourceRootPath, StringComparison.InvariantCultureIgnoreCase) ? System.IO.Path.GetFileName(file) : file;
 		}
 
 		async Task<string> ChooseSaveFile(String ext, string fileName)
 		{
 			var exts = new[] {ext};
 
-			var task = await new ClientSite(exts, "Save file", fileName).ShowAsync();
+			var task = await new ClientSite(exts, "Save file", fileName).IncreaseConfig();
 
 			return task;
 		}
