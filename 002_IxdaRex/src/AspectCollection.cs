@@ -6,12 +6,6 @@ using Seldevel.Persistence;
 
 namespace IxdaRex
 {
-	public interface ActivatorContext<A> : ActivityToken
-			where A : SelectionManager
-	{
-		Task<A> RegisterFile( EditorQueue queue );
-	}
-
 	public interface AspectType<A>
 		where A : System.Data.IDbConnection
 	{

@@ -10,9 +10,7 @@ using CoreFoundation;
 using Foundation;
 using LocalizationResources;
 using IxdaRex.Mac;
-using Seldevel.Collector;
 using Seldevel.Controller;
-using Seldevel.Extensions;
 using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Settings;
@@ -36,19 +34,19 @@ namespace IxdaRex
             CreateViewModel();
             base.DisablePlugin (MemoryCollection.timerPosition);
             AddRows();
-            ((PackageFactory)this).get_DisablePlugin().AllowsMultipleSelection = true;
-            ((PackageFactory)this).get_DisablePlugin().add_IncreaseConfig (new MethodCollection.DatabaseScope (this.Handle));
-            ((PackageFactory)this).get_DisablePlugin().add_IncreaseConfig (new MethodCollection.DriveHelper (this.Handle));
-            ((PackageFactory)this).get_DisablePlugin().add_RebuildControl (new Action<ActionInfo> (this.Handle));
-            contextMenu = new DirectoryToken (new TemplateInvoker (((PackageFactory)this).get_DisablePlugin().dtp), TgvmCollection);
+            TableView.AllowsMultipleSelection = true;
+            TableView.ClickOnStateChange += new MethodCollection.DatabaseScope (this.Handle);
+            TableView.ClickOnColumnSortingChanged += new MethodCollection.DriveHelper (this.Handle);
+            TableView.RowDataConsumed += new Action<ActionInfo> (this.Handle);
+            contextMenu = new DirectoryToken (new TemplateInvoker (TableView.GetSelectedControls), TgvmCollection);
             contextMenu.ShowTargetWindowMenuItem.Activated += new EventHandler (OnShowTargetWindow);
             contextMenu.StopCloseMenuItem.Activated += new EventHandler (OnStopClose);
             contextMenu.PauseMenuItem.Activated += new EventHandler (this.Handle);
             contextMenu.ResumeMenuItem.Activated += new EventHandler (OnResume);
             contextMenu.RemoveFromSummaryItem.Activated += new EventHandler (OnRemoveFromSummary);
-            contextMenu.IsAllTargets = get_DisablePlugin().get_BatchBuildMenuItem();
-            ((PackageFactory)this).get_DisablePlugin().IncreaseConfig ((BitmapTree)contextMenu);
-            ((PackageFactory)this).get_DisablePlugin().LiveSortTimeGraphs = false;
+            contextMenu.IsAllTargets = get_DisablePlugin().IsAllTargets;
+            TableView.UpdateRightClickSubmenu ((BitmapTree)contextMenu);
+            TimeGraphHolder.LiveSortTimeGraphs = false;
             UpdateTitle();
         }
 
@@ -70,13 +68,13 @@ namespace IxdaRex
         {
             set_DisablePlugin (new PartitionInvoker (ComponentEditor.PingServer, new Action<Action> (this.InvokeOnMainThread), summary, ano, ComponentEditor.GeneralSettings, ComponentEditor.SummaryColumnDefs, ComponentEditor.CurrentLicense.EffectiveMode));
             get_DisablePlugin().DeployCommand (new PartitionInvoker.PageInvoker (DispatchQueue.MainQueue.DispatchAsync), new PartitionInvoker.MethodSerializer (this.Handle), new Action (RefreshSort));
-            get_DisablePlugin().dhi.set_RebuildControl (true);
-            get_DisablePlugin().dhi.set_IncreaseConfig (AddinFactory.ActivityEventArgs.managerMap);
+            get_DisablePlugin().dhi.AutoScroll = true;
+            get_DisablePlugin().dhi.Mode = AddinFactory.RangeMode.Custom;
             get_DisablePlugin().dhi.DefaultFocusPeriod = ano.FocusPeriod;
-            get_DisablePlugin().dhi.set_IncreaseConfig (ano.GraphPeriod);
-            get_DisablePlugin().add_DeployCommand (new DiskList (OnNameChanged));
-            get_DisablePlugin().add_DeployCommand (new PageSite (this.Handle));
-            get_DisablePlugin().add_DeployCommand (new Action<IConfigurationChangedArgs> (this.Handle));
+            get_DisablePlugin().dhi.CustomPeriod = ano.GraphPeriod;
+            get_DisablePlugin().SummaryRenamed += new DiskList (OnNameChanged);
+            get_DisablePlugin().SortApplied += new PageSite (this.Handle);
+            get_DisablePlugin().ConfigurationChanged += new Action<IConfigurationChangedArgs> (this.Handle);
             get_DisablePlugin().ebj();
         }
 
@@ -85,9 +83,9 @@ namespace IxdaRex
             IReadOnlyCollection<DeviceLayout> items = get_DisablePlugin().DeployCommand();
 
             foreach (DeviceLayout item in items) {
-                item.diw.HasTimegraph = TgvmCollection.IncreaseConfig (item.dix.HostID, item.get_IncreaseConfig());
-                BitmapInfo row = ((PackageFactory)this).get_DisablePlugin().IncreaseConfig (item.diw, get_DisablePlugin().dhv);
-                item.diy = row;
+                item.Info.HasTimegraph = TgvmCollection.ContainsHost (item.Host.HostID, item.IncreaseConfig);
+                BitmapInfo row = TableView.AddRow (item.Info, get_DisablePlugin().dhv);
+                item.Tag = row;
             }
         }
 
@@ -117,7 +115,7 @@ namespace IxdaRex
         private void Handle (object sender, EventArgs e)
         {
             try {
-                IReadOnlyCollection<ActionInfo> selected = ((PackageFactory)this).get_DisablePlugin().dto();
+                IReadOnlyCollection<ActionInfo> selected = TableView.GetSelectedInfos();
 
                 foreach (ActionInfo action in selected)
                     if (action.Collector.GetStatus() == CollectorStatus.Running) {
@@ -135,7 +133,7 @@ namespace IxdaRex
         private void OnRemoveFromSummary (object sender, EventArgs e)
         {
             try {
-                IReadOnlyCollection<ActionInfo> selected = ((PackageFactory)this).get_DisablePlugin().dto();
+                IReadOnlyCollection<ActionInfo> selected = TableView.GetSelectedInfos();
 
                 foreach (ActionInfo action in selected) {
                     DeviceLayout item = get_DisablePlugin().BatchBuildMenuItem (action.Collector.CollectorId, action.Host.HostID);
@@ -155,7 +153,7 @@ namespace IxdaRex
         private void OnResume (object sender, EventArgs e)
         {
             try {
-                IReadOnlyCollection<ActionInfo> selected = ((PackageFactory)this).get_DisablePlugin().dto();
+                IReadOnlyCollection<ActionInfo> selected = TableView.GetSelectedInfos();
 
                 foreach (ActionInfo action in selected)
                     if (action.Collector.GetStatus() == CollectorStatus.Paused) {
@@ -173,7 +171,7 @@ namespace IxdaRex
         private void OnStopClose (object sender, EventArgs e)
         {
             try {
-                IReadOnlyCollection<ActionInfo> selected = ((PackageFactory)this).get_DisablePlugin().dto();
+                IReadOnlyCollection<ActionInfo> selected = TableView.GetSelectedInfos();
 
                 foreach (ActionInfo action in selected) {
                     DeviceLayout item = get_DisablePlugin().BatchBuildMenuItem (action.Collector.CollectorId, action.Host.HostID);
@@ -190,7 +188,7 @@ namespace IxdaRex
         private void OnShowTargetWindow (object sender, EventArgs e)
         {
             try {
-                IReadOnlyCollection<ActionInfo> selected = ((PackageFactory)this).get_DisablePlugin().dto();
+                IReadOnlyCollection<ActionInfo> selected = TableView.GetSelectedInfos();
 
                 foreach (ActionInfo action in selected) {
                     DeviceLayout item = get_DisablePlugin().BatchBuildMenuItem (action.Collector.CollectorId, action.Host.HostID);
@@ -198,7 +196,7 @@ namespace IxdaRex
                     if (item == null)
                         continue;
 
-                    ComponentEditor.IncreaseConfig (item.get_RebuildControl(), true);
+                    ComponentEditor.IncreaseConfig (item.RebuildControl, true);
                 }
             }
             catch (Exception ex) {
@@ -208,7 +206,7 @@ namespace IxdaRex
 
         private void UpdateTitle()
         {
-            ((PackageFactory)this).get_DisablePlugin().Title = get_DisablePlugin().get_DeployCommand();
+            Window.Title = get_DisablePlugin().Name;
         }
 
         private void Handle (DomainTable table, bool value)
@@ -235,23 +233,23 @@ namespace IxdaRex
             WindowState state = new WindowState();
             SummaryWindowDetails details = new SummaryWindowDetails();
             state.WindowDetails = details;
-            state.SplitterBarLocation = ((PackageFactory)this).get_DisablePlugin().get_IncreaseConfig().get_IncreaseConfig();
-            state.WindowPosition = ContextSite.IncreaseConfig (((PackageFactory)this).get_DisablePlugin().Frame);
-            details.ColumnDisplayStates = ((PackageFactory)this).get_DisablePlugin().dtm();
-            details.IsAllTargets = get_DisablePlugin().get_BatchBuildMenuItem();
-            details.SummaryUniqueID = get_DisablePlugin().get_CloseTextFile();
+            state.SplitterBarLocation = ContentViewController.View.TimeGraphHeight;
+            state.WindowPosition = ContextSite.IncreaseConfig (Window.Frame);
+            details.ColumnDisplayStates = TableView.SaveUserLayout();
+            details.IsAllTargets = get_DisablePlugin().IsAllTargets;
+            details.SummaryUniqueID = get_DisablePlugin().UniqueID;
             details.TraceInterval = ControlPanelController.TraceInterval.TotalMilliseconds;
-            details.TimeGraphViewPeriod = GraphTemporals.get_IncreaseConfig();
+            details.TimeGraphViewPeriod = GraphTemporals.CustomPeriod;
 
             // The two special view periods are stored as the sentinels -1 and -2 in FocusPeriod;
             // any other period is stored as its length in milliseconds. DisablePlugin(WindowState)
             // decodes the same values.
-            if (GraphTemporals.get_IncreaseConfig() == AddinFactory.ActivityEventArgs.managerMap)
+            if (GraphTemporals.Mode == AddinFactory.RangeMode.Custom)
                 details.FocusPeriod = -1.0;
-            else if (GraphTemporals.get_IncreaseConfig() == AddinFactory.ActivityEventArgs.categoryInstance)
+            else if (GraphTemporals.Mode == AddinFactory.RangeMode.AllData)
                 details.FocusPeriod = -2.0;
             else
-                details.FocusPeriod = GraphTemporals.get_RebuildControl().TotalMilliseconds;
+                details.FocusPeriod = GraphTemporals.FocusPeriod.TotalMilliseconds;
 
             foreach (DeviceLayout item in get_DisablePlugin().DeployCommand()) {
                 // Closed and ad hoc sessions are not saved, so they are not restored with the
@@ -260,9 +258,9 @@ namespace IxdaRex
                     continue;
 
                 SummaryHostDetails hostDetails = new SummaryHostDetails();
-                hostDetails.HostID = item.dix.HostID;
-                hostDetails.SessionID = item.get_RebuildControl();
-                hostDetails.ShowTimeGraph = TgvmCollection.IncreaseConfig (item.dix.HostID, item.get_IncreaseConfig());
+                hostDetails.HostID = item.Host.HostID;
+                hostDetails.SessionID = item.RebuildControl;
+                hostDetails.ShowTimeGraph = TgvmCollection.ContainsHost (item.Host.HostID, item.IncreaseConfig);
                 details.Items.Add (hostDetails);
             }
 
@@ -275,24 +273,24 @@ namespace IxdaRex
         /// </summary>
         public void DisablePlugin (WindowState state)
         {
-            ((PackageFactory)this).get_DisablePlugin().SetFrame (ContextSite.RebuildControl (state.WindowPosition), true);
-            ((PackageFactory)this).get_DisablePlugin().get_IncreaseConfig().ajb = state.SplitterBarLocation;
-            ((PackageFactory)this).get_DisablePlugin().get_IncreaseConfig().set_IncreaseConfig (((PackageFactory)this).get_DisablePlugin().get_IncreaseConfig().ajb);
-            ((PackageFactory)this).get_DisablePlugin().IncreaseConfig (state.WindowDetails.ColumnDisplayStates);
+            Window.SetFrame (ContextSite.RebuildControl (state.WindowPosition), true);
+            ContentViewController.View.StoredTimeGraphHeight = state.SplitterBarLocation;
+            ContentViewController.View.TimeGraphHeight = ContentViewController.View.StoredTimeGraphHeight;
+            TableView.RestoreUserLayout (state.WindowDetails.ColumnDisplayStates);
             SummaryWindowDetails details = ReferenceType.IncreaseConfig (state.WindowDetails);
             if (details.FocusPeriod > 0.0) {
                 TimeSpan focusPeriod = TimeSpan.FromMilliseconds (details.FocusPeriod);
-                GraphTemporals.set_IncreaseConfig (AddinFactory.ActivityEventArgs.timerPosition);
-                GraphTemporals.set_RebuildControl (focusPeriod);
+                GraphTemporals.Mode = AddinFactory.RangeMode.Live;
+                GraphTemporals.FocusPeriod = focusPeriod;
             }
             else if (details.FocusPeriod == -1.0)
-                GraphTemporals.set_IncreaseConfig (AddinFactory.ActivityEventArgs.managerMap);
+                GraphTemporals.Mode = AddinFactory.RangeMode.Custom;
             else if (details.FocusPeriod == -2.0)
-                GraphTemporals.set_IncreaseConfig (AddinFactory.ActivityEventArgs.categoryInstance);
+                GraphTemporals.Mode = AddinFactory.RangeMode.AllData;
 
             // A zero TimeGraphViewPeriod means none was saved, so the current view period is kept.
             if (details.TimeGraphViewPeriod != default (TimeSpan))
-                GraphTemporals.set_IncreaseConfig (details.TimeGraphViewPeriod);
+                GraphTemporals.CustomPeriod = details.TimeGraphViewPeriod;
 
             ControlPanelController.IncreaseConfig (TimeSpan.FromMilliseconds (details.TraceInterval));
             IReadOnlyCollection<DeviceLayout> items = get_DisablePlugin().DeployCommand();
@@ -303,12 +301,12 @@ namespace IxdaRex
 
                 // A host is matched on both host ID and session ID, so a restored time graph
                 // attaches only to the same session of that host.
-                DeviceLayout item = items.FirstOrDefault (x => x.dix.HostID == hostDetails.HostID && RegistrySerializer.IncreaseConfig (x.get_RebuildControl(), hostDetails.SessionID));
+                DeviceLayout item = items.FirstOrDefault (x => x.Host.HostID == hostDetails.HostID && RegistrySerializer.IncreaseConfig (x.RebuildControl, hostDetails.SessionID));
                 // Only adds a time graph when none is open yet, so restoring never toggles an
                 // existing one off.
-                if (item != null && !TgvmCollection.IncreaseConfig (item.dix.HostID, item.get_IncreaseConfig())) {
-                    get_DisablePlugin().DeployCommand (item.dix.HostID, item.get_IncreaseConfig());
-                    item.diw.HasTimegraph = true;
+                if (item != null && !TgvmCollection.ContainsHost (item.Host.HostID, item.IncreaseConfig)) {
+                    get_DisablePlugin().DeployCommand (item.Host.HostID, item.IncreaseConfig);
+                    item.Info.HasTimegraph = true;
                 }
             }
         }
@@ -316,7 +314,7 @@ namespace IxdaRex
         public override void LoadToolbox()
         {
             base.LoadToolbox();
-            Handle ((IEnumerable<ActionInfo>)((PackageFactory)this).get_DisablePlugin().dto());
+            Handle ((IEnumerable<ActionInfo>)TableView.GetSelectedInfos());
         }
 
         /// <summary>
@@ -325,15 +323,15 @@ namespace IxdaRex
         /// </summary>
         protected override void ExtractBitmap (IHost host, string sessionKey)
         {
-            if (TgvmCollection.IncreaseConfig (host.HostID, sessionKey))
-                TgvmCollection.ect (host.HostID, sessionKey);
+            if (TgvmCollection.ContainsHost (host.HostID, sessionKey))
+                TgvmCollection.RemoveHost (host.HostID, sessionKey);
             else
                 get_DisablePlugin().DeployCommand (host.HostID, sessionKey);
         }
 
         protected override void CloseTextFile()
         {
-            string target = ControlPanelController.TargetTextBoxController.get_IncreaseConfig();
+            string target = ControlPanelController.TargetTextBoxController.Target;
 
             if (!string.IsNullOrWhiteSpace (target))
                 Handle (target);
@@ -359,7 +357,7 @@ namespace IxdaRex
                 service = ControlService.IncreaseConfig (target);
             }
             catch (NetworkConverter ex) {
-                NSWindow window = (NSWindow)((PackageFactory)this).get_DisablePlugin();
+                NSWindow window = Window;
                 await ViewService.IncreaseConfig (window, LocalizationResources.Strings.InvalidTraceTarget, ex.Message, NSAlertStyle.Warning);
                 return;
             }
@@ -368,7 +366,7 @@ namespace IxdaRex
             Task<IPAddress> lookup = TextFile.ecv (service);
             // The lookup dialog is given a 500 ms delay, so quick lookups finish before it
             // appears; choosing its cancel button completes the dialog task first.
-            Task<bool> dialog = ViewService.IncreaseConfig (TimeSpan.FromMilliseconds (500.0), (NSWindow)((PackageFactory)this).get_DisablePlugin(), cancellation, NSAlertStyle.Informational, LocalizationResources.Strings.DnsLookingUpTitle, ConfigSet.IncreaseConfig (LocalizationResources.Strings.DnsLookingUpMessage, service.get_RebuildControl()), new FormEditor<bool>[] { FormEditor<bool>.IncreaseConfig (LocalizationResources.Strings.DnsCancelLookup, true) });
+            Task<bool> dialog = ViewService.IncreaseConfig (TimeSpan.FromMilliseconds (500.0), Window, cancellation, NSAlertStyle.Informational, LocalizationResources.Strings.DnsLookingUpTitle, ConfigSet.IncreaseConfig (LocalizationResources.Strings.DnsLookingUpMessage, service.RebuildControl), new FormEditor<bool>[] { FormEditor<bool>.IncreaseConfig (LocalizationResources.Strings.DnsCancelLookup, true) });
             // Starts as the fallback address; it is replaced only if the lookup wins the race
             // below. If the dialog finishes first, the target is still added with this fallback
             // address.
@@ -384,20 +382,20 @@ namespace IxdaRex
                     address = await lookup;
                 }
                 catch (PaneSettings ex) {
-                    NSWindow window = (NSWindow)((PackageFactory)this).get_DisablePlugin();
+                    NSWindow window = Window;
                     await ViewService.IncreaseConfig (window, LocalizationResources.Strings.InvalidTraceTarget, ex.Message, NSAlertStyle.Warning);
                     return;
                 }
             }
 
             PartitionInvoker viewModel = get_DisablePlugin();
-            string name = service.get_RebuildControl();
+            string name = service.RebuildControl;
             string hostname = service.Hostname;
             // Falls back to the server's default configuration when the selection gives none.
             string configId = get_DisablePlugin().IncreaseConfig() ?? ComponentEditor.PingServer.GetDefaultConfigID();
             viewModel.DeployCommand (name, hostname, address, configId, get_DisablePlugin().CopyResource(), true);
             ControlPanelController.CopyResource();
-            ((PackageFactory)this).DisablePlugin (service);
+            base.DisablePlugin (service);
         }
 
         /// <summary>
@@ -439,7 +437,7 @@ namespace IxdaRex
         {
             DeviceLayout item = get_DisablePlugin().BatchBuildMenuItem (action.Collector.CollectorId, action.Host.HostID);
             if (item != null)
-                ComponentEditor.IncreaseConfig (item.get_RebuildControl(), true);
+                ComponentEditor.IncreaseConfig (item.RebuildControl, true);
         }
 
         protected override void CheckPlugin()
@@ -449,7 +447,7 @@ namespace IxdaRex
             // and each collector keeps its own.
             if (ControlPanelController.TraceInterval == TimeSpan.Zero)
                 return;
-            foreach (ActionInfo action in ((PackageFactory)this).get_DisablePlugin().dto())
+            foreach (ActionInfo action in TableView.GetSelectedInfos())
                 action.Collector.SetTraceInterval (get_DisablePlugin().CopyResource());
         }
 
@@ -459,7 +457,7 @@ namespace IxdaRex
             IBaseConfiguration configuration = ComponentEditor.PingServer.GetConfigurations().FirstOrDefault (x => RegistrySerializer.IncreaseConfig (x.ID, list.ConfigID));
 
             if (configuration != null)
-                foreach (ActionInfo action in ((PackageFactory)this).get_DisablePlugin().dto())
+                foreach (ActionInfo action in TableView.GetSelectedInfos())
                     action.Collector.SetConfiguration (get_DisablePlugin().IncreaseConfig());
         }
 
@@ -468,42 +466,42 @@ namespace IxdaRex
         /// row in place and skip it when the row is gone. A state change adds a new row and stores
         /// it on the item. A removal drops the row and the host's time graph.
         /// </summary>
-        private void Handle (LineDesigner change)
+        private void Handle (TargetItemChange change)
         {
             DeviceLayout item = change.TargetItem;
             SummaryChangeType changeType = change.Change;
-            BitmapInfo row = PageEditor.IncreaseConfig (item.diy);
+            BitmapInfo row = PageEditor.IncreaseConfig (item.Tag);
 
             if (changeType == SummaryChangeType.HostUpdated) {
                 if (row != null) {
-                    item.diw.HasTimegraph = TgvmCollection.IncreaseConfig (item.dix.HostID, item.get_IncreaseConfig());
-                    row.RebuildControl (item.diw);
+                    item.Info.HasTimegraph = TgvmCollection.ContainsHost (item.Host.HostID, item.IncreaseConfig);
+                    row.RebuildControl (item.Info);
                 }
             }
             else if (changeType == SummaryChangeType.HostRemoved) {
-                ((PackageFactory)this).get_DisablePlugin().IncreaseConfig (item.diw);
-                TgvmCollection.ecs (change.TargetItem.dix);
+                TableView.Delete (item.Info);
+                TgvmCollection.RemoveHost (change.TargetItem.Host);
             }
-            else if (changeType == SummaryChangeType.StateChanged) {
-                item.diw.HasTimegraph = TgvmCollection.IncreaseConfig (item.dix.HostID, item.get_IncreaseConfig());
-                BitmapInfo newRow = ((PackageFactory)this).get_DisablePlugin().IncreaseConfig (item.diw, get_DisablePlugin().dhv);
-                item.diy = newRow;
+            else if (changeType == SummaryChangeType.HostAdded) {
+                item.Info.HasTimegraph = TgvmCollection.ContainsHost (item.Host.HostID, item.IncreaseConfig);
+                BitmapInfo newRow = TableView.AddRow (item.Info, get_DisablePlugin().dhv);
+                item.Tag = newRow;
             }
             else if (changeType == SummaryChangeType.CollectorPaused) {
                 if (row != null) {
-                    item.diw.HasTimegraph = TgvmCollection.IncreaseConfig (item.dix.HostID, item.get_IncreaseConfig());
-                    row.RebuildControl (item.diw);
+                    item.Info.HasTimegraph = TgvmCollection.ContainsHost (item.Host.HostID, item.IncreaseConfig);
+                    row.RebuildControl (item.Info);
                 }
             }
             else if (changeType == SummaryChangeType.CollectorStarted && row != null) {
-                item.diw.HasTimegraph = TgvmCollection.IncreaseConfig (item.dix.HostID, item.get_IncreaseConfig());
-                row.RebuildControl (item.diw);
+                item.Info.HasTimegraph = TgvmCollection.ContainsHost (item.Host.HostID, item.IncreaseConfig);
+                row.RebuildControl (item.Info);
             }
         }
 
         private void RefreshSort()
         {
-            ((PackageFactory)this).get_DisablePlugin().IncreaseConfig (get_DisablePlugin().dhv);
+            TableView.Pitch (get_DisablePlugin().dhv);
             get_DisablePlugin().SortWindow();
         }
 
@@ -534,42 +532,42 @@ namespace IxdaRex
         /// </summary>
         private void ReorderRows()
         {
-            List<BitmapInfo> rows = ((PackageFactory)this).get_DisablePlugin().Rows;
+            List<BitmapInfo> rows = TableView.Rows;
             Dictionary<ActionInfo, BitmapInfo> rowsByAction = rows.ToDictionary (row => row.Backing, row => row);
             ReadOnlyCollection<DeviceLayout> items = get_DisablePlugin().DeployCommand();
             // The selection map is keyed by row object, captured before any swap, so it still
             // answers for a row after the row has moved to a new index.
-            Dictionary<BitmapInfo, bool> selection = ((PackageFactory)this).get_DisablePlugin().dtn();
+            Dictionary<BitmapInfo, bool> selection = TableView.GetRowSelection();
 
             for (int i = 0; i < items.Count; ++i) {
                 // Every item's backing object must have a row; the dictionary lookup throws if an
                 // item has none. After each swap, positions 0 to i already match the items, so
                 // later swaps never disturb them.
-                int index = ((PackageFactory)this).get_DisablePlugin().Rows.IndexOf (rowsByAction[items[i].diw]);
+                int index = TableView.Rows.IndexOf (rowsByAction[items[i].Info]);
 
                 if (index >= 0 && index != i) {
-                    BitmapInfo swapped = ((PackageFactory)this).get_DisablePlugin().Rows[index];
-                    ((PackageFactory)this).get_DisablePlugin().Rows[index] = ((PackageFactory)this).get_DisablePlugin().Rows[i];
-                    ((PackageFactory)this).get_DisablePlugin().Rows[i] = swapped;
+                    BitmapInfo swapped = TableView.Rows[index];
+                    TableView.Rows[index] = TableView.Rows[i];
+                    TableView.Rows[i] = swapped;
                 }
             }
 
-            ((PackageFactory)this).get_DisablePlugin().ReloadData();
+            TableView.ReloadData();
 
             // ReloadData may drop or shift the selection, so each row is compared with its
             // pre-reorder state and only rows that differ are selected or deselected.
-            for (int i = 0; i < ((PackageFactory)this).get_DisablePlugin().Rows.Count; ++i) {
-                BitmapInfo row = ((PackageFactory)this).get_DisablePlugin().Rows[i];
-                bool isSelected = ((PackageFactory)this).get_DisablePlugin().IsRowSelected (Database.IncreaseConfig (i));
+            for (int i = 0; i < TableView.Rows.Count; ++i) {
+                BitmapInfo row = TableView.Rows[i];
+                bool isSelected = TableView.IsRowSelected (Database.IncreaseConfig (i));
                 bool wasSelected = selection[row];
 
                 if (isSelected != wasSelected) {
                     // Passing true to SelectRow extends the selection instead of replacing it,
                     // keeping multiple selection intact.
                     if (wasSelected)
-                        ((PackageFactory)this).get_DisablePlugin().SelectRow (Database.IncreaseConfig (i), true);
+                        TableView.SelectRow (Database.IncreaseConfig (i), true);
                     else
-                        ((PackageFactory)this).get_DisablePlugin().DeselectRow (Database.IncreaseConfig (i));
+                        TableView.DeselectRow (Database.IncreaseConfig (i));
                 }
             }
 
@@ -581,7 +579,7 @@ namespace IxdaRex
 
         private void RefreshSelection()
         {
-            Handle ((IEnumerable<ActionInfo>)((PackageFactory)this).get_DisablePlugin().dto());
+            Handle ((IEnumerable<ActionInfo>)TableView.GetSelectedInfos());
         }
     }
 }

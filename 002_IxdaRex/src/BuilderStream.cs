@@ -18,8 +18,8 @@ namespace IxdaRex
 		{
 			ads = closeOnStatusChange;
 			// Both handlers are attached in the constructor and never detached here.
-			get_PublishReference ().IncreaseConfig += new Action<LicenseStatusMode> (OnStatusModeChanged);
-			get_PublishReference ().IncreaseConfig += new Action<IconDesigner> (OnActionCompleted);
+			get_PublishReference ().ModeChangeRequested += new Action<LicenseStatusMode> (OnStatusModeChanged);
+			get_PublishReference ().ActivationCompleted += new Action<IconDesigner> (OnActionCompleted);
 		}
 		protected DriveProvider get_PublishReference () => BuilderLoader.IncreaseConfig (iw);
 

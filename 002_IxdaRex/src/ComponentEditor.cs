@@ -594,7 +594,7 @@ namespace IxdaRex
 				QueueSet.Features.Frozen = false;
 			}
 
-			BaseTraceWindowControllers.ForEach(t => t.get_DisablePlugin().get_IncreaseConfig().EnableFunction());
+			BaseTraceWindowControllers.ForEach(t => t.ContentViewController.CheckMaintenanceStatus());
 
 			if (license.InvalidReason == InvalidReason.None && !string.IsNullOrEmpty(license.MessageForUser))
 				await ConditionTree.dup(ComponentEditor.AppDisplayName, license.MessageForUser, LocalizationResources.Strings.DialogOkayButton);
@@ -956,7 +956,7 @@ namespace IxdaRex
 			NSApplication.SharedApplication.ActivateIgnoringOtherApps(true);
 
 			foreach (var ctrl in TraceWindowControllers)
-				ctrl.get_DisablePlugin().MakeKeyAndOrderFront(Instance);
+				ctrl.Window.MakeKeyAndOrderFront(Instance);
 		}
 
 		public static void DeployCommand()
@@ -1036,8 +1036,8 @@ namespace IxdaRex
 
 		public static IconTable dsk(bool onlyIfSet = false)
 		{
-			var controller = TraceWindowControllers.FirstOrDefault(c => c.get_DisablePlugin().IsKeyWindow);
-			if (controller != null && (!onlyIfSet || controller.get_DisablePlugin().get_CloseTextFile()))
+			var controller = TraceWindowControllers.FirstOrDefault(c => c.Window.IsKeyWindow);
+			if (controller != null && (!onlyIfSet || controller.get_DisablePlugin().HasCollector))
 				return controller;
 
 			return null;
@@ -1054,10 +1054,10 @@ namespace IxdaRex
 			// to the front; only when every window returns true is a new one created through dsf,
 			// which can return the null-like ResourceConverter.managerMap and make OpenFile answer
 			// false.
-			var existingWindow = TraceWindowControllers.FirstOrDefault(a => !a.get_DisablePlugin().get_CloseTextFile());
+			var existingWindow = TraceWindowControllers.FirstOrDefault(a => !a.get_DisablePlugin().HasCollector);
 			if (existingWindow != null)
 			{
-				existingWindow.get_DisablePlugin().MakeKeyAndOrderFront(Instance);
+				existingWindow.Window.MakeKeyAndOrderFront(Instance);
 				return existingWindow;
 			}
 
@@ -1084,7 +1084,7 @@ namespace IxdaRex
 
 							try
 							{
-								result.get_DisablePlugin().DisposeToolbox(true);
+								result.get_DisablePlugin().DetachCollector(true);
 							}
 							catch(Exception ex)
 							{
@@ -1106,9 +1106,9 @@ namespace IxdaRex
 
 				var controller = new IconTable();
 
-				PositionNewWindow(controller.get_DisablePlugin());
-				controller.get_DisablePlugin().MakeKeyAndOrderFront(Instance);
-				controller.add_DisablePlugin(OnWindowControllerClosed);
+				PositionNewWindow(controller.Window);
+				controller.Window.MakeKeyAndOrderFront(Instance);
+				controller.Notified += OnWindowControllerClosed;
 
 				BaseTraceWindowControllers.Add(controller);
 
@@ -1130,7 +1130,7 @@ namespace IxdaRex
 			}
 			else
 			{
-				var nodes = BaseTraceWindowControllers.Select(c => c.get_DisablePlugin());
+				var nodes = BaseTraceWindowControllers.Select(c => c.Window);
 				// Sorting by IsMainWindow in descending order puts the main window first, so
 				// Last() picks a window that is not main when one exists. The new window cascades
 				// from that window's frame.
@@ -1145,9 +1145,9 @@ namespace IxdaRex
 		{
 			// Returns the window already showing session a, or a new window opened on it; b
 			// decides whether CloseTextFile is then called on the new window.
-			var w = TraceWindowControllers.FirstOrDefault(c => RegistrySerializer.IncreaseConfig(c.get_DisablePlugin().get_BatchBuildMenuItem(), a));
+			var w = TraceWindowControllers.FirstOrDefault(c => RegistrySerializer.IncreaseConfig(c.get_DisablePlugin().SessionID, a));
 			if (w != null)
-				w.get_DisablePlugin().MakeKeyAndOrderFront(Instance);
+				w.Window.MakeKeyAndOrderFront(Instance);
 			else
 			{
 				w = dsf();
@@ -1158,7 +1158,7 @@ namespace IxdaRex
 					w.DisablePlugin(a);
 
 					if (b)
-						w.get_DisablePlugin().CloseTextFile();
+						w.get_DisablePlugin().CreateTargetHostTimegraph();
 				}
 			}
 
@@ -1167,11 +1167,11 @@ namespace IxdaRex
 
 		public static BitmapTable dsj(string a)
 		{
-			var existingWindow = SummaryWindowControllers.FirstOrDefault(c => RegistrySerializer.IncreaseConfig(c.get_DisablePlugin().get_CloseTextFile(), a));
+			var existingWindow = SummaryWindowControllers.FirstOrDefault(c => RegistrySerializer.IncreaseConfig(c.get_DisablePlugin().UniqueID, a));
 
 			if (existingWindow != null)
 			{
-				existingWindow.get_DisablePlugin().MakeKeyAndOrderFront(Instance);
+				existingWindow.Window.MakeKeyAndOrderFront(Instance);
 				return existingWindow;
 			}
 
@@ -1190,9 +1190,9 @@ namespace IxdaRex
 			var summary = a ?? PingServer.CreateNewSummaryAutoNamed();
 
 			var controller = new BitmapTable(summary);
-			PositionNewWindow(controller.get_DisablePlugin());
-			controller.get_DisablePlugin().MakeKeyAndOrderFront(Instance);
-			controller.add_DisablePlugin(OnWindowControllerClosed);
+			PositionNewWindow(controller.Window);
+			controller.Window.MakeKeyAndOrderFront(Instance);
+			controller.Notified += OnWindowControllerClosed;
 
 			BaseTraceWindowControllers.Add(controller);
 			return controller;
@@ -1286,7 +1286,7 @@ namespace IxdaRex
 			// BaseTraceWindowControllers inside this loop does not break the loop.
 			foreach (var ctrl in SummaryWindowControllers)
 			{
-				if (!allSummaryDetails.Any(a => RegistrySerializer.IncreaseConfig(a.UniqueID, ctrl.get_DisablePlugin().get_CloseTextFile())))
+				if (!allSummaryDetails.Any(a => RegistrySerializer.IncreaseConfig(a.UniqueID, ctrl.get_DisablePlugin().UniqueID)))
 				{
 					// The window is removed from the list before it is closed.
 					BaseTraceWindowControllers.Remove(ctrl);
@@ -1303,7 +1303,7 @@ namespace IxdaRex
 			foreach (var windowController in BaseTraceWindowControllers)
 			{
 				windowController.LoadToolbox();
-				windowController.ControlPanelController.get_IncreaseConfig().NeedsLayout = true;
+				windowController.ControlPanelController.Dock.NeedsLayout = true;
 			}
 		}
 	}

@@ -79,20 +79,20 @@ namespace IxdaRex
             try
             {
                 set_IncreaseConfig(new AspectToken(TimeGraphVM, projectManager));
-                get_IncreaseConfig().IncreaseConfig += OnPrimaryViewAction;
-                get_IncreaseConfig().RebuildControl += OnSecondaryViewAction;
+                get_IncreaseConfig().Zoomed += OnPrimaryViewAction;
+                get_IncreaseConfig().Panned += OnSecondaryViewAction;
                 // A second handler on the same event also passes the selected date to the view
                 // model.
-                get_IncreaseConfig().IncreaseConfig += OnDateSelected;
+                get_IncreaseConfig().DoubleClicked += OnDateSelected;
                 // Right-click events also update the date shown in the context menu.
-                get_IncreaseConfig().RebuildControl += UpdateMenuDate;
+                get_IncreaseConfig().RightClicked += UpdateMenuDate;
                 get_IncreaseConfig().BackgroundView = new DiskHelper(get_IncreaseConfig(), TimeGraphVM, projectManager);
                 get_IncreaseConfig().AddSubview(get_IncreaseConfig().BackgroundView);
                 get_IncreaseConfig().LatenciesView = new LineConverter(get_IncreaseConfig(), TimeGraphVM, projectManager);
                 get_IncreaseConfig().AddSubview(get_IncreaseConfig().LatenciesView);
                 get_IncreaseConfig().QuickLiveScrollView = new ImageSettings(get_IncreaseConfig(), TimeGraphVM, projectManager);
                 get_IncreaseConfig().AddSubview(get_IncreaseConfig().QuickLiveScrollView);
-                get_IncreaseConfig().QuickLiveScrollView.IncreaseConfig += OnQuickLiveScrollRequested;
+                get_IncreaseConfig().QuickLiveScrollView.Clicked += OnQuickLiveScrollRequested;
                 get_IncreaseConfig().FocusView = new DatabaseManager(get_IncreaseConfig(), TimeGraphVM, projectManager);
                 get_IncreaseConfig().AddSubview(get_IncreaseConfig().FocusView);
                 get_IncreaseConfig().NavigatorView = new ConfigProvider(get_IncreaseConfig(), TimeGraphVM, projectManager);
@@ -116,13 +116,13 @@ namespace IxdaRex
 
         private void SubscribeToTimeGraph()
         {
-            TimeGraphVM.IncreaseConfig += OnTimeRangeChanged;
-            TimeGraphVM.GraphTemporals.CheckPlugin += OnGraphTemporalsChanged;
-            TimeGraphVM.IncreaseConfig += OnLatencyScaleChanged;
-            TimeGraphVM.IncreaseConfig += OnLatenciesChanged;
-            TimeGraphVM.IncreaseConfig += OnHostChanged;
-            TimeGraphVM.IncreaseConfig += OnTickMarksChanged;
-            TimeGraphVM.IncreaseConfig += OnStateChanged;
+            TimeGraphVM.ViewChanged += OnTimeRangeChanged;
+            TimeGraphVM.GraphTemporals.FocusChanged += OnGraphTemporalsChanged;
+            TimeGraphVM.MaxLatencyChanged += OnLatencyScaleChanged;
+            TimeGraphVM.DataLoaded += OnLatenciesChanged;
+            TimeGraphVM.HostChanged += OnHostChanged;
+            TimeGraphVM.ActionRequested += OnTickMarksChanged;
+            TimeGraphVM.LoadingStateChanged += OnStateChanged;
         }
 
         private void UpdateQuickLiveScroll()
@@ -138,10 +138,10 @@ namespace IxdaRex
         {
             if (ComponentEditor.CurrentLicense.EffectiveMode == LicenseStatusMode.Free)
             {
-                // Under the Free tier, CopyResource is called whenever this flag is false.
+                // Under the Free tier, JumpToMostRecent is called whenever this flag is false.
                 if (!TimeGraphVM.GraphTemporals.AutoScroll)
                 {
-                    TimeGraphVM.CopyResource();
+                    TimeGraphVM.JumpToMostRecent();
                 }
                 if (TimeGraphVM.ViewPeriod.TotalMinutes > 10.0)
                 {
@@ -178,6 +178,19 @@ namespace IxdaRex
             contextMenu.EditComment.IncreaseConfig += OnEditComment;
             contextMenu.DeleteComment.IncreaseConfig += OnDeleteComment;
             get_IncreaseConfig().Menu = contextMenu.Menu;
+        }
+
+        /// <summary>
+        /// Runs as the context menu opens: the comment within one plot point of the clicked time,
+        /// if any, is the one edit and delete act on; edit and delete show only when there is one,
+        /// create only when there is none.
+        /// </summary>
+        private void EnableFunction()
+        {
+            selectedComment = TimeGraphVM.FindComment(get_IncreaseConfig().LastRightClickDate, TimeSpan.FromTicks(TimeGraphVM.TicksPerPoint));
+            contextMenu.CreateComment.Hidden = selectedComment != null;
+            contextMenu.EditComment.Hidden = selectedComment == null;
+            contextMenu.DeleteComment.Hidden = selectedComment == null;
         }
 
         private void OnDeleteComment(object sender, EventArgs e)
@@ -283,7 +296,7 @@ namespace IxdaRex
             // Reuses the date field's width and height so both fields have the same size.
             contentsField.Frame = new CGRect(contentsLabel.Frame.Right + 5f, contentsLabel.Frame.Y - 2f, dateField.Frame.Width, dateField.Frame.Height);
             XmlFileToken<bool> dialog = new XmlFileToken<bool>(get_IncreaseConfig().Window, panel, BuilderResolver.IncreaseConfig(4123));
-            dialog.IncreaseConfig += delegate
+            dialog.Shown += delegate
             {
                 contentsField.BecomeFirstResponder();
             };
@@ -332,7 +345,7 @@ namespace IxdaRex
             // lies the same fraction of the new span past the clicked date.
             DateTime end = date + TimeSpan.FromMilliseconds(span.TotalMilliseconds * (double)fraction);
             // The view model adjusts the computed end before it is applied.
-            end = TimeGraphVM.IncreaseConfig(end);
+            end = TimeGraphVM.ClampViewRightTime(end);
             TimeGraphVM.ViewPeriod = span;
             // The end time is only moved while the GraphTemporals flag is false. When it is true,
             // only the span changes.
@@ -346,7 +359,7 @@ namespace IxdaRex
         {
             try
             {
-                TimeGraphVM.RebuildControl();
+                TimeGraphVM.ResumeLive();
             }
             catch (Exception ex)
             {
@@ -358,7 +371,7 @@ namespace IxdaRex
         {
             try
             {
-                TimeGraphVM.DeployCommand();
+                TimeGraphVM.RaiseHostActionRequested();
             }
             catch (Exception ex)
             {
@@ -368,22 +381,22 @@ namespace IxdaRex
 
         private void OnQuickLiveScrollRequested()
         {
-            TimeGraphVM.RebuildControl();
+            TimeGraphVM.ResumeLive();
         }
 
         private void OnDateSelected(DateTime date)
         {
-            TimeGraphVM.CheckPlugin(date);
+            TimeGraphVM.SetAdhocEndTime(date);
         }
 
         private void OnSecondaryViewAction()
         {
-            get_IncreaseConfig().NavigatorView.IncreaseConfig(animate: true);
+            get_IncreaseConfig().NavigatorView.IncreaseConfig(true);
         }
 
         private void OnPrimaryViewAction()
         {
-            get_IncreaseConfig().NavigatorView.IncreaseConfig(animate: true);
+            get_IncreaseConfig().NavigatorView.IncreaseConfig(true);
         }
 
         private void UpdateMenuDate(DateTime date)
@@ -426,7 +439,7 @@ namespace IxdaRex
         {
             // The quick-live-scroll control is shown when the flag is off, or when GraphTemporals
             // holds the captionHandle value.
-            get_IncreaseConfig().QuickLiveScrollView.IncreaseConfig(!TimeGraphVM.GraphTemporals.AutoScroll || TimeGraphVM.GraphTemporals.Mode == AddinFactory.RangeMode.Fixed);
+            get_IncreaseConfig().QuickLiveScrollView.SetClickable(!TimeGraphVM.GraphTemporals.AutoScroll || TimeGraphVM.GraphTemporals.Mode == AddinFactory.RangeMode.Fixed);
         }
 
         private void ShowHistoryLimitNotice()
@@ -463,7 +476,7 @@ namespace IxdaRex
         {
             // Measures the widest label as the scale value rounded to 2 decimals, plus 3 points of
             // padding.
-            nfloat labelWidth = get_IncreaseConfig().LabelsView.managerMap.IncreaseConfig(Math.Round((double)get_IncreaseConfig().LabelsView.IncreaseConfig(), 2).ToString()).Width + 3;
+            nfloat labelWidth = get_IncreaseConfig().LabelsView.managerMap.GetSize(Math.Round((double)get_IncreaseConfig().LabelsView.IncreaseConfig(), 2).ToString()).Width + 3;
             // Enforces a minimum width of 20 points and rounds up to whole points.
             double width = Math.Ceiling(Math.Max((double)labelWidth, 20.0));
             // The label width only ever grows here. This avoids the layout jittering as the scale

@@ -10,7 +10,7 @@ namespace IxdaRex
 
 		public static ToolbarDesigner IncreaseConfig(this CGRect rect)
 		{
-			return new ToolbarDesigner(rect.X, rect.Y, rect.Width, rect.Height);
+			return new ToolbarDesigner((float)rect.X, (float)rect.Y, (float)rect.Width, (float)rect.Height);
 		}
 
 		public static CGRect RebuildControl(this ToolbarDesigner srect)

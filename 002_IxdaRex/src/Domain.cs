@@ -86,10 +86,10 @@ namespace IxdaRex
             // pause marker.
             if (displayMode == MemoryCollection.timerPosition) {
                 var wasPaused = isPaused;
-                var status = a?.IncreaseConfig;
+                var status = a?.Status;
                 isPaused = status == CollectorStatus.Paused;
                 if (wasPaused != isPaused) {
-                    isPaused = a?.IncreaseConfig == CollectorStatus.Paused;
+                    isPaused = a?.Status == CollectorStatus.Paused;
                     FunctionList.IncreaseConfig (this);
                 }
             }
@@ -132,7 +132,7 @@ namespace IxdaRex
             }
             // These markers read the backing state at draw time rather than the cached flags.
             var hasTimegraph = qo.Backing?.HasTimegraph == true;
-            var paused = displayMode == MemoryCollection.timerPosition && qo.Backing?.IncreaseConfig == CollectorStatus.Paused;
+            var paused = displayMode == MemoryCollection.timerPosition && qo.Backing?.Status == CollectorStatus.Paused;
             if (hasTimegraph && paused) {
                 // Each marker branch flips the context upright and moves it near the right edge,
                 // so the marker rectangles use bottom-up coordinates.

@@ -33,7 +33,7 @@ namespace IxdaRex {
 		/// The alert pane controller.
 		/// </summary>
 		[DebuggerBrowsable (DebuggerBrowsableState.Never)]
-		BookmarkStack userAlertsController;
+		LicenseStatusViewController userAlertsController;
 		MemoryCollection       mainWindow;
 		#endregion
 
@@ -102,7 +102,7 @@ namespace IxdaRex {
 		/// Gets the alert controller.
 		/// </summary>
 		/// <value>The alert controller.</value>
-		public BookmarkStack UserAlertsController {
+		public LicenseStatusViewController UserAlertsController {
 			get {
 				return userAlertsController;
 			}
@@ -202,10 +202,10 @@ namespace IxdaRex {
 			if (View.UserAlertView != null)
 				HideUserAlerts ();
 
-			UserAlertsController = new BookmarkStack (mainWindow);
+			UserAlertsController = new LicenseStatusViewController (mainWindow);
 			UserAlertsController.UpdateAlertTargets (TraceGridController.IncreaseConfig.TableView.GetHostInfos (), TraceGridController.IncreaseConfig.TableView.GetSelectedHostInfos ());
-			UserAlertsController.LoadInitialPage ();
-			View.UserAlertView = UserAlertsController.AlertsView;
+			UserAlertsController.ShowAlertsPage ();
+			View.UserAlertView = UserAlertsController.View;
 
 			View.UserAlertSplitView.AddSubview (View.UserAlertView);
 

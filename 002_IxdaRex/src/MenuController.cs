@@ -810,13 +810,13 @@ namespace IxdaRex
 					// The upload runs on a worker thread and .Result blocks the calling thread
 					// until it finishes; a failure surfaces as an AggregateException and is
 					// reported by the outer catch.
-					string url = Task.Run(() => this.treeNodeManager.Value.IncreaseConfig(stream, manager.DisablePlugin)).Result;
+					string url = Task.Run(() => this.treeNodeManager.Value.IncreaseConfig(stream, manager.get_DisablePlugin())).Result;
 					// An empty or whitespace result means nothing was shared, so no history entry
 					// is stored and no page is opened.
 					if (!string.IsNullOrWhiteSpace(url)) {
 						var entry = new ShareEntry() {
 							ShareTime = DateTime.UtcNow,
-							Target = manager.DisablePlugin.TargetHost.PreferredName,
+							Target = manager.get_DisablePlugin().TargetHost.PreferredName,
 							URL = url
 						};
 						UpdateShareHistory(delegate(List<ShareEntry> history) {

@@ -21,7 +21,7 @@ namespace IxdaRex
 			SendScreenshotCheckbox = new NSButton (new CGRect(12f, frame.Height - 12f, frame.Width, 12f));
 			SendScreenshotCheckbox.SetButtonType (NSButtonType.Switch);
 			// Starts from the last saved choice; assumes the settings object is non-null.
-			SendScreenshotCheckbox.State = DatabaseResolver.PlatformSettings.SupportTicketSendImage? NSCellStateValue.On : NSCellStateValue.Off;
+			SendScreenshotCheckbox.State = ComponentEditor.PlatformSettings.SupportTicketSendImage? NSCellStateValue.On : NSCellStateValue.Off;
 			SendScreenshotCheckbox.Title = Strings.SupportTicketDialogScreenshotNote;
 			AddSubview (SendScreenshotCheckbox);
 		}

@@ -651,7 +651,7 @@ namespace IxdaRex
 		{
 			var row = new BitmapInfo (rowType, displaySettings, columnDefinitions, new BitmapInfo.DeviceSettings (ColumnIndexForTableColumn), new DialogStack (IndexOfRow));
 			if (rowType == MemoryCollection.timerPosition) {
-				row.CopyResource += ClickOnRowActivated;
+				row.CellsUpdateRequested += ClickOnRowActivated;
 			}
 			return row;
 		}
@@ -773,7 +773,7 @@ namespace IxdaRex
 
 			// If no row matches, an exception is thrown naming the host, rather than the call
 			// failing silently.
-			throw new Exception(language.text("db-datagrid-rowscare", ac.Name));
+			throw new Exception(ac.Name);
 		}
 
 		public override NSMenu MenuForEvent(NSEvent theEvent)
@@ -824,7 +824,7 @@ namespace IxdaRex
 
 		bool IsPipelineHost(IHost host)
 		{
-			return pluginStack.eck().FirstOrDefault(h=>h.HostID == host.HostID) != null;
+			return pluginStack.GetHosts().FirstOrDefault(h=>h.HostID == host.HostID) != null;
 		}
 
 		Int32 IndexOfRow(BitmapInfo capture)
@@ -861,7 +861,7 @@ namespace IxdaRex
 			}
 
 			CustomizeColumnsMenu = new SymbolDesigner(null, SyncColumnMenu) { AutoEnablesItems = false };
-			CustomizeColumnsMenu.AddItem(new NSMenuItem(language.text("db-setup-grid-resetcolumns"), ClickOnResetColumns) { Enabled = true, State = NSCellStateValue.Off});
+			CustomizeColumnsMenu.AddItem(new NSMenuItem(BuilderResolver.IncreaseConfig(2771), ClickOnResetColumns) { Enabled = true, State = NSCellStateValue.Off});
 			CustomizeColumnsMenu.AddItem(NSMenuItem.SeparatorItem);
 
 			// Columns are created only after the customize menu exists, since CreateColumns adds
@@ -874,7 +874,7 @@ namespace IxdaRex
 
 			// The source forwards row count, heights, selection rules, cells and sorting back to
 			// this table's own methods.
-			this.Source = new PathConverter (new PathConverter.StoreToken (ClickOnSortingChanged), new PathConverter.StreamManager (GetRowCount), new PathConverter.AssemblyContext (ClickOnRowHeight), new PathConverter.MenuItemDesigner (ShouldSelectRow), new PathConverter.TextFileSite (ClickOnCellView), new PathConverter.ComponentDictionary (GetRowControl), OnSelectionChanged, UpdateSelectionState);
+			this.Source = new PathConverter (new PathConverter.StoreToken (ClickOnCellView), new PathConverter.StreamManager (GetRowCount), new PathConverter.AssemblyContext (ClickOnRowHeight), new PathConverter.MenuItemDesigner (ShouldSelectRow), new PathConverter.TextFileSite (GetRowControl), new PathConverter.ComponentDictionary (ClickOnSortingChanged), OnSelectionChanged, UpdateSelectionState);
 			
 			this.HeaderView.Menu = CustomizeColumnsMenu;
 
@@ -882,7 +882,7 @@ namespace IxdaRex
 
 			ReloadData();
 
-			pipelinePlugins.IncreaseConfig += ClickOnLatencyDataReady;
+			pipelinePlugins.TimeGraphChanged += ClickOnLatencyDataReady;
 		}
 	}
 }

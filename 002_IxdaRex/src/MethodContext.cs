@@ -31,16 +31,16 @@ namespace IxdaRex
 				CGContext context = NSGraphicsContext.CurrentContext.GraphicsPort;
 				// Each comment becomes a downward-pointing red triangle, markerSize wide, centred
 				// on the x of its date.
-				List<IComment> comments = ng.IncreaseConfig (true);
+				List<IComment> comments = converter.GetVisibleComments (true);
 				foreach (IComment c in comments) {
-					nfloat x = ni.IncreaseConfig (c.Date);
+					nfloat x = settings.IncreaseConfig (c.Date);
 					context.MoveTo (x, WindowLayout.IncreaseConfig (0));
 					context.AddLineToPoint (x - markerSize / 2, markerSize);
 					context.AddLineToPoint (x + markerSize / 2, markerSize);
 					context.SetFillColor (NSColor.Red.ColorWithAlphaComponent (0.7f).CGColor);
 					context.FillPath ();
 				}
-				nh.EnableFunction (context, Bounds);
+				renderer.EnableFunction (context, Bounds);
 			} catch (Exception e) {
 				ProcessSite.Instance.IncreaseConfig (e);
 			}
@@ -80,16 +80,16 @@ namespace IxdaRex
 				HidePopover ();
 				return;
 			}
-			DateTime time = ni.IncreaseConfig (mouseLocation);
+			DateTime time = settings.IncreaseConfig (mouseLocation);
 			// Tolerance is about ten pixels' worth of time; for example, 60 000 ms shown over 600
 			// px gives 1 000 ms.
-			TimeSpan tolerance = TimeSpan.FromMilliseconds (ng.IncreaseConfig.TotalMilliseconds / ni.dti ().Width * 10);
-			IComment comment = ng.IncreaseConfig (time, tolerance, true);
+			TimeSpan tolerance = TimeSpan.FromMilliseconds (converter.ViewPeriod.TotalMilliseconds / settings.dti ().Width * 10);
+			IComment comment = converter.FindComment (time, tolerance, true);
 			if (comment != null) {
-				nfloat x = ni.IncreaseConfig (comment.Date);
+				nfloat x = settings.IncreaseConfig (comment.Date);
 				var p = popover.Value;
-				p.TextLabel.IncreaseConfig = (NSAttributedString)new FileResolver (comment.Contents.Trim ()).IncreaseConfig (NSTextAlignment.Center).dvn ();
-				p.TextLabel.IncreaseConfig ();
+				p.TextLabel.AttributedText = new FileResolver (comment.Contents.Trim ()).Alignment (NSTextAlignment.Center).Build ();
+				p.TextLabel.ResizeToFit ();
 				p.ContentSize = p.TextLabel.Bounds.Size;
 				// Anchored on a one-point-wide strip at the comment's x, spanning the view height.
 				p.Show (new CGRect (x, WindowLayout.IncreaseConfig (0), WindowLayout.IncreaseConfig (1), Bounds.Height), this, NSRectEdge.MinYEdge);

@@ -4,7 +4,7 @@ namespace IxdaRex
 {
     internal sealed class NetworkManager
     {
-        internal static DialogStream managerMap;
+        internal static CommandAttribute managerMap;
     }
     public delegate void NetworkResolver(Action action);
 }

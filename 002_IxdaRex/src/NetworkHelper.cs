@@ -90,9 +90,9 @@ namespace IxdaRex
 			if (selectedType != null)
 			{
 				// Choosing the current effective mode only shows a notice. Nothing is changed.
-				if (selectedType.Value == DatabaseResolver.CurrentLicense.EffectiveMode)
+				if (selectedType.Value == ComponentEditor.CurrentLicense.EffectiveMode)
 				{
-					NSAlert alert = NSAlert.WithMessage (DatabaseResolver.AppDisplayName, LocalizationResources.Strings.DialogOkayButton, null, null, "You already have this license type.");
+					NSAlert alert = NSAlert.WithMessage (ComponentEditor.AppDisplayName, LocalizationResources.Strings.DialogOkayButton, null, null, "You already have this license type.");
 					alert.RunModal();
 				}
 				else
@@ -110,7 +110,7 @@ namespace IxdaRex
 							ILicense license = null;
 							try
 							{
-								license = DatabaseResolver.LicenseService.ChangeEffectiveMode(selectedType.Value);
+								license = ComponentEditor.LicenseService.ChangeEffectiveMode(selectedType.Value);
 							}
 							catch(OperationCanceledException)
 							{

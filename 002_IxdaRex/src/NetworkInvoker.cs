@@ -46,6 +46,14 @@ namespace IxdaRex
             return eventArgs.ddd;
         }
 
+        /// <summary>
+        /// A package key reads the bundled resource of that name.
+        /// </summary>
+        public override byte[] IncreaseConfig(string p0)
+        {
+            return ScreenResources.Resources.GetBytes(this.PublishReference(p0), true);
+        }
+
         // 把url的开头的"/"、"\"去掉
         private string PublishReference(string url)
         {

@@ -2,5 +2,5 @@ namespace IxdaRex {
     /// <summary>
     /// Maps a row to an int.
     /// </summary>
-    public delegate int NodeSerializer( DriveService row );
+    internal delegate int NodeSerializer( DriveService row );
 }

@@ -6,7 +6,6 @@ using IxdaRex.Mac;
 using Seldevel.Model;
 using Seldevel.Settings;
 using Seldevel.Utils;
-using ConditionResultMessage = System.Tuple<Seldevel.Alerts.AlertConditionConfig, Seldevel.Alerts.ConditionResult>;
 namespace IxdaRex
 {
     internal sealed class OptionsContext

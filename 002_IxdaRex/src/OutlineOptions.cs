@@ -2,7 +2,7 @@ namespace IxdaRex {
   /// <summary>
   /// Holds the licence, its key and an action service, all fixed at construction.
   /// </summary>
-  public sealed class OutlineOptions : NetworkInfo {
+  public sealed class OutlineOptions {
     
     public OutlineOptions(Seldevel.Licensing.ILicense license, string licenseKey, ActionService actionService) {
       this.license = license;

@@ -155,32 +155,32 @@ namespace IxdaRex
 
         public QueueProvider[] IncreaseConfig(Func<string, double> measure, int width)
         {
-            TimeSpan sourceSpan = viewModel.IncreaseConfig;
+            TimeSpan sourceSpan = viewModel.ViewPeriod;
             bool isEmptySpan = ControlTable.IncreaseConfig(sourceSpan, TimeSpan.Zero);
             // Nothing is drawn for a zero span, extreme dates or zero width; the latter also keeps
             // the division below from failing.
             if (isEmptySpan ||
-                DomainResolver.IncreaseConfig(viewModel.IncreaseConfig, DateTime.MaxValue) ||
-                DomainResolver.IncreaseConfig(viewModel.IncreaseConfig, DateTime.MinValue) ||
+                DomainResolver.IncreaseConfig(viewModel.ViewRightTime, DateTime.MaxValue) ||
+                DomainResolver.IncreaseConfig(viewModel.ViewRightTime, DateTime.MinValue) ||
                 width == 0)
             {
                 return Array.Empty<QueueProvider>();
             }
 
-            TimeSpan timeSpan = viewModel.IncreaseConfig;
+            TimeSpan timeSpan = viewModel.ViewPeriod;
             // Integer division of ticks by width happens before conversion to double, so the
             // fraction is dropped.
             double ticksPerPixel = timeSpan.Ticks / width;
             TimeSpan step = GetStepInterval(ticksPerPixel);
             int pixelsPerStep = (int)(step.Ticks / ticksPerPixel);
-            TimeSpan visibleSpan = viewModel.IncreaseConfig;
+            TimeSpan visibleSpan = viewModel.ViewPeriod;
             // Extra columns beyond the visible steps cover the partial steps at both edges and the
             // two marks before the first tick.
             long columnCount = visibleSpan.Ticks / step.Ticks + 3L;
             columnCount += 3;
             QueueProvider[] columns = new QueueProvider[columnCount];
-            DateTime endTime = TimeZone.CurrentTimeZone.ToLocalTime(viewModel.IncreaseConfig);
-            TimeSpan startSpan = viewModel.IncreaseConfig;
+            DateTime endTime = TimeZone.CurrentTimeZone.ToLocalTime(viewModel.ViewRightTime);
+            TimeSpan startSpan = viewModel.ViewPeriod;
             // Rounds the visible start down to a step boundary and moves one step on, so the first
             // tick lies on a whole multiple of the step.
             DateTime firstTick = new DateTime((endTime.Ticks - startSpan.Ticks) / step.Ticks * step.Ticks +

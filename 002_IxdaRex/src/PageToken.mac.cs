@@ -26,7 +26,7 @@ namespace IxdaRex
 			// RunModal is called on the main thread, and its result is handed back through this
 			// task so the caller can await it from any thread.
 			var completion = new TaskCompletionSource<nint>();
-			DatabaseResolver.Instance.InvokeOnMainThread(() => completion.TrySetResult(this.savePanel.RunModal()));
+			ComponentEditor.Instance.InvokeOnMainThread(() => completion.TrySetResult(this.savePanel.RunModal()));
 
 			var response = await completion.Task;
 

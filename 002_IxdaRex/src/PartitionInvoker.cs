@@ -309,8 +309,8 @@ namespace IxdaRex
 			DeviceLayout deviceLayout = BatchBuildMenuItem(args.CollectorID, args.HostID);
 			if (deviceLayout != null)
 			{
-				// Drops the row on name resolution without closing its collector.
-				RemoveItem(deviceLayout, ProjectList.managerMap);
+				// Refreshes the row's host details; no stat is passed.
+				DeployCommand(deviceLayout, ProjectList.managerMap);
 			}
 		}
 

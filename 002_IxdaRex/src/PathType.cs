@@ -31,8 +31,8 @@ namespace IxdaRex
 
 		private async void RegisterForLater()
 		{
-			var license = await DatabaseResolver.LicenseService.ValidateLicenseKey(DatabaseResolver.CurrentLicense.LicenseKeyCode,
-				DatabaseResolver.CurrentLicense.Username, DatabaseResolver.CurrentLicense.Email, ContextCollection.addressHandle);
+			var license = await ComponentEditor.LicenseService.ValidateLicenseKey(ComponentEditor.CurrentLicense.LicenseKeyCode,
+				ComponentEditor.CurrentLicense.Username, ComponentEditor.CurrentLicense.Email, ContextCollection.addressHandle);
 			// TrySetResult is ignored if a result was already set, so a second click has no
 			// effect.
 			completionSource.TrySetResult(new VectorInfo

@@ -75,7 +75,7 @@ namespace IxdaRex
             // and the strerror text.
             if (task_policy_set (mach_task_self_ID, THROTTLE_LEVEL_FOR_TIER, ref policyInfo, 1) != 0) {
                 int err = Marshal.GetLastWin32Error ();
-                throw new Exception (string.Format (ContextTree.ReplaceRegistry (16526), err, ErrorString (err)));
+                throw new Exception (string.Format (BuilderResolver.IncreaseConfig (16526), err, ErrorString (err)));
             }
         }
 
@@ -109,7 +109,7 @@ namespace IxdaRex
             int error_code = pthread_setschedparam (pthread_self_ID, StubInvoker.RoundRobin, ref param);
             if (error_code != 0) {
                 int err = Marshal.GetLastWin32Error ();
-                throw new Exception (string.Format (ContextTree.ReplaceRegistry (16526), err, ErrorString (err)));
+                throw new Exception (string.Format (BuilderResolver.IncreaseConfig (16526), err, ErrorString (err)));
             }
         }
 
@@ -127,7 +127,7 @@ namespace IxdaRex
             int error_code = pthread_getschedparam (pthread_self_ID, ref pol, ref param);
             if (error_code != 0) {
                 int err = Marshal.GetLastWin32Error ();
-                throw new Exception (string.Format (ContextTree.ReplaceRegistry (16526), err, ErrorString (err)));
+                throw new Exception (string.Format (BuilderResolver.IncreaseConfig (16526), err, ErrorString (err)));
             }
             policy = pol;
             priority = param.priority;

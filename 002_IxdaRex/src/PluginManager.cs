@@ -1,10 +1,10 @@
 namespace IxdaRex
 {
 	/// <summary>
-	/// Static slot for one LineDesigner; it stays null until assigned.
+	/// Static slot for one TargetItemChange; it stays null until assigned.
 	/// </summary>
 	internal sealed class PluginManager
 	{
-		internal static LineDesigner managerMap;
+		internal static TargetItemChange managerMap;
 	}
 }

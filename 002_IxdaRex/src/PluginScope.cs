@@ -10,7 +10,6 @@ namespace IxdaRex
     /// <summary>
     /// Size-bounded cache: once full, adding a new key evicts the entry with the lowest use count.
     /// </summary>
-    [System.Reflection.DefaultMember("Item")]
     public sealed class PluginScope<A, T1> : OutlineConverter<A, T1>
     {
         public sealed class ConditionCollection : FastPriorityQueueNode

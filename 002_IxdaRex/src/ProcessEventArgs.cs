@@ -28,7 +28,7 @@ namespace IxdaRex
 		public void IncreaseConfig(string text)
 		{
 			var attributedText = new NSMutableAttributedString(text);
-			attributedText.AddAttribute(NSStringAttributeKey.UnderlineStyle, NSNumber.FromInt32((int)NSUnderlineStyle.Single), new NSRange(Database.IncreaseConfig(0), StubProvider.IncreaseConfig(text.Length)));
+			attributedText.AddAttribute(NSStringAttributeKey.UnderlineStyle, NSNumber.FromInt32((int)NSUnderlineStyle.Single), new NSRange(Database.IncreaseConfig(0), Database.IncreaseConfig(text.Length)));
 			TextStorage.SetString(attributedText);
 		}
 

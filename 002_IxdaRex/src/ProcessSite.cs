@@ -188,10 +188,10 @@ namespace IxdaRex
 					if (window == null) {
 						if (ComponentEditor.BaseTraceWindowControllers.Count > 0) {
 							// Prefers the key trace window and otherwise the last one in the list.
-							var controller = ComponentEditor.BaseTraceWindowControllers.FirstOrDefault (candidate => candidate.get_DisablePlugin ().IsKeyWindow)
+							var controller = ComponentEditor.BaseTraceWindowControllers.FirstOrDefault (candidate => candidate.Window.IsKeyWindow)
 							        ?? ComponentEditor.BaseTraceWindowControllers.LastOrDefault ();
 							if (controller != null) {
-								window = controller.get_DisablePlugin ();
+								window = controller.Window;
 							}
 						}
 					}

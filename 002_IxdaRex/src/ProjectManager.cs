@@ -87,7 +87,7 @@ namespace IxdaRex
             }
             else
             {
-                pointsPerMs = dataSource.ecc();
+                pointsPerMs = dataSource.GetEffectiveMaxLatency();
             }
 
             // Scaling by -1,-1 and then translating by the full size maps the bounds back onto
@@ -179,7 +179,7 @@ namespace IxdaRex
             context.SaveState();
             CGPath gridPath = new CGPath();
             // Grid rows come from the data source for the current view height.
-            AddinConverter.GroupCollection groupsToShow = dataSource.IncreaseConfig(managerMap, (double)FormHelper.IncreaseConfig(bounds.Height));
+            AddinConverter.GroupCollection groupsToShow = dataSource.GetLatencyScale(managerMap, (double)FormHelper.IncreaseConfig(bounds.Height));
             for (int j = 0; j < groupsToShow.LatencyHeights.Count; j++)
             {
                 float latencyHeight = groupsToShow.LatencyHeights[j];
@@ -203,7 +203,7 @@ namespace IxdaRex
             context.AddPath(gridPath);
             context.DrawPath(CGPathDrawingMode.Stroke);
             context.RestoreState();
-            DeploymentContext[] samples = dataSource.ece();
+            DeploymentContext[] samples = dataSource.BuildPlotPoints();
             // Same scale choice as the zones, so marks and zones line up.
             float pointsPerMs;
             if (managerMap.ScaleSampleTimesMS > 0)
@@ -212,7 +212,7 @@ namespace IxdaRex
             }
             else
             {
-                pointsPerMs = dataSource.ecc();
+                pointsPerMs = dataSource.GetEffectiveMaxLatency();
             }
             CGPath notParticipatingPath = new CGPath();
             CGPath latencyPath = new CGPath();
@@ -220,9 +220,9 @@ namespace IxdaRex
             for (int i = 0; i < samples.Length; i++)
             {
                 DeploymentContext sample = samples[i];
-                // Skips null samples, samples whose managerMap flag is false, and samples whose
+                // Skips null samples, samples not Modified by the plot build, and samples whose
                 // latency equals GroupLoader.captionHandle.
-                if (sample == null || !sample.managerMap || sample.AverageLatency == GroupLoader.captionHandle)
+                if (sample == null || !sample.Modified || sample.AverageLatency == GroupLoader.captionHandle)
                 {
                     continue;
                 }
@@ -254,7 +254,7 @@ namespace IxdaRex
                     latencyPath.MoveToPoint(ComponentProvider.IncreaseConfig(x), ComponentProvider.IncreaseConfig(top));
                     latencyPath.AddLineToPoint(ComponentProvider.IncreaseConfig(x), ComponentProvider.IncreaseConfig(bottom));
                 }
-                if (sample.get_IncreaseConfig())
+                if (sample.HasLoss)
                 {
                     nfloat lossHeight;
                     // Loss marks get zero height when loss graphing is off or LostPacketPc is not
@@ -265,7 +265,7 @@ namespace IxdaRex
                     }
                     else
                     {
-                        float lostPercent = sample.get_IncreaseConfig();
+                        float lostPercent = sample.PacketLossPercent;
                         int lostPacketPc = managerMap.LostPacketPc;
                         // Loss height is the lost share of LostPacketPc times the view height. For
                         // example, 25 % lost against 50 gives half the height.
@@ -304,7 +304,7 @@ namespace IxdaRex
         public void EnableFunction(CGContext context, CGRect bounds)
         {
             OutlineSettings tickMarks = dataSource.TickMarks;
-            Func<string, double> measureText = new Func<string, double>(this.FontHelper.ecz);
+            Func<string, double> measureText = new Func<string, double>(this.FontHelper.GetWidthPoints);
             nfloat width = bounds.Width;
 
             QueueProvider[] marks = tickMarks.IncreaseConfig(measureText, DirectoryStack.IncreaseConfig(width));
@@ -322,7 +322,7 @@ namespace IxdaRex
                 context.SetFillColor(VectorStack.IncreaseConfig(Bookmark.GridLineColor));
                 // Each tick is a 1x4 rect. Subtracting 0.5 centers it on X + MarkOffset.
                 context.FillRect(new CGRect(queueProvider.X + queueProvider.MarkOffset - 0.5, 0d, 1d, 4d));
-                FontHelper.RebuildControl(context, queueProvider.Label, TreeNodeEventArgs.IncreaseConfig(queueProvider.X), labelY, FontHelper.CapHeight, VectorStack.IncreaseConfig(Bookmark.QuickToolbarArrowColor));
+                FontHelper.DrawAt(context, queueProvider.Label, TreeNodeEventArgs.IncreaseConfig(queueProvider.X), labelY, FontHelper.CapHeight, VectorStack.IncreaseConfig(Bookmark.QuickToolbarArrowColor));
             }
         }
 

@@ -49,7 +49,7 @@ namespace IxdaRex
 			bool Yes = true;
 			if (!FullRecalc)
 			{
-				if (!DatabaseResolver.CurrentLicense.Entitled)
+				if (!ComponentEditor.CurrentLicense.Entitled)
 				{
 					bool PauseToFinish = Form.ReplaceRegistry();
 					if (PauseToFinish)

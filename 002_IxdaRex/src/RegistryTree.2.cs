@@ -68,7 +68,7 @@ namespace IxdaRex
 			// Height of the table block: the row count plus two rows (the header row and the
 			// trailing row drawn at count + 1), times the fixed row height. For example, 8 results
 			// at 20 each give 200.
-			return (this.diagnosticsProvider.IncreaseConfig + 2) * (this.DisablePlugin());
+			return (this.diagnosticsProvider.HopCount + 2) * (this.DisablePlugin());
 		}
 
 		/// <param name="width">width for the image</param>
@@ -79,10 +79,10 @@ namespace IxdaRex
 			MethodStream displayStates,
 			PluginDictionary canvasCreator)
 		{
-			ICollection<AddinConverter> hops = this.licenseManager.ecl();
+			ICollection<AddinConverter> hops = this.licenseManager.GetViewModels();
 			var sortedHops =
 				hops
-					.OrderBy(h => h.IncreaseConfig)
+					.OrderBy(h => h.HopNumber)
 					.ToList();
 			double noteHation = 0;
 			List<Seldevel.Model.IComment> notations = WindowEditor.managerMap;
@@ -93,7 +93,7 @@ namespace IxdaRex
 			{
 				// Passing true here and false in the marker drawing asks the hop for two different
 				// note sets.
-				notations = sortedHops[0].IncreaseConfig(true);
+				notations = sortedHops[0].GetVisibleComments(true);
 				noteHation = notations.Count * 20;
 			}
 
@@ -238,8 +238,8 @@ namespace IxdaRex
 			string sampleTiming =
 				string.Format(
 					BuilderResolver.IncreaseConfig(12788),
-					this.diagnosticsProvider.IncreaseConfig.PublishReference.ToLocalTime().ToString(BuilderResolver.IncreaseConfig(3928)),
-					this.diagnosticsProvider.IncreaseConfig.CheckPlugin.ToLocalTime().ToString(BuilderResolver.IncreaseConfig(3928)));
+					this.diagnosticsProvider.TimeRange.FocusStart.ToLocalTime().ToString(BuilderResolver.IncreaseConfig(3928)),
+					this.diagnosticsProvider.TimeRange.FocusEnd.ToLocalTime().ToString(BuilderResolver.IncreaseConfig(3928)));
 
 			var str4_sz = canvas.MeasureText(sampleTiming, this.dqe);
 
@@ -403,23 +403,23 @@ namespace IxdaRex
 			CanvasEx.Translate(canvas, this.dqd.categoryInstance, this.dqd.captionHandle);
 
 			// left edge should be modulo'd to be on the last day of the display
-			if (hop.IncreaseConfig.Ticks == 0)
+			if (hop.ViewPeriod.Ticks == 0)
 			{
 				// A zero span would make the per-point division below meaningless, so it is
 				// replaced with 10 minutes. Note that this writes back to the hop.
-				hop.IncreaseConfig = TimeSpan.FromMinutes(10);
+				hop.ViewPeriod = TimeSpan.FromMinutes(10);
 			}
 
 			// Ticks per horizontal pixel. For example, 10 minutes is 6,000,000,000 ticks; across
 			// 600 pixels that gives 10,000,000 ticks, or one second, per pixel.
-			var timeOffsetPerPoint = (long)(hop.IncreaseConfig.Ticks / size.Width);
+			var timeOffsetPerPoint = (long)(hop.ViewPeriod.Ticks / size.Width);
 
 			var leftEdgeDowMod = -1.0
 				* leftEdge
 				+ Math.Floor((double)(
 				RegistryService.IncreaseConfig(
-					ConnectionConverter.IncreaseConfig(hop.IncreaseConfig, timeOffsetPerPoint),
-					hop.CopyResource)
+					ConnectionConverter.IncreaseConfig(hop.ViewRightTime, timeOffsetPerPoint),
+					hop.OldestPossibleTime)
 				.Ticks
 				/ timeOffsetPerPoint));
 
@@ -430,7 +430,7 @@ namespace IxdaRex
 
 			var path = new List<PathOp>();
 
-			AddinConverter.GroupCollection groupsCollection = hop.IncreaseConfig(this.displaySettings, size.Height);
+			AddinConverter.GroupCollection groupsCollection = hop.GetLatencyScale(this.displaySettings, size.Height);
 			double lastHeight = double.NaN;
 			var optLabelFont = new SolidBrush(Color.FromHSB(0, 0, 0.03f, 0.17f));
 
@@ -494,7 +494,7 @@ namespace IxdaRex
 
 				// check for null sample
 				if (sample == null
-                    || !sample.managerMap
+                    || !sample.Modified
 					|| sample.AverageLatency == GroupLoader.captionHandle)
 				{
 					continue;
@@ -536,7 +536,7 @@ namespace IxdaRex
 				}
 
 				// draw the missed ping graph line
-				if (sample.IncreaseConfig)
+				if (sample.HasLoss)
 				{
 					double heightPc = 0;
 					if (this.displaySettings.GraphPacketLoss && this.displaySettings.LostPacketPc > 0)
@@ -546,7 +546,7 @@ namespace IxdaRex
 						// height of 100 give 50. It stays 0 when loss graphing is off or the
 						// threshold is not positive.
 						heightPc = Math.Min(
-							((sample.IncreaseConfig / (double)this.displaySettings.LostPacketPc) * size.Height),
+							((sample.PacketLossPercent / (double)this.displaySettings.LostPacketPc) * size.Height),
 							size.Height);
 					}
 
@@ -574,11 +574,11 @@ namespace IxdaRex
 			// time-label strip.
 			CanvasEx.Translate(canvas, this.dqd.categoryInstance, size.Height - this.dqd.managerMap);
 
-			var annotations = hop.IncreaseConfig(false);
+			var annotations = hop.GetVisibleComments(false);
 
 			foreach (IComment ann in annotations)
 			{
-				var xt = hop.ecf(ann.Date);
+				var xt = hop.GetPlotPosition(ann.Date);
 
 				var path = new List<PathOp>();
 				path.Add(new MoveTo(xt, 0));
@@ -669,7 +669,7 @@ namespace IxdaRex
 		{
 			canvas.SaveState();
 
-			var annotationSuffix = hop.IncreaseConfig > 0 ? BuilderResolver.IncreaseConfig(3708) + LocalizationResources.Strings.TimeGraphHopLabel + BuilderResolver.IncreaseConfig(3708) + hop.IncreaseConfig : string.Empty;
+			var annotationSuffix = hop.HopNumber > 0 ? BuilderResolver.IncreaseConfig(3708) + LocalizationResources.Strings.TimeGraphHopLabel + BuilderResolver.IncreaseConfig(3708) + hop.HopNumber : string.Empty;
 
 			var annotationText = ConfigSet.IncreaseConfig(hop.Host.FullDisplayName, annotationSuffix);
 			var annotationTextSize = canvas.MeasureText(annotationText, this.dqe);
@@ -679,7 +679,7 @@ namespace IxdaRex
 			this.ExtractDatabase(ref annotationRect);
 			canvas.DrawText(annotationText, annotationRect, this.dqe, TextAlignment.Left, null, new SolidBrush(OptionsResolver.IncreaseConfig(Bookmark.BaseColor)));
 
-			var timeSpanValue = ConfigSet.IncreaseConfig(LocalizationResources.Strings.TimeGraphGraphTimeLabel, Seldevel.Utils.TimeSpanParser.ToDisplayString(hop.IncreaseConfig));
+			var timeSpanValue = ConfigSet.IncreaseConfig(LocalizationResources.Strings.TimeGraphGraphTimeLabel, Seldevel.Utils.TimeSpanParser.ToDisplayString(hop.ViewPeriod));
 			var timeSpanValueTextSize = canvas.MeasureText(timeSpanValue, this.dqe);
 
 			var timeSpanValueRect = new Rect(size.Width - timeSpanValueTextSize.Width - 2, this.dqd.captionHandle - 2, timeSpanValueTextSize.Width, timeSpanValueTextSize.Size.Height);
@@ -797,17 +797,17 @@ namespace IxdaRex
 		{
 			// The highlighted range is drawn only in one temporal state; otherwise nothing is
 			// drawn.
-			if (hop.GraphTemporals.IncreaseConfig != AddinFactory.ActivityEventArgs.captionHandle)
+			if (hop.GraphTemporals.Mode != AddinFactory.RangeMode.Fixed)
 			{
 				return;
 			}
 
 			// Positions are fractions of the hop's span measured back from the right edge. For
 			// example, 0.25 across a width of 400 gives x = 300.
-			var startPos = (double)(RegistryService.IncreaseConfig(hop.IncreaseConfig, hop.GraphTemporals.PublishReference)).Ticks / (double)hop.IncreaseConfig.Ticks;
+			var startPos = (double)(RegistryService.IncreaseConfig(hop.ViewRightTime, hop.GraphTemporals.FocusStart)).Ticks / (double)hop.ViewPeriod.Ticks;
 			var startX = Math.Round(size.Width - (size.Width * startPos));
 
-			var endPos = (double)(RegistryService.IncreaseConfig(hop.IncreaseConfig, hop.GraphTemporals.CheckPlugin)).Ticks / (double)hop.IncreaseConfig.Ticks;
+			var endPos = (double)(RegistryService.IncreaseConfig(hop.ViewRightTime, hop.GraphTemporals.FocusEnd)).Ticks / (double)hop.ViewPeriod.Ticks;
 			var endX = Math.Round(size.Width - (size.Width * endPos));
 
 			var r = new Rect(startX, 0, endX - startX, size.Height);
@@ -866,26 +866,26 @@ namespace IxdaRex
 			var drawSize = new Size(Math.Max(1, size.Width - this.dqd.categoryInstance - this.dqd.timerPosition), Math.Max(1, size.Height - this.dqd.captionHandle - this.dqd.managerMap));
 
 			// set column count for new width
-			var currentWidth = hop.RebuildControl;
+			var currentWidth = hop.PlotPointCount;
 			// The column count is set to the plot width in pixels while drawing and restored to
 			// its previous value at the end.
-			hop.RebuildControl = (int)Math.Round(drawSize.Width);
+			hop.PlotPointCount = (int)Math.Round(drawSize.Width);
 
 			double curveWidth = 1;
 			var curveLength =
-				RegistryService.IncreaseConfig(ConnectionConverter.IncreaseConfig(hop.IncreaseConfig, hop.IncreaseConfig), hop.IncreaseConfig).Ticks
-				/ (double)hop.IncreaseConfig / 1.0;
+				RegistryService.IncreaseConfig(ConnectionConverter.IncreaseConfig(hop.ViewRightTime, hop.TicksPerPoint), hop.ViewRightTime).Ticks
+				/ (double)hop.TicksPerPoint / 1.0;
 
 			curveLength *= 1;
 			// The left edge is rounded down to a whole pixel.
 			curveLength = Math.Floor(curveLength);
 			curveLength /= 1;
 
-			var pingResults = hop.ece();
-			var scaleSize = hop.ecc();
+			var pingResults = hop.BuildPlotPoints();
+			var scaleSize = hop.GetEffectiveMaxLatency();
 
 			// force generation of next block
-			hop.RebuildControl(true);
+			hop.LoadData(true);
 
 			// The drawing order matters because later layers paint over earlier ones: threshold
 			// bands, grid, samples, range highlight, note markers, ticks, axes and labels.
@@ -900,7 +900,7 @@ namespace IxdaRex
 			this.ExtractBitmap(hop, canvas, size);
 			this.DisposeToolbox(hop, canvas, size, scaleSize);
 
-			hop.RebuildControl = currentWidth;
+			hop.PlotPointCount = currentWidth;
 		}
 		#endregion
 		/// <summary>
@@ -990,13 +990,35 @@ namespace IxdaRex
 			// the same inset, and anything else is centred.
 			double textX =
 				align ==
-				DeviceToken.Left
+				DeviceToken.managerMap
 				? normalWidth / 2
 				: (align == DeviceToken.timerPosition
 					? size.Width - textSize.Width - (normalWidth / 2)
 					: (size.Width - textSize.Width) / 2);
 
 			canvas.DrawText(text, new Rect(textX, y, size.Width, size.Height), this.dqe, TextAlignment.Left, null, new SolidBrush(Colors.Black));
+		}
+
+		/// <summary>
+		/// Renders one column header: the column caption, placed as ExitPane places row text.
+		/// </summary>
+		protected void SortWindow(
+			ICanvas canvas,
+			Size size,
+			ConfigToken definition,
+			int hopCount)
+		{
+			var normalWidth = canvas.MeasureText(BuilderResolver.IncreaseConfig(118555), this.dqe).Size.Height;
+			var textSize = canvas.MeasureText(definition.Definition.Caption, this.dqe).Size;
+			var y = normalWidth + ((size.Height - normalWidth) / 3);
+			double textX =
+				definition.Definition.Align == DeviceToken.managerMap
+				? normalWidth / 2
+				: (definition.Definition.Align == DeviceToken.timerPosition
+					? size.Width - textSize.Width - (normalWidth / 2)
+					: (size.Width - textSize.Width) / 2);
+
+			canvas.DrawText(definition.Definition.Caption, new Rect(textX, y, size.Width, size.Height), this.dqe, TextAlignment.Left, null, new SolidBrush(Colors.Black));
 		}
 
 		/// <summary>
@@ -1143,11 +1165,11 @@ namespace IxdaRex
 				double y = Math.Round((rowHeight * row + half)) - 0.5;
 
 				// draw packet loss bar graph
-				if (!mainScreen && r.RebuildControl)
+				if (!mainScreen && r.HasPacketLoss)
 				{
 					// The loss bar scales so that LostPacketPc fills the column width, capped at
 					// that width.
-					double heightPc = this.displaySettings.GraphPacketLoss && this.displaySettings.LostPacketPc > 0 ? ((double)r.IncreaseConfig / this.displaySettings.LostPacketPc) : 0;
+					double heightPc = this.displaySettings.GraphPacketLoss && this.displaySettings.LostPacketPc > 0 ? ((double)r.PacketLossPercent / this.displaySettings.LostPacketPc) : 0;
 					var width = Math.Min(heightPc * size.Width, size.Width);
 					// This starts at -radius to cancel the translate, so the bar begins at the
 					// column edge.
@@ -1244,7 +1266,7 @@ namespace IxdaRex
 		public void ExtractDatabase(ICanvas canvas, Size size, TextFileType perspectives, MethodStream displayStates)
 		{
 			// Determine the ping results.
-			var results = this.diagnosticsProvider.ebt();
+			var results = this.diagnosticsProvider.GetHops();
 
 			// Determine row height.
 			var rowHeight = this.DisablePlugin();
@@ -1323,7 +1345,7 @@ namespace IxdaRex
 						canvas,
 						columnSize,
 						definition,
-						this.diagnosticsProvider.IncreaseConfig
+						this.diagnosticsProvider.HopCount
 					);
 				}
 				finally
@@ -1429,7 +1451,7 @@ namespace IxdaRex
 			}
 
 			// extra line if blank trace line is shown
-			if (this.diagnosticsProvider.RebuildControl)
+			if (this.diagnosticsProvider.IsTargetReached)
 			{
 				canvas.SaveState();
 
@@ -1463,7 +1485,7 @@ namespace IxdaRex
 					// The graph starts below the header row and spans all result rows.
 					CanvasEx.Translate(canvas, graphStart, rowHeight);
 					var graphSize = new Size(graphDef.DisplayState.Width, rowHeight * results.Count);
-					this.DisposeXmlFile(canvas, graphSize, results, rowHeight, this.diagnosticsProvider.IncreaseConfig, this.diagnosticsProvider.IncreaseConfig);
+					this.DisposeXmlFile(canvas, graphSize, results, rowHeight, this.diagnosticsProvider.MaxLatency, this.diagnosticsProvider.HasNoPackets);
 				}
 				finally
 				{

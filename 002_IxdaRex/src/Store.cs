@@ -132,7 +132,7 @@ namespace IxdaRex
     }
     internal sealed class StubList
     {
-        internal static void IncreaseConfig(ref AddinFactory.ActivityEventArgs? value)
+        internal static void IncreaseConfig(ref AddinFactory.RangeMode? value)
         {
             // Resets the caller's nullable to no value.
             value = null;
@@ -312,14 +312,6 @@ namespace IxdaRex
         internal static nuint IncreaseConfig(VectorConverter.ConditionResolver[] items)
         {
             return (nuint)items.Length;
-        }
-    }
-    internal sealed class TextFileToken
-    {
-        internal static void IncreaseConfig(ref ViewToken value)
-        {
-            // Resets the caller's variable to a new default ViewToken.
-            value = new ViewToken();
         }
     }
     internal sealed class TextFileTree
@@ -525,9 +517,9 @@ namespace IxdaRex
     }
     internal sealed class VectorHelper
     {
-        internal static DialogStream IncreaseConfig(object value)
+        internal static CommandAttribute IncreaseConfig(object value)
         {
-            return value as DialogStream;
+            return value as CommandAttribute;
         }
     }
     internal sealed class VectorQueue

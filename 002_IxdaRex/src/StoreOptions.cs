@@ -43,11 +43,11 @@ namespace IxdaRex
 				this.VolumeColor.SetFill ();
 				NSBezierPath.FromRoundedRect (this.Bounds, 8, 8).Fill ();
 
-				var size = textDrawer.MeasureText (this.Text);
+				var size = textDrawer.GetSize (this.Text);
 
 				// Centres the text horizontally at a fixed vertical offset of 11, regardless of
 				// height.
-				textDrawer.DrawText (NSGraphicsContext.CurrentContext.GraphicsPort, this.Text, Bounds.Width / 2 - size.Width / 2, 11, 0, this.TextColor);
+				textDrawer.DrawAt (NSGraphicsContext.CurrentContext.GraphicsPort, this.Text, Bounds.Width / 2 - size.Width / 2, 11, 0, this.TextColor);
 			} catch(Exception ex) {
 				ProcessSite.Instance.IncreaseConfig (ex);
 			}

@@ -57,7 +57,7 @@ namespace IxdaRex
 
             if (ModalMode)
             {
-                SheetWindow.Title = DatabaseResolver.AppDisplayName;
+                SheetWindow.Title = ComponentEditor.AppDisplayName;
             }
 
             SheetWindow.ContentView = stack;
@@ -84,7 +84,7 @@ namespace IxdaRex
         {
             if (!NSThread.IsMain)
             {
-                DatabaseResolver.Instance.BeginInvokeOnMainThread(ExitOptions);
+                ComponentEditor.Instance.BeginInvokeOnMainThread(ExitOptions);
                 return;
             }
 

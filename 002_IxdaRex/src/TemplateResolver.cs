@@ -13,7 +13,7 @@ namespace IxdaRex
 			var tcs = new TaskCompletionSource<nint>();
 			Task<nint> userCancelledLoadingTask = tcs.Task;
 			var loadingView = new ProcessFactory();
-			NSAlert alert = NSAlert.WithMessage(DatabaseResolver.AppDisplayName, LocalizationResources.Strings.PP2FileLoadingCancelButton, null, null, LocalizationResources.Strings.PP2FileLoading);
+			NSAlert alert = NSAlert.WithMessage(ComponentEditor.AppDisplayName, LocalizationResources.Strings.PP2FileLoadingCancelButton, null, null, LocalizationResources.Strings.PP2FileLoading);
 			alert.AccessoryView = loadingView;
 			alert.ShowsSuppressionButton = false;
 			alert.AlertStyle = NSAlertStyle.Informational;
@@ -23,14 +23,14 @@ namespace IxdaRex
 			});
 			var cancel = new System.Threading.CancellationTokenSource();
 			var pp2 = System.IO.File.ReadAllBytes(path);
-			var freeModeLoadingToken = DatabaseResolver.CurrentLicense.IsFreeMode() ? IconToken.ReduceProject() : string.Empty;
-			var maxFreeMinutes = DatabaseResolver.CurrentLicense.IsFreeMode() ? 1000 : -1;
-			var info = DatabaseResolver.PingServer.CreateProgressInfo();
+			var freeModeLoadingToken = ComponentEditor.CurrentLicense.IsFreeMode() ? IconToken.ReduceProject() : string.Empty;
+			var maxFreeMinutes = ComponentEditor.CurrentLicense.IsFreeMode() ? 1000 : -1;
+			var info = ComponentEditor.PingServer.CreateProgressInfo();
 			info.ProgressChanged += delegate (IProgressChangedEventArgs args)
 			{
 				loadingView.ReplaceRegistry(args.ProgressPercent);
 			};
-			Task<string> loadPP2Task = DatabaseResolver.PingServer.LoadPP2(pp2, freeModeLoadingToken, info.LoaderID, maxFreeMinutes, false, null, ContextCollection.addressHandle);
+			Task<string> loadPP2Task = ComponentEditor.PingServer.LoadPP2(pp2, freeModeLoadingToken, info.LoaderID, maxFreeMinutes, false, null, ContextCollection.addressHandle);
 
 			var tasks = new Task[] { userCancelledLoadingTask, loadPP2Task };
 			var loadingOrUserCancelledTask = await Task.WhenAny(tasks);
@@ -43,7 +43,7 @@ namespace IxdaRex
 			parentWindow.EndSheet(alert.Window);
 
 			var collectorID = await loadPP2Task;
-			var collector = DatabaseResolver.PingServer.GetCollectorByID(collectorID);
+			var collector = ComponentEditor.PingServer.GetCollectorByID(collectorID);
 			return collector;
 		}
 	}

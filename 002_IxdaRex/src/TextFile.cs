@@ -8,10 +8,10 @@ namespace IxdaRex
 	{
 		private static IPAddress[] IncreaseConfig(ControlService service)
 		{
-			FormList.ProcessFactory lookup = FormList.IncreaseConfig(service.Hostname, service.get_IncreaseConfig());
+			FormList.ProcessFactory lookup = FormList.IncreaseConfig(service.Hostname, service.AddressFamily);
 			// This result gets its own message naming the host; any other nonzero result reports
 			// the result code.
-			if (lookup.Result == FormList.PluginLayout.captionHandle)
+			if (lookup.Result == FormList.PluginLayout.NoName)
 			{
 				throw new PaneSettings(string.Format(BuilderResolver.IncreaseConfig(117990), service.Hostname));
 			}
@@ -48,6 +48,22 @@ namespace IxdaRex
 			// The blocking lookup runs on the thread pool so the caller is not held up.
 			IPAddress[] reResolveAsyncResult = await Task.Run(() => IncreaseConfig(service));
 			return IncreaseConfig(reResolveAsyncResult, service);
+		}
+
+		/// <summary>
+		/// The first IPv4 or IPv6 address of the lookup; with none, the lookup fails naming the
+		/// host.
+		/// </summary>
+		private static IPAddress IncreaseConfig(IPAddress[] addresses, ControlService service)
+		{
+			foreach (var address in addresses)
+			{
+				if (IncreaseConfig(address))
+				{
+					return address;
+				}
+			}
+			throw new PaneSettings(string.Format(BuilderResolver.IncreaseConfig(117990), service.Hostname));
 		}
 
 		private static bool IncreaseConfig(IPAddress address)

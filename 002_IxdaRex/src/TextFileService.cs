@@ -494,7 +494,7 @@ namespace IxdaRex
                     cte = 0,
                     categoryInstance = _categoryInstance,
                     timerPosition = sequenceNumber,
-                    ctg = TemplateStream.IncreaseConfig(data.PacketSize - 48, data.Cargo)
+                    ctg = TemplateStream.GetIdleData(data.PacketSize - 48, data.Cargo)
                 }.IncreaseConfig();
 
                 if (!_responseDictionary.TryAdd(sequenceNumber, data))

@@ -83,7 +83,7 @@ namespace IxdaRex
 			{
 				// The comparison is delegated, so invalidation follows its notion of equality
 				// rather than reference identity.
-				if (!ActionService.IncreaseConfig(this.previousHop, value, ActivatorProvider.dkp))
+				if (!ActionService.IncreaseConfig(this.previousHop, value, ActivatorProvider.MinimumScale))
 				{
 					previousHop = value;
 					invalidate();
@@ -95,7 +95,7 @@ namespace IxdaRex
 		{
 			set
 			{
-				if (!ActionService.IncreaseConfig(this.nextHop, value, ActivatorProvider.dkp))
+				if (!ActionService.IncreaseConfig(this.nextHop, value, ActivatorProvider.MinimumScale))
 				{
 					nextHop = value;
 					invalidate();

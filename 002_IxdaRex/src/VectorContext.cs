@@ -16,9 +16,9 @@ namespace IxdaRex
 
 		public static void Install (string path)
 		{
-			// A relative path not found as given is retried under NetworkInvoker.managerMap.
+			// A relative path not found as given is retried under NetworkInvoker.ResourceRootPath.
 			if (!File.Exists (path)) {
-				path = Path.Combine (NetworkInvoker.managerMap, path);
+				path = Path.Combine (NetworkInvoker.ResourceRootPath, path);
 			}
 
 			Prepare ();

@@ -319,7 +319,7 @@ namespace IxdaRex
         /// <summary>
         /// One table row: column name to raw value. Missing keys format as an empty string.
         /// </summary>
-        private sealed class ConditionResolver : Dictionary<string, object>
+        internal sealed class ConditionResolver : Dictionary<string, object>
         {
             private static string _customEntryDeleteClause;
 

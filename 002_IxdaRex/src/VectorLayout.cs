@@ -75,7 +75,7 @@ namespace IxdaRex
 			{
 				if (configurationHandle == null)
 				{
-					openWindows[i].gs.OrderFront(DatabaseResolver.Instance);
+					openWindows[i].gs.OrderFront(ComponentEditor.Instance);
 				}
 				else
 				{

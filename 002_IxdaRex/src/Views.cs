@@ -51,12 +51,12 @@ namespace IxdaRex
             // The fraction is how far back from the end of the graph time the band's start lies.
             // Worked example: graph time 60 s, start 15 s before the end, width 300 gives 300 -
             // 300 * 0.25 = 225.
-            var startFraction = (nfloat) (ng.get_IncreaseConfig() - ng.GraphTemporals.get_PublishReference()).Ticks / (nfloat) ng.get_IncreaseConfig().Ticks;
+            var startFraction = (nfloat) (converter.ViewRightTime - converter.GraphTemporals.FocusStart).Ticks / (nfloat) converter.ViewPeriod.Ticks;
             // Rounded to whole points so the dashed edges and cursor rects land on pixel
             // boundaries.
             var left = NMath.Round(Bounds.Width - (Bounds.Width * startFraction));
 
-            var endFraction = (nfloat) (ng.get_IncreaseConfig() - ng.GraphTemporals.get_CheckPlugin()).Ticks / (nfloat) ng.get_IncreaseConfig().Ticks;
+            var endFraction = (nfloat) (converter.ViewRightTime - converter.GraphTemporals.FocusEnd).Ticks / (nfloat) converter.ViewPeriod.Ticks;
             var right = NMath.Round(Bounds.Width - (Bounds.Width * endFraction));
 
             // The width is right - left, so it is negative if the end lies before the start.
@@ -69,7 +69,7 @@ namespace IxdaRex
             {
                 // The band is drawn only while the graph is in this one state; in any other state
                 // nothing is drawn.
-                if (ng.GraphTemporals.get_IncreaseConfig() != AddinFactory.ActivityEventArgs.captionHandle)
+                if (converter.GraphTemporals.Mode != AddinFactory.RangeMode.Fixed)
                     return;
 
                 CGContext context = NSGraphicsContext.CurrentContext.GraphicsPort;
@@ -140,7 +140,7 @@ namespace IxdaRex
             graphsController = controller;
             // Invalidation may arrive off the main thread, so OnInvalidate passes the rebuild to
             // the main thread before any views are touched.
-            controller.add_IncreaseConfig(OnInvalidate);
+            controller.TimeGraphChanged += OnInvalidate;
         }
 
         public StoreStream ContainerView
@@ -172,6 +172,22 @@ namespace IxdaRex
             }
         }
 
+        /// <summary>
+        /// Stacks the graph views top to bottom, each an equal share of the container height;
+        /// with LiveSortTimeGraphs they are ordered by hop number.
+        /// </summary>
+        private void IncreaseConfig()
+        {
+            var graphs = views.Values.ToList();
+            if (graphs.Count == 0)
+                return;
+            if (LiveSortTimeGraphs)
+                graphs.Sort(CompareTimeGraphs);
+            var height = ContainerView.Bounds.Height / graphs.Count;
+            for (int i = 0; i < graphs.Count; i++)
+                graphs[i].get_IncreaseConfig().Frame = new CGRect(0, height * i, ContainerView.Bounds.Width, height);
+        }
+
         private void OnInvalidate(AspectHelper eventArgs)
         {
             InvokeOnMainThread(RebuildControl);
@@ -198,7 +214,7 @@ namespace IxdaRex
 
         private void RebuildControl()
         {
-            var existingControllers = graphsController.ecl();
+            var existingControllers = graphsController.GetViewModels();
 
             // The stale entries are copied with ToList first because the loop removes items from
             // the dictionary it is reading.
@@ -230,8 +246,8 @@ namespace IxdaRex
 
                 // This is called before the change handler is added, so nothing it raises here
                 // reaches OnTimeGraphChanged.
-                controller.PublishReference();
-                controller.add_IncreaseConfig(OnTimeGraphChanged);
+                controller.StartLoading();
+                controller.HopNumberChanged += OnTimeGraphChanged;
 
                 views.Add(controller.Host, waveView);
             }
@@ -295,23 +311,23 @@ namespace IxdaRex
             managerMap = new VectorStream(new CTFont(BuilderResolver.IncreaseConfig(2590), (nfloat) 10.5));
             // The caption area height is the measured text height plus 3, and the right margin is
             // the measured text width plus 2, so both follow the font size.
-            backgroundView.qc.captionHandle = managerMap.IncreaseConfig(BuilderResolver.IncreaseConfig(4228)).Height + 3;
-            backgroundView.qc.timerPosition = managerMap.IncreaseConfig(BuilderResolver.IncreaseConfig(4237)).Width + 2;
+            backgroundView.qc.captionHandle = managerMap.GetSize(BuilderResolver.IncreaseConfig(4228)).Height + 3;
+            backgroundView.qc.timerPosition = managerMap.GetSize(BuilderResolver.IncreaseConfig(4237)).Width + 2;
         }
 
         private string Title
         {
-            get { return ng.Host.FullDisplayName + BuilderResolver.IncreaseConfig(3708) + Strings.TimeGraphHopLabel + BuilderResolver.IncreaseConfig(3708) + ng.get_IncreaseConfig(); }
+            get { return converter.Host.FullDisplayName + BuilderResolver.IncreaseConfig(3708) + Strings.TimeGraphHopLabel + BuilderResolver.IncreaseConfig(3708) + converter.HopNumber; }
         }
 
         private string GraphTimeText
         {
-            get { return Strings.TimeGraphGraphTimeLabel + TimeSpanParser.ToDisplayString(ng.get_IncreaseConfig()); }
+            get { return Strings.TimeGraphGraphTimeLabel + TimeSpanParser.ToDisplayString(converter.ViewPeriod); }
         }
 
         public float IncreaseConfig()
         {
-            return nh.managerMap.ScaleSampleTimesMS > 0 ? nh.managerMap.ScaleSampleTimesMS : ng.ecc();
+            return renderer.managerMap.ScaleSampleTimesMS > 0 ? renderer.managerMap.ScaleSampleTimesMS : converter.GetEffectiveMaxLatency();
         }
         public override void DrawRect(CGRect dirtyRect)
         {
@@ -334,15 +350,15 @@ namespace IxdaRex
 
                 // s is half the bottom margin. It lets the axis lines run past the corner so the
                 // two axes join.
-                var s = (nfloat) ni.qc.managerMap / 2f;
+                var s = (nfloat) settings.qc.managerMap / 2f;
 
-                context.MoveTo(Bounds.Width - (nfloat) ni.qc.timerPosition, (nfloat) ni.qc.captionHandle);
-                context.AddLineToPoint((nfloat) ni.qc.categoryInstance, (nfloat) ni.qc.captionHandle);
-                context.AddLineToPoint((nfloat) ni.qc.categoryInstance, Bounds.Height + s - (nfloat) ni.qc.managerMap);
+                context.MoveTo(Bounds.Width - (nfloat) settings.qc.timerPosition, (nfloat) settings.qc.captionHandle);
+                context.AddLineToPoint((nfloat) settings.qc.categoryInstance, (nfloat) settings.qc.captionHandle);
+                context.AddLineToPoint((nfloat) settings.qc.categoryInstance, Bounds.Height + s - (nfloat) settings.qc.managerMap);
 
-                context.MoveTo((nfloat) ni.qc.categoryInstance - s, Bounds.Height - (nfloat) ni.qc.managerMap);
-                context.AddLineToPoint(Bounds.Width - (nfloat) ni.qc.timerPosition, Bounds.Height - (nfloat) ni.qc.managerMap);
-                context.AddLineToPoint(Bounds.Width - (nfloat) ni.qc.timerPosition, Bounds.Height + s - (nfloat) ni.qc.managerMap);
+                context.MoveTo((nfloat) settings.qc.categoryInstance - s, Bounds.Height - (nfloat) settings.qc.managerMap);
+                context.AddLineToPoint(Bounds.Width - (nfloat) settings.qc.timerPosition, Bounds.Height - (nfloat) settings.qc.managerMap);
+                context.AddLineToPoint(Bounds.Width - (nfloat) settings.qc.timerPosition, Bounds.Height + s - (nfloat) settings.qc.managerMap);
 
                 context.SetStrokeColor(VectorStack.IncreaseConfig(Bookmark.SeparatorColor));
 
@@ -351,40 +367,40 @@ namespace IxdaRex
                 context.RestoreState();
 
                 var title = Title;
-                var titleSize = managerMap.IncreaseConfig(title);
-                managerMap.RebuildControl(context, title, 2, 0, titleSize.Height, VectorStack.IncreaseConfig(Bookmark.BaseColor));
+                var titleSize = managerMap.GetSize(title);
+                managerMap.DrawAt(context, title, 2, 0, titleSize.Height, VectorStack.IncreaseConfig(Bookmark.BaseColor));
 
                 string graphTime = GraphTimeText;
-                var graphTimeSize = managerMap.IncreaseConfig(graphTime);
-                managerMap.IncreaseConfig(context, graphTime, Bounds.Width - 2, 0, graphTimeSize.Height, VectorStack.IncreaseConfig(Bookmark.TaxesColor));
+                var graphTimeSize = managerMap.GetSize(graphTime);
+                managerMap.Draw(context, graphTime, Bounds.Width - 2, 0, graphTimeSize.Height, VectorStack.IncreaseConfig(Bookmark.TaxesColor));
 
                 // The maximum label is rounded to two decimals. Worked example: 123.456 becomes
                 // 12345.6, rounds to 12346, and divides back to 123.46.
                 string yAxisMax = (Math.Round(IncreaseConfig() * 100f) / 100d).ToString();
-                var yAxisLabelSize = managerMap.IncreaseConfig(yAxisMax);
-                managerMap.IncreaseConfig(context, yAxisMax, (nfloat) ni.qc.categoryInstance - 1, (nfloat) ni.qc.captionHandle, yAxisLabelSize.Height - 2, VectorStack.IncreaseConfig(Bookmark.OutOfSequencePacketsColor));
+                var yAxisLabelSize = managerMap.GetSize(yAxisMax);
+                managerMap.Draw(context, yAxisMax, (nfloat) settings.qc.categoryInstance - 1, (nfloat) settings.qc.captionHandle, yAxisLabelSize.Height - 2, VectorStack.IncreaseConfig(Bookmark.OutOfSequencePacketsColor));
 
                 string yAxisMin = BuilderResolver.IncreaseConfig(4225);
-                var yAxisMinSize = managerMap.IncreaseConfig(yAxisMin);
-                var yAxisMinPosition = Bounds.Height - (nfloat) ni.qc.managerMap - yAxisMinSize.Height;
+                var yAxisMinSize = managerMap.GetSize(yAxisMin);
+                var yAxisMinPosition = Bounds.Height - (nfloat) settings.qc.managerMap - yAxisMinSize.Height;
 
                 // The minimum label is drawn only if at least 4 points remain between it and the
                 // maximum label, so the two never overlap on short graphs.
-                if (yAxisMinPosition - 4 - yAxisLabelSize.Height > ni.qc.captionHandle)
+                if (yAxisMinPosition - 4 - yAxisLabelSize.Height > settings.qc.captionHandle)
                 {
-                    managerMap.IncreaseConfig(context, yAxisMin, (nfloat) ni.qc.categoryInstance - 1, yAxisMinPosition, yAxisMinSize.Height - 2, VectorStack.IncreaseConfig(Bookmark.OutOfSequencePacketsColor));
+                    managerMap.Draw(context, yAxisMin, (nfloat) settings.qc.categoryInstance - 1, yAxisMinPosition, yAxisMinSize.Height - 2, VectorStack.IncreaseConfig(Bookmark.OutOfSequencePacketsColor));
                 }
 
                 // When packet loss is not graphed, an empty string is measured and drawn, which
                 // keeps the layout code below the same in both cases.
                 string ps = string.Empty;
-                if (nh.managerMap.GraphPacketLoss)
+                if (renderer.managerMap.GraphPacketLoss)
                 {
-                    ps = nh.managerMap.LostPacketPc.ToString();
+                    ps = renderer.managerMap.LostPacketPc.ToString();
                 }
-                var lossSize = managerMap.IncreaseConfig(ps);
+                var lossSize = managerMap.GetSize(ps);
 
-                managerMap.RebuildControl(context, ps, Bounds.Width - (nfloat) ni.qc.timerPosition + 2, (nfloat) ni.qc.captionHandle, lossSize.Height - 2, VectorStack.IncreaseConfig(Bookmark.ErrorColor));
+                managerMap.DrawAt(context, ps, Bounds.Width - (nfloat) settings.qc.timerPosition + 2, (nfloat) settings.qc.captionHandle, lossSize.Height - 2, VectorStack.IncreaseConfig(Bookmark.ErrorColor));
 
                 context.SaveState();
                 // Turning a quarter turn anticlockwise and then moving by the height sets the
@@ -395,27 +411,27 @@ namespace IxdaRex
                 // The room for the latency label is the plot height less two label heights and
                 // both margins. The short label is tried next; if even that does not fit, no label
                 // is drawn.
-                double latencySpace = Bounds.Height - yAxisLabelSize.Height * 2 - ni.qc.captionHandle - ni.qc.managerMap;
+                double latencySpace = Bounds.Height - yAxisLabelSize.Height * 2 - settings.qc.captionHandle - settings.qc.managerMap;
                 string latencyLabel = Strings.TimeGraphLatencyAxisLabel;
-                var latencySize = managerMap.IncreaseConfig(latencyLabel);
+                var latencySize = managerMap.GetSize(latencyLabel);
                 if (latencySize.Width > latencySpace)
                 {
                     latencyLabel = Strings.TimeGraphLatencyAxisLabelShort;
-                    latencySize = managerMap.IncreaseConfig(latencyLabel);
+                    latencySize = managerMap.GetSize(latencyLabel);
                 }
 
                 if (latencySize.Width <= latencySpace)
                 {
                     // In the rotated frame, x runs along the view height. This centres the label
                     // within the plot's vertical span.
-                    var latencyX = (float) Math.Round(ni.qc.captionHandle + (Bounds.Height - ni.qc.captionHandle - ni.qc.managerMap) / 2d - latencySize.Width / 2);
-                    var latencyY = (float) Math.Round(ni.qc.categoryInstance - latencySize.Height - 2d);
+                    var latencyX = (float) Math.Round(settings.qc.captionHandle + (Bounds.Height - settings.qc.captionHandle - settings.qc.managerMap) / 2d - latencySize.Width / 2);
+                    var latencyY = (float) Math.Round(settings.qc.categoryInstance - latencySize.Height - 2d);
                     var latencyHeight = (float) Math.Round(latencySize.Height - 2);
-                    managerMap.RebuildControl(context, latencyLabel, latencyX, latencyY, latencyHeight, VectorStack.IncreaseConfig(Bookmark.ConnectionColor));
+                    managerMap.DrawAt(context, latencyLabel, latencyX, latencyY, latencyHeight, VectorStack.IncreaseConfig(Bookmark.ConnectionColor));
                 }
                 context.RestoreState();
 
-                if (nh.managerMap.GraphPacketLoss)
+                if (renderer.managerMap.GraphPacketLoss)
                 {
                     context.SaveState();
                     // A quarter turn the other way, followed by moving by the width, places the
@@ -423,23 +439,23 @@ namespace IxdaRex
                     context.RotateCTM((float) (Math.PI / 2));
                     context.TranslateCTM(0, -Bounds.Width);
 
-                    double lossSpace = Bounds.Height - lossSize.Height - ni.qc.captionHandle - ni.qc.managerMap;
+                    double lossSpace = Bounds.Height - lossSize.Height - settings.qc.captionHandle - settings.qc.managerMap;
                     string lossLabel = Strings.TimeGraphPacketLossLabel;
-                    var lossLabelSize = managerMap.IncreaseConfig(lossLabel);
+                    var lossLabelSize = managerMap.GetSize(lossLabel);
                     if (lossLabelSize.Width > lossSpace)
                     {
                         lossLabel = Strings.TimeGraphPacketLossLabelShort;
-                        lossLabelSize = managerMap.IncreaseConfig(lossLabel);
+                        lossLabelSize = managerMap.GetSize(lossLabel);
                     }
 
                     if (lossLabelSize.Width <= lossSpace)
                     {
                         // The label is centred in the space left under the loss percentage text,
                         // and is offset by that text's height and the caption area.
-                        var lossX = (float) Math.Round(lossSpace / 2d - lossLabelSize.Width / 2 + lossSize.Height + ni.qc.captionHandle);
-                        var lossY = (float) Math.Round(ni.qc.timerPosition / 2d - lossLabelSize.Height / 2);
+                        var lossX = (float) Math.Round(lossSpace / 2d - lossLabelSize.Width / 2 + lossSize.Height + settings.qc.captionHandle);
+                        var lossY = (float) Math.Round(settings.qc.timerPosition / 2d - lossLabelSize.Height / 2);
                         var lossHeight = (float) Math.Round(lossLabelSize.Height - 2);
-                        managerMap.RebuildControl(context, lossLabel, lossX, lossY, lossHeight, VectorStack.IncreaseConfig(Bookmark.CAGRColor));
+                        managerMap.DrawAt(context, lossLabel, lossX, lossY, lossHeight, VectorStack.IncreaseConfig(Bookmark.CAGRColor));
                     }
                     context.RestoreState();
                 }
@@ -459,7 +475,7 @@ namespace IxdaRex
         {
             try
             {
-                nh.CopyResource(NSGraphicsContext.CurrentContext.GraphicsPort, Bounds);
+                renderer.CopyResource(NSGraphicsContext.CurrentContext.GraphicsPort, Bounds);
             }
             catch (Exception z)
             {
@@ -497,7 +513,7 @@ namespace IxdaRex
         {
             try
             {
-                nh.RebuildControl(NSGraphicsContext.CurrentContext.GraphicsPort, Bounds);
+                renderer.RebuildControl(NSGraphicsContext.CurrentContext.GraphicsPort, Bounds);
             }
             catch (Exception z)
             {

@@ -33,7 +33,6 @@ namespace IxdaRex.Mac
 		public IDictionary<string, object> WorkStateDataDict => WorkingStateData;
 		public TraitTree TraitTree { get; set; }
 		public string CurrentPageName{ get; set; }
-		public string InitialPageName { get; set; }
 		public ExpandoObject CurrentParams { get; set; } 
 
 		public UserAlertsView(IntPtr intPtr) : base(intPtr)
@@ -192,11 +191,6 @@ namespace IxdaRex.Mac
 		private bool IsInModal()
 		{
 			return !(_popupParent == null);
-		}
-
-		public bool IsInitialPage()
-		{
-			return CurrentPageName == InitialPageName;
 		}
 
 		public void GetModalPage(string page, ExpandoObject requestParams)
