@@ -1225,5 +1225,251 @@ namespace LocalizationResources {
                 return ResourceManager.GetString("TrayNotification", resourceCulture);
             }
         }
+        
+        public static string AdHocCloseTip {
+            get {
+                return ResourceManager.GetString("AdHocCloseTip", resourceCulture);
+            }
+        }
+        
+        public static string AdHocHideTip {
+            get {
+                return ResourceManager.GetString("AdHocHideTip", resourceCulture);
+            }
+        }
+        
+        public static string AlwaysNotifyDownloading {
+            get {
+                return ResourceManager.GetString("AlwaysNotifyDownloading", resourceCulture);
+            }
+        }
+        
+        public static string ButtonCancel {
+            get {
+                return ResourceManager.GetString("ButtonCancel", resourceCulture);
+            }
+        }
+        
+        public static string ButtonDelete {
+            get {
+                return ResourceManager.GetString("ButtonDelete", resourceCulture);
+            }
+        }
+        
+        public static string ButtonOK {
+            get {
+                return ResourceManager.GetString("ButtonOK", resourceCulture);
+            }
+        }
+        
+        public static string Config_Name_Default {
+            get {
+                return ResourceManager.GetString("Config_Name_Default", resourceCulture);
+            }
+        }
+        
+        public static string Download {
+            get {
+                return ResourceManager.GetString("Download", resourceCulture);
+            }
+        }
+        
+        public static string DownloadFileFailed {
+            get {
+                return ResourceManager.GetString("DownloadFileFailed", resourceCulture);
+            }
+        }
+        
+        public static string DownloadProgressCaption {
+            get {
+                return ResourceManager.GetString("DownloadProgressCaption", resourceCulture);
+            }
+        }
+        
+        public static string EntryFormat {
+            get {
+                return ResourceManager.GetString("EntryFormat", resourceCulture);
+            }
+        }
+        
+        public static string SharedFormat {
+            get {
+                return ResourceManager.GetString("SharedFormat", resourceCulture);
+            }
+        }
+        
+        public static string ShareEntryDateFormat {
+            get {
+                return ResourceManager.GetString("ShareEntryDateFormat", resourceCulture);
+            }
+        }
+        
+        public static string MenuActivateLicense {
+            get {
+                return ResourceManager.GetString("MenuActivateLicense", resourceCulture);
+            }
+        }
+        
+        public static string MenuAppServiceConnected {
+            get {
+                return ResourceManager.GetString("MenuAppServiceConnected", resourceCulture);
+            }
+        }
+        
+        public static string MenuAppServiceInstall {
+            get {
+                return ResourceManager.GetString("MenuAppServiceInstall", resourceCulture);
+            }
+        }
+        
+        public static string MenuAppServiceNamedTitle {
+            get {
+                return ResourceManager.GetString("MenuAppServiceNamedTitle", resourceCulture);
+            }
+        }
+        
+        public static string MenuAppServiceQuestion {
+            get {
+                return ResourceManager.GetString("MenuAppServiceQuestion", resourceCulture);
+            }
+        }
+        
+        public static string MenuAppServiceTryToResetPermissionsQuestion {
+            get {
+                return ResourceManager.GetString("MenuAppServiceTryToResetPermissionsQuestion", resourceCulture);
+            }
+        }
+        
+        public static string MenuAppServiceTryToResetQuestion {
+            get {
+                return ResourceManager.GetString("MenuAppServiceTryToResetQuestion", resourceCulture);
+            }
+        }
+        
+        public static string MenuAppServiceUpdateToolsTitle {
+            get {
+                return ResourceManager.GetString("MenuAppServiceUpdateToolsTitle", resourceCulture);
+            }
+        }
+        
+        public static string RemindMonth {
+            get {
+                return ResourceManager.GetString("RemindMonth", resourceCulture);
+            }
+        }
+        
+        public static string RemindNever {
+            get {
+                return ResourceManager.GetString("RemindNever", resourceCulture);
+            }
+        }
+        
+        public static string RemindQuater {
+            get {
+                return ResourceManager.GetString("RemindQuater", resourceCulture);
+            }
+        }
+        
+        public static string RemindTomorrow {
+            get {
+                return ResourceManager.GetString("RemindTomorrow", resourceCulture);
+            }
+        }
+        
+        public static string RemindWeek {
+            get {
+                return ResourceManager.GetString("RemindWeek", resourceCulture);
+            }
+        }
+        
+        public static string ShowVersionNotificationDefaultTitle {
+            get {
+                return ResourceManager.GetString("ShowVersionNotificationDefaultTitle", resourceCulture);
+            }
+        }
+        
+        public static string SessionListColumnLocalEndTime {
+            get {
+                return ResourceManager.GetString("SessionListColumnLocalEndTime", resourceCulture);
+            }
+        }
+        
+        public static string SessionListColumnLocalStartTime {
+            get {
+                return ResourceManager.GetString("SessionListColumnLocalStartTime", resourceCulture);
+            }
+        }
+        
+        public static string SessionListColumnMemberName {
+            get {
+                return ResourceManager.GetString("SessionListColumnMemberName", resourceCulture);
+            }
+        }
+        
+        public static string SessionListColumnOriginalName {
+            get {
+                return ResourceManager.GetString("SessionListColumnOriginalName", resourceCulture);
+            }
+        }
+        
+        public static string SessionListColumnSessionID {
+            get {
+                return ResourceManager.GetString("SessionListColumnSessionID", resourceCulture);
+            }
+        }
+        
+        public static string SessionListColumnState {
+            get {
+                return ResourceManager.GetString("SessionListColumnState", resourceCulture);
+            }
+        }
+        
+        public static string SessionListColumnTargetName {
+            get {
+                return ResourceManager.GetString("SessionListColumnTargetName", resourceCulture);
+            }
+        }
+        
+        public static string SessionListColumnValidSamples {
+            get {
+                return ResourceManager.GetString("SessionListColumnValidSamples", resourceCulture);
+            }
+        }
+        
+        public static string SessionListContextMenuDelete {
+            get {
+                return ResourceManager.GetString("SessionListContextMenuDelete", resourceCulture);
+            }
+        }
+        
+        public static string SessionListContextMenuDeleteAll {
+            get {
+                return ResourceManager.GetString("SessionListContextMenuDeleteAll", resourceCulture);
+            }
+        }
+        
+        public static string SessionListContextMenuOpen {
+            get {
+                return ResourceManager.GetString("SessionListContextMenuOpen", resourceCulture);
+            }
+        }
+        
+        public static string SessionsListRenameFailedInfo {
+            get {
+                return ResourceManager.GetString("SessionsListRenameFailedInfo", resourceCulture);
+            }
+        }
+        
+        public static string SessionsListRenameFailedText {
+            get {
+                return ResourceManager.GetString("SessionsListRenameFailedText", resourceCulture);
+            }
+        }
+        
+        public static string WorkspaceMenuRenameSummary {
+            get {
+                return ResourceManager.GetString("WorkspaceMenuRenameSummary", resourceCulture);
+            }
+        }
     }
 }

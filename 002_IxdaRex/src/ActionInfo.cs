@@ -165,6 +165,10 @@ namespace IxdaRex
             get { return hasTimegraph; }
             set { hasTimegraph = value; }
         }
+        /// <summary>
+        /// Whether the hop's row is selected in its grid; kept by the grid's selection hook.
+        /// </summary>
+        public bool IsSelected { get; set; }
         public bool HasResponded
         {
             get { return hasResponded; }

@@ -21,7 +21,7 @@ namespace IxdaRex
         {
             // controlID defaults to -1 when the caller passes none.
             var provider = ActionFactory.ProcessTextFile();
-            return pingServer.SavePP2(profileName, provider, PartitionSettings.timerPosition, NSProcessInfo.ProcessInfo.OperatingSystemVersionString, QueueSet.About.ToString(), controlID, license);
+            return pingServer.SavePP2(profileName, provider, PcitureResolver.optionsInitialized, NSProcessInfo.ProcessInfo.OperatingSystemVersionString, QueueSet.About.ToString(), controlID, license);
         }
     }
 }

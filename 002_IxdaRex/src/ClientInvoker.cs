@@ -116,7 +116,7 @@ namespace IxdaRex
 				// A server error only stops the flow when the key's check result demands it;
 				// otherwise the license is still used.
 				if (license.ExceptionBundle != null) {
-					if (c.RebuildControl) {								
+					if (c.ServerCheckRequired) {								
 						var window = license.ExceptionBundle.ShortDisplayMessage;
 
 						var alert = NSAlert.WithMessage (window, LocalizationResources.Strings.DialogOkayButton, null, null, LocalizationResources.Strings.LicenseServerCheckRequired);

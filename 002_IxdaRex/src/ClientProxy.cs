@@ -455,7 +455,7 @@ namespace IxdaRex
         /// <summary>
         /// The platform is sent as its integer value rather than the enum type.
         /// </summary>
-        public Task<byte[]> SavePP2(string collectorID, string machineInfo, PartitionSettings platform, string os, string build, int numOfSamples, Seldevel.Licensing.ILicense license)
+        public Task<byte[]> SavePP2(string collectorID, string machineInfo, PcitureResolver platform, string os, string build, int numOfSamples, Seldevel.Licensing.ILicense license)
         {
             return DoRemoteFunctionAsync<byte[]>(GetMemberName("SavePP2"), collectorID, 
                 machineInfo, (int)platform, os, build, numOfSamples, license);

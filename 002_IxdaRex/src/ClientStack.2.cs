@@ -401,10 +401,10 @@ namespace IxdaRex
 			}
 		}
 
-		private static void GetExportPlatformInfo(out string info, out PartitionSettings partition, out string label, out string extra)
+		private static void GetExportPlatformInfo(out string info, out PcitureResolver partition, out string label, out string extra)
 		{
 			info = ActionFactory.ProcessTextFile();
-			partition = PartitionSettings.timerPosition;
+			partition = PcitureResolver.optionsInitialized;
 			label = BuilderResolver.IncreaseConfig(23241);
 			extra = string.Empty;
 		}

@@ -11,7 +11,7 @@ namespace IxdaRex {
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private decimal version;
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        private PartitionSettings platform;
+        private PcitureResolver platform;
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private string os;
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -43,7 +43,7 @@ namespace IxdaRex {
         }
 
         [JsonProperty("platform")]
-        public PartitionSettings Platform {
+        public PcitureResolver Platform {
             get { return platform; }
             set { platform = value; }
         }

@@ -7,8 +7,8 @@ namespace IxdaRex
 		public static string	managerMap = "ControlInvoker";
 
 		/// <summary>
-		/// Device name column; the only column that narrows GridType to the single timerPosition
-		/// flag.
+		/// Configuration-name column (the row's setting cell); the only column that narrows
+		/// GridType to the single timerPosition flag.
 		/// </summary>
 		public ControlInvoker()
 		{
@@ -25,12 +25,12 @@ namespace IxdaRex
 		}
 
 		/// <summary>
-		/// The cell shows the hop's DeviceName; sorting still compares that text through the base
+		/// The cell shows the hop's ConfigName; sorting still compares that text through the base
 		/// comparer.
 		/// </summary>
 		public override string RebuildControl( ActionInfo a )
 		{
-			return a.DeviceName;
+			return a.ConfigName;
 		}
 	}
 }

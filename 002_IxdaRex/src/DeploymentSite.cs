@@ -67,19 +67,17 @@ namespace IxdaRex
 			// Copies every statistic from the backing into the graph cell's own state, so the
 			// graph draws from the values of the last rebuild rather than reading the backing
 			// while it draws.
-			this.CellBacking.IsEndPoint = backing.IsEndPoint;
-			this.CellBacking.HasResponded = backing.HasResponded;
-			this.CellBacking.RouteMaxLatency = backing.RouteMaxLatency;
-			this.CellBacking.ZeroSamplesInSet = backing.ZeroSamplesInSet;
+			this.CellBacking.DrawFullLoss = backing.IsEndPoint;
+			this.CellBacking.IsInactive = !backing.HasResponded;
+			this.CellBacking.Scale = backing.RouteMaxLatency;
+			this.CellBacking.DrawLoss = !backing.ZeroSamplesInSet;
 			this.CellBacking.Maximum = backing.Maximum;
 			this.CellBacking.Minimum = backing.Minimum;
-			this.CellBacking.LastLatency = backing.LastLatency;
+			this.CellBacking.Current = backing.LastLatency;
 			this.CellBacking.Average = backing.Average;
-			this.CellBacking.Jitter = backing.Jitter;
-			this.CellBacking.PacketLoss = backing.PacketLoss;
-			this.CellBacking.LatencyHighThreshold = backing.LatencyHighThreshold;
+			this.CellBacking.PacketLoss = backing.PacketLossPercent;
 			// TotalPacketCount is cast to long here because the graph cell stores it as a long.
-			this.CellBacking.TotalPacketCount = (long)backing.TotalPacketCount;
+			this.CellBacking.SampleCount = (long)backing.TotalPacketCount;
 		}
 
 		public override void DrawRect (CoreGraphics.CGRect dirtyRect)
@@ -97,7 +95,7 @@ namespace IxdaRex
 			rect.Height = ComponentProvider.IncreaseConfig(18);
 
 			// draw the cell backing for that cell
-			CellBacking.IncreaseConfig(collection == MemoryCollection.timerPosition, context, rect, qo.rd);
+			CellBacking.Draw(collection == MemoryCollection.timerPosition, context, rect, qo.rd);
 		}
 
 		/// <summary>

@@ -13,4 +13,16 @@ namespace IxdaRex
 		public LicenseStatusMode EffectiveMode { get; set; }
 		public ILicense NewLicense { get; set; }
 	}
+
+	/// <summary>
+	/// The action a license dialog ended with (IconDesigner.ActionTaken): managerMap (0) none,
+	/// categoryInstance a mode change, timerPosition a confirmed close, captionHandle a new license.
+	/// </summary>
+	public enum QueueManager
+	{
+		managerMap = 0,
+		categoryInstance = 1,
+		timerPosition = 2,
+		captionHandle = 3
+	}
 }

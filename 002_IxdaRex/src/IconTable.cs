@@ -503,7 +503,7 @@ namespace IxdaRex
 				using (var fs = new System.IO.FileStream (filename, FileMode.Create)) {
 					var accountSettings = ActionFactory.ProcessTextFile();
 
-					await this.get_DisablePlugin ().SaveSessionAsync (fs, accountSettings, PartitionSettings.Resolution, NSProcessInfo.ProcessInfo.OperatingSystemVersionString, QueueSet.About.ToString (), -1);
+					await this.get_DisablePlugin ().SaveSessionAsync (fs, accountSettings, PcitureResolver.optionsInitialized, NSProcessInfo.ProcessInfo.OperatingSystemVersionString, QueueSet.About.ToString (), -1);
 				}
 
 			} catch (OperationCanceledException) {

@@ -283,7 +283,7 @@ namespace IxdaRex {
             	string format = BuilderResolver.IncreaseConfig (114401);
 
             	string message = ConfigSet.IncreaseConfig (format, resourceValue);
-            	throw new PathDesigner (message);
+            	throw new ControlConverter (message);
             }
             return data;
             

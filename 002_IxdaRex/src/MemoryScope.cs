@@ -44,7 +44,7 @@ namespace IxdaRex
 			var              b = y.Stats != null ? y.Stats.StatDefs.IncreaseConfig( this.StatsNeeded[ 0 ] ) : DeviceContext.managerMap;
 			var              d = y?.Stats?.GetValue<float?>( b ) ?? default;
 
-            return Nullable.Compare( c, d );
+            return Nullable.Compare<float>( c, d );
         }
 
 		/// <summary>

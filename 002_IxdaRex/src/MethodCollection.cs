@@ -502,8 +502,19 @@ namespace IxdaRex
 			}
 		}
 
+		/// <summary>
+		/// Each row's backing carries its selection, which the hop column sorts on.
+		/// </summary>
 		void UpdateSelectionState()
 		{
+			for(var loop=0; loop<rowControls.Count; ++loop)
+			{
+				var info = rowControls[loop].Backing;
+				if(info != null)
+				{
+					info.IsSelected = IsRowSelected((nint)loop);
+				}
+			}
 		}
 
 		void OnSelectionChanged()

@@ -34,7 +34,7 @@ namespace IxdaRex {
             ToolboxStream tabArchive,
             System.IO.Stream stream,
             string base64ControlByte,
-            PartitionSettings platform,
+            PcitureResolver platform,
             string os,
             string build,
             int commentsOffset = -1,
@@ -134,7 +134,7 @@ namespace IxdaRex {
             ToolboxStream tabArchive,
             System.IO.Stream stream,
             string base64ControlByte,
-            PartitionSettings platform,
+            PcitureResolver platform,
             string os,
             string build,
             int commentsOffset = -1,
@@ -164,7 +164,7 @@ namespace IxdaRex {
             header.IsCompressed = true;
         }
 
-        private void BuildContext(ConnectionList traceData, Hosts hosts, PartitionSettings platform, string os, string build) {
+        private void BuildContext(ConnectionList traceData, Hosts hosts, PcitureResolver platform, string os, string build) {
             DateTime now = DateTime.Now;
 
             // Metadata

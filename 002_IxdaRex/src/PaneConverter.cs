@@ -640,7 +640,7 @@ namespace IxdaRex
             PcitureToken token = PcitureToken.IncreaseConfig(KeyCode, false);
             // Only a well-formed key for one of the two accepted products reaches ApplyKeyCode.
             if (!token.get_IncreaseConfig())
-                SetInvalid(Seldevel.Licensing.InvalidReason.InvalidKeyString, token.get_IncreaseConfig());
+                SetInvalid(Seldevel.Licensing.InvalidReason.InvalidKeyString, token.ErrorMessage);
             else if (token.Product != PcitureToken.ComponentScope.categoryInstance && token.Product != PcitureToken.ComponentScope.timerPosition)
                 SetInvalid(Seldevel.Licensing.InvalidReason.WrongProduct, BuilderResolver.IncreaseConfig(102797));
             else
@@ -971,12 +971,12 @@ namespace IxdaRex
             }
             if (!Token.get_IncreaseConfig())
             {
-                this.SetInvalid(Seldevel.Licensing.InvalidReason.InvalidKeyString, Token.get_IncreaseConfig());
+                this.SetInvalid(Seldevel.Licensing.InvalidReason.InvalidKeyString, Token.ErrorMessage);
             }
             else
             {
                 // Keys of this kind never entitle offline. They always report ServerCheckRequired.
-                if (Token.get_RebuildControl())
+                if (Token.ServerCheckRequired)
                 {
                     this.SetInvalid(Seldevel.Licensing.InvalidReason.ServerCheckRequired, MethodEditor.managerMap);
                 }

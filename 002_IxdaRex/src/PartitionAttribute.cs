@@ -28,21 +28,21 @@ namespace IxdaRex
 		{
 			// Shows a percentage only when at least one packet was lost, so lossless hops stay
 			// blank instead of showing 0.
-			var			lostPacketCount = a.Stats?.StatDefs.LostPacketCount.GetValue( a.Stats, 0 ) ?? 0;
+			var			lostPacketCount = a.Stats?.StatDefs.LostPacketCount[ a.Stats, 0 ] ?? 0;
 			if( lostPacketCount > 0 )
 			{
-				return this.FormatValue( a.LostPercent );
+				return this.FormatValue( a.PacketLossPercent );
 			}
 
 			return string.Empty;
 		}
 
         /// <summary>
-        /// Sorts by LostPercent even for hops whose cells are blank.
+        /// Sorts by PacketLossPercent even for hops whose cells are blank.
         /// </summary>
         public override int Compare( ActionInfo x, ActionInfo y )
         {
-            return Nullable.Compare( x?.LostPercent, y?.LostPercent );
+            return Nullable.Compare( x?.PacketLossPercent, y?.PacketLossPercent );
         }
     }
 }

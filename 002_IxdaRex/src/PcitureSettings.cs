@@ -79,7 +79,7 @@ namespace IxdaRex
             if (state == SessionPersistenceMode.AdHoc)
             {
                 View.Image = ComponentEditor.IncreaseConfig("Image_CloseSession");
-                View.ToolTip = Strings.AdHocButtonMenuDiscardOnClose;
+                View.ToolTip = Strings.AdHocCloseTip;
 
                 Menu.DiscardOnClose.State = NSCellStateValue.On;
                 Menu.Keep.State = NSCellStateValue.Off;
@@ -87,7 +87,7 @@ namespace IxdaRex
             else
             {
                 View.Image = ComponentEditor.IncreaseConfig("Image_HideSession");
-                View.ToolTip = Strings.AdHocButtonMenuKeep;
+                View.ToolTip = Strings.AdHocHideTip;
 
                 Menu.DiscardOnClose.State = NSCellStateValue.Off;
                 Menu.Keep.State = NSCellStateValue.On;

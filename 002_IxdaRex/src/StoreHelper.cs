@@ -134,21 +134,21 @@ namespace IxdaRex
 		public string SerializeEmailSettings()
 		{
 			var sb = new StringBuilder();
-			var j1 = sb.AppendLine(SerializationHelper.FormatPair(StringResources.Get(102331), 1.ToString()));
+			var j1 = sb.AppendLine(SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102331), 1.ToString()));
 
-			var j2 = sb.AppendLine(SerializationHelper.FormatPair(StringResources.Get(102356), organizationName));
+			var j2 = sb.AppendLine(SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102356), organizationName));
 
-			var j3 = sb.AppendLine (SerializationHelper.FormatPair(StringResources.Get(102369), licenseStatus.ToString()));
+			var j3 = sb.AppendLine (SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102369), licenseStatus.ToString()));
 			
-			var j4 = sb.AppendLine (SerializationHelper.FormatPair(StringResources.Get(102398), maintenanceMode.ToString()));
+			var j4 = sb.AppendLine (SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102398), maintenanceMode.ToString()));
 
-			var j5 = sb.AppendLine (SerializationHelper.FormatPair(StringResources.Get(102447), customer));
+			var j5 = sb.AppendLine (SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102447), customer));
 
 			// The date is written only when set. It is formatted with the current culture, and the
 			// readers parse it with the current culture too.
 			if(maintenanceExpiryDate != null)
 			{
-				var j6 = sb.AppendLine (SerializationHelper.FormatPair(StringResources.Get(102478), maintenanceExpiryDate.ToString()));
+				var j6 = sb.AppendLine (SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102478), maintenanceExpiryDate.ToString()));
 
 			}
 
@@ -197,25 +197,25 @@ namespace IxdaRex
 		public string SerializeToDatabase()
 		{
 			var sb = new StringBuilder();
-			var j1 = sb.AppendLine( SerializationHelper.FormatPair(StringResources.Get(102331), 1.ToString()));
+			var j1 = sb.AppendLine( SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102331), 1.ToString()));
 
 			// The key line is skipped when there is no key, so reading it back gives a null key.
 			if(licenseKey != null)
-				sb.AppendLine (SerializationHelper.FormatPair(StringResources.Get(102527), licenseKey.Replace("-----BEGIN LICENSE KEY-----", "-----BEGIN LICENSE KEY-----\r\n")));
+				sb.AppendLine (SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102527), licenseKey.Replace("-----BEGIN LICENSE KEY-----", "-----BEGIN LICENSE KEY-----\r\n")));
 
-			var j2 = sb.AppendLine(SerializationHelper.FormatPair(StringResources.Get(102559), customer));
+			var j2 = sb.AppendLine(SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102559), customer));
 
-			var j3 = sb.AppendLine (SerializationHelper.FormatPair(StringResources.Get(102576), emailAddress));
+			var j3 = sb.AppendLine (SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102576), emailAddress));
 
-			var j4 = sb.AppendLine (SerializationHelper.FormatPair(StringResources.Get(102356), organizationName));
+			var j4 = sb.AppendLine (SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102356), organizationName));
 
-			sb.AppendLine (SerializationHelper.FormatPair(StringResources.Get(102369), licenseStatus.ToString()));
+			sb.AppendLine (SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102369), licenseStatus.ToString()));
 			
-			var j5 = sb.AppendLine (SerializationHelper.FormatPair(StringResources.Get(102398), maintenanceMode.ToString()));
+			var j5 = sb.AppendLine (SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102398), maintenanceMode.ToString()));
 
 			if(maintenanceExpiryDate != null)
 			{
-				var j6 = sb.AppendLine (SerializationHelper.FormatPair(StringResources.Get(102478), maintenanceExpiryDate.ToString()));
+				var j6 = sb.AppendLine (SerializationHelper.FormatPair(BuilderResolver.IncreaseConfig(102478), maintenanceExpiryDate.ToString()));
 
 			}
 
@@ -265,7 +265,7 @@ namespace IxdaRex
 
 	public sealed class LicenseSettingsException : System.Exception
 	{
-		public LicenseSettingsException(Exception innerException) : base(StringResources.Get(102633),innerException)
+		public LicenseSettingsException(Exception innerException) : base(BuilderResolver.IncreaseConfig(102633),innerException)
 		{
 		}
 	}

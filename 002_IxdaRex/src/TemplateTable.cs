@@ -949,7 +949,7 @@ namespace IxdaRex
             CSSlot?.Invoke ( a );
         }
 
-        public async Task<byte[]> SavePP2(string collectorID, string machineInfo, PartitionSettings platform, string os, string build, int numOfSamples, ILicense license)
+        public async Task<byte[]> SavePP2(string collectorID, string machineInfo, PcitureResolver platform, string os, string build, int numOfSamples, ILicense license)
         {
             using (var fileStream = new System.IO.MemoryStream ( ))
             {

@@ -354,7 +354,7 @@ namespace IxdaRex
             if (newCollector != null) { AttachCollector(newCollector); }
         }
 
-        public async Task SaveSessionAsync(System.IO.Stream stream, string fileName, PartitionSettings partitionSettings,
+        public async Task SaveSessionAsync(System.IO.Stream stream, string fileName, PcitureResolver partitionSettings,
             string notes, string timeSyncServer, int ntpPollInterval = -1)
         {
             // The file is built in memory by the server and then written to the caller's stream in

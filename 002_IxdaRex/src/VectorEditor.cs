@@ -36,7 +36,7 @@ namespace IxdaRex
 		public VectorEditor(ReferenceLayout options, IServerTransport serverTransport = null)
 			: base(serverTransport, BuilderResolver.IncreaseConfig(1978), true)
 		{
-			Scheduler.IncreaseConfig += OnSchedulerError;
+			Scheduler.ErrorOccurred += OnSchedulerError;
 
 			licenseStore = options;
 

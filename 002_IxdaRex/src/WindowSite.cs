@@ -38,7 +38,7 @@ namespace IxdaRex
         public override int Compare( ActionInfo x, ActionInfo y )
         {
 			// Collector status comparison
-			var              a = Nullable.Compare( x?.CollectorStatus, y?.CollectorStatus );
+			var              a = Nullable.Compare( x?.Status, y?.Status );
 
 			if( a == 0 )
 			{

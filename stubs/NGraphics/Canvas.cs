@@ -94,6 +94,11 @@ namespace NGraphics
 			canvas.DrawRectangle(frame, new Pen(color, width), null);
 		}
 
+		public static void DrawRectangle(this ICanvas canvas, double x, double y, double width, double height, Pen pen, Brush brush)
+		{
+			canvas.DrawRectangle(new Rect(x, y, width, height), pen, brush);
+		}
+
 		public static void DrawEllipse(this ICanvas canvas, double x, double y, double width, double height, Pen pen, Brush brush)
 		{
 			canvas.DrawEllipse(new Rect(x, y, width, height), pen, brush);

@@ -1,7 +1,6 @@
 using MetaUI;
 using CoreGraphics;
 using Foundation;
-using MetaUI.UX;
 using Remoting;
 using ScreenService;
 using Seldevel.Controller;

@@ -1,10 +1,8 @@
 using ScreenService;
 using Remoting;
-using MetaUI.UXModel;
 using System.Dynamic;
 using CoreGraphics;
 using Foundation;
-using MetaUI.UX;
 using Seldevel.Common;
 using MetaUI;
 using Seldevel.Controller;

@@ -19,7 +19,7 @@ namespace WebInterface
 		public static IBaseConfiguration[] Configurations;
 		public static CanvasCreationDelegate CreateNGraphicsCanvas;
 		public static string PP2MachineInfo;
-		public static IxdaRex.PartitionSettings PP2Platform;
+		public static IxdaRex.PcitureResolver PP2Platform;
 		public static string PP2os;
 		public static string PP2build;
 		public static WebView WebView = new WebView();

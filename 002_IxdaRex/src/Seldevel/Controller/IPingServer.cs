@@ -106,7 +106,7 @@ namespace Seldevel.Controller
         /// Exports a collector as PP2 bytes. The machine, platform, OS, build and license details
         /// are passed in by the caller.
         /// </summary>
-        Task<byte[]>                   SavePP2(string collectorID, string machineInfo, PartitionSettings platform, string os, string build, int numOfSamples, ILicense license);
+        Task<byte[]>                   SavePP2(string collectorID, string machineInfo, PcitureResolver platform, string os, string build, int numOfSamples, ILicense license);
         /// <summary>
         /// Writes CSV data to a caller-owned stream. By default it uses the narrow layout and the
         /// "u" date format, and when focusRange is null the range is not narrowed.

@@ -52,7 +52,7 @@ namespace Seldevel.ExceptionManagement
             _exception = ex;
             Id = Guid.NewGuid().ToString();
             DateTimeOccured = DateTime.UtcNow;
-            FullVersion = IxdaRex.QueueSet.IncreaseConfig.CopyResource;
+            FullVersion = IxdaRex.QueueSet.About.FullVersion;
         }
 
         /// <summary>

@@ -8,17 +8,17 @@ namespace Seldevel.Licensing
 		/// <summary>
 		/// The free license type.
 		/// </summary>
-		public int Free = (int)LicenseType.Free;
+		public int Free = (int)LicenseStatusMode.Free;
 
 		/// <summary>
 		/// The standard license type.
 		/// </summary>
-		public int Standard = (int)LicenseType.Standard;
+		public int Standard = (int)LicenseStatusMode.Standard;
 
 		/// <summary>
 		/// The professional license type.
 		/// </summary>
-		public int Professional = (int)LicenseType.Professional;
+		public int Professional = (int)LicenseStatusMode.Professional;
 	}
 
 	/// <summary>

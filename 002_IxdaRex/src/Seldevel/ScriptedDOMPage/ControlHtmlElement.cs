@@ -18,7 +18,7 @@ namespace Seldevel.ScriptedDOMPage
 			// The identifier comes from a static counter shared by every control, so each control
 			// gets its own number, starting at 1; the counter is not synchronized across threads.
 			LiteHtmlTagIdent = ++nextControlIdent;
-			AspectSite.IncreaseConfig (htmlElement, LiteHtmlTagIdent);
+			AspectSite.SetButtonId (htmlElement, LiteHtmlTagIdent);
 			if (!string.IsNullOrEmpty (htmlElement.Style?.Width))
 				htmlElement.SetAttribute (BuilderResolver.IncreaseConfig(77393), htmlElement.Style.Width);
 			

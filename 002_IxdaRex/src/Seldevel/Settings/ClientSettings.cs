@@ -28,7 +28,7 @@ namespace Seldevel.Settings
             if( Configurations.Count == 0 )
             {
                 ClientConfiguration newConfig = new ClientConfiguration( new SharedConfiguration() );
-                newConfig.Name = Resources.Strings.Config_Name_Default;
+                newConfig.Name = LocalizationResources.Strings.Config_Name_Default;
                 newConfig.ID = Guid.NewGuid().ToString();
                 Configurations.Add( newConfig );
             }

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Threading;
 using IxdaRex;
+using LocalizationResources;
 using Seldevel.Utils;
 
 namespace Seldevel.Share

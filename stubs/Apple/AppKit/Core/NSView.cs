@@ -149,6 +149,8 @@ namespace AppKit
 
 		public virtual nfloat AlphaValue { get; set; } = 1;
 
+		public virtual nfloat FrameRotation { get; set; }
+
 		public virtual bool WantsLayer {
 			get => wantsLayer;
 			set {

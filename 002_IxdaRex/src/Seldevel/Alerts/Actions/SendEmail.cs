@@ -32,7 +32,7 @@ namespace Seldevel.Alerts.Actions
     {
         public delegate NGraphics.IImageCanvas CreatePlatformCanvasDelegate(
             NGraphics.Size size);
-        public delegate void PP2ExportPlatformInfoDelegate(out string machineInfo, out IxdaRex.PartitionSettings platform, out string os, out string build);
+        public delegate void PP2ExportPlatformInfoDelegate(out string machineInfo, out IxdaRex.PcitureResolver platform, out string os, out string build);
 
         public static string DEFAULT_OF_LAST = TimeSpan.FromMinutes(60).ToDisplayString();
         public static double DEFAULT_IMAGE_WIDTH = 700;
@@ -347,7 +347,7 @@ namespace Seldevel.Alerts.Actions
             else if (attachToken.Token == "data")
             {
                 string os, machineInfo, build;
-                IxdaRex.PartitionSettings pm;
+                IxdaRex.PcitureResolver pm;
                 // Gets the machine and platform details that ExportData writes alongside the
                 // samples.
                 PP2ExportPlatformInfo(out machineInfo, out pm, out os, out build);
