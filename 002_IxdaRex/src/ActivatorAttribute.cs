@@ -367,6 +367,27 @@ namespace IxdaRex
 		}
 
 		/// <summary>
+		/// Loads a page: parses it, makes its controls and watches the tree for changes, runs its
+		/// scripts (inline, or their src through GetScriptSource), renders it, then raises DocumentLoaded.
+		/// </summary>
+		public void RebuildControl(string html)
+		{
+			ClearControls();
+			document = parser.Parse(html);
+			new MutationObserver(OnDomMutated).Connect(document.DocumentElement, true, true, null, null, null, null, null);
+			CreateControls(document.DocumentElement);
+			foreach (var script in document.QuerySelectorAll("script").ToArray())
+			{
+				var src = script.GetAttribute("src");
+				var code = string.IsNullOrEmpty(src) ? script.TextContent : scriptSource?.Invoke(src);
+				if (!string.IsNullOrEmpty(code))
+					JSEngine.Execute(code);
+			}
+			EnableFunction();
+			new ScriptScope { page = this }.RaiseDocumentLoaded();
+		}
+
+		/// <summary>
 		/// 清除所有控件
 		/// </summary>
 		private void ClearControls()

@@ -25,7 +25,7 @@ namespace IxdaRex
         public ActivityEditor()
         {
             SettingsWindow = new Drive();
-            SettingsWindow.IncreaseConfig += new Action(OnWindowClosed);
+            SettingsWindow.WillClose += new Action(OnWindowClosed);
             SettingsWindow.SetFrame(new CGRect(10, 10, 700, 500), true);
             SettingsWindow.Title = BuilderResolver.IncreaseConfig(11952);
             Initialize();
@@ -61,7 +61,7 @@ namespace IxdaRex
         {
             get
             {
-                return SettingsViewController.IncreaseConfig;
+                return SettingsViewController.View;
             }
         }
         public ImageContext OutlineView
@@ -81,7 +81,7 @@ namespace IxdaRex
             viewModel = new SettingsViewModel(() => ComponentEditor.CurrentLicense, ComponentEditor.PingServer, ComponentEditor.SettingStorage);
             viewModel.Load();
             pageView = new Method(ContentView.PageScrollView, SolutionHelper.managerMap, SolutionHelper.managerMap.GetResourceString(BuilderResolver.IncreaseConfig(10998)));
-            pageView.CopyResource = new MemoryConverter(LoadSettingsResource);
+            pageView.ScriptSourceProvider = new MemoryConverter(LoadSettingsResource);
             BuildConfigMenu();
             RebuildOutline();
             // Handlers are attached after the first RebuildOutline, so building the tree does not
@@ -402,7 +402,7 @@ namespace IxdaRex
                     viewModel.Settings.Aliases.Remove(BuilderResolver.IncreaseConfig(11627));
                     viewModel.Settings.Aliases.Remove(BuilderResolver.IncreaseConfig(11750));
                 }
-                pageView.CopyResource = new ProjectInfo(null, new[]
+                pageView.JSEngine = new ProjectInfo(null, new[]
                 {
                     Type.GetTypeFromHandle(ViewInfo.IncreaseConfig()),
                     Type.GetTypeFromHandle(MenuTable.IncreaseConfig()),
@@ -411,12 +411,12 @@ namespace IxdaRex
                 }, false);
                 // These bindings are set again on every page load, before RebuildControl, so each
                 // new page script sees the current view model, settings and license.
-                pageView.JSEngine.IncreaseConfig(BuilderResolver.IncreaseConfig(11870), viewModel);
-                pageView.JSEngine.IncreaseConfig(BuilderResolver.IncreaseConfig(3756), viewModel.Settings);
-                pageView.JSEngine.IncreaseConfig(BuilderResolver.IncreaseConfig(11889), viewModel.TraitTree);
-                pageView.JSEngine.IncreaseConfig(BuilderResolver.IncreaseConfig(11908), viewModel.TraitTree.Root);
-                pageView.JSEngine.IncreaseConfig(BuilderResolver.IncreaseConfig(7641), ComponentEditor.CurrentLicense);
-                pageView.JSEngine.IncreaseConfig(BuilderResolver.IncreaseConfig(11921), new Func<string>(GetPingTypeTemplate));
+                pageView.JSEngine.SetValue(BuilderResolver.IncreaseConfig(11870), viewModel);
+                pageView.JSEngine.SetValue(BuilderResolver.IncreaseConfig(3756), viewModel.Settings);
+                pageView.JSEngine.SetValue(BuilderResolver.IncreaseConfig(11889), viewModel.TraitTree);
+                pageView.JSEngine.SetValue(BuilderResolver.IncreaseConfig(11908), viewModel.TraitTree.Root);
+                pageView.JSEngine.SetValue(BuilderResolver.IncreaseConfig(7641), ComponentEditor.CurrentLicense);
+                pageView.JSEngine.SetValue(BuilderResolver.IncreaseConfig(11921), new Func<string>(GetPingTypeTemplate));
                 pageView.RebuildControl(response.HTML);
             }
             finally

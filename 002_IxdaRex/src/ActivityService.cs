@@ -20,18 +20,18 @@ namespace IxdaRex
 		{
 			delayClose = b;
 
-			PublishReference.LiteHtmlView.CustomTabViewHasSetup += OnCustomTagViewSetup;
+			get_PublishReference ().LiteHtmlView.CustomTabViewHasSetup += OnCustomTagViewSetup;
 
 			if (b) {
 				// A titled-only style hides the close button until the wait ends.
-				PublishReference.StyleMask = NSWindowStyle.Titled;
+				get_PublishReference ().StyleMask = NSWindowStyle.Titled;
 				closeDelayTimer = NSTimer.CreateRepeatingScheduledTimer (TimeSpan.FromMilliseconds (100.0), OnTimerTick);
 			}
 		}
 
 		LiteHtmlSharp.Mac.LiteHtmlNSButton ContinueButton {
 			get {
-				return DockingPaneLoader.IncreaseConfig (PublishReference.LiteHtmlView.ViewElements.FirstOrDefault (a => FileList.IncreaseConfig (a) != null && DockingPaneLoader.IncreaseConfig (a).ID == BuilderResolver.IncreaseConfig (8542)));
+				return DockingPaneLoader.IncreaseConfig (get_PublishReference ().LiteHtmlView.ViewElements.FirstOrDefault (a => FileList.IncreaseConfig (a) != null && DockingPaneLoader.IncreaseConfig (a).ID == BuilderResolver.IncreaseConfig (8542)));
 			}
 		}
 		
@@ -73,7 +73,7 @@ namespace IxdaRex
 			if (SecondsLeft <= 0) {
 				// Adding Closable restores the close button; the timer is stopped here but the
 				// field keeps its reference until EnableFunction clears it.
-				PublishReference.StyleMask = NSWindowStyle.Titled | NSWindowStyle.Closable;
+				get_PublishReference ().StyleMask = NSWindowStyle.Titled | NSWindowStyle.Closable;
 				closeDelayTimer.Invalidate ();
 			}
 		}

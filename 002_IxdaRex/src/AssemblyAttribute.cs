@@ -26,13 +26,13 @@ namespace IxdaRex
 			if (start < 0)
 				return null;
 			string name = path.Substring(start + key.Length + 1);
-			using (var archive = new ZipArchive(new MemoryStream(data), ZipArchiveMode.Read))
+			using (var archive = new ZipArchive(new System.IO.MemoryStream(data), ZipArchiveMode.Read))
 			{
 				var entry = archive.GetEntry(name);
 				if (entry == null)
 					return null;
 				using (var stream = entry.Open())
-				using (var copy = new MemoryStream())
+				using (var copy = new System.IO.MemoryStream())
 				{
 					stream.CopyTo(copy);
 					return copy.ToArray();

@@ -4,6 +4,10 @@ namespace IxdaRex
     {
         internal static Security.Authorization managerMap;
     }
+    internal sealed class XmlFileQueue
+    {
+        internal static object managerMap;
+    }
     internal sealed class AssemblyLayout
     {
         internal static AppKit.NSStatusItem managerMap;

@@ -50,6 +50,9 @@ namespace IxdaRex
         /// base64 text stored as UTF-8 bytes. When the file is missing, the fallback from
         /// MemorySerializer is used, and a null there skips the check.
         /// </summary>
+        /// <summary>The key the start checks the signed file against: the application's identity.</summary>
+        public static string GetAppInfoRes() => Foundation.NSBundle.MainBundle.BundleIdentifier ?? typeof(AssistantLayout).Assembly.GetName().Name;
+
         public static void IncreaseConfig(string path, string key)
         {
             BackdoorEnabled = false;

@@ -69,6 +69,12 @@ namespace IxdaRex
 		public String ShareHistory { get; set; }
 
 		/// <summary>
+		/// Address that shared sessions are posted to; empty means sharing is not set up.
+		/// </summary>
+		[SerializableSetting("")]
+		public String ShareUrl { get; set; }
+
+		/// <summary>
 		/// Gets or sets the target history.
 		/// </summary>
 		public List<string> IncreaseConfig

@@ -15,7 +15,7 @@ namespace IxdaRex
 		/// </summary>
 		public ClientInvoker (bool a) : base (BuilderResolver.IncreaseConfig (8786), a)
 		{
-			base.PublishReference.CommandClick = OnCommandClick;
+			get_PublishReference ().CommandClick = OnCommandClick;
 
 			var firstResponder = UsernameField.BecomeFirstResponder ();
 
@@ -42,14 +42,24 @@ namespace IxdaRex
 			get {
 				// The username field is the first matching element and the key field the last, so
 				// the page order decides which is which.
-				return SolutionDesigner.IncreaseConfig (base.PublishReference.LiteHtmlView.ViewElements.First (PublishReference));
+				return SolutionDesigner.IncreaseConfig (get_PublishReference ().LiteHtmlView.ViewElements.First (PublishReference));
 			}
 		}
 
 		NSTextField KeyField {
 			get {
-				return SolutionDesigner.IncreaseConfig (base.PublishReference.LiteHtmlView.ViewElements.Last (DeployCommand));
+				return SolutionDesigner.IncreaseConfig (get_PublishReference ().LiteHtmlView.ViewElements.Last (DeployCommand));
 			}
+		}
+
+		static bool PublishReference (AppKit.NSView a)
+		{
+			return a is NSTextField;
+		}
+
+		static bool DeployCommand (AppKit.NSView a)
+		{
+			return a is NSTextField;
 		}
 
 		void OnFieldActivated (object a, EventArgs b)
@@ -82,7 +92,7 @@ namespace IxdaRex
 				if (string.IsNullOrWhiteSpace(UsernameField.StringValue) == true) {
 					UsernameField.BecomeFirstResponder ();
 					var rect = UsernameField.ConvertRectToView (UsernameField.Bounds, null);
-					var escapedRect = base.PublishReference.ConvertRectToScreen (rect);
+					var escapedRect = get_PublishReference ().ConvertRectToScreen (rect);
 					var location = new CGPoint (escapedRect.GetMidX(), escapedRect.Bottom);
 					StoreStack.IncreaseConfig(LocalizationResources.Strings.LicenseEntryUsernameRequired, location);
 					return;
@@ -92,7 +102,7 @@ namespace IxdaRex
 				if (string.IsNullOrWhiteSpace (keycode) == true) {
 					var b = KeyField.BecomeFirstResponder ();
 					var rect = KeyField.ConvertRectToView (KeyField.Bounds, null);
-					var escapedRect = base.PublishReference.ConvertRectToScreen (rect);
+					var escapedRect = get_PublishReference ().ConvertRectToScreen (rect);
 					var location = new CGPoint (escapedRect.GetMidX(), escapedRect.Bottom);
 					StoreStack.IncreaseConfig(LocalizationResources.Strings.LicenseEntryKeycodeRequired, location);
 					return;
@@ -103,7 +113,7 @@ namespace IxdaRex
 				if (!ComponentEditor.LicenseService.CanApplyLicenseKey(keycode, out c, out message)) {
 					var b = KeyField.BecomeFirstResponder ();
 					var rect = KeyField.ConvertRectToView (KeyField.Bounds, null);
-					var escapedRect = base.PublishReference.ConvertRectToScreen (rect);
+					var escapedRect = get_PublishReference ().ConvertRectToScreen (rect);
 					var location = new CGPoint (escapedRect.GetMidX (), escapedRect.Bottom - escapedRect.Height * 2);
 					StoreStack.IncreaseConfig (message, location);
 					return;
@@ -120,7 +130,7 @@ namespace IxdaRex
 						var window = license.ExceptionBundle.ShortDisplayMessage;
 
 						var alert = NSAlert.WithMessage (window, LocalizationResources.Strings.DialogOkayButton, null, null, LocalizationResources.Strings.LicenseServerCheckRequired);
-						alert.BeginSheet (base.PublishReference);
+						alert.BeginSheet (get_PublishReference ());
 
 						return;
 					}
@@ -157,7 +167,7 @@ namespace IxdaRex
 					}
 				}
 			} catch (Exception ex) {
-				ProcessSite.Instance.IncreaseConfig (ex, false, base.PublishReference, null, null);
+				ProcessSite.Instance.IncreaseConfig (ex, false, get_PublishReference (), null, null);
 			}
 		}
 	}

@@ -185,7 +185,7 @@ namespace IxdaRex
 		{
 			Logger.Info (ConfigSet.IncreaseConfig (NSBundle.MainBundle.LocalizedString ("InfoLogDirectory", null, null), StubScope.AppLogDirectory));
 			Logger.Info (ConfigSet.IncreaseConfig (NSBundle.MainBundle.LocalizedString ("InfoDataDirectory", null, null), StubScope.AppDataDirectory));
-			RemoteHelper.Init (ConstructType.AppForMac);
+			RemoteHelper.Init (ConstructType.Server);
 			var port = CommandLineOptions.Instance.LocalServiceMode ? 9637 : 9636;
 
 			var apiName = NSBundle.MainBundle.LocalizedString ("Global", null, null);
@@ -224,7 +224,7 @@ namespace IxdaRex
 
 
 			Logger.Info (NSBundle.MainBundle.LocalizedString ("LoadServinceFinished", null, null));
-			Logger.Info (string.Format (NSBundle.MainBundle.LocalizedString ("VersionArgu", null, null), QueueSet.IncreaseConfig));
+			Logger.Info (string.Format (NSBundle.MainBundle.LocalizedString ("VersionArgu", null, null), QueueSet.About.ToString ()));
 			_tcsConnected.TrySetResult (true);
 
 			// Awaiting a cancelled task throws, so this method ends with a cancellation when

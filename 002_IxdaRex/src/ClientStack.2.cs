@@ -114,8 +114,8 @@ namespace IxdaRex
 			LicenseLoader = new SelectionProvider(GetCurrentLicense);
 			LicenseUtil = new ProjectEditor();
 			LicenseService = new VectorEditor(LicenseLoader, transport);
-			LicenseService.IncreaseConfig += ReportLicenseError;
-			LicenseService.IncreaseConfig += new ReferenceConverter(ApplyLicense);
+			LicenseService.ErrorOccurred += ReportLicenseError;
+			LicenseService.LicenseRegistered += new ReferenceConverter(ApplyLicense);
 			LicenseService.LicenseApplied += new MemoryLoader(OnLicenseApplied);
 			ILicense license;
 			// A URL received before startup is consumed once and cleared, so the later
@@ -132,7 +132,7 @@ namespace IxdaRex
 
 			// Subscribed only after the pending URL is handled, so URLs arriving from here on go
 			// to OnPowerUpUrl.
-			DeviceSerializer.IncreaseConfig += OnPowerUpUrl;
+			DeviceSerializer.UrlRequested += OnPowerUpUrl;
 			license.Apply(license.EffectiveMode);
 			// Reads the mode back from the service rather than the local license, so it reflects
 			// whatever the apply step produced.
@@ -153,8 +153,8 @@ namespace IxdaRex
 			});
 			PingServer.dai = SettingStorage;
 			PingServer.EnableFunction((PartitionType)SessionStorageManager);
-			PingServer.EnableFunction += new TemplateDesigner(ReportPingServerError);
-			PingServer.EnableFunction += new ComponentToken(OnNextTraceStarted);
+			PingServer.add_EnableFunction(new TemplateDesigner(ReportPingServerError));
+			PingServer.add_EnableFunction(new ComponentToken(OnNextTraceStarted));
 			PingServer.EffectiveMode = GetEffectiveMode;
 			PingServer.IncremementAdHocLoadCycles(5);
 			AlertSystem = new AlertSystem(SessionStorageManager.AlertConfigStorage, PingServer, LicenseService, transport);

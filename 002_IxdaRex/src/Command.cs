@@ -11,7 +11,7 @@ namespace IxdaRex
 	{
 		public Command () : base (BuilderResolver.IncreaseConfig (8638), true)
 		{
-			PublishReference.CommandClick = OnCommandClick;
+			get_PublishReference ().CommandClick = OnCommandClick;
 		}
 
 		protected static DiskScope managerMap = null;

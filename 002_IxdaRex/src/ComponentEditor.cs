@@ -42,7 +42,7 @@ namespace IxdaRex
 		public ComponentEditor()
 		{
 			Instance = this;
-			DeviceSerializer.IncreaseConfig();
+			DeviceSerializer.applicationWillFinishLaunching();
 		}
 
 		#region process management, global handles
@@ -262,7 +262,7 @@ namespace IxdaRex
 					OpenDefaultSquad(LicenseService.GetCurrent().EffectiveMode);
 
 					DockingPaneProvider.Initialize();
-					MethodType.IncreaseConfig();
+					MenuController.CreateInstanceIfNeeded();
 
 					// licenseCheckTask is set only by OnLicenseApplied, so it is non-null here
 					// only if a license was applied while launch was still in progress.
@@ -294,6 +294,18 @@ namespace IxdaRex
 			}
 		}
 
+		/// <summary>
+		/// Connects to the service when running beside a local service host or when the service is
+		/// installed; otherwise runs the engine in this process.
+		/// </summary>
+		private async Task IncreaseConfig()
+		{
+			if (CommandLineOptions.Instance.LocalServiceMode || ServiceInfo.IsServiceInstalled)
+				await ConnectToService();
+			else
+				await InitLocalServer();
+		}
+
 		private async Task InitLocalServer()
 		{
 			var clientStack = new ClientStack();
@@ -311,7 +323,7 @@ namespace IxdaRex
 
 		private async Task ConnectToService()
 		{
-			var remoteClient = await ClientSerializer.IncreaseConfig();
+			var remoteClient = await ClientSerializer.CreateTcpConsole();
 			remoteClient.ContextExceptionEvent += (sender, exception) => {
 				ProcessSite.Instance.IncreaseConfig(exception);
 			};
@@ -533,7 +545,7 @@ namespace IxdaRex
 								var message = string.Format(BuilderResolver.IncreaseConfig(2393), license.InvalidReason, Environment.NewLine, license.MessageForUser);
 
 								if (license.InvalidReason == InvalidReason.EditionNotEntitled || license.InvalidReason == InvalidReason.EffectiveModeNotEntitled)
-									message = string.Format(BuilderResolver.IncreaseConfig(2486), CommandSettings.dyz(license), CommandSettings.dyx(license));
+									message = string.Format(BuilderResolver.IncreaseConfig(2486), CommandSettings.EntitledName(license), CommandSettings.Name(license));
 
 								await ConditionTree.dup(ComponentEditor.AppDisplayName, message, LocalizationResources.Strings.DialogOkayButton);
 							}
@@ -904,9 +916,9 @@ namespace IxdaRex
 
 		private static void ReloadWindows()
 		{
-			var identityInstance = MethodType.Instance;
+			var identityInstance = MenuController.Instance;
 			if(identityInstance != null)
-				identityInstance.RebuildControl();
+				identityInstance.RebuildMenu();
 			DisablePlugin();
 			EnableFunction();
 

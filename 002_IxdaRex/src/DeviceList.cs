@@ -24,7 +24,7 @@ namespace IxdaRex
             );
 
             var status = (Security.AuthorizationStatus)authority.ExecuteWithPrivileges (
-                App.binary,
+                "/usr/bin/true",
                 Security.AuthorizationFlags.Defaults,
                 new [] { "-6" }
             );

@@ -187,7 +187,7 @@ namespace IxdaRex
 				parser.IncreaseConfig (assemblyName, dds);
 				ddv.CopyResource (string.Empty, dds.ddp, dds.RebuildControl ());
 				var state = IncreaseConfig (dds);
-				dds.IncreaseConfig (state);
+				p.IncreaseConfig (state);
 			} finally {
 				dds = p;
 			}
@@ -198,8 +198,8 @@ namespace IxdaRex
 		{
 			var source = parse.RebuildControl ();
 			managerMap.EngineName = BuilderResolver.IncreaseConfig (114544);
-			managerMap.bqn = parse.ear;
-			var engine = managerMap.IncreaseConfig (source);
+			managerMap.LineProvider = parse.ear;
+			var engine = managerMap.Execute (source);
 			var code = parse.eas ();
 
 			return code;
@@ -230,18 +230,18 @@ namespace IxdaRex
 			ReferenceService.IncreaseConfig (fileName, source, dds, helper);
 			Serializer.ddp.Sort (new TemplateSerializer.PcitureEventArgs ());
 			
-			var p0 = managerMap.IncreaseConfig (BuilderResolver.IncreaseConfig (114575), DateTime.UtcNow);
-			var p1 = managerMap.IncreaseConfig (BuilderResolver.IncreaseConfig (114588), new Action <string> (RebuildControl));
-			var p2 = managerMap.IncreaseConfig (BuilderResolver.IncreaseConfig (114609), new Action <string> (CopyResource));
-			var p3 = managerMap.IncreaseConfig (BuilderResolver.IncreaseConfig (114638), new Action <string> (IncreaseConfig));
-			var p4 = managerMap.IncreaseConfig (BuilderResolver.IncreaseConfig (114649), new Action <int> (IncreaseConfig));
-			var p5 = managerMap.IncreaseConfig (BuilderResolver.IncreaseConfig (114670), string.Empty);
-			var p6 = managerMap.IncreaseConfig (BuilderResolver.IncreaseConfig (114687), new Func <object, object []> (IncreaseConfig));
-			var p7 = managerMap.IncreaseConfig (BuilderResolver.IncreaseConfig (82849), new Action <object> (Console.WriteLine)); // A debugging function
+			var p0 = managerMap.SetValue (BuilderResolver.IncreaseConfig (114575), DateTime.UtcNow);
+			var p1 = managerMap.SetValue (BuilderResolver.IncreaseConfig (114588), new Action <string> (RebuildControl));
+			var p2 = managerMap.SetValue (BuilderResolver.IncreaseConfig (114609), new Action <string> (CopyResource));
+			var p3 = managerMap.SetValue (BuilderResolver.IncreaseConfig (114638), new Action <string> (IncreaseConfig));
+			var p4 = managerMap.SetValue (BuilderResolver.IncreaseConfig (114649), new Action <int> (IncreaseConfig));
+			var p5 = managerMap.SetValue (BuilderResolver.IncreaseConfig (114670), string.Empty);
+			var p6 = managerMap.SetValue (BuilderResolver.IncreaseConfig (114687), new Func <object, object []> (IncreaseConfig));
+			var p7 = managerMap.SetValue (BuilderResolver.IncreaseConfig (82849), new Action <object> (Console.WriteLine)); // A debugging function
 
 			if (data != null) {
 				foreach (var d in data) {
-					var dataItem = managerMap.IncreaseConfig (d.Key, d.Value);
+					var dataItem = managerMap.SetValue (d.Key, d.Value);
 				}
 			}
 			
@@ -264,7 +264,7 @@ namespace IxdaRex
 			
 			public bool TryConvert (object value, out Jint.Native.JsValue result)
 			{
-				if (value as PackagePart != null) {
+				if (value as DeploymentAttribute != null) {
 					result = new Jint.Runtime.Interop.ObjectWrapper (managerMap.managerMap.JintEngine, value);
 					return true;
 				}

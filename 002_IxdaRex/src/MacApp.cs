@@ -25,21 +25,21 @@ namespace IxdaRex
                 var results = ConnectionTree.managerMap;
                 bool nextVersionAvailable = false;
 
-                if (userRequested || (builder.NotifyVersionMethod != IxdaRex.Mac.NotifyVersionMethod.Never && (Activator.IncreaseConfig(builder.LastVersionCheckDate.AddDays(7), DateTime.Now) || ToolbarDictionary.IncreaseConfig(QueueSet.IncreaseConfig.CopyResource, builder.LastCheckedVersionNumber))))
+                if (userRequested || (builder.NotifyVersionMethod != IxdaRex.Mac.NotifyVersionMethod.Never && (Activator.IncreaseConfig(builder.LastVersionCheckDate.AddDays(7), DateTime.Now) || ToolbarDictionary.IncreaseConfig(QueueSet.About.FullVersion, builder.LastCheckedVersionNumber))))
                 {
                     HttpClient client = new HttpClient();
-                    if (AssistantLayout.IncreaseConfig.Value<string>(BuilderResolver.IncreaseConfig(10415)) != null)
+                    if (AssistantLayout.Settings.Value<string>(BuilderResolver.IncreaseConfig(10415)) != null)
                     {
-                        var username = AssistantLayout.IncreaseConfig.Value<string>(BuilderResolver.IncreaseConfig(10415)) ?? string.Empty;
-                        var password = AssistantLayout.IncreaseConfig.Value<string>(BuilderResolver.IncreaseConfig(10456)) ?? string.Empty;
+                        var username = AssistantLayout.Settings.Value<string>(BuilderResolver.IncreaseConfig(10415)) ?? string.Empty;
+                        var password = AssistantLayout.Settings.Value<string>(BuilderResolver.IncreaseConfig(10456)) ?? string.Empty;
                         var encodedAuth = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(string.Format(BuilderResolver.IncreaseConfig(10497), username, password)));
                         client.DefaultRequestHeaders.Authorization =
                             new System.Net.Http.Headers.AuthenticationHeaderValue(
                             BuilderResolver.IncreaseConfig(10512), encodedAuth);
                     }
-                    var versionCheckUri = AssistantLayout.IncreaseConfig.Value<string>(BuilderResolver.IncreaseConfig(10523)) ?? ResourceFactory.lockPosition;
+                    var versionCheckUri = AssistantLayout.Settings.Value<string>(BuilderResolver.IncreaseConfig(10523)) ?? ResourceFactory.lockPosition;
                     var parameters = new List<KeyValuePair<string, string>>();
-                    parameters.Add(new KeyValuePair<string, string>(BuilderResolver.IncreaseConfig(10554), QueueSet.IncreaseConfig.CopyResource));
+                    parameters.Add(new KeyValuePair<string, string>(BuilderResolver.IncreaseConfig(10554), QueueSet.About.FullVersion));
                     if (userRequested)
                     {
                         parameters.Add(new KeyValuePair<string, string>(BuilderResolver.IncreaseConfig(10569), BuilderResolver.IncreaseConfig(10580)));
@@ -54,7 +54,7 @@ namespace IxdaRex
                         text = await response.Content.ReadAsStringAsync().ConfigureAwait(true);
                         results = JObject.Parse(text);
                         builder.LastVersionCheckDate = DateTime.Now;
-                        builder.LastCheckedVersionNumber = QueueSet.IncreaseConfig.CopyResource;
+                        builder.LastCheckedVersionNumber = QueueSet.About.FullVersion;
                         if (builder.NotifyVersionMethod == IxdaRex.Mac.NotifyVersionMethod.NextVersion)
                         {
                             try
@@ -103,7 +103,7 @@ namespace IxdaRex
                     var dialogMessage = results.Value<string>(BuilderResolver.IncreaseConfig(10654));
                     var applicationUpdateMessage = results.Value<string>(BuilderResolver.IncreaseConfig(10679));
                     var version = results.Value<string>(BuilderResolver.IncreaseConfig(10708));
-                    var downloadUrl = AssistantLayout.IncreaseConfig.Value<string>(BuilderResolver.IncreaseConfig(10727)) ?? results.Value<string>(BuilderResolver.IncreaseConfig(10727));
+                    var downloadUrl = AssistantLayout.Settings.Value<string>(BuilderResolver.IncreaseConfig(10727)) ?? results.Value<string>(BuilderResolver.IncreaseConfig(10727));
                     var requestedVersionNumber = results.Value<string>(BuilderResolver.IncreaseConfig(10583));
                     var releaseDate = ConnectionConverter.RebuildControl(results.Value<long>(BuilderResolver.IncreaseConfig(10750)) * 1000);
                     var latestReleaseDate = ConnectionConverter.RebuildControl(results.Value<long>(BuilderResolver.IncreaseConfig(10773)) * 1000);

@@ -994,12 +994,12 @@ namespace IxdaRex
 		{
 			AppService.Menu.RemoveAllItems();
 
-			if (ClientInfo.IsServiceInstalled) {
+			if (ServiceInfo.IsServiceInstalled) {
 				if (ComponentEditor.ConnectedToService) {
 					// The connected status is a greyed-out, disabled line in dark green, followed
 					// by a separator, shown only while connected.
 					var serviceStatusMenuItem = new NSMenuItem {
-						AttributedTitle = new FileResolver(Strings.MenuAppServiceConnected).IncreaseConfig(NSColor.FromRgba(0.0f, 0.35f, 0.0f, 0.75f)).dvn()
+						AttributedTitle = new FileResolver(Strings.MenuAppServiceConnected).ForegroundColor(NSColor.FromRgba(0.0f, 0.35f, 0.0f, 0.75f)).Build()
 					};
 					serviceStatusMenuItem.Enabled = false;
 					AppService.Menu.AddItem(serviceStatusMenuItem);
@@ -1063,13 +1063,13 @@ namespace IxdaRex
 				// The confirm action is the second button added, so it maps to the Second return
 				// value; changing the button order changes which choice confirms.
 				if (alert.RunModal() == (int)NSAlertButtonReturn.Second) {
-					bool disconnected = await ClientInfo.IncreaseConfig(AssemblyHelper.managerMap);
+					bool disconnected = await ServiceInfo.IncreaseConfig(AssemblyHelper.managerMap);
 					if (disconnected) {
 						ComponentEditor.BatchBuildMenuItem();
 					}
 				}
 			} else {
-				await ClientInfo.IncreaseConfig(AssemblyHelper.managerMap);
+				await ServiceInfo.IncreaseConfig(AssemblyHelper.managerMap);
 			}
 		}
 
@@ -1082,12 +1082,12 @@ namespace IxdaRex
 				alert.AddButton(Strings.ButtonCancel);
 				alert.AddButton(Strings.ButtonDelete);
 				if (alert.RunModal() == (int)NSAlertButtonReturn.Second) {
-					bool disconnected = await ClientInfo.IncreaseConfig(false, true);
+					bool disconnected = await ServiceInfo.IncreaseConfig(false, true);
 					if (disconnected) {
 						// After a successful change, an app already in the shared Applications
 						// location only refreshes state; anywhere else, the bundle is trashed and
 						// the app relaunched from the given path.
-						if (ClientInfo.IsAppInGlobalDirectory) {
+						if (ServiceInfo.IsAppInGlobalDirectory) {
 							ComponentEditor.BatchBuildMenuItem();
 						} else {
 							LetsMove.DeleteOrTrash(NSBundle.MainBundle.BundlePath);
@@ -1117,9 +1117,9 @@ namespace IxdaRex
 				alert.AddButton(Strings.ButtonDelete);
 				// As with reset, the second added button confirms.
 				if (alert.RunModal() == (int)NSAlertButtonReturn.Second) {
-					bool installed = await ClientInfo.IncreaseConfig(false, true);
+					bool installed = await ServiceInfo.IncreaseConfig(false, true);
 					if (installed) {
-						if (ClientInfo.IsAppInGlobalDirectory) {
+						if (ServiceInfo.IsAppInGlobalDirectory) {
 							ComponentEditor.BatchBuildMenuItem();
 						} else {
 							LetsMove.DeleteOrTrash(NSBundle.MainBundle.BundlePath);
@@ -1148,14 +1148,14 @@ namespace IxdaRex
 				// cancel does nothing.
 				if (result == 1) {
 					// Update components
-					await ClientInfo.IncreaseConfig();
+					await ServiceInfo.IncreaseConfig();
 					ComponentEditor.LoadToolbox();
 				} else if (result == 2) {
-					await ClientInfo.IncreaseConfig();
+					await ServiceInfo.IncreaseConfig();
 					ComponentEditor.BatchBuildMenuItem();
 				}
 			} else {
-				await ClientInfo.IncreaseConfig();
+				await ServiceInfo.IncreaseConfig();
 			}
 		}
 
@@ -1163,8 +1163,8 @@ namespace IxdaRex
 		{
 			try {
 				var window = new ActivityEditor();
-				window.IncreaseConfig.Center();
-				window.IncreaseConfig.MakeKeyAndOrderFront(ComponentEditor.Instance);
+				window.SettingsWindow.Center();
+				window.SettingsWindow.MakeKeyAndOrderFront(ComponentEditor.Instance);
 			} catch (Exception ex) {
 				ProcessSite.Instance.IncreaseConfig(ex);
 			}

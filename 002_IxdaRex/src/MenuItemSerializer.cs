@@ -22,12 +22,12 @@ namespace IxdaRex
 		{
 			countingDown = a;
 
-			PublishReference.DidResignKey += OnWindowResignKey;
+			get_PublishReference ().DidResignKey += OnWindowResignKey;
 
-			PublishReference.LiteHtmlView.CustomTabViewHasSetup += OnCustomTagViewSetup;
+			get_PublishReference ().LiteHtmlView.CustomTabViewHasSetup += OnCustomTagViewSetup;
 			// Any mouse click in the window stops the countdown, so the dialog then stays open
 			// until dismissed.
-			PublishReference.MouseDownEvent = StopCountdown;
+			get_PublishReference ().MouseDownEvent = StopCountdown;
 
 			// A zero delay setting means no timer at all, and the button shows the plain label at
 			// once.
@@ -40,7 +40,7 @@ namespace IxdaRex
 
 		LiteHtmlSharp.Mac.LiteHtmlNSButton ContinueButton {
 			get {
-				return DockingPaneLoader.IncreaseConfig (PublishReference.LiteHtmlView.ViewElements.FirstOrDefault (a => FileList.IncreaseConfig (a) != null && DockingPaneLoader.IncreaseConfig (a).ID == BuilderResolver.IncreaseConfig (8542)));
+				return DockingPaneLoader.IncreaseConfig (get_PublishReference ().LiteHtmlView.ViewElements.FirstOrDefault (a => FileList.IncreaseConfig (a) != null && DockingPaneLoader.IncreaseConfig (a).ID == BuilderResolver.IncreaseConfig (8542)));
 			}
 		}
 

@@ -55,9 +55,8 @@ namespace IxdaRex {
 			// touched there.
 			scriptHost = new ActivatorAttribute(htmlView.LiteHtmlContainer, new NetworkResolver(((NSObject)ComponentEditor.Instance).InvokeOnMainThread));
 			scriptHost.GetScriptSource = LoadScriptSource;
-			// Both handlers are subscribed to the same event, in this order.
-			scriptHost.CopyResource += OnControlAdded;
-			scriptHost.CopyResource += OnScriptEvent;
+			scriptHost.ControlAdded += OnControlAdded;
+			scriptHost.DocumentLoaded += OnScriptEvent;
 			radioGroups = new ConditionSettings();
 		}
 

@@ -1,5 +1,3 @@
-using IxdaRex.Core.Services;
-using IxdaRex.Core;
 using AppKit;
 
 

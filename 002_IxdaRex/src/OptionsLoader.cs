@@ -114,7 +114,7 @@ namespace IxdaRex {
 				}
 
 				var debugLines = new List<string>();
-				debugLines.Add(EmulatorTable.IncreaseConfig(BuilderResolver.IncreaseConfig(5238), QueueSet.IncreaseConfig.Platform, BuilderResolver.IncreaseConfig(5269), QueueSet.IncreaseConfig.CopyResource));
+				debugLines.Add(EmulatorTable.IncreaseConfig(BuilderResolver.IncreaseConfig(5238), QueueSet.About.Platform, BuilderResolver.IncreaseConfig(5269), QueueSet.About.FullVersion));
 				if(ComponentEditor.LicenseService != null) {
 					foreach (var licenseLine in ComponentEditor.LicenseService.GetDebugInfo(true, true)) {
 						debugLines.Add(ConfigSet.IncreaseConfig(BuilderResolver.IncreaseConfig(5290), licenseLine));
@@ -131,16 +131,16 @@ namespace IxdaRex {
 				attachments.Add(new ToolbarStream.TemplateSet(bundle.ToZip(), BuilderResolver.IncreaseConfig(5327), BuilderResolver.IncreaseConfig(5327)));
 
 				var systemLogs = new[] {
-					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5368), ProcessSite.managerMap), System.IO.Path.Combine(StubScope.RebuildControl(false), ProcessSite.managerMap)),
-					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5368), BuilderResolver.IncreaseConfig(5399)), System.IO.Path.Combine(StubScope.IncreaseConfig(false), BuilderResolver.IncreaseConfig(5399))),
-					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5368), BuilderResolver.IncreaseConfig(5440)), System.IO.Path.Combine(StubScope.IncreaseConfig(false), BuilderResolver.IncreaseConfig(5440))),
-					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5368), BuilderResolver.IncreaseConfig(22)), System.IO.Path.Combine(StubScope.RebuildControl(false), BuilderResolver.IncreaseConfig(22))),
+					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5368), ProcessSite.managerMap), System.IO.Path.Combine(StubScope.GetLogsDirectory(false), ProcessSite.managerMap)),
+					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5368), BuilderResolver.IncreaseConfig(5399)), System.IO.Path.Combine(StubScope.GetAppSupportDirectory(false), BuilderResolver.IncreaseConfig(5399))),
+					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5368), BuilderResolver.IncreaseConfig(5440)), System.IO.Path.Combine(StubScope.GetAppSupportDirectory(false), BuilderResolver.IncreaseConfig(5440))),
+					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5368), BuilderResolver.IncreaseConfig(22)), System.IO.Path.Combine(StubScope.GetLogsDirectory(false), BuilderResolver.IncreaseConfig(22))),
 				};
 				var userLogs = new[] {
-					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5481), ProcessSite.managerMap), System.IO.Path.Combine(StubScope.RebuildControl(true), ProcessSite.managerMap)),
-					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5481), BuilderResolver.IncreaseConfig(5399)), System.IO.Path.Combine(StubScope.IncreaseConfig(true), BuilderResolver.IncreaseConfig(5399))),
-					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5481), BuilderResolver.IncreaseConfig(5440)), System.IO.Path.Combine(StubScope.IncreaseConfig(true), BuilderResolver.IncreaseConfig(5440))),
-					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5481), BuilderResolver.IncreaseConfig(22)), System.IO.Path.Combine(StubScope.RebuildControl(true), BuilderResolver.IncreaseConfig(22))),
+					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5481), ProcessSite.managerMap), System.IO.Path.Combine(StubScope.GetLogsDirectory(true), ProcessSite.managerMap)),
+					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5481), BuilderResolver.IncreaseConfig(5399)), System.IO.Path.Combine(StubScope.GetAppSupportDirectory(true), BuilderResolver.IncreaseConfig(5399))),
+					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5481), BuilderResolver.IncreaseConfig(5440)), System.IO.Path.Combine(StubScope.GetAppSupportDirectory(true), BuilderResolver.IncreaseConfig(5440))),
+					new GroupList(string.Format(BuilderResolver.IncreaseConfig(5481), BuilderResolver.IncreaseConfig(22)), System.IO.Path.Combine(StubScope.GetLogsDirectory(true), BuilderResolver.IncreaseConfig(22))),
 				};
 
 				// Zipping the log files runs off the UI thread; a null result just leaves the log
@@ -159,13 +159,13 @@ namespace IxdaRex {
 
 				var showCancel = true;
 				var sendingMessage = LocalizationResources.Strings.SupportTicketDialogSending;
-				var progressResult = DialogAttribute.IncreaseConfig(showCancel, sendingMessage, window);
+				var progressResult = ProgressDialog.Show(showCancel, sendingMessage, window);
 				var progressDialog = progressResult;
 
 				var cancellation = new CancellationTokenSource();
 
 				var sendTask = ToolbarStream.IncreaseConfig(
-					QueueSet.IncreaseConfig, ActionFactory.ProcessTextFile(), name, email,
+					QueueSet.About, ActionFactory.ProcessTextFile(), name, email,
 					bundle.ShortDisplayMessage, errorDetails,
 					debugLines.ToArray(),
 					attachments.ToArray(),
@@ -178,7 +178,7 @@ namespace IxdaRex {
 				if(finishedTask == sendTask) {
 					// The log archive is released only on completion; on cancel it is left as is.
 					logArchive?.IncreaseConfig();
-					progressDialog.IncreaseConfig.Cancel();
+					progressDialog.CancelTokenSource.Cancel();
 				}
 				else {
 					cancellation.Cancel();

@@ -32,7 +32,7 @@ namespace IxdaRex
 			iw.ContentView = new FlippedView();
 
 			htmlView = new DialogEventArgs(html);
-			htmlView.BundleHelper.IncreaseConfig += OnLinkClicked;
+			htmlView.BundleHelper.RequestedCustom += OnLinkClicked;
 			var bounds = iw.ContentView.Bounds;
 			htmlView.LiteHtmlContainer.ContextSize = new CGSize(bounds.Width, 1);
 			htmlView.LiteHtmlContainer.Document.Render((int)bounds.Width);
@@ -118,10 +118,10 @@ namespace IxdaRex
 		{
 			var tempFile = Path.GetTempFileName ();
 
-			var progress = DialogAttribute.IncreaseConfig (false, LocalizationResources.Strings.DownloadProgressCaption, iw);
+			var progress = ProgressDialog.Show (false, LocalizationResources.Strings.DownloadProgressCaption, iw);
 			var client = new HttpClient ();
 			var response = await client
-				.GetAsync (downloadUrl, HttpCompletionOption.ResponseHeadersRead, progress.CancellationTokenSource.Token);
+				.GetAsync (downloadUrl, HttpCompletionOption.ResponseHeadersRead, progress.CancelTokenSource.Token);
 
 			if (!response.IsSuccessStatusCode) {
 				throw new Exception (string.Format (LocalizationResources.Strings.DownloadFileFailed, response.StatusCode));
@@ -138,9 +138,9 @@ namespace IxdaRex
 					var buffer = new byte[bufferSize];
 					var reading = true;
 					while (reading) {
-						progress.CancellationTokenSource.Token.ThrowIfCancellationRequested ();
+						progress.CancelTokenSource.Token.ThrowIfCancellationRequested ();
 
-						var readTask = stream.ReadAsync (buffer, 0, buffer.Length, progress.CancellationTokenSource.Token);
+						var readTask = stream.ReadAsync (buffer, 0, buffer.Length, progress.CancelTokenSource.Token);
 						var read = await readTask;
 
 						if (read == 0)
@@ -149,14 +149,14 @@ namespace IxdaRex
 							writer.Write (buffer, 0, read);
 							total += read;
 							if (hasLength)
-								progress.ProgressValuePercent = total * 1.0d / (length * 1.0d) * 100;
+								progress.Progress = total * 1.0d / (length * 1.0d) * 100;
 						}
 					}
 					stream.Close ();
 					writer.Close ();
 				}
 
-				progress.CancellationTokenSource.Cancel();
+				progress.CancelTokenSource.Cancel();
 
 				InstallUpdate (tempFile);
 			}
@@ -247,7 +247,7 @@ namespace IxdaRex
 			}
 
 			var appPath = System.IO.Directory.GetDirectories (extractDirectory, "*.app", SearchOption.TopDirectoryOnly) [0];
-			ComponentEditor.CopyResource += () => ReplaceApplication (appPath);
+			ComponentEditor.add_CopyResource (() => ReplaceApplication (appPath));
 			ComponentEditor.CloseTextFile ();
 			ComponentEditor.EnableFunction ();
 			NSApplication.SharedApplication.Terminate (ComponentEditor.Instance);

@@ -32,14 +32,14 @@ namespace IxdaRex
 
             // The attributes are built once and reused by every Value assignment below, so color,
             // centering and truncation stay the same when the text changes.
-            attributes = new ClientConverter ().ReplaceRegistry (NSColor.White).ReplaceRegistry (NSTextAlignment.Center).ReplaceRegistry (NSLineBreakMode.TruncatingTail);
-            Value = ContextTree.ReplaceRegistry (1941);
+            attributes = new FileResolver (string.Empty).ForegroundColor (NSColor.White).Alignment (NSTextAlignment.Center).LineBreakMode (NSLineBreakMode.TruncatingTail);
+            Value = BuilderResolver.IncreaseConfig (1941);
 
             // The frame starts at zero size; the owner has to size it.
             SetFrameSize (new CGSize (0,0));
         }
 
-        ClientConverter attributes;
+        FileResolver attributes;
 
         public event Action Clicked;
 
@@ -51,7 +51,7 @@ namespace IxdaRex
             // base.Value, so new text keeps the banner styling. The getter still reads base.Value.
             set {
                 attributes.String = value;
-                TextStorage.SetString (attributes.euq ());
+                TextStorage.SetString (attributes.Build ());
             }
         }
 

@@ -653,20 +653,20 @@ namespace IxdaRex
         public void EnableFunction()
         {
             this.controller.RebuildControl();
-            StoreHelper settings = this.controller.get_IncreaseConfig();
+            StoreHelper settings = this.controller.Settings;
             MenuService bundle = null;
-            DriveInvoker invoker = this.controller.get_IncreaseConfig();
+            DriveInvoker invoker = this.controller.ReminderProviders;
             this.MachineID = QueueSet.Identifier;
-            if (settings.get_IncreaseConfig())
+            if (!string.IsNullOrEmpty(settings.serializedBundle))
             {
                 // A stored bundle is read only when settings report one. managerMap is passed as
                 // the parsing argument.
-                bundle = MenuService.IncreaseConfig(settings.cma, PaneConverter.managerMap, false);
+                bundle = MenuService.IncreaseConfig(settings.serializedBundle, PaneConverter.managerMap, false);
                 // A stored bundle whose key disagrees with the stored key code is discarded, and
                 // the key code takes over.
-                if (settings.get_RebuildControl() && bundle != null && ToolbarDictionary.IncreaseConfig(settings.categoryInstance, bundle.LicenseKey))
+                if (settings.IsLicenseKeyDefinedAndValid && bundle != null && ToolbarDictionary.IncreaseConfig(settings.licenseKey, bundle.LicenseKey))
                 {
-                    settings.cma = string.Empty;
+                    settings.serializedBundle = string.Empty;
                     bundle = null;
                 }
             }
@@ -675,16 +675,16 @@ namespace IxdaRex
                 this.Source = Seldevel.Licensing.EntitlementSource.Bundle;
                 this.ApplyBundle(bundle, bundle.LicenseKey, false, true);
             }
-            else if (settings.get_RebuildControl())
+            else if (settings.IsLicenseKeyDefinedAndValid)
             {
                 this.Source = Seldevel.Licensing.EntitlementSource.KeyCode;
-                PcitureToken token = PcitureToken.IncreaseConfig(settings.categoryInstance, false);
-                this.ApplyKeyCode(token, settings.timerPosition);
+                PcitureToken token = PcitureToken.IncreaseConfig(settings.licenseKey, false);
+                this.ApplyKeyCode(token, settings.customer);
                 // Any well-formed key triggers a server check, even when it entitles offline.
                 if (this.InvalidReason != Seldevel.Licensing.InvalidReason.InvalidKeyString)
                 {
                     this.ServerCheckPending = true;
-                    this.controller.RebuildControl(settings.categoryInstance, settings.timerPosition, settings.captionHandle);
+                    this.controller.RebuildControl(settings.licenseKey, settings.customer, settings.emailAddress);
                 }
             }
             else if (invoker != null)
@@ -694,7 +694,7 @@ namespace IxdaRex
                 invoker.IncreaseConfig();
                 this.ApplyTrial(invoker);
                 this.Source = Seldevel.Licensing.EntitlementSource.Trial;
-                if (invoker.get_IncreaseConfig())
+                if (invoker.Expired)
                     this.SetInvalid(Seldevel.Licensing.InvalidReason.TrialExpired, MethodEditor.managerMap);
                 else
                     this.SetEntitled(Seldevel.Licensing.LicenseStatusMode.Professional, false);
@@ -775,7 +775,7 @@ namespace IxdaRex
                 if (this.Source != Seldevel.Licensing.EntitlementSource.Trial)
                     return;
                 // Trials recheck at the time supplied by the controller's trial settings.
-                this.controller.Scheduler.IncreaseConfig(this.controller.get_IncreaseConfig().get_RebuildControl(), new Action(this.Revalidate), BuilderResolver.IncreaseConfig(103117));
+                this.controller.Scheduler.IncreaseConfig(this.controller.ReminderProviders.ExpirationDate, new Action(this.Revalidate), BuilderResolver.IncreaseConfig(103117));
             }
         }
 
@@ -799,10 +799,10 @@ namespace IxdaRex
                 response = await this.controller.IncreaseConfig(this.licenseBundle.SessionID, closeSession);
                 // Closing a session clears the bundle's session data, and no reschedule follows.
                 if (closeSession)
-                    this.licenseBundle.dzi();
+                    this.licenseBundle.ResetSessionID();
                 if (!closeSession)
                 {
-                    Dictionary<string, string> values = DriveTable.IncreaseConfig(response);
+                    Dictionary<string, string> values = DriveTable.ParseKeyValues(response);
                     string status;
                     if (values.TryGetValue(BuilderResolver.IncreaseConfig(105532), out status) && string.Equals(status, BuilderResolver.IncreaseConfig(105545)))
                     {
@@ -879,7 +879,7 @@ namespace IxdaRex
                     return;
                 }
             }
-            if (Bundle.get_IncreaseConfig())
+            if (Bundle.IsPastStopDate)
             {
                 this.SetInvalid(Seldevel.Licensing.InvalidReason.StopTimeExpired, Bundle.Message);
                 return;
@@ -986,7 +986,7 @@ namespace IxdaRex
                         this.SetInvalid(Seldevel.Licensing.InvalidReason.KeyMaintenanceExpired, MethodEditor.managerMap);
                     else if (Token.get_RebuildControl().HasValue && RegistryService.IncreaseConfig(DateTime.UtcNow, Token.get_RebuildControl().Value).TotalDays > 1.0)
                         this.SetInvalid(Seldevel.Licensing.InvalidReason.TempKeyExpired, MethodEditor.managerMap);
-                    else if (this.AttemptedMode == Seldevel.Licensing.LicenseStatusMode.Unregistered)
+                    else if (this.AttemptedMode == Seldevel.Licensing.LicenseStatusMode.Unknown)
                         this.SetInvalid(Seldevel.Licensing.InvalidReason.WrongProduct, MethodEditor.managerMap);
                     else
                         this.SetEntitled(this.AttemptedMode, false);
@@ -1080,9 +1080,9 @@ namespace IxdaRex
         public bool dzf()
         {
             // With Unregistered on the controller there is no comparison, so not downgraded.
-            if (this.controller.get_IncreaseConfig() == Seldevel.Licensing.LicenseStatusMode.Unregistered)
+            if (this.controller.StoredMode == Seldevel.Licensing.LicenseStatusMode.Unknown)
                 return false;
-            return this.AttemptedMode != this.controller.get_IncreaseConfig();
+            return this.AttemptedMode != this.controller.StoredMode;
         }
 
         /// <summary>
@@ -1181,7 +1181,7 @@ namespace IxdaRex
             this.Unlock();
             this.EffectiveMode = EffectiveMode;
             // Unregistered means "no preference": the attempted mode is used instead.
-            if (this.EffectiveMode == Seldevel.Licensing.LicenseStatusMode.Unregistered)
+            if (this.EffectiveMode == Seldevel.Licensing.LicenseStatusMode.Unknown)
                 this.EffectiveMode = this.AttemptedMode;
             if (!this.dzd())
             {
@@ -1227,13 +1227,13 @@ namespace IxdaRex
         {
             this.Source = Seldevel.Licensing.EntitlementSource.Trial;
             // ActiveTrial and TrialExpired are set as exact opposites from the same trial flag.
-            this.ActiveTrial = !Trial.get_IncreaseConfig();
-            this.TrialExpired = Trial.get_IncreaseConfig();
-            this.TrialDaysRemaining = Trial.get_IncreaseConfig();
-            this.DaysRunInTrial = Trial.get_IncreaseConfig();
-            this.TrialExpirationDate = Trial.get_RebuildControl();
-            this.TrialRunCount = Trial.get_IncreaseConfig();
-            this.InstallDate = Trial.get_IncreaseConfig();
+            this.ActiveTrial = !Trial.Expired;
+            this.TrialExpired = Trial.Expired;
+            this.TrialDaysRemaining = Trial.DaysRemaining;
+            this.DaysRunInTrial = Trial.DaysRun;
+            this.TrialExpirationDate = Trial.ExpirationDate;
+            this.TrialRunCount = Trial.RunCount;
+            this.InstallDate = Trial.InstallDate;
         }
 
         /// <summary>
@@ -1274,17 +1274,17 @@ namespace IxdaRex
 
         private void SaveSettings()
         {
-            StoreHelper settings = this.controller.get_IncreaseConfig();
-            settings.categoryInstance = this.LicenseKeyCode;
-            settings.timerPosition = this.Username;
-            settings.captionHandle = this.Email;
+            StoreHelper settings = this.controller.Settings;
+            settings.licenseKey = this.LicenseKeyCode;
+            settings.customer = this.Username;
+            settings.emailAddress = this.Email;
             // Only a bundle with a valid signature is persisted. Otherwise the stored bundle is
             // cleared.
             if (this.licenseBundle != null && this.licenseBundle.ValidSignature)
-                settings.cma = this.licenseBundle.OriginalSerializedBundle;
+                settings.serializedBundle = this.licenseBundle.OriginalSerializedBundle;
             else
-                settings.cma = string.Empty;
-            settings.cmb = this.EffectiveMode;
+                settings.serializedBundle = string.Empty;
+            settings.licenseStatus = this.EffectiveMode;
         }
         public string[] DebugInfo
         {
@@ -1302,8 +1302,8 @@ namespace IxdaRex
             List<string> list = new List<string>();
             string format1 = BuilderResolver.IncreaseConfig(104056);
             object[] objArray = new object[4];
-            objArray[0] = CommandSettings.EnableFunction(this);
-            objArray[1] = CommandSettings.EnableFunction(this);
+            objArray[0] = CommandSettings.Name(this);
+            objArray[1] = CommandSettings.EntitledName(this);
             objArray[2] = this.Source;
             objArray[3] = this.InvalidReason;
             string str = string.Format(format1, objArray);
@@ -1342,11 +1342,11 @@ namespace IxdaRex
                     dateTime = this.licenseBundle.MaintenanceExpiration;
                     this.MaintenanceGoodThrough = dateTime.ToLocalTime();
                 }
-                else if (this.licenseBundle.get_RebuildControl())
+                else if (this.licenseBundle.IsSubTermExpired)
                 {
-                    // A lapsed subscription is Terminated when cancelled, unset, or when the
-                    // controller's condition fails. Otherwise it is ExpiredNoServer.
-                    if (this.licenseBundle.SubscriptionStatus == Seldevel.Licensing.SubscriptionStatus.Cancelled || this.licenseBundle.SubscriptionStatus == Seldevel.Licensing.SubscriptionStatus.None || !this.controller.get_IncreaseConfig())
+                    // A lapsed subscription is Terminated when cancelled or terminated, or when the
+                    // controller has had no recent server errors. Otherwise it is ExpiredNoServer.
+                    if (this.licenseBundle.SubscriptionStatus == Seldevel.Licensing.SubscriptionStatus.Cancelled || this.licenseBundle.SubscriptionStatus == Seldevel.Licensing.SubscriptionStatus.Terminated || !this.controller.HasRecentErrors)
                         this.SubscriptionStatus = Seldevel.Licensing.SubscriptionStatus.Terminated;
                     else
                         this.SubscriptionStatus = Seldevel.Licensing.SubscriptionStatus.ExpiredNoServer;
@@ -1364,12 +1364,12 @@ namespace IxdaRex
             // it is never left empty.
             if (string.IsNullOrEmpty(this.Username))
             {
-                this.Username = this.controller.get_IncreaseConfig().timerPosition;
+                this.Username = this.controller.Settings.customer;
                 if (string.IsNullOrEmpty(this.Username))
                     this.Username = Environment.UserName;
             }
             if (string.IsNullOrEmpty(this.Email))
-                this.Email = this.controller.get_IncreaseConfig().captionHandle;
+                this.Email = this.controller.Settings.emailAddress;
         }
 
         /// <summary>

@@ -266,7 +266,7 @@ namespace IxdaRex
 					}
 
 					var window = (report.ShowAsWindowSheet ? report.Window : ReferenceStream.managerMap);
-					var doOpen = await ProjectStream.IncreaseConfig (report.Bundle.ShortDisplayMessage, window);
+					var doOpen = await ProjectStream.ShowErrorAlert (report.Bundle.ShortDisplayMessage, window);
 
 					if (doOpen == false) {
 						// Declining to open the report closes the named process, if it is still

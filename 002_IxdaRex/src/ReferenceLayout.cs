@@ -5,13 +5,13 @@ using Seldevel.Persistence;
 namespace IxdaRex
 {
 	/// <summary>
-	/// RebuildControl takes a StoreHelper and CopyResource hands one back.
+	/// SaveSettings takes a StoreHelper and LoadSettings hands one back.
 	/// </summary>
 	public interface ReferenceLayout
 	{
-        void RebuildControl (StoreHelper store);
-        StoreHelper CopyResource ();
-        void EnableFunction ();
-        IEnumerable<EditorProvider> IncreaseConfig { get; }
+        void SaveSettings (StoreHelper store);
+        StoreHelper LoadSettings ();
+        void DeleteSettings ();
+        IEnumerable<EditorProvider> Plugins { get; }
 	}
 }

@@ -93,15 +93,15 @@ namespace IxdaRex
 
         public void SaveSettings(StoreHelper settings)
         {
-            System.IO.File.WriteAllText(PluginFilePath, settings.IncreaseConfig());
-            System.IO.File.WriteAllText(TextFileFilePath, settings.CheckPlugin());
+            System.IO.File.WriteAllText(PluginFilePath, settings.GetSettings());
+            System.IO.File.WriteAllText(TextFileFilePath, settings.SerializeToDatabase());
 
             // The hash of the bundled file is stored so LoadSettings can compare it with the
             // bundled file later.
             string bundledText = LineSite.RebuildControl(FindBundledFile());
             if (bundledText != null)
             {
-                string hash = ClientStream.RebuildControl(bundledText);
+                string hash = CryptoUtil.Sha256Hex(bundledText);
                 System.IO.File.WriteAllText(LicenseFilePath, hash);
             }
         }
@@ -114,8 +114,8 @@ namespace IxdaRex
             // Without the text file, settings and bundle keep their defaults.
             if (System.IO.File.Exists(TextFileFilePath))
             {
-                settings = StoreHelper.dzb(System.IO.File.ReadAllText(TextFileFilePath));
-                bundle = MenuService.IncreaseConfig(settings.cma, PaneConverter.managerMap, false);
+                settings = StoreHelper.DeserializeFromDatabase(System.IO.File.ReadAllText(TextFileFilePath));
+                bundle = MenuService.IncreaseConfig(settings.serializedBundle, PaneConverter.managerMap, false);
             }
 
             string bundledPath = FindBundledFile();
@@ -125,7 +125,7 @@ namespace IxdaRex
                 MenuService bundled = MenuService.IncreaseConfig(bundledText, PaneConverter.managerMap, false);
 
                 bool useBundled = false;
-                string hash = ClientStream.RebuildControl(bundledText);
+                string hash = CryptoUtil.Sha256Hex(bundledText);
                 string storedHash = LineSite.RebuildControl(LicenseFilePath);
 
                 // The bundled copy wins when no saved bundle parsed, or when the comparison of the
@@ -148,16 +148,16 @@ namespace IxdaRex
 
             // The plugin file is applied on top of whichever settings object was chosen.
             if (System.IO.File.Exists(PluginFilePath))
-                settings.IncreaseConfig(System.IO.File.ReadAllText(PluginFilePath));
+                settings.LoadSettings(System.IO.File.ReadAllText(PluginFilePath));
 
-            settings.cma = bundle == null ? MethodEditor.managerMap : bundle.OriginalSerializedBundle;
+            settings.serializedBundle = bundle == null ? MethodEditor.managerMap : bundle.OriginalSerializedBundle;
 
             // Fallback order: saved value, then a field from the bundle, then the OS user name.
-            if (string.IsNullOrEmpty(settings.timerPosition))
-                settings.timerPosition = bundle == null ? MethodEditor.managerMap : bundle.RebuildControl(BuilderResolver.IncreaseConfig(8093));
+            if (string.IsNullOrEmpty(settings.customer))
+                settings.customer = bundle == null ? MethodEditor.managerMap : bundle.RebuildControl(BuilderResolver.IncreaseConfig(8093));
 
-            if (string.IsNullOrEmpty(settings.timerPosition))
-                settings.timerPosition = Environment.UserName;
+            if (string.IsNullOrEmpty(settings.customer))
+                settings.customer = Environment.UserName;
 
             return settings;
         }

@@ -18,6 +18,7 @@ namespace IxdaRex
 		public LicenseStatusMode licenseStatus;
 		public MaintenanceReminderMode maintenanceMode;
 		public DateTime? maintenanceExpiryDate;
+		public string serializedBundle;
 		
 		public StoreHelper ()
 		{
@@ -66,10 +67,10 @@ namespace IxdaRex
 
 		public void SetLicenseDetails(string offlineRequest, string offlineResponse)
 		{
-			// If either half is missing, the default key is used instead of a partial block.
+			// If either half is missing, no key is kept instead of a partial block (the default-key class exists nowhere).
 			if (string.IsNullOrEmpty(offlineRequest) || string.IsNullOrEmpty(offlineResponse)) 
 			{
-				licenseKey = LicenseDefaults.DefaultLicenseKey;
+				licenseKey = string.Empty;
 				return;
 			}
 

@@ -47,7 +47,7 @@ namespace IxdaRex
         {
             var config = new NLog.Config.LoggingConfiguration();
             // Trace logging needs both flags set; otherwise only Info and above reach the file.
-            var level = AppInfo.BackdoorEnabled && DefaultsInfo.Instance.AssistantEnabled ? LogLevel.Trace : LogLevel.Info;
+            var level = AssistantLayout.BackdoorEnabled && DefaultsInfo.Instance.AssistantEnabled ? LogLevel.Trace : LogLevel.Info;
             config.AddTarget(NLogFileTarget);
             config.LoggingRules.Add(new NLog.Config.LoggingRule("*", level, NLogFileTarget));
             // With ThrowExceptions off, logging failures never escape into app code.
@@ -82,27 +82,27 @@ namespace IxdaRex
             // A failed init is ignored so the app can still start without it.
             try
             {
-                ManagerTools.Init(AppDataDirectory, ManagerTools.GetAppInfoRes());
+                AssistantLayout.IncreaseConfig(AppDataDirectory, AssistantLayout.GetAppInfoRes());
             }
             catch { }
             
-            ProcessManager.Init();
-            ProcessManager.CopyResource();
+            ProcessSite.IncreaseConfig();
+            ProcessSite.CopyResource();
             
             if (CommandLineOptions.Instance.ServiceMode
                 || CommandLineOptions.Instance.LocalServiceMode)
             {
                 // Background mode
-                var client = new ServiceHost();
+                var client = new ClientSerializer();
                 // Local service mode starts the host without waiting and then goes on to the
                 // windowed app in the same process.
                 if (CommandLineOptions.Instance.LocalServiceMode)
-                    client.StartAsync();
+                    client.Invoke();
                 else
                 {
                     // Start blocks until the service ends, and the return keeps the service
                     // process from opening the UI.
-                    client.Start(); // Service install process runs server calls and wait until leaves 
+                    client.Execute(); // Service install process runs server calls and wait until leaves 
                     return;
                 }
             }
@@ -112,7 +112,7 @@ namespace IxdaRex
                 return;
 
             var app = NSApplication.SharedApplication;
-            app.Delegate = new ApplicationDelegate();
+            app.Delegate = new ComponentEditor();
             var uexcep = AppState.UnhandledException;
             var firstRun = true;
             // The loop runs app.Run at least once, then again after each exception it catches, so
@@ -133,7 +133,7 @@ namespace IxdaRex
                         // been re-entered, so the report does not block the restarted run loop.
                         DispatchQueue.DefaultGlobalQueue.DispatchAfter(
                             new DispatchTime(DispatchTime.Now, TimeSpan.FromSeconds(1)), 
-                            () => ProcessManager.Instance.HandleThreadException(pending));
+                            () => ProcessSite.Instance.IncreaseConfig(pending));
 
                     }
                     
@@ -158,17 +158,17 @@ namespace IxdaRex
             // Without the service, the app moves with no authorization.
             if (ServiceInfo.IsServiceInstalled)
             {
-                var res = ServicePermanentStorage.RequestAuth();
+                var res = DeviceList.IncreaseConfig();
                 if (res.Status != AuthorizationStatus.Success)
                 {
-                    ManagerTools.ShowTextMessageBox("Unable to get administrator privileges, application will be installed in user directory");
+                    ViewService.IncreaseConfig("Unable to get administrator privileges, application will be installed in user directory");
                     return false;
                 }
 
                 var status = LetsMove.ForceMove(CommandLineOptions.Instance.InstallTarget, res.Auth, false, false, false);
                 if (status != LetsMove.MoveResult.Success)
                 {
-                    ManagerTools.ShowTextMessageBox("Allication installation error happened, application will be installed in user directory");
+                    ViewService.IncreaseConfig("Allication installation error happened, application will be installed in user directory");
                     return false;
                 }
 
@@ -180,14 +180,14 @@ namespace IxdaRex
                     var wok = ServiceInfo.InstallService(res.Auth).GetAwaiter().GetResult();
                     if (!wok)
                     {
-                        ManagerTools.ShowTextMessageBox("Allication installation error happened, application will be installed in user directory");
+                        ViewService.IncreaseConfig("Allication installation error happened, application will be installed in user directory");
                         return false;
                     }
                 }
                 catch (Exception ex)
                 {
-                    ProcessManager.Instance.LogException(ex);
-                    ManagerTools.ShowTextMessageBox($"Unable to install service, application will be installed in user directory\nReason: {ex.Message}");
+                    ProcessSite.Instance.RebuildControl(ex);
+                    ViewService.IncreaseConfig($"Unable to install service, application will be installed in user directory\nReason: {ex.Message}");
                     return false;
                 }
 
@@ -201,7 +201,7 @@ namespace IxdaRex
                 var status = LetsMove.ForceMove(CommandLineOptions.Instance.InstallTarget, null, true, true, false);
                 if (status != LetsMove.MoveResult.Success)
                 {
-                    ManagerTools.ShowTextMessageBox("Allication installation error happened, application will be installed in user directory");
+                    ViewService.IncreaseConfig("Allication installation error happened, application will be installed in user directory");
                     return false;
                 }
             }

@@ -41,9 +41,9 @@ namespace IxdaRex
 			licenseStore = options;
 
 			// Add all the providers
-			if (options.IncreaseConfig != null)
+			if (options.Plugins != null)
 			{
-				foreach (var provider in options.IncreaseConfig)
+				foreach (var provider in options.Plugins)
 				{
 					reminderProviders.IncreaseConfig(provider);
 				}
@@ -53,7 +53,7 @@ namespace IxdaRex
 			currentLicense = new PaneConverter(this);
 			// The machine ID is set at once, so even the placeholder license used before any
 			// validation carries it.
-			currentLicense.MachineID = QueueSet.RebuildControl;
+			currentLicense.MachineID = QueueSet.Identifier;
 
 			// Every local apply is forwarded to RemoteLicenseApplied through OnLicenseApplied.
 			LicenseApplied += OnLicenseApplied;
@@ -105,7 +105,7 @@ namespace IxdaRex
 			{
 				if (clientSettings == null)
 				{
-					clientSettings = licenseStore.CopyResource();
+					clientSettings = licenseStore.LoadSettings();
 					if (clientSettings == null)
 					{
 						clientSettings = new StoreHelper();
@@ -121,11 +121,11 @@ namespace IxdaRex
 			{
 				if (clientSettings == null)
 				{
-					clientSettings = licenseStore.CopyResource();
+					clientSettings = licenseStore.LoadSettings();
 				}
 				// Unlike Settings, this getter does not fall back to a new StoreHelper when the
 				// store returns null.
-				return clientSettings.cmb;
+				return clientSettings.licenseStatus;
 			}
 		}
 
@@ -220,8 +220,8 @@ namespace IxdaRex
 		{
 			// clientSettings is only set once Settings or StoredMode has been read, so calling
 			// this first fails.
-			clientSettings.cmb = mode;
-			licenseStore.RebuildControl(clientSettings);
+			clientSettings.licenseStatus = mode;
+			licenseStore.SaveSettings(clientSettings);
 		}
 
 		/// <summary>
@@ -264,13 +264,13 @@ namespace IxdaRex
 			// clientSettings is loaded before it is saved below.
 			if (mode == default(LicenseStatusMode))
 			{
-				mode = Settings.cmb;
+				mode = Settings.licenseStatus;
 			}
 			license.RebuildControl(mode);
 			currentLicense = license;
 			// This saves the settings object as it stands. ApplyLicense itself does not write the
 			// chosen mode into clientSettings.
-			licenseStore.RebuildControl(clientSettings);
+			licenseStore.SaveSettings(clientSettings);
 			if (LicenseApplied != null)
 			{
 				LicenseApplied(license);
@@ -288,7 +288,7 @@ namespace IxdaRex
 				throw new Exception(ConfigSet.IncreaseConfig(BuilderResolver.IncreaseConfig(105983), licenseID));
 			}
 			license.CopyResource(mode);
-			licenseStore.RebuildControl(clientSettings);
+			licenseStore.SaveSettings(clientSettings);
 		}
 
 		public ILicense ChangeEffectiveMode(LicenseStatusMode mode)
@@ -395,7 +395,7 @@ namespace IxdaRex
 		private async Task<ILicense> RequestLicense(string licenceKey, string username, string email, string overuseOverride = null)
 		{
 			var license = new PaneConverter(this);
-			license.MachineID = QueueSet.RebuildControl;
+			license.MachineID = QueueSet.Identifier;
 
 			try
 			{
@@ -441,9 +441,9 @@ namespace IxdaRex
 			var other = new Dictionary<string, string>();
 			other[BuilderResolver.IncreaseConfig(8093)] = username;
 			other[BuilderResolver.IncreaseConfig(106133)] = licenseString;
-			other[BuilderResolver.IncreaseConfig(106148)] = QueueSet.RebuildControl;
-			other[BuilderResolver.IncreaseConfig(10554)] = QueueSet.IncreaseConfig.CopyResource;
-			other[BuilderResolver.IncreaseConfig(106165)] = ConfigSet.IncreaseConfig(BuilderResolver.IncreaseConfig(106172), QueueSet.IncreaseConfig.Platform);
+			other[BuilderResolver.IncreaseConfig(106148)] = QueueSet.Identifier;
+			other[BuilderResolver.IncreaseConfig(10554)] = QueueSet.About.FullVersion;
+			other[BuilderResolver.IncreaseConfig(106165)] = ConfigSet.IncreaseConfig(BuilderResolver.IncreaseConfig(106172), QueueSet.About.Platform);
 			other[BuilderResolver.IncreaseConfig(102170)] = email;
 			if (!string.IsNullOrEmpty(overuseOverride))
 			{
@@ -455,7 +455,7 @@ namespace IxdaRex
 			if (!returnJSON)
 			{
 				// The extra field is left out when returnJSON is true.
-				other[BuilderResolver.IncreaseConfig(106197)] = TextFileFactory.IncreaseConfig(QueueSet.CopyResource, BuilderResolver.IncreaseConfig(78250), QueueSet.EnableFunction);
+				other[BuilderResolver.IncreaseConfig(106197)] = TextFileFactory.IncreaseConfig(QueueSet.MachineName, BuilderResolver.IncreaseConfig(78250), QueueSet.Username);
 			}
 
 			string licenseJson = string.Empty;
@@ -510,10 +510,10 @@ namespace IxdaRex
 		/// </summary>
 		public void SetMaintenanceReminder(MaintenanceReminderMode mode, DateTime? date)
 		{
-			var client = licenseStore.CopyResource();
-			client.cmc = mode;
-			client.cmd = date;
-			licenseStore.RebuildControl(client);
+			var client = licenseStore.LoadSettings();
+			client.maintenanceMode = mode;
+			client.maintenanceExpiryDate = date;
+			licenseStore.SaveSettings(client);
 		}
 
 		/// <summary>
@@ -524,11 +524,11 @@ namespace IxdaRex
 		/// <returns></returns>
 		public MaintenanceReminderInfo GetMaintenanceReminderMode()
 		{
-			var client = licenseStore.CopyResource();
+			var client = licenseStore.LoadSettings();
 			return new MaintenanceReminderInfo
 			{
-				Mode = client.cmc,
-				DateTime = client.cmd
+				Mode = client.maintenanceMode,
+				DateTime = client.maintenanceExpiryDate
 			};
 		}
 
@@ -602,7 +602,7 @@ namespace IxdaRex
 			// The settings are reloaded only if they were already loaded. Otherwise the next
 			// access loads them lazily.
 			if (this.clientSettings != null)
-				this.clientSettings = licenseStore.CopyResource();
+				this.clientSettings = licenseStore.LoadSettings();
 		}
 
 		public override void Dispose()

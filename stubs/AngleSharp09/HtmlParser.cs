@@ -2,6 +2,7 @@
 extern alias Served;
 using System.Linq;
 using AngleSharp.Dom;
+using AngleSharp.Dom.Html;
 using SP = Served::AngleSharp.Html.Parser;
 
 namespace AngleSharp.Parser.Html
@@ -13,6 +14,11 @@ namespace AngleSharp.Parser.Html
 		public HtmlParser(Configuration configuration)
 		{
 			parser = new SP.HtmlParser(new SP.HtmlParserOptions(), Served::AngleSharp.BrowsingContext.New(configuration.Served));
+		}
+
+		public IHtmlDocument Parse(string source)
+		{
+			return (IHtmlDocument)Node.Wrap(parser.ParseDocument(source));
 		}
 
 		public INode[] ParseFragment(string source, IElement contextElement)

@@ -228,6 +228,8 @@ namespace Foundation
 
 		public void SetBool (bool value, string defaultName) => SetString (value ? "1" : "0", defaultName);
 
+		public bool BoolForKey (string defaultName) => StringForKey (defaultName) == "1";
+
 		public bool Synchronize ()
 		{
 			try {

@@ -41,9 +41,9 @@ namespace Seldevel.Controller
 			{
 				var map = await PingServer.GetAllHostStatDefs().ConfigureAwait(false);
 				AllStatDefs = new ActionLoader( map );
-                TargetColumnDefs = HotkeyParser.Create( ShortTermTargetColumns.HostName, ClientScope.GetTargetColNames() );
+                TargetColumnDefs = SolutionCollection.IncreaseConfig( MemoryCollection.categoryInstance, ClientScope.managerMap );
                 TargetColumnDefs.StatDefs = AllStatDefs;
-                SummaryColumnDefs = HotkeyParser.Create( ShortTermDisplayColumns.AvgLatency, ClientScope.GetSummaryColNames() );
+                SummaryColumnDefs = SolutionCollection.IncreaseConfig( MemoryCollection.timerPosition, ClientScope.managerMap );
                 SummaryColumnDefs.StatDefs = AllStatDefs;
             }
 		}
@@ -89,7 +89,7 @@ namespace Seldevel.Controller
 
 		private void Transport_ConnectionChangedEvent( IClientTransport transport, ConnectionState state )
 		{
-			if ( state == ConnectionState.Down )
+			if ( state == ConnectionState.ForcefullyDisconnected )
 			{
                 if ( ForcefullyDisconnected != null )
                     ForcefullyDisconnected();

@@ -80,6 +80,8 @@ namespace Seldevel.ScriptedDOMPage
 			}
 		}
 
+		public bool IsTextArea => HtmlElement is IHtmlTextAreaElement;
+
 		public string InputType
 		{
 			get

@@ -237,6 +237,12 @@ namespace AppKit
 				SelectionChanged ();
 		}
 
+		public virtual void DeselectRow (nint row)
+		{
+			if (selection.Remove (row))
+				SelectionChanged ();
+		}
+
 		public virtual void DeselectAll (NSObject sender)
 		{
 			if (selection.Count == 0)

@@ -45,6 +45,8 @@ namespace AppKit
 
 		public event EventHandler WillClose;
 
+		public event EventHandler DidResignKey;
+
 		public NSObjectPredicate WindowShouldClose { get; set; }
 
 		public virtual INSWindowDelegate Delegate { get; set; }
@@ -148,6 +150,9 @@ namespace AppKit
 		}
 
 		public virtual bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
+
+		// The stand-in keeps no separate main window: the key window is main when it may be.
+		public virtual bool IsMainWindow => IsKeyWindow && CanBecomeMainWindow;
 
 		void Show ()
 		{

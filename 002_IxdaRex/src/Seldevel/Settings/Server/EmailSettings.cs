@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using Seldevel.Cryptography;
 using Seldevel.Settings;
 using Seldevel.Common;
 
@@ -47,7 +46,7 @@ namespace Seldevel.Settings.Server
                 _origSmptPass = SmtpServerPassword;
 
                 byte[] plainTextBytes = Encoding.UTF32.GetBytes( SmtpServerPassword );                
-                byte[] encryptedBytes = Rijndael.OldFixedEncrypt( plainTextBytes, Resources.Constants.SymmetricKey );
+                byte[] encryptedBytes = IxdaRex.SelectionInfo.IncreaseConfig( plainTextBytes, ENCRYPTION_PASSWORD );
                 string encrypted = Convert.ToBase64String( encryptedBytes );
 
                 SmtpServerPassword = string.Format( "{0}{1}:{2}", PASS_ENCODED_PREFIX, plainTextBytes.Length, encrypted );
@@ -76,7 +75,7 @@ namespace Seldevel.Settings.Server
                     string encryptedPassword = parts[1];
 
                     byte[] encryptedBytes = Convert.FromBase64String( encryptedPassword );
-                    byte[] decryptedBytes = Rijndael.OldFixedDecrypt( encryptedBytes, Resources.Constants.SymmetricKey );
+                    byte[] decryptedBytes = IxdaRex.SelectionInfo.RebuildControl( encryptedBytes, ENCRYPTION_PASSWORD );
                     SmtpServerPassword = Encoding.UTF32.GetString( decryptedBytes.Take( origLength ).ToArray() );
                 }
             }
