@@ -41,7 +41,7 @@ namespace IxdaRex
 			var json = JsonConvert.SerializeObject(data);
 			// Base64 keeps the JSON a single argument free of quotes and newlines.
 			var base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
-			var task = NSTask.LaunchFromPath(path, new[] { "-report", base64 });
+			var task = NSTask.LaunchFromPath(path, new[] { "-HandleFrozenException", base64 });
 			task.WaitUntilExit();
 		}
 	}
