@@ -8,7 +8,7 @@ namespace IxdaRex
 	{
 		public override string ToString ()
 		{
-			return (Foundation.NSBundle.MainBundle.BundleIdentifier ?? typeof (AppService).Assembly.GetName ().Name) + ".service";
+			return AssistantLayout.GetAppInfoRes () + ".service";
 		}
 	}
 
