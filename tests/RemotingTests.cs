@@ -46,11 +46,31 @@ namespace IxdaRex.Tests
         public int Add(int amount) => DoRemoteFunction<int>(GetMemberName(), amount);
     }
 
+    public interface IPingServerEvents
+    {
+        event TemplateConverter SquadListUpdated;
+    }
+
+    // The engine's end of IPingServer for the calls under test: TemplateTable itself stops at the hidden strings.
+    public class PingServerEnd : RemotableService, IPingServerEvents
+    {
+        public PingServerEnd(IServerTransport transport) : base(transport, "PingServer", true)
+        {
+        }
+
+        public event TemplateConverter SquadListUpdated;
+        public readonly TaskCompletionSource<string> Closed = new TaskCompletionSource<string>();
+
+        public void CloseCollector(string collectorID) => Closed.TrySetResult(collectorID);
+
+        public void RaiseSquadListUpdated() => SquadListUpdated?.Invoke();
+    }
+
     public class RemotingTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
-        private static BasicTcpServer StartServer(out int port)
+        private static BasicTcpServer StartServer(out int port, Func<IServerTransport, RemotableService> service = null)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -59,7 +79,7 @@ namespace IxdaRex.Tests
 
             ContractHelper.Init(ConstructType.Server);
             var server = new BasicTcpServer(new APIInfo("Test", 1, 1));
-            new CounterService(server);
+            (service ?? (transport => new CounterService(transport)))(server);
             server.Start(port);
             return server;
         }
@@ -90,6 +110,27 @@ namespace IxdaRex.Tests
 
                 Assert.Equal(5, counter.Add(5));
                 Assert.Equal(5, await Within(changed.Task));
+            }
+        }
+
+        // The UI's proxy for the engine (ComponentEditor.ConnectToService): its events are heard under the server's
+        // event names, and closing a target window's collector names the collector.
+        [Fact]
+        public async Task PingServerProxyHearsEventsAndClosesCollectorByID()
+        {
+            PingServerEnd end = null;
+            using (var server = StartServer(out var port, transport => end = new PingServerEnd(transport)))
+            using (var client = await ConnectAsync(port))
+            {
+                var loader = new PartitionLoader(client.GetSingletonServiceIDByName("PingServer"), client);
+                var updated = new TaskCompletionSource<bool>();
+                loader.SquadListUpdated += () => updated.TrySetResult(true);
+
+                loader.CloseCollector("collector-1");
+                Assert.Equal("collector-1", await Within(end.Closed.Task));
+
+                end.RaiseSquadListUpdated();
+                Assert.True(await Within(updated.Task));
             }
         }
 

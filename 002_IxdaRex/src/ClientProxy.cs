@@ -205,11 +205,11 @@ namespace IxdaRex
         {
             add
             {
-                SubscribeEvent(value, "OnAggregationProcessStateChanged");
+                SubscribeEvent(value, "AggregationProcessStateChanged");
             }
             remove
             {
-                UnsubscribeEvent(value, "OnAggregationProcessStateChanged");
+                UnsubscribeEvent(value, "AggregationProcessStateChanged");
             }
         }
 
@@ -217,11 +217,11 @@ namespace IxdaRex
         {
             add
             {
-                SubscribeEvent(value, "OnSessionPersistenceUpdated");
+                SubscribeEvent(value, "SessionPersistenceUpdated");
             }
             remove
             {
-                UnsubscribeEvent(value, "OnSessionPersistenceUpdated");
+                UnsubscribeEvent(value, "SessionPersistenceUpdated");
             }
         }
 
@@ -229,11 +229,11 @@ namespace IxdaRex
         {
             add
             {
-                SubscribeEvent(value, "OnSquadListUpdated");
+                SubscribeEvent(value, "SquadListUpdated");
             }
             remove
             {
-                UnsubscribeEvent(value, "OnSquadListUpdated");
+                UnsubscribeEvent(value, "SquadListUpdated");
             }
         }
 
@@ -241,11 +241,11 @@ namespace IxdaRex
         {
             add
             {
-                SubscribeEvent(value, "OnSquadStartedRunning");
+                SubscribeEvent(value, "SquadStartedRunning");
             }
             remove
             {
-                UnsubscribeEvent(value, "OnSquadStartedRunning");
+                UnsubscribeEvent(value, "SquadStartedRunning");
             }
         }
 
@@ -253,11 +253,11 @@ namespace IxdaRex
         {
             add
             {
-                SubscribeEvent(value, "OnCollectionStatusEvent");
+                SubscribeEvent(value, "CollectionStatusEvent");
             }
             remove
             {
-                UnsubscribeEvent(value, "OnCollectionStatusEvent");
+                UnsubscribeEvent(value, "CollectionStatusEvent");
             }
         }
 
@@ -265,11 +265,11 @@ namespace IxdaRex
         {
             add
             {
-                SubscribeEvent(value, "OnRouteChangedEvent");
+                SubscribeEvent(value, "RouteChangedEvent");
             }
             remove
             {
-                UnsubscribeEvent(value, "OnRouteChangedEvent");
+                UnsubscribeEvent(value, "RouteChangedEvent");
             }
         }
 
@@ -277,11 +277,11 @@ namespace IxdaRex
         {
             add
             {
-                SubscribeEvent(value, "OnSettingsChangedEvent");
+                SubscribeEvent(value, "SettingsChangedEvent");
             }
             remove
             {
-                UnsubscribeEvent(value, "OnSettingsChangedEvent");
+                UnsubscribeEvent(value, "SettingsChangedEvent");
             }
         }
 
@@ -289,11 +289,11 @@ namespace IxdaRex
         {
             add
             {
-                SubscribeEvent(value, "OnSummaryListUpdated");
+                SubscribeEvent(value, "SummaryListUpdated");
             }
             remove
             {
-                UnsubscribeEvent(value, "OnSummaryListUpdated");
+                UnsubscribeEvent(value, "SummaryListUpdated");
             }
         }
 
@@ -600,7 +600,7 @@ namespace IxdaRex
                 collectorProxy.Close();
             }
             // The server-side call is made whether or not a local proxy was found or closed.
-            DoRemoteFunction(GetMemberName("CloseCollector"));
+            DoRemoteFunction(GetMemberName("CloseCollector"), collectorID);
         }
         public Seldevel.Model.IProgressInfo GetAggregationProcessInfo()
         {
