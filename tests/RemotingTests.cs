@@ -94,6 +94,19 @@ namespace IxdaRex.Tests
         }
 
         [Fact]
+        public async Task BlockingCallRightAfterConnectWorksWithoutSynchronizationContext()
+        {
+            using (var server = StartServer(out var port))
+            {
+                Assert.Equal(5, await Within(Task.Run(async () =>
+                {
+                    using (var client = await ConnectAsync(port))
+                        return new CounterProxy(client.GetSingletonServiceIDByName("Counter"), client).Add(5);
+                })));
+            }
+        }
+
+        [Fact]
         public async Task CallToUnregisteredServiceFailsWithServiceNotFound()
         {
             using (var server = StartServer(out var port))

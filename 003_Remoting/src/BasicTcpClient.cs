@@ -18,7 +18,7 @@ namespace Remoting
     private APIInfo _apiInfo;
     private CancellationTokenSource _cancelToken = new CancellationTokenSource();
     private ContractHelper _contractHelper;
-    private TaskCompletionSource<int> _handshakeTaskResult = new TaskCompletionSource<int>();
+    private TaskCompletionSource<int> _handshakeTaskResult = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
     private TcpClient _client;
     private string _serverHost;
     private NetworkStream _clientStream;
