@@ -6,7 +6,7 @@ namespace IxdaRex
     /// Host name details copied from a host when passed one; CollectorID is never filled by either
     /// constructor.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.Internal)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public sealed class AssistantScope : IHostNameResolutionArgs
     {
         public AssistantScope(IHost host)

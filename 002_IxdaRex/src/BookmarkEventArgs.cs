@@ -11,7 +11,7 @@ namespace IxdaRex
 	/// Stores information regarding a template instance, intended to be used
 	/// as the argument type for a cross-domain invocation (as an IScreenResponse).
 	/// </summary>
-	[ConstructClass(ConstructType.Marshaled)]
+	[ConstructClass(ConstructType.Unknown)]
 	public sealed class BookmarkEventArgs: IScreenResponse
 	{
 		/// <summary>

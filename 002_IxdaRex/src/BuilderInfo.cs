@@ -4,7 +4,7 @@ namespace IxdaRex {
     /// <summary>
     /// Result for a single hop of a trace. It can be turned into JSON and parsed back from it.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public sealed class BuilderInfo : Seldevel.Model.ITraceResult {
         
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]

@@ -9,7 +9,7 @@ namespace IxdaRex
     /// Notice of trace progress for one host on one collector: which trace and hop, its latency,
     /// whether the trace finished, and the route's host ids.
     /// </summary>
-    [ConstructClass(ConstructType.Service)]
+    [ConstructClass(ConstructType.Unknown)]
 	public sealed class ControlLayout : ITraceEventArgs
 	{
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -4,7 +4,7 @@ namespace IxdaRex {
     /// <summary>
     /// Concrete host type. The conversion below copies only the alias, ID, address and host name.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.IPRange)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public sealed class DriveCollection : Seldevel.Model.BasicHost, Seldevel.Model.IHost {
         
         public DriveCollection() {

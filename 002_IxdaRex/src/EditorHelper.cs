@@ -1,7 +1,7 @@
 using System;
 
 namespace IxdaRex {
-	[Remoting.ConstructClass(Remoting.ConstructType.Copy)]
+	[Remoting.ConstructClass(Remoting.ConstructType.Unknown)]
 	public sealed class EditorHelper : Seldevel.Model.IComment {
 		int id;
 		DateTime date;

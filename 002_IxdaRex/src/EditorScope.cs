@@ -6,7 +6,7 @@ using Seldevel.Model;
 namespace IxdaRex
 {
     [Remoting.HasSurrogateType(typeof(DriveCollection))]
-    [Remoting.ConstructClass(Remoting.ConstructType.Uninitialized)]
+    [Remoting.ConstructClass(Remoting.ConstructType.Unknown)]
     public sealed class EditorScope : BasicHost, IHost
     {
         int dbId;

@@ -5,7 +5,7 @@ namespace IxdaRex {
     /// Event data for a change to a summary. It names the summary by its Guid, plus the collector
     /// and host involved and the kind of change.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public sealed class DeviceType : Seldevel.Model.ISummaryChangedEventArgs {
         
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -65,7 +65,7 @@ namespace IxdaRex {
     /// TraceNumber and HopNumber are 0, Latency is 0, TraceComplete is false and RouteHosts is
     /// null.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public sealed class EditorAttribute : Seldevel.Model.ITraceEventArgs {
         
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]

@@ -6,7 +6,7 @@ namespace IxdaRex
     /// <summary>
     /// Host entity built from a ViewToken by copying alias, id, address and name.
     /// </summary>
-    [ConstructClass(ConstructType.Entity)]
+    [ConstructClass(ConstructType.All)]
 	public sealed class FormType : BasicHost, IHost
 	{
         public FormType() {

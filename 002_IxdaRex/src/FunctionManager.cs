@@ -3,7 +3,7 @@ using Remoting;
 
 namespace IxdaRex
 {
-    [ConstructClass(ConstructType.Proxy)]
+    [ConstructClass(ConstructType.All)]
     public sealed class FunctionManager : BasicHost, IHost
     {
         public FunctionManager()

@@ -10,7 +10,7 @@ namespace IxdaRex
 	/// A client-side proxy; subscribing to the event forwards the subscription to the server under
 	/// the fixed event identifier.
 	/// </summary>
-	[ConstructClass (ConstructType.StaticServer)]
+	[ConstructClass (ConstructType.Client)]
 	public sealed class IconInfo : Remotable, IBoundaryExceptionService
 	{
 		public IconInfo (string id, IClientTransport iClientTransport) : base (id, iClientTransport)

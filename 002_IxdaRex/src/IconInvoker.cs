@@ -14,7 +14,7 @@ namespace IxdaRex
     /// This class can store an unlimited amount of statistics as dictated by
     /// its attached <see cref="StatDefs"/> object.
     /// </remarks>
-    [Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public sealed class IconInvoker : IRouteHostStat
     {
         /// <summary>

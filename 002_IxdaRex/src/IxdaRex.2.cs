@@ -124,7 +124,7 @@ namespace IxdaRex
 		}
 	}
 
-	[Remoting.ConstructClass(Remoting.ConstructType.CacheLoading)]
+	[Remoting.ConstructClass(Remoting.ConstructType.All)]
 	public sealed class IconList : Seldevel.Model.IComment
 	{
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]

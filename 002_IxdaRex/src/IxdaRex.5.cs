@@ -222,7 +222,7 @@ namespace ScriptEngine
 }
 namespace IxdaRex
 {
-    [ConstructClass(ConstructType.DTO)]
+    [ConstructClass(ConstructType.All)]
     sealed public class TreeNodeEditor : IScreenResponse
     {
         string _html;
@@ -268,7 +268,7 @@ namespace IxdaRex
         }
     }
 
-    [ConstructClass(ConstructType.DTO)]
+    [ConstructClass(ConstructType.All)]
     sealed public class LineList : IScreenRequest
     {
         string _settings;

@@ -2,7 +2,7 @@ using Remoting;
 using Seldevel.Model;
 
 namespace IxdaRex {
-	[ConstructClass(ConstructType.Framework)]
+	[ConstructClass(ConstructType.Unknown)]
 	public sealed class MemoryResolver : IHostNameResolutionArgs {
 		public MemoryResolver() {
 

@@ -2,7 +2,7 @@ using Seldevel.ExceptionManagement;
 namespace IxdaRex
 {
 	using Remoting;
-	[ConstructClass(ConstructType.SimpleStub)]
+	[ConstructClass(ConstructType.Client)]
 	public sealed class NetworkStack : Remotable,IBoundaryExceptionService
 	{
 		public NetworkStack(string serviceName,IClientTransport clientTransport):base(serviceName,clientTransport)

@@ -4,7 +4,7 @@ using System.Diagnostics;
 namespace IxdaRex
 {
     /// Describes the start of the next trace of a collector.
-    [Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+    [Remoting.ConstructClass(Remoting.ConstructType.Unknown)]
     public sealed class NextTraceStartedEventArgs : Seldevel.Model.INextTraceStartedEventArgs
     {
         /// <summary>

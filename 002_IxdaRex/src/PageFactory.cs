@@ -5,7 +5,7 @@ namespace IxdaRex
     /// <summary>
     /// The default implementation of <see cref="IRouteHostStats"/> interface.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public sealed class PageFactory : IRouteHostStats
     {
         #region Public Properties

@@ -7,7 +7,7 @@ namespace IxdaRex
     /// <summary>
     /// Notice that a host summary changed, carrying which host, collector and summary it concerns.
     /// </summary>
-    [ConstructClass(ConstructType.Service)]
+    [ConstructClass(ConstructType.Unknown)]
     public sealed class PaneStack : ISummaryChangedEventArgs
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -9,7 +9,7 @@ namespace IxdaRex
     /// <summary>
     /// One hop result of a trace, sent as JSON between collector and client.
     /// </summary>
-    [ConstructClass(ConstructType.Service)]
+    [ConstructClass(ConstructType.All)]
 	public sealed class ReferenceContext : ITraceResult
 	{
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]

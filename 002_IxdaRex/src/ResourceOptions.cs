@@ -5,7 +5,7 @@ using Remoting;
 
 namespace IxdaRex
 {
-	[ConstructClass(ConstructType.Map)]
+	[ConstructClass(ConstructType.All)]
 	public sealed class ResourceOptions : Seldevel.Model.IHostStatDef
 	{
 		private System.TypeCode typeCode;

@@ -5,7 +5,7 @@ using Seldevel.Persistence;
 
 namespace IxdaRex
 {
-	[ConstructClass(ConstructType.Properties)]
+	[ConstructClass(ConstructType.All)]
 	public sealed class ActivityProvider : ISessionSnapshot
 	{
 		/// <summary>

@@ -5,7 +5,7 @@ using Remoting;
 
 namespace IxdaRex
 {
-	[ConstructClass(ConstructType.NativeSingle)]
+	[ConstructClass(ConstructType.All)]
 	public sealed class SessionSnapshot : Seldevel.Persistence.ISessionSnapshot
 	{
 		public SessionSnapshot ()

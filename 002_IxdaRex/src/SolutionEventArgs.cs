@@ -6,7 +6,7 @@ namespace IxdaRex
     /// Wraps the list of buckets returned by aggregation; the parameterless form gives an empty
     /// list.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.Internal)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public sealed class SolutionEventArgs : Seldevel.Model.IDataPointBuckets
     {
         // Constructors

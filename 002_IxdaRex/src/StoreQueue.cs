@@ -2,7 +2,7 @@ using System;
 using IxdaRex;
 namespace IxdaRex
 {
-	[Remoting.ConstructClass(Remoting.ConstructType.DefaultConstructor)]
+	[Remoting.ConstructClass(Remoting.ConstructType.Unknown)]
 	public sealed class StoreQueue : Seldevel.Model.IComment
 	{
 		public StoreQueue()

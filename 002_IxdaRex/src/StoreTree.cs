@@ -4,7 +4,7 @@ namespace IxdaRex
     /// One time bucket of samples for a host: running average of valid latencies, counts of lost
     /// samples and whether any sample was not participating.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.Internal)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public sealed class StoreTree : Seldevel.Model.IDataPointBucket
     {
         // Properties

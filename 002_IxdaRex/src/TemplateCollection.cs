@@ -7,7 +7,7 @@ namespace IxdaRex
     /// One host of one collector in a summary, with the collector and the host's event channel
     /// that the summary listens to.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.NativeSingle)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public sealed class TemplateCollection : ISummaryItem
     {
         public string CollectorID { get; set; }

@@ -6,7 +6,7 @@ namespace IxdaRex {
 	/// <summary>
 	/// Represents a time period between a start and an end datetime.
 	/// </summary>
-	[ConstructClass (ConstructType.Class)]
+	[ConstructClass (ConstructType.All)]
 	public sealed class TimePeriod : ITemporalRange, IEquatable<TimePeriod> {
 		private TimeSpan period = TimeSpan.Zero;
 		private DateTime start = DateTime.MinValue;

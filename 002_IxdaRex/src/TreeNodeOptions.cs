@@ -7,7 +7,7 @@ namespace IxdaRex
 	/// <summary>
 	/// Provides subscription to exceptions reported by the remote side.
 	/// </summary>
-	[ConstructClass(ConstructType.Marshaled)]
+	[ConstructClass(ConstructType.Client)]
 	public sealed class TreeNodeOptions: Remotable, IBoundaryExceptionService
 	{
 		public TreeNodeOptions(String useCase, IClientTransport clientTransport) : base(useCase, clientTransport)

@@ -22,9 +22,5 @@ namespace Remoting
     public delegate void ClientChangedHandler(ClientInfo client);
     public delegate void ClientMessageReceivedHandler(ClientInfo info, Message message);
 
-    public enum ConstructType {Unknown, Client, Server, All,
-        // named on the app's ConstructClass attributes; ContractHelper takes a class only for the side it was Init with, or for All
-        Both, ByValue, CacheLoading, Class, Copy, DTO, DefaultConstructor, Dynamic, Entity, Framework, IPRange, Internal, Map, Marshaled,
-        Method, NativeSingle, NonTransients, Properties, Proxy, Remote, Service, SimpleStub, Singleon, Singleton, StaticServer, Storage,
-        Transportable, Uninitialized}
+    public enum ConstructType {Unknown, Client, Server, All}
     }

@@ -5,7 +5,7 @@ namespace Seldevel.Alerts
     /// <summary>
     /// One record of an alert action run for a condition state on a session host.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.Singleon)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public class AlertLogEntry : IAlertLogEntry
     {
         public int ID

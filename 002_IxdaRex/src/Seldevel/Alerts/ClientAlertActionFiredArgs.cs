@@ -8,7 +8,7 @@ namespace Seldevel.Alerts
     /// Carries the details of a fired alert action to the client. ConstructClass lets the remoting
     /// layer rebuild it on the receiving side.
     /// </summary>
-    [ConstructClass(ConstructType.Method)]
+    [ConstructClass(ConstructType.All)]
     public class ClientAlertActionFiredArgs : IClientAlertActionEventArgs
     {
         public ClientAlertActionFiredArgs()

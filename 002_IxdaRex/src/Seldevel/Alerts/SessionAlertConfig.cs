@@ -6,7 +6,7 @@ namespace Seldevel.Alerts
     /// <summary>
     /// Links an alert to one host. GetAllAlertConfigsForSession returns a list of these.
     /// </summary>
-    [ConstructClass(ConstructType.Method)]
+    [ConstructClass(ConstructType.All)]
     public class SessionAlertConfig : ISessionAlertConfig
     {
         public SessionAlertConfig()

@@ -2,7 +2,7 @@ using Remoting;
 
 namespace Seldevel.Controller
 {
-	[ConstructClass( ConstructType.Transportable )]
+	[ConstructClass( ConstructType.All )]
 	public class AggregationProcessState : IAggregationProcessState
 	{
 		public AggregationProcessState()

@@ -7,7 +7,7 @@ namespace Seldevel.Controller
 	/// <summary>
 	/// Payload for a change in session persistence mode, passed by value.
 	/// </summary>
-	[ConstructClass(ConstructType.ByValue)]
+	[ConstructClass(ConstructType.All)]
 	public class SessionPersistenceModeChangedEventArgs : ISessionPersistenceModeChangedEventArgs
 	{
 		
@@ -23,7 +23,7 @@ namespace Seldevel.Controller
 	/// <summary>
 	/// Payload for a collector status change, naming the collector and the action.
 	/// </summary>
-	[ConstructClass(ConstructType.ByValue)]
+	[ConstructClass(ConstructType.All)]
 	public class CollectorStatusEventArgs : ICollectorStatusEventArgs
 	{
 		public CollectorStatusEventArgs()
@@ -37,7 +37,7 @@ namespace Seldevel.Controller
 		public CollectorStatus NewStatus { get; set; }
 	}
 	
-	[ConstructClass(ConstructType.ByValue)]
+	[ConstructClass(ConstructType.All)]
 	public class CommentChangedArgs : ICommentChangeArgs
 	{
 		public CommentChangedArgs()
@@ -52,7 +52,7 @@ namespace Seldevel.Controller
 	/// <summary>
 	/// Payload telling listeners that a host's alert flag changed.
 	/// </summary>
-	[ConstructClass(ConstructType.ByValue)]
+	[ConstructClass(ConstructType.All)]
 	public class HostHasAlertChangedArgs : IHostHasAlertChangedArgs
 	{
 		public HostHasAlertChangedArgs()

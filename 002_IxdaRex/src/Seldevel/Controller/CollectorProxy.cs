@@ -8,7 +8,7 @@ using Seldevel.Persistence;
 using Remoting;
 
 namespace Seldevel.Controller {
-  [ConstructClass (ConstructType.NonTransients)]
+  [ConstructClass (ConstructType.Client)]
   public class CollectorProxy : Remotable, ICollector, IRemoteCollector {
     public CollectorProxy () : base ()
     {

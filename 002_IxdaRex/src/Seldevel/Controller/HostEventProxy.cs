@@ -5,7 +5,7 @@ using Seldevel.Controller;
 using Seldevel.Model;
 
 namespace Seldevel.Controller {
-  [ConstructClass (ConstructType.NonTransients)]
+  [ConstructClass (ConstructType.Client)]
   public class HostEventProxy : Remotable, IHostEvents {
     public HostEventProxy () : base ()
     {

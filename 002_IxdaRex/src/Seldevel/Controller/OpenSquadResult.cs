@@ -3,7 +3,7 @@ using Seldevel.Controller;
 
 namespace Seldevel.Controller
 {
-	[ConstructClass( ConstructType.Transportable )]
+	[ConstructClass( ConstructType.All )]
 	public class OpenSquadResult : IOpenSquadResult
 	{
 		public OpenSquadResult()

@@ -5,7 +5,7 @@ namespace Seldevel.Controller
 	/// <summary>
 	/// Event data sent when a session's dynamic DNS mode changes from OldMode to NewMode.
 	/// </summary>
-	[ConstructClass(ConstructType.Both)]
+	[ConstructClass(ConstructType.All)]
 	public class SessionDynamicDnsModeChangedEventArgs : ISessionDynamicDnsModeChangedEventArgs
 	{
 		public SessionDynamicDnsModeChangedEventArgs ()

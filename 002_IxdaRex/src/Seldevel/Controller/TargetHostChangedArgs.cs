@@ -6,7 +6,7 @@ namespace Seldevel.Controller
 	/// <summary>
 	/// Event data sent when the target host with HostID on collector CollectorID changes address.
 	/// </summary>
-	[ConstructClass(ConstructType.Both)]
+	[ConstructClass(ConstructType.All)]
 	public class TargetHostChangedArgs : ITargetHostChangedArgs
 	{
 		public TargetHostChangedArgs ()

@@ -3,7 +3,7 @@ using System;
 
 namespace Seldevel.Controller
 {
-	[ConstructClass( ConstructType.Transportable )]
+	[ConstructClass( ConstructType.All )]
 	public class TraceIntervalChangedArgs : ITraceIntervalChangedArgs
 	{
 		public TraceIntervalChangedArgs()

@@ -11,7 +11,7 @@ namespace Seldevel.Licensing
     /// Holds a licence record for the remote side. Most fields can be set only until LockLicense
     /// runs. Licence actions go to the ILicenseService given to IncreaseConfig(ILicenseService).
     /// </summary>
-    [ConstructClass(ConstructType.Remote)]
+    [ConstructClass(ConstructType.Client)]
     public class RemoteLicense : ILicense, IDisposable
     {
         private ILicenseService service;

@@ -3,7 +3,7 @@ namespace Seldevel.Model
 	/// <summary>
 	/// Carries the progress percentage and status message of a progress change.
 	/// </summary>
-	[Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+	[Remoting.ConstructClass(Remoting.ConstructType.All)]
 	public class ProgressChangedEventArgs : IProgressChangedEventArgs
 	{
 		/// <summary>

@@ -3,7 +3,7 @@ namespace Seldevel.Model
 	/// <summary>
 	/// Stores information about progress and cancel-state of a message and its children.
 	/// </summary>
-	[Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+	[Remoting.ConstructClass(Remoting.ConstructType.Client)]
 	public class ProgressInfoProxy : Remoting.Remotable, IProgressInfo
 	{
 		/// <summary>This event is fired whenever the progress information has changed.</summary>

@@ -3,7 +3,7 @@ namespace Seldevel.Model
 	/// <summary>
 	/// Used to create a message to indicate what route nodes have changed.
 	/// </summary>
-	[Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+	[Remoting.ConstructClass(Remoting.ConstructType.All)]
 	public class RouteChangeEventArgs : IRouteChangeEventArgs
 	{
 		/// <summary>

@@ -1,7 +1,7 @@
 namespace Seldevel.Model
 {
 	/// <summary>Provides information about what settings changed in the context of the source declaring collector.</summary>
-	[Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+	[Remoting.ConstructClass(Remoting.ConstructType.All)]
 	public class SettingsChangedEventArgs : ISettingsChangedEventArgs
 	{
 		/// <summary>

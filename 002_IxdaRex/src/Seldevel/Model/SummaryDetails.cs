@@ -4,7 +4,7 @@ namespace Seldevel.Model {
     /// <summary>
     /// Summary data for binding. PropertyChanged fires only when a value actually changes.
     /// </summary>
-    [Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+    [Remoting.ConstructClass(Remoting.ConstructType.All)]
     public class SummaryDetails : ISummaryDetails, System.ComponentModel.INotifyPropertyChanged {
 
         private bool _isAllTargets;

@@ -1,7 +1,7 @@
 namespace Seldevel.Model {
     
     
-    [Remoting.ConstructClass(Remoting.ConstructType.Singleton)]
+    [Remoting.ConstructClass(Remoting.ConstructType.Client)]
     public class SummaryProxy : Remoting.Remotable, ISummary, System.IDisposable {
         
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]

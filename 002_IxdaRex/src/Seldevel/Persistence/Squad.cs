@@ -4,7 +4,7 @@ using Remoting;
 
 namespace Seldevel.Persistence
 {
-	[ConstructClass(ConstructType.NativeSingle)]
+	[ConstructClass(ConstructType.All)]
 	public class Squad : ISquad
 	{
 		/// <summary>

@@ -2,7 +2,7 @@ using Remoting;
 
 namespace Seldevel.Persistence
 {
-	[ConstructClass(ConstructType.NativeSingle)]
+	[ConstructClass(ConstructType.All)]
 	public class SquadSession : ISquadSession 
 	{
 		/// <summary>

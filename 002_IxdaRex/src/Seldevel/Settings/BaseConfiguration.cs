@@ -4,7 +4,7 @@ using Seldevel.Settings;
 
 namespace Seldevel.Settings
 {
-	[ConstructClass( ConstructType.Storage )]
+	[ConstructClass( ConstructType.Client )]
 	public class BaseConfiguration : SettingsBase, IBaseConfiguration
 	{
 		public BaseConfiguration()

@@ -5,7 +5,7 @@ namespace Seldevel.Settings
     /// <summary>
     /// Built dynamically by the remoting layer, so it needs the public parameterless constructor.
     /// </summary>
-    [ConstructClass(ConstructType.Dynamic)]
+    [ConstructClass(ConstructType.All)]
     public class MetaStuff : IMetaStuff
     {
         public MetaStuff()

@@ -3,7 +3,7 @@ using Seldevel.Common;
 
 namespace Seldevel.Settings
 {
-	[ConstructClass( ConstructType.Transportable )]
+	[ConstructClass( ConstructType.All )]
 	public class SharedConfiguration : SettingsBase, ISharedSettings
 	{
 		public SharedConfiguration()
