@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Remoting;
 using Xunit;
@@ -64,6 +66,30 @@ namespace IxdaRex.Tests
         public void CloseCollector(string collectorID) => Closed.TrySetResult(collectorID);
 
         public void RaiseSquadListUpdated() => SquadListUpdated?.Invoke();
+    }
+
+    public interface IReturnService
+    {
+        object Get(string what);
+    }
+
+    // Hands back a server-side progress object or configuration, as the engine's services do.
+    public class ReturnService : RemotableService, IReturnService
+    {
+        public ReturnService(IServerTransport transport) : base(transport, "Return", true)
+        {
+        }
+
+        public object Get(string what) => what == "progress" ? (object)new Seldevel.Model.ProgressInfo(Transport) : new Seldevel.Settings.ServerConfiguration();
+    }
+
+    public class ReturnProxy : Remotable, IReturnService
+    {
+        public ReturnProxy(string contractID, IClientTransport transport) : base(contractID, transport)
+        {
+        }
+
+        public object Get(string what) => DoRemoteFunction<object>(GetMemberName(), what);
     }
 
     public class RemotingTests
@@ -144,6 +170,40 @@ namespace IxdaRex.Tests
                     using (var client = await ConnectAsync(port))
                         return new CounterProxy(client.GetSingletonServiceIDByName("Counter"), client).Add(5);
                 })));
+            }
+        }
+
+        // ContractHelper scans the entry assembly, so this runs in a domain whose entry is the program: its Main stops
+        // at the hidden-string table and leaves the main loop's context on the thread, which is cleared here.
+        private static void ReturnAcrossTheWire()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            using (var server = StartServer(out var port, transport => new ReturnService(transport)))
+            {
+                var connect = ConnectAsync(port);
+                Assert.True(connect.Wait(Timeout));
+                using (var client = connect.Result)
+                {
+                    var proxy = new ReturnProxy(client.GetSingletonServiceIDByName("Return"), client);
+                    AppDomain.CurrentDomain.SetData("result", proxy.Get("progress").GetType().Name + " " + proxy.Get("config").GetType().Name);
+                }
+            }
+        }
+
+        // The service's objects come back as the UI's ConstructClass for their contract: a proxy, or the UI's configuration.
+        [Fact]
+        public void ServiceValuesArriveAsTheClientsConstructClasses()
+        {
+            var domain = AppDomain.CreateDomain("program", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IxdaRex.exe")));
+                domain.DoCallBack(ReturnAcrossTheWire);
+                Assert.Equal("ProgressInfoProxy BaseConfiguration", domain.GetData("result"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
             }
         }
 
